@@ -1,0 +1,9 @@
+using System;
+
+namespace Ixmemex.DataModels
+{
+    public interface ILineDataModel : IDataModel
+    {
+        Guid Id { get; }
+    }
+}

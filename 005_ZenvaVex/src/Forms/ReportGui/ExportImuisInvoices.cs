@@ -1,0 +1,35 @@
+using ZenvaVex.Forms.ReportGui;
+using UriosCommon.BusinessLayer.Export.Debtors;
+using UriosCommon.BusinessLayer.Export.Invoices;
+
+namespace ZenvaVex.Forms.ReportGui
+{
+	/// <summary>
+	/// iMUIS export writes text files for both invoices and debtors.
+	/// </summary>
+	class ExportImuisInvoices : ExportAccountingSystem
+	{
+		public ExportImuisInvoices(PathWizardForm wizardForm)
+		{
+			_wizardForm = wizardForm;
+			_filePattern = "Tekstbestand (*.txt)|*.txt|Alle bestanden (*.*)|*.*";
+			// Enables the debtor export created by NewExportDebtorsToAccountingSystem.
+			_exportDebtors = true;
+		}
+
+		public override string Caption
+		{
+			get { return "Exporteren naar iMUIS"; }
+		}
+
+		protected override ExportInvoicesToAccountingSystem NewExportInvoicesToAccountingSystem()
+		{
+			return new ExportInvoicesToImuis();
+		}
+
+		protected override ExportDebtorsToAccountingSystem NewExportDebtorsToAccountingSystem()
+		{
+			return new ExportDebtorsToImuis();
+		}
+	}
+}
