@@ -4,7 +4,7 @@ using Norlania.GUI.Properties;
 
 namespace Norlania.GUI
 {
-  public class HeaderLabel : IxmemexControl
+  public class HeaderLabel : UriosControl
   {
     private Brush _fontBrush = new SolidBrush(Color.White);
 

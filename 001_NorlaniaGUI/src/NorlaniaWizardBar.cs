@@ -9,7 +9,7 @@ namespace Norlania.GUI
     /// Wizard button bar. Next, previous and save only raise events for the host to handle, while
     /// cancel closes the parent form itself.
     /// </summary>
-    public class NorlaniaWizardBar : IxmemexControl
+    public class NorlaniaWizardBar : UriosControl
     {
         private Button buttonCancel;
         private Button buttonPrevious;

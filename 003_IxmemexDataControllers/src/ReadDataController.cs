@@ -1,4 +1,4 @@
-using IxmemexCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.DataFilters;
 using Ixmemex.DataModels;
 using Norlania.DataAccess.CommonDataCommands;
 using Norlania.DataAccess.DataCommands;
@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using Norlania.DataAccess.AbstractClasses;
 using System.Linq;
-using IxmemexCommon;
+using UriosCommon;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 

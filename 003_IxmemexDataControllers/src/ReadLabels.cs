@@ -5,7 +5,7 @@ using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.CommonDataCommands;
 using Norlania.DataAccess.DataCommands;
 using System.Diagnostics;
-using IxmemexCommon;
+using UriosCommon;
 using Norlania.Library.DataTypes;
 
 namespace Ixmemex.DataControllers

@@ -5,8 +5,8 @@ using System.IO;
 using System.Linq;
 using Norlania.Library;
 using Microsoft.Office.Interop.Outlook;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 
 namespace MideNia.ViewModels
 {

@@ -1,17 +1,17 @@
 using Norlania.BusinessLogic;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 using System.Collections.Generic;
 using Norlania.DataAccess.DataCommands;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.BusinessLayer.Entities.Lists;
 using System;
 using System.Linq;
 using IxdeRel.WpfDocument;
 using System.Windows.Documents;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.BusinessLayer;
+using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace IxdeRel.Reports
 {

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.Enumerations;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer.Resources;
+using UriosCommon.BusinessLayer.Resources;
 using IxdeRel.WpfDocument;
 using System.Windows.Documents;
 

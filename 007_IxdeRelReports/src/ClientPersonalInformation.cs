@@ -5,10 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataFilters;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

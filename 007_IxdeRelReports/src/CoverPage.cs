@@ -6,15 +6,15 @@ using System.Windows.Documents;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.DatabaseLayer.Enumerations;
-using Activity = IxmemexCommon.BusinessLayer.Entities.Activity;
-using Case = IxmemexCommon.BusinessLayer.Entities.Case;
-using ContactPerson = IxmemexCommon.BusinessLayer.Entities.ContactPerson;
-using Employee = IxmemexCommon.BusinessLayer.Entities.Employee;
-using HourRate = IxmemexCommon.BusinessLayer.Entities.HourRate;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.Enumerations;
+using Activity = UriosCommon.BusinessLayer.Entities.Activity;
+using Case = UriosCommon.BusinessLayer.Entities.Case;
+using ContactPerson = UriosCommon.BusinessLayer.Entities.ContactPerson;
+using Employee = UriosCommon.BusinessLayer.Entities.Employee;
+using HourRate = UriosCommon.BusinessLayer.Entities.HourRate;
 using StringTools = Norlania.Library.DataTypes.StringTools;
 using IxdeRel.WpfDocument;
 
@@ -22,7 +22,7 @@ namespace IxdeRel.Reports
 {
 	public class CoverPage : ManagementReportAbstract
 	{
-		private IxmemexCommon.BusinessLayer.Entities.Case _case;
+		private UriosCommon.BusinessLayer.Entities.Case _case;
 
 		public ReportQuestion<Guid> CaseId = new ReportQuestion<Guid>
 		{
@@ -305,7 +305,7 @@ namespace IxdeRel.Reports
 			_document.Blocks.Add(Elements.CreateWpfTable(table));
 		}
 
-		private void PrintClient(IxmemexCommon.BusinessLayer.Entities.IClientRelationship relationship)
+		private void PrintClient(UriosCommon.BusinessLayer.Entities.IClientRelationship relationship)
 		{
 			// A null client, relationship or role would fail when reading the role name, so such a
 			// party adds nothing at all.

@@ -6,12 +6,12 @@ using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

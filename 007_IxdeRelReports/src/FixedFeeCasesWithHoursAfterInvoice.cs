@@ -6,9 +6,9 @@ using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

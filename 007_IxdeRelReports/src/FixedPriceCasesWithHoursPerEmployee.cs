@@ -8,8 +8,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
 using IxdeRel.WpfDocument;
 
 #endregion

@@ -4,8 +4,8 @@ using System.Linq;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using System.Windows.Documents;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

@@ -8,7 +8,7 @@ namespace IxdeRel.Reports
     using System.Linq;
     using System.Windows;
     using System.Windows.Documents;
-    using IxmemexCommon;
+    using UriosCommon;
     using IxdeRel.Utilities;
     using IxdeRel.WpfDocument;
 

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 using Norlania.DataAccess.DataCommands;
 using System.Linq;
 using System.Windows.Documents;
 using IxdeRel.WpfDocument;
 using System.Windows;
-using IxmemexCommon.Printing;
-using IxmemexCommon.BusinessLayer;
+using UriosCommon.Printing;
+using UriosCommon.BusinessLayer;
 using Norlania.Library.DataTypes;
 
 namespace IxdeRel.Reports

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace IxdeRel.Reports
 {

@@ -8,12 +8,12 @@ using System.Windows.Documents;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataFilters;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
 using IxdeRel.WpfDocument;
-using Activity = IxmemexCommon.BusinessLayer.Entities.Activity;
-using Case = IxmemexCommon.BusinessLayer.Entities.Case;
+using Activity = UriosCommon.BusinessLayer.Entities.Activity;
+using Case = UriosCommon.BusinessLayer.Entities.Case;
 
 namespace IxdeRel.Reports
 {

@@ -1,4 +1,4 @@
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 using System;
 using System.Collections.Generic;
 using System.Windows.Documents;
@@ -7,12 +7,12 @@ using System.Windows;
 using Norlania.Library.Converters;
 using System.Linq;
 using Norlania.DataAccess.DataCommands;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.BusinessLayer.Configuration.Lists;
-using IxmemexCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.BusinessLayer.Configuration.Lists;
+using UriosCommon.BusinessLayer;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.DatabaseLayer.Enumerations;
-using IxmemexCommon.BusinessLayer.Entities.ModulePropertiesEntities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon.BusinessLayer.Entities.ModulePropertiesEntities;
 
 namespace IxdeRel.Reports
 {
@@ -113,7 +113,7 @@ namespace IxdeRel.Reports
 
             if (showAmountRetainer)
             {
-                IxmemexCommon.BusinessLayer.Configuration.Instance.GetCompanyStructure();
+                UriosCommon.BusinessLayer.Configuration.Instance.GetCompanyStructure();
 
                 var retainerAmount = 0m;
                 var hasRetainers = false;

@@ -7,9 +7,9 @@ using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

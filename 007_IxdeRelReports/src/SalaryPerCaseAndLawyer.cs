@@ -5,11 +5,11 @@ using System.Windows;
 using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.DatabaseLayer.DataQueryReaders;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.DataQueryReaders;
+using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

@@ -8,7 +8,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

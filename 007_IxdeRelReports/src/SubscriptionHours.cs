@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.DatabaseLayer.Enumerations;
-using IxmemexCommon.Modules.Subscriptions;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon.Modules.Subscriptions;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

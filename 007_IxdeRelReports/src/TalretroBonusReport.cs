@@ -10,10 +10,10 @@ namespace IxdeRel.Reports
     using System.Windows;
     using System.Windows.Documents;
     using System.Windows.Media;
-    using IxmemexCommon;
-    using IxmemexCommon.BusinessLayer;
-    using IxmemexCommon.BusinessLayer.Entities;
-    using IxmemexCommon.BusinessLayer.Entities.Lists;
+    using UriosCommon;
+    using UriosCommon.BusinessLayer;
+    using UriosCommon.BusinessLayer.Entities;
+    using UriosCommon.BusinessLayer.Entities.Lists;
     using IxdeRel.WpfDocument;
     using static IxdeRel.Reports.SalaryValuationReport;
 

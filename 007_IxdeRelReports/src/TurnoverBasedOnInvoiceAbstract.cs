@@ -10,12 +10,12 @@ using System.Windows.Documents;
 using Norlania.Library.Converters;
 using Norlania.Library.DataStructure;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Enumerations;
-using IxmemexCommon.BusinessLayer.FinancialFactories;
-using IxmemexCommon.BusinessLayer.Logic;
-using IxmemexCommon.DatabaseLayer.Database;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Enumerations;
+using UriosCommon.BusinessLayer.FinancialFactories;
+using UriosCommon.BusinessLayer.Logic;
+using UriosCommon.DatabaseLayer.Database;
+using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 using Internationalization;
 

@@ -1,7 +1,7 @@
 using System.Windows.Documents;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.DatabaseLayer.DataQueryReaders;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.DataQueryReaders;
 using IxdeRel.Helpers;
 using IxdeRel.WpfDocument;
 using System;

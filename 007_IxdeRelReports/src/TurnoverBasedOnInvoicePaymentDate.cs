@@ -4,10 +4,10 @@ using System.Linq;
 using Norlania.DataAccess.DataCommands;
 using Norlania.DataAccess.DataCommands.WhereClause;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Helpers;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.DatabaseLayer.DataQueryReaders;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Helpers;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.DataQueryReaders;
 using IxdeRel.WpfDocument;
 using I = Internationalization.I;
 

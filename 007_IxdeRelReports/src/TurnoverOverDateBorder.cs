@@ -6,11 +6,11 @@ using System.Windows.Documents;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess;
 using Norlania.DataAccess.DataCommands;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 using IxdeRel.WpfDocument;
-using static IxmemexCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 
 namespace IxdeRel.Reports
 {

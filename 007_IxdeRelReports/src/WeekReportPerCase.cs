@@ -9,12 +9,12 @@ using Norlania.DataAccess.DataCommands;
 using Norlania.DataAccess.Interfaces;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer;
-using static IxmemexCommon.BusinessLayer.Configuration;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataCommands;
-using IxmemexCommon.DatabaseLayer.DataFilters;
+using UriosCommon.BusinessLayer;
+using static UriosCommon.BusinessLayer.Configuration;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataCommands;
+using UriosCommon.DatabaseLayer.DataFilters;
 using IxdeRel.Utilities;
 using IxdeRel.WpfDocument;
 

@@ -1,6 +1,6 @@
 using Norlania.DataAccess.DataCommands;
 
-using IxmemexCommon.DatabaseLayer.DataModels;
+using UriosCommon.DatabaseLayer.DataModels;
 
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.ActivityModels;
@@ -115,8 +115,8 @@ namespace Ixmemex.DataControllers.ActivityControllers
 				CaseId = selectActivities.GetGuid(ClCase.GUID),
 				CaseNumber = selectActivities.GetString(ClCase.CASESNUMBER),
 				CaseName = selectActivities.GetString(ClCase.CASESNAME),
-				CaseType = (IxmemexCommon.DatabaseLayer.Enumerations.CaseType)selectActivities.GetInteger(ClCase.CASESTYPE),
-				CasePhase = (IxmemexCommon.DatabaseLayer.Enumerations.CasePhase)selectActivities.GetInteger(ClCase.CASESPHASE),
+				CaseType = (UriosCommon.DatabaseLayer.Enumerations.CaseType)selectActivities.GetInteger(ClCase.CASESTYPE),
+				CasePhase = (UriosCommon.DatabaseLayer.Enumerations.CasePhase)selectActivities.GetInteger(ClCase.CASESPHASE),
 				EmployeeFullName = selectActivities.GetString(ClEmployee.LAWYERSNAME),
 				EmployeeCode = selectActivities.GetString(ClEmployee.LAWYERSCODE),
 				ActivityDescription = selectActivities.GetString(ClActivity.ACTIVITIESDESCRIPTION),
@@ -125,7 +125,7 @@ namespace Ixmemex.DataControllers.ActivityControllers
 				ActivityIsCancelled = selectActivities.GetBoolean(ClActivity.ACTIVITIESISCANCELED),	
 				ActivityIsBilled = selectActivities.GetDecimal(ClActivity.ACTIVITIESISBILLED),
 				ActivityKilometers = selectActivities.GetInteger(ClActivity.ACTIVITIESDISTANCE),
-				ActivityInsolvencyStatus = (IxmemexCommon.DatabaseLayer.Enumerations.ActivityInsolvencyStatus)selectActivities.GetInteger(ClActivity.ACTIVITIESINSOLVENCYSTATUS),
+				ActivityInsolvencyStatus = (UriosCommon.DatabaseLayer.Enumerations.ActivityInsolvencyStatus)selectActivities.GetInteger(ClActivity.ACTIVITIESINSOLVENCYSTATUS),
 				HasMemo = selectActivities.GetBoolean("HasMemo"),
 				Memo = selectActivities.GetString(ClActivity.ACTIVITIESMEMO),
 				ActivityDestination = selectActivities.GetString(ClActivity.ACTIVITIESDESTINATION),

@@ -125,7 +125,7 @@ namespace Ixmemex.DataControllers.AgendaControllers
             {
                 AgendaId = selectAgenda.GetGuid("DeadlinesGUID"),
                 Date = selectAgenda.GetDateTime("DeadlinesDate"),
-                Type = (IxmemexCommon.DatabaseLayer.Enumerations.AgendaType)selectAgenda.GetInteger("DeadlinesType"),
+                Type = (UriosCommon.DatabaseLayer.Enumerations.AgendaType)selectAgenda.GetInteger("DeadlinesType"),
                 Description = selectAgenda.GetString("DeadlinesDescription"),
                 AgendaIsFinished = selectAgenda.GetBoolean("DeadlinesIsFinished"),
                 StartTime = selectAgenda.GetDateTime("DeadlinesStartTime"),

@@ -93,7 +93,7 @@ namespace Ixmemex.DataControllers.AgendaControllers
             {
                 AgendaId = selectAgenda.GetGuid("DeadlinesGUID"),
                 AgendaDate = selectAgenda.GetDateTime("DeadlinesDate"),
-                AgendaType = (IxmemexCommon.DatabaseLayer.Enumerations.AgendaType)selectAgenda.GetInteger("DeadlinesType"),
+                AgendaType = (UriosCommon.DatabaseLayer.Enumerations.AgendaType)selectAgenda.GetInteger("DeadlinesType"),
                 AgendaDescription = selectAgenda.GetString("DeadlinesDescription"),
                 AgendaIsFinish = selectAgenda.GetBoolean("DeadlinesIsFinished"), 
                 AgendaStartTime = selectAgenda.GetDateTime("DeadlinesStartTime"),

@@ -138,7 +138,7 @@ namespace Ixmemex.DataControllers.CaseControllers
                 ProcedureNumber = selectCases.GetString("CasesProcedureNumber"),
                 CaseName = selectCases.GetString("CasesName"),
                 CaseSpecificAmount = selectCases.GetDecimal("CasesFixedfee"),
-                CaseType = (IxmemexCommon.DatabaseLayer.Enumerations.CaseType)selectCases.GetInteger("CasesType"),
+                CaseType = (UriosCommon.DatabaseLayer.Enumerations.CaseType)selectCases.GetInteger("CasesType"),
                 IsProDeo = selectCases.GetTrivalent("CasesIsProDeo"),
 
                 CategoryId = selectCases.GetGuid("CategariesGUID"),
@@ -151,7 +151,7 @@ namespace Ixmemex.DataControllers.CaseControllers
                 EmployeeCode = selectCases.GetString("LawyersCode"),
 
                 FeePolicyId = selectCases.GetGuid("FeePoliciesGUID"),
-                FeePolicyType = IxmemexCommon.DatabaseLayer.Enumerations.FeePolicyType.GetByDbValue(selectCases.GetInteger("FeePoliciesType")),
+                FeePolicyType = UriosCommon.DatabaseLayer.Enumerations.FeePolicyType.GetByDbValue(selectCases.GetInteger("FeePoliciesType")),
                 FeePolicyName = selectCases.GetString("FeePoliciesName"),
                 FeePolicyDefaultAmount = selectCases.GetDecimal("FeePoliciesDefaultAmount"),
                 FeePolicyOfficeExpenses = selectCases.GetBoolean("FeePoliciesOfficeCosts"),
@@ -256,7 +256,7 @@ namespace Ixmemex.DataControllers.CaseControllers
                     {
                         var partyModel = new CaseGridLineDataModel.Party
                         {
-                            ClientType = (IxmemexCommon.DatabaseLayer.Enumerations.ClientType)selectParties.GetInteger("ClientsType"),
+                            ClientType = (UriosCommon.DatabaseLayer.Enumerations.ClientType)selectParties.GetInteger("ClientsType"),
                             CompanyName = selectParties.GetString("ClientsCompanyName"),
                             CompanyNamePrefix = selectParties.GetString("ClientsCompanyNamePrefix"),
                             IsClient = selectParties.GetInteger("CaseForClientRole") == 0,
@@ -267,7 +267,7 @@ namespace Ixmemex.DataControllers.CaseControllers
                         // For a contact-person party the name fields come from the ContactPersons
                         // row, otherwise from the Clients row; company name always comes from
                         // Clients.
-                        if (partyModel.ClientType == IxmemexCommon.DatabaseLayer.Enumerations.ClientType.CONTACTPERSON)
+                        if (partyModel.ClientType == UriosCommon.DatabaseLayer.Enumerations.ClientType.CONTACTPERSON)
                         {
                             partyModel.BusinessUnit = selectParties.GetString("ContactPersonsBusinessUnit");
                             partyModel.FirstName = selectParties.GetString("ContactPersonsFirstName");
@@ -363,7 +363,7 @@ namespace Ixmemex.DataControllers.CaseControllers
                             Number = selectLegalAid.GetString("LegalAidNumber"),
                             ApplicationDate = selectLegalAid.GetDateTime("LegalAidApplicationDate"),
                             DecisionDate = selectLegalAid.GetDateTime("LegalAidDecisionsDate"),
-                            Decision = IxmemexCommon.DatabaseLayer.Enumerations.LegalAidDecision.GetByDbValue(selectLegalAid.GetInteger("LegalAidDecision"))
+                            Decision = UriosCommon.DatabaseLayer.Enumerations.LegalAidDecision.GetByDbValue(selectLegalAid.GetInteger("LegalAidDecision"))
                         };
                         ((CaseGridLineDataModel)lineModel).LegalAid.Add(legalAidModel);
                     }

@@ -2,7 +2,7 @@ using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.DisbursementModels;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.Enumerations;
 using System.Diagnostics;
 
 namespace Ixmemex.DataControllers.DisbursementControllers

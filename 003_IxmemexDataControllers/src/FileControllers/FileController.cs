@@ -1,7 +1,7 @@
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
 using Ixmemex.DataModels.FileModels;
 using System;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace Ixmemex.DataControllers.FileControllers
             return string.Format("{0}_{1}", "PdfBackground", legalEntityId);
         }
 
-        private IxmemexCommon.BusinessLayer.Configuration _configuration = null;
+        private UriosCommon.BusinessLayer.Configuration _configuration = null;
         /// <summary>
         /// Maps sender id to the path of the written PDF, or to null when no background is stored;
         /// nothing here locks it for use from several threads.
@@ -34,12 +34,12 @@ namespace Ixmemex.DataControllers.FileControllers
         /// Read once when the controller is built, so a change to the setting applies only to
         /// controllers created after it.
         /// </summary>
-        private bool _differentPdfBackgroundPerSender = IxmemexCommon.BusinessLayer.Configuration.Instance.IsSettingPerLegalEntity("EmailSettings");
+        private bool _differentPdfBackgroundPerSender = UriosCommon.BusinessLayer.Configuration.Instance.IsSettingPerLegalEntity("EmailSettings");
 
         public FileController() : base()
         {
             Config = LocalConfig.Instance;
-            _configuration = IxmemexCommon.BusinessLayer.Configuration.Instance;
+            _configuration = UriosCommon.BusinessLayer.Configuration.Instance;
             _relatedTables.Add("Files");
         }
 

@@ -2,9 +2,9 @@ using Norlania.DataAccess.AbstractClasses;
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.CaseModels;
 using Ixmemex.DataModels.IncassoClaimModels;
-using IxmemexCommon.DatabaseLayer;
-using IxmemexCommon.DatabaseLayer.DataGridReaders.Dto;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer;
+using UriosCommon.DatabaseLayer.DataGridReaders.Dto;
+using UriosCommon.DatabaseLayer.Enumerations;
 using Norlania.DataAccess.DataCommands;
 
 namespace Ixmemex.DataControllers.IncassoClaimControllers

@@ -9,7 +9,7 @@ using System.Data.Common;
 using System.Diagnostics;
 using System.Linq;
 using Ixmemex.DataModels;
-using IxmemexCommon.DatabaseLayer.DataGridReaders.Dto;
+using UriosCommon.DatabaseLayer.DataGridReaders.Dto;
 
 namespace Ixmemex.DataControllers.InvoiceControllers
 {
@@ -196,12 +196,12 @@ namespace Ixmemex.DataControllers.InvoiceControllers
         /// </summary>
         private void ReadProDeoNumbers(GridDataModel model, IDataFilter dataFilter)
         {
-            var turnoverTypes = new List<IxmemexCommon.DatabaseLayer.Enumerations.TurnoverType>
+            var turnoverTypes = new List<UriosCommon.DatabaseLayer.Enumerations.TurnoverType>
             {
-                IxmemexCommon.DatabaseLayer.Enumerations.TurnoverType.FixedEntry,
-                IxmemexCommon.DatabaseLayer.Enumerations.TurnoverType.DeductClientOwnContibution,
-                IxmemexCommon.DatabaseLayer.Enumerations.TurnoverType.ContributionCouncil,
-                IxmemexCommon.DatabaseLayer.Enumerations.TurnoverType.DeductClientOwnContibutionFromAmountOwed,
+                UriosCommon.DatabaseLayer.Enumerations.TurnoverType.FixedEntry,
+                UriosCommon.DatabaseLayer.Enumerations.TurnoverType.DeductClientOwnContibution,
+                UriosCommon.DatabaseLayer.Enumerations.TurnoverType.ContributionCouncil,
+                UriosCommon.DatabaseLayer.Enumerations.TurnoverType.DeductClientOwnContibutionFromAmountOwed,
             };
             // Order matters: the first prefix that matches is removed, so a prefix that starts
             // another one must come after it.

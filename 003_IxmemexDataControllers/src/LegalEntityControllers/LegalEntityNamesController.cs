@@ -1,7 +1,7 @@
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using System;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace Ixmemex.DataControllers.LegalEntityControllers
 {
@@ -33,7 +33,7 @@ namespace Ixmemex.DataControllers.LegalEntityControllers
                 DataModel = listModel,
             };
 
-            IxmemexCommon.BusinessLayer.Configuration.CompanyStructure structurement = IxmemexCommon.BusinessLayer.Configuration.CompanyStructure.Undefined;
+            UriosCommon.BusinessLayer.Configuration.CompanyStructure structurement = UriosCommon.BusinessLayer.Configuration.CompanyStructure.Undefined;
 
             using (var selectStructurement = GetDataCommandFactory().GetSelectDataCommand())
             {
@@ -44,12 +44,12 @@ namespace Ixmemex.DataControllers.LegalEntityControllers
 
                 // The stored setting is read as an integer and cast to the enum; an unknown number
                 // becomes an enum value that no branch below handles.
-                structurement = (IxmemexCommon.BusinessLayer.Configuration.CompanyStructure)selectStructurement.ReadScalarAsInteger();
+                structurement = (UriosCommon.BusinessLayer.Configuration.CompanyStructure)selectStructurement.ReadScalarAsInteger();
             }
 
             // With no structure set, a single entry with an empty id stands for the office as a
             // whole.
-            if (structurement == IxmemexCommon.BusinessLayer.Configuration.CompanyStructure.Undefined)
+            if (structurement == UriosCommon.BusinessLayer.Configuration.CompanyStructure.Undefined)
             {
                 listModel.Add(new Ixmemex.DataModels.LegalEntityModels.LegalEntityNameDataModel
                 {
@@ -61,7 +61,7 @@ namespace Ixmemex.DataControllers.LegalEntityControllers
             {
                 using (var selectSenders = GetDataCommandFactory().GetSelectDataCommand())
                 {
-                    if (structurement == IxmemexCommon.BusinessLayer.Configuration.CompanyStructure.LawFirm)
+                    if (structurement == UriosCommon.BusinessLayer.Configuration.CompanyStructure.LawFirm)
                     {
                         selectSenders.TableName = "Lawyers";
                         selectSenders.AddFieldAs("LawyersGUID", "SendersGUID");
@@ -69,7 +69,7 @@ namespace Ixmemex.DataControllers.LegalEntityControllers
                         selectSenders.AddFieldAs("LawyersIsActive", "SendersIsActive");
                         selectSenders.AddFieldAs("LawyersIsDeleted", "SendersIsDeleted");
                     }
-                    else if (structurement == IxmemexCommon.BusinessLayer.Configuration.CompanyStructure.Partnership)
+                    else if (structurement == UriosCommon.BusinessLayer.Configuration.CompanyStructure.Partnership)
                     {
                         selectSenders.TableName = "Companies";
                         selectSenders.AddFieldAs("CompaniesGUID", "SendersGUID");

@@ -4,7 +4,7 @@ using Ixmemex.DataModels;
 using Norlania.DataAccess.AbstractClasses;
 using Ixmemex.DataModels.RelationModels;
 using System.Threading.Tasks;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace Ixmemex.DataControllers.RelationControllers
 {

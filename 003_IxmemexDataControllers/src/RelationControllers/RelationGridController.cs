@@ -4,8 +4,8 @@ using Norlania.Library.PageDataModel;
 using System.Diagnostics;
 using System.Text;
 using System.Threading.Tasks;
-using IxmemexCommon.BusinessLayer.Configuration;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.BusinessLayer.Configuration;
+using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace Ixmemex.DataControllers.RelationControllers
 {

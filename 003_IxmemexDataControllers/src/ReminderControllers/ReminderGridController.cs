@@ -3,11 +3,11 @@ using Ixmemex.DataModels;
 using Norlania.DataAccess.AbstractClasses;
 using System.Diagnostics;
 using Ixmemex.DataModels.ReminderModels;
-using IxmemexCommon.DatabaseLayer.Enumerations;
-using IxmemexCommon.DatabaseLayer.DataGridReaders.Dto;
+using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.DataGridReaders.Dto;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.DatabaseLayer.DataGridReaders.Infrastructure;
-using IxmemexCommon.DatabaseLayer.ValueTypes;
+using UriosCommon.DatabaseLayer.DataGridReaders.Infrastructure;
+using UriosCommon.DatabaseLayer.ValueTypes;
 
 namespace Ixmemex.DataControllers.ReminderControllers
 {

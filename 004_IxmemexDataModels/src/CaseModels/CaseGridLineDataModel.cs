@@ -4,10 +4,10 @@ using Internationalization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxmemexCommon.DatabaseLayer.Enumerations;
-using IxmemexCommon;
+using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon;
 using Ixmemex.DataModels.SharedModels;
-using IxmemexCommon.BusinessLayer;
+using UriosCommon.BusinessLayer;
 
 namespace Ixmemex.DataModels.CaseModels
 {

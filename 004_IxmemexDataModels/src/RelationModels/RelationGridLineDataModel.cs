@@ -3,9 +3,9 @@ using Internationalization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
 using Ixmemex.DataModels.SharedModels;
 
 namespace Ixmemex.DataModels.RelationModels

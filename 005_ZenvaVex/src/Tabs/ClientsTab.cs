@@ -17,15 +17,15 @@ using Ixmemex.DataModels.RelationModels;
 using ZenvaVex.Commands;
 using ZenvaVex.Controls.Filter;
 using ZenvaVex.GridControls;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.BusinessLayer.Export.XLSXExport;
-using IxmemexCommon.Converters;
-using IxmemexCommon.DatabaseLayer.DataFilters;
-using IxmemexCommon.DatabaseLayer.DataQueryReaders;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.BusinessLayer.Export.XLSXExport;
+using UriosCommon.Converters;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.DataQueryReaders;
+using UriosCommon.DatabaseLayer.Enumerations;
 using DateTools = Norlania.Library.DataTypes.DateTools;
 
 namespace ZenvaVex.Tabs

@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Input;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.CommandLineArguments;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.CommandLineArguments;
 using WPFExtensions.Infrastructure;
 
 // ReSharper disable once CheckNamespace

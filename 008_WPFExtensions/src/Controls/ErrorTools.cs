@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Norlania.BusinessLogic;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
 
 namespace WPFExtensions.Controls;
 

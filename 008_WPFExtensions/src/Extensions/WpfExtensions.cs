@@ -7,9 +7,9 @@ using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 using Norlania.BusinessLogic;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
 
 namespace WPFExtensions.Extensions;
 

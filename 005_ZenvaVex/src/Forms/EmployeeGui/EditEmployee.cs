@@ -1,7 +1,7 @@
 using System;
-using IxmemexCommon.BusinessLayer;
-using static IxmemexCommon.BusinessLayer.Configuration;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer;
+using static UriosCommon.BusinessLayer.Configuration;
+using UriosCommon.BusinessLayer.Entities;
 
 namespace ZenvaVex.Forms.EmployeeGui
 {

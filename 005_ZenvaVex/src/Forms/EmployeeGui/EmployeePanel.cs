@@ -1,9 +1,9 @@
 using System;
 using System.Windows.Forms;
-using IxmemexCommon;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
 

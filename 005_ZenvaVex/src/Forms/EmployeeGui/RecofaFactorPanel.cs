@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Norlania.GUI;
 using Norlania.BusinessLogic;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 
 namespace ZenvaVex.Forms.EmployeeGui
 {

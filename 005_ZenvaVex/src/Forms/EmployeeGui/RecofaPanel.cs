@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using ZenvaVex.GridControls;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.BusinessLogic;
 

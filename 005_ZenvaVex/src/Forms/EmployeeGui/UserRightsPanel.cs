@@ -1,11 +1,11 @@
 using System;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 using static System.Environment;
-using static IxmemexCommon.BusinessLayer.Configuration;
-using IxmemexCommon.DatabaseLayer.Enumerations;
+using static UriosCommon.BusinessLayer.Configuration;
+using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace ZenvaVex.Forms.EmployeeGui
 {
@@ -41,7 +41,7 @@ namespace ZenvaVex.Forms.EmployeeGui
 			{
 				return;
 			}
-			var boldFont = new System.Drawing.Font(IxmemexControl.DefaultFont, System.Drawing.FontStyle.Bold);
+			var boldFont = new System.Drawing.Font(UriosControl.DefaultFont, System.Drawing.FontStyle.Bold);
 			_enterKeyList = new EnterControlList();
 
 			var layoutPanel = new System.Windows.Forms.TableLayoutPanel();

@@ -16,7 +16,7 @@ using Ixmemex.DataModels.FileModels;
 using Norlania.Library.DataTypes;
 using Norlania.Library;
 
-using IxmemexCommon;
+using UriosCommon;
 
 using ZenvaVex.Commands;
 
@@ -30,7 +30,7 @@ namespace ZenvaVex.Forms.SettingsGui
     class TemplateLayoutSettings
     {
         private FileDataModel _personalizedFileModel;
-        private FileController _fileController = IxmemexCommon.GlobalMethods.AutofacContainer.Resolve<FileController>();
+        private FileController _fileController = UriosCommon.GlobalMethods.AutofacContainer.Resolve<FileController>();
 
         #region Public Methods
         public TemplateLayoutSettings() { }

@@ -1,4 +1,4 @@
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 
 namespace ZenvaVex.Forms.TagGui
 {

@@ -3,7 +3,7 @@ using Norlania.BusinessLogic;
 using Norlania.GUI;
 using SizeF=System.Drawing.SizeF;
 
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 using Color=System.Drawing.Color;
 
 namespace ZenvaVex.Forms.TagGui

@@ -1,9 +1,9 @@
 using System;
 using Norlania.BusinessLogic;
 using ZenvaVex.Commands;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataFilters;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
 
 namespace ZenvaVex.Forms.ThirdPartyPaymentGui
 {

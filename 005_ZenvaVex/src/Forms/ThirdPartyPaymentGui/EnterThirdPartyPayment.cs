@@ -1,6 +1,6 @@
 using System;
 using Norlania.BusinessLogic;
-using IxmemexCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities;
 
 namespace ZenvaVex.Forms.ThirdPartyPaymentGui
 {

@@ -3,10 +3,10 @@ using System;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
 using Norlania.Library.DataTypes;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.DatabaseLayer.DataFilters;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
 using System.Windows.Forms;
 
 namespace ZenvaVex.Forms.ThirdPartyPaymentGui

@@ -49,7 +49,7 @@ namespace IxdeRel.WpfDocument {
         /// complete layout.
         /// </summary>
         public static ParagraphLayout ReadFromConfiguration(string keyPrefix, ParagraphLayout defaultValue) {
-            string brushColor = IxmemexCommon.BusinessLayer.Configuration.Instance.GetSettingAsString(keyPrefix + "Color", defaultValue.BrushColor);
+            string brushColor = UriosCommon.BusinessLayer.Configuration.Instance.GetSettingAsString(keyPrefix + "Color", defaultValue.BrushColor);
             // Fully transparent black counts as unset and the default colour is used, so text
             // never becomes invisible.
             if(brushColor == "#00000000") {
@@ -57,9 +57,9 @@ namespace IxdeRel.WpfDocument {
             }
             return new ParagraphLayout {
                 BrushColor = brushColor,
-                FontName = IxmemexCommon.BusinessLayer.Configuration.Instance.GetSettingAsString(keyPrefix + "Font", defaultValue.FontName),
-                FontSize = IxmemexCommon.BusinessLayer.Configuration.Instance.GetSettingAsDecimal(keyPrefix + "FontSize", defaultValue.FontSize),
-                LineHeight = IxmemexCommon.BusinessLayer.Configuration.Instance.GetSettingAsDecimal(keyPrefix + "LineHeight", defaultValue.LineHeight),
+                FontName = UriosCommon.BusinessLayer.Configuration.Instance.GetSettingAsString(keyPrefix + "Font", defaultValue.FontName),
+                FontSize = UriosCommon.BusinessLayer.Configuration.Instance.GetSettingAsDecimal(keyPrefix + "FontSize", defaultValue.FontSize),
+                LineHeight = UriosCommon.BusinessLayer.Configuration.Instance.GetSettingAsDecimal(keyPrefix + "LineHeight", defaultValue.LineHeight),
             };
         }
 
@@ -68,10 +68,10 @@ namespace IxdeRel.WpfDocument {
         /// FontSize and LineHeight.
         /// </summary>
         public static void WriteToConfiguration(string keyPrefix, ParagraphLayout value) {
-            IxmemexCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "Color", value.BrushColor);
-            IxmemexCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "Font", value.FontName);
-            IxmemexCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "FontSize", value.FontSize);
-            IxmemexCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "LineHeight", value.LineHeight);
+            UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "Color", value.BrushColor);
+            UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "Font", value.FontName);
+            UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "FontSize", value.FontSize);
+            UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting(keyPrefix + "LineHeight", value.LineHeight);
         }
     }
 }

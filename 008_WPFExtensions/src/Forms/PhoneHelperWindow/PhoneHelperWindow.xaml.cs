@@ -9,10 +9,10 @@ namespace WPFExtensions.Forms.PhoneHelperWindow
     using System.Windows.Media;
     using Norlania.BusinessLogic;
     using Norlania.Library.DataTypes;
-    using IxmemexCommon.BusinessLayer;
-    using IxmemexCommon.BusinessLayer.Entities;
-    using IxmemexCommon.BusinessLayer.Entities.Lists;
-    using IxmemexCommon.DatabaseLayer.DataFilters;
+    using UriosCommon.BusinessLayer;
+    using UriosCommon.BusinessLayer.Entities;
+    using UriosCommon.BusinessLayer.Entities.Lists;
+    using UriosCommon.DatabaseLayer.DataFilters;
     using WPFExtensions.Infrastructure;
     using WPFExtensions.ViewModels;
 
@@ -147,7 +147,7 @@ namespace WPFExtensions.Forms.PhoneHelperWindow
         void ShutdownAfterDefinedTime()
         {
             // The default is 120 seconds, and zero or a negative value disables auto-close.
-            int seconds = IxmemexCommon.BusinessLayer.Configuration.Instance.GetSettingAsInteger("IxmemexPhoneHelperCloseAfterXSeconds", 120);
+            int seconds = UriosCommon.BusinessLayer.Configuration.Instance.GetSettingAsInteger("IxmemexPhoneHelperCloseAfterXSeconds", 120);
 
             if (seconds <= 0)
             {
@@ -171,7 +171,7 @@ namespace WPFExtensions.Forms.PhoneHelperWindow
 
             try
             {
-                string lawyerIdsAsString = IxmemexCommon.BusinessLayer.Configuration.Instance.GetSettingAsString("IxmemexPhoneHelperShowForLawyers", "ALL");
+                string lawyerIdsAsString = UriosCommon.BusinessLayer.Configuration.Instance.GetSettingAsString("IxmemexPhoneHelperShowForLawyers", "ALL");
 
                 if (string.IsNullOrWhiteSpace(lawyerIdsAsString) || lawyerIdsAsString == "ALL")
                 {

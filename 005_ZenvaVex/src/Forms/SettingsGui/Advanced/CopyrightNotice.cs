@@ -6,7 +6,7 @@ using Norlania.Library.DataTypes;
 
 namespace ZenvaVex.Forms.SettingsGui.Advanced
 {
-	internal class CopyrightNotice : IxmemexControl, ISettingPanel
+	internal class CopyrightNotice : UriosControl, ISettingPanel
 	{
 		#region FIELDS
 
@@ -56,7 +56,7 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 
 		public void Save(){}
 
-		public IxmemexControl Panel => this;
+		public UriosControl Panel => this;
 
 		#endregion
 	}

@@ -6,11 +6,11 @@ using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
 using Ookii.Dialogs.WinForms;
-using IxmemexCommon.BusinessLayer;
-using IxmemexCommon.BusinessLayer.Configuration;
-using IxmemexCommon.BusinessLayer.Entities;
-using IxmemexCommon.BusinessLayer.Entities.Lists;
-using IxmemexCommon.Modules;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Configuration;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.Modules;
 
 namespace ZenvaVex.Forms.SettingsGui.Advanced
 {
@@ -19,7 +19,7 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 	/// tab for the whole office, or one tab per active lawyer or per company, depending on the
 	/// office structure and the per-legal-entity setting.
 	/// </summary>
-	internal class EMailSettings : IxmemexControl, ISettingPanel
+	internal class EMailSettings : UriosControl, ISettingPanel
 	{
 		#region FIELDS
 
@@ -216,7 +216,7 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 
 		#region PUBLIC METHODS
 
-		public IxmemexControl Panel => this;
+		public UriosControl Panel => this;
 
 		/// <summary>
 		/// Opslaan.

@@ -9,11 +9,11 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 	/// <summary>
 	/// Read-only page that shows the accounting-service log. Validate and Save do nothing.
 	/// </summary>
-	internal class LogSettings : IxmemexControl, ISettingPanel
+	internal class LogSettings : UriosControl, ISettingPanel
 	{
 		#region FIELDS
 
-		private readonly IxmemexGrid _grid;
+		private readonly UriosGrid _grid;
 		private readonly string    _info = string.Empty;
 
 		#endregion
@@ -73,7 +73,7 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 
 		public void Validate(DataValidation validation) { }
 		public void Save() { }
-		public IxmemexControl Panel => this;
+		public UriosControl Panel => this;
 
 		#endregion
 	}

@@ -4,7 +4,7 @@ using Norlania.BusinessLogic;
 using Norlania.GUI;
 using Norlania.GUI.ControlHelp;
 using ZenvaVex.Forms.Planning;
-using IxmemexCommon.BusinessLayer.Configuration;
+using UriosCommon.BusinessLayer.Configuration;
 
 namespace ZenvaVex.Forms.SettingsGui.Advanced
 {
@@ -107,7 +107,7 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 			Configuration.Instance.SetOfficeSetting("OfficeSettingsType", _radioSettingsPerMachineUser.Checked);
 		}
 
-		public IxmemexControl Panel => this;
+		public UriosControl Panel => this;
 
 		#endregion
 
