@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Norlania.Library.DataTypes;
 
 namespace Norlania.DataAccess.DataCommands
 {
@@ -60,6 +61,7 @@ namespace Norlania.DataAccess.DataCommands
         byte GetByte(string field);
         float GetFloat(string field);
         bool GetBoolean(string field);
+        Trivalent GetTrivalent(string field);
         DateTime GetDateTime(string field);
         DateTime GetDateTime(int index);
         byte[] GetByteArray(string field);

@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Norlania.Library.DataTypes;
 
 namespace Norlania.DataAccess.DataCommands
 {
@@ -183,23 +184,29 @@ namespace Norlania.DataAccess.DataCommands
         public decimal ReadScalarAsDecimal() => ToDecimal(Scalar());
         public DateTime ReadScalarAsDateTime() => ToDateTime(Scalar());
 
-        private object Value(int index)
+        private object[] CurrentRow()
         {
             if (_rows == null || _position < 0 || _position >= _rows.Count)
             {
                 throw new InvalidOperationException("Er is geen huidige rij; roep eerst Execute en Read aan.");
             }
-            object value = _rows[_position][index];
+            return _rows[_position];
+        }
+
+        private object Value(int index)
+        {
+            object value = CurrentRow()[index];
             return value is DBNull ? null : value;
         }
 
         private object Value(string field)
         {
-            if (_ordinals == null || !_ordinals.TryGetValue(field, out int index))
+            object[] row = CurrentRow();
+            if (!_ordinals.TryGetValue(field, out int index))
             {
                 throw new ArgumentException("Het veld " + field + " komt niet voor in het resultaat.", nameof(field));
             }
-            return Value(index);
+            return row[index] is DBNull ? null : row[index];
         }
 
         public bool IsNull(string field) => Value(field) == null;
@@ -211,6 +218,7 @@ namespace Norlania.DataAccess.DataCommands
         public byte GetByte(string field) => Convert.ToByte(Value(field) ?? 0, CultureInfo.InvariantCulture);
         public float GetFloat(string field) => Convert.ToSingle(Value(field) ?? 0, CultureInfo.InvariantCulture);
         public bool GetBoolean(string field) => ToBoolean(Value(field));
+        public Trivalent GetTrivalent(string field) => (Trivalent)Convert.ToByte(Value(field) ?? Trivalent.Unknown, CultureInfo.InvariantCulture);
         public DateTime GetDateTime(string field) => ToDateTime(Value(field));
         public DateTime GetDateTime(int index) => ToDateTime(Value(index));
 

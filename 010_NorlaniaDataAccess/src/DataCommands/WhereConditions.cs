@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Norlania.DataAccess.DataCommands.WhereClause;
+using Norlania.Library.DataTypes;
 
 namespace Norlania.DataAccess.DataCommands
 {
@@ -52,6 +53,12 @@ namespace Norlania.DataAccess.DataCommands
         public void AddWhereBetween(string field, object from, object to)
         {
             _conditions.Add(v => field + " BETWEEN " + v.Add(from) + " AND " + v.Add(to));
+        }
+
+        /// <summary>The field falls on one of the days of the period, its last day included.</summary>
+        public void AddWhereWithinPeriod(string field, Period period)
+        {
+            _conditions.Add(v => "(" + field + ">=" + v.Add(period.StartDate) + " AND " + field + "<" + v.Add(period.EndDate.AddDays(1)) + ")");
         }
 
         public void AddWhereStartsWith(string field, string prefix)
