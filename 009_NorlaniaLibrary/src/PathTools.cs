@@ -8,10 +8,10 @@ namespace Norlania.Library
 {
     public static class PathTools
     {
-        /// <summary>Path.Combine that takes a null or empty folder as "no folder".</summary>
-        public static string Combine(string folder, string name)
+        /// <summary>Path.Combine that skips null or empty parts.</summary>
+        public static string Combine(params string[] parts)
         {
-            return string.IsNullOrEmpty(folder) ? name ?? string.Empty : Path.Combine(folder, name ?? string.Empty);
+            return Path.Combine(parts.Where(part => !string.IsNullOrEmpty(part)).ToArray());
         }
 
         public static string AddFinalBackslash(string folder)
@@ -104,7 +104,7 @@ namespace Norlania.Library
             if (!File.Exists(fileName)) return true;
             try
             {
-                using (new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+                using (new FileStream(fileName, FileMode.Open, System.IO.FileAccess.ReadWrite, FileShare.None)) { }
                 return true;
             }
             catch (IOException)

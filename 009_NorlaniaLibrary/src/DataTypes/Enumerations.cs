@@ -69,11 +69,11 @@ namespace Norlania.Library.DataTypes
     {
         public LanguageAttribute(string rfc4646, string dutchName)
         {
-            Rfc4646 = rfc4646;
+            RFC4646 = rfc4646;
             DutchName = dutchName;
         }
 
-        public string Rfc4646 { get; }
+        public string RFC4646 { get; }
         public string DutchName { get; }
     }
 }

@@ -24,7 +24,7 @@ namespace Norlania.Library.DataTypes
         /// <summary>Culture name such as "nl-NL"; DontCare gives the Dutch one.</summary>
         public string GetRFC4646(Language language)
         {
-            return (GetLanguageAttribute(language) ?? _attributes[Language.DutchNetherlands]).Rfc4646;
+            return (GetLanguageAttribute(language) ?? _attributes[Language.DutchNetherlands]).RFC4646;
         }
 
         public CultureInfo GetCulture(Language language)
