@@ -124,8 +124,8 @@ namespace Norlania.Library.DataTypes
                 var font = new XFont(text.FontName ?? "Arial", text.FontSize, style);
                 var formatter = new XTextFormatter(_graphics)
                 {
-                    Alignment = text.Alignment == TextAlignment.Center ? XParagraphAlignment.Center
-                        : text.Alignment == TextAlignment.Right ? XParagraphAlignment.Right : XParagraphAlignment.Left
+                    Alignment = text.Alignment == HorizontalAlignment.Center ? XParagraphAlignment.Center
+                        : text.Alignment == HorizontalAlignment.Right ? XParagraphAlignment.Right : XParagraphAlignment.Left
                 };
                 formatter.DrawString(text.Text, font, XBrushes.Black,
                     new XRect(text.X * PointsPerMm, text.Y * PointsPerMm, text.Width * PointsPerMm, text.Height * PointsPerMm), XStringFormats.TopLeft);

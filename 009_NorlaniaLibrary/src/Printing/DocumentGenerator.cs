@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using System.Xml;
 
 namespace Norlania.Library.Printing
@@ -122,7 +123,7 @@ namespace Norlania.Library.Printing
                 element.GetAttribute("FontName") is string font && font.Length > 0 ? font : Template.FontName,
                 DocumentTemplate.Number(element, "FontSize", Template.FontSize),
                 bold || element.GetAttribute("Bold") == "true", element.GetAttribute("Italic") == "true",
-                align == "Right" ? TextAlignment.Right : align == "Center" ? TextAlignment.Center : TextAlignment.Left);
+                align == "Right" ? HorizontalAlignment.Right : align == "Center" ? HorizontalAlignment.Center : HorizontalAlignment.Left);
         }
 
         /// <summary>Fills [%key%] fields from the row, then from the main body; values may hold fields themselves.</summary>

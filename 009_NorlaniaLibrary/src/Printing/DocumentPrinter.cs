@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 
 namespace Norlania.Library.Printing
 {
@@ -101,8 +102,8 @@ namespace Norlania.Library.Printing
                 using (var font = new Font(text.FontName, text.FontSize, style, GraphicsUnit.Point))
                 using (var format = new StringFormat())
                 {
-                    format.Alignment = text.Alignment == TextAlignment.Center ? StringAlignment.Center
-                        : text.Alignment == TextAlignment.Right ? StringAlignment.Far : StringAlignment.Near;
+                    format.Alignment = text.Alignment == HorizontalAlignment.Center ? StringAlignment.Center
+                        : text.Alignment == HorizontalAlignment.Right ? StringAlignment.Far : StringAlignment.Near;
                     _graphics.DrawString(text.Text, font, Brushes.Black, new RectangleF(text.X, text.Y, text.Width, text.Height), format);
                 }
             }

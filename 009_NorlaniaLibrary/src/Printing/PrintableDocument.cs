@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 
 namespace Norlania.Library.Printing
 {
-    public enum TextAlignment { Left, Center, Right }
-
     /// <summary>
     /// A document laid out in pages, in millimetres from the top left corner of the paper. It is
     /// printed by DocumentPrinter and written to PDF by PdfFacade.
@@ -40,7 +39,7 @@ namespace Norlania.Library.Printing
         public List<PrintElement> Elements { get; } = new List<PrintElement>();
 
         public TextElement AddText(string text, float x, float y, float width, float height, string fontName = "Arial",
-            float fontSize = 10, bool bold = false, bool italic = false, TextAlignment alignment = TextAlignment.Left)
+            float fontSize = 10, bool bold = false, bool italic = false, HorizontalAlignment alignment = HorizontalAlignment.Left)
         {
             var element = new TextElement
             {
@@ -84,7 +83,7 @@ namespace Norlania.Library.Printing
         public string FontName;
         public float FontSize;
         public bool Bold, Italic;
-        public TextAlignment Alignment;
+        public HorizontalAlignment Alignment;
 
         internal override void Draw(IPageCanvas canvas) => canvas.DrawText(this);
     }
