@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Norlania.DataAccess.Tests
 {
-    public class DataCommandTests : IClassFixture<DatabaseFixture>
+    [Collection("Database")]
+    public class DataCommandTests
     {
         private readonly DataCommandFactory _factory;
 

@@ -1,13 +1,17 @@
 using System;
 using Norlania.DataAccess.DataCommands;
+using Xunit;
 
 namespace Norlania.DataAccess.Tests
 {
     /// <summary>
     /// A factory on a test database of its own, from ZENVAVEX_DB_HOST, _PORT, _USER, _PASSWORD and
     /// _NAME (defaults 127.0.0.1, 3306, zenvavex, zenvavex, zenvavex_dataaccess_tests). The database
-    /// and the two tables are made afresh for every test run.
+    /// and its tables are made afresh for every test run.
     /// </summary>
+    [CollectionDefinition("Database")]
+    public class DatabaseCollection : ICollectionFixture<DatabaseFixture> { }
+
     public class DatabaseFixture
     {
         public DatabaseFixture()
@@ -32,6 +36,10 @@ namespace Norlania.DataAccess.Tests
                 CasesLastModifiedTime DATETIME(6))");
             Factory.ExecuteCommand(@"CREATE TABLE Activities (ActivitiesGUID CHAR(36) NOT NULL PRIMARY KEY, ActivitiesCaseGUID CHAR(36),
                 ActivitiesDate DATETIME, ActivitiesDuration INT NOT NULL DEFAULT 0, ActivitiesIsDeleted TINYINT(1) NOT NULL DEFAULT 0)");
+            Factory.ExecuteCommand(@"CREATE TABLE InterestRates (InterestRatesStartDate DATE, InterestRatesConsumerPercentage DECIMAL(6,3),
+                InterestRatesTradingPercentage DECIMAL(6,3), InterestRatesIsDeleted TINYINT(1) NOT NULL DEFAULT 0)");
+            Factory.ExecuteCommand(@"CREATE TABLE DatabaseEncryption (DatabaseEncryptionGUID CHAR(36) NOT NULL PRIMARY KEY,
+                DatabaseEncryptionKey VARCHAR(100), DatabaseEncryptionIsDeleted TINYINT(1) NOT NULL DEFAULT 0)");
         }
 
         public DataCommandFactory Factory { get; }
