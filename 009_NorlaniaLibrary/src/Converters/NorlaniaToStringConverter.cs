@@ -20,6 +20,11 @@ namespace Norlania.Library.Converters
             return (fraction * 100).ToString("#,##0.00", Dutch) + "%";
         }
 
+        public static string PercentageToPrintableString(this float fraction)
+        {
+            return PercentageToPrintableString((decimal)fraction);
+        }
+
         /// <summary>A fraction as whole percentage: 0.215 gives "22%".</summary>
         public static string PercentageWithoutDecimalsToPrintableString(this decimal fraction)
         {

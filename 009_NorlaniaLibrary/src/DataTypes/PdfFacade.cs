@@ -18,9 +18,9 @@ namespace Norlania.Library.DataTypes
     public class PdfFacade
     {
         /// <summary>Print queue that turns print jobs into PDF files.</summary>
-        public static string PrinterName { get; set; } = Environment.OSVersion.Platform == PlatformID.Win32NT ? "Microsoft Print to PDF" : "PDF";
+        public static string PrinterName { get; set; } = System.Environment.OSVersion.Platform == PlatformID.Win32NT ? "Microsoft Print to PDF" : "PDF";
         /// <summary>Folder in which PrinterName leaves its files (CUPS-PDF: ~/PDF).</summary>
-        public static string PrinterOutputFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+        public static string PrinterOutputFolder { get; set; } = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "PDF");
         public static TimeSpan PrinterTimeout { get; set; } = TimeSpan.FromSeconds(60);
 
         public string FileName { get; set; }
@@ -45,7 +45,7 @@ namespace Norlania.Library.DataTypes
                 {
                     if (informUser != null)
                     {
-                        informUser.Text = $"Bezig pdf-bestand te genereren . . .{Environment.NewLine}Pagina {i + 1} van {pages.Count}";
+                        informUser.Text = $"Bezig pdf-bestand te genereren . . .{System.Environment.NewLine}Pagina {i + 1} van {pages.Count}";
                         informUser.Refresh();
                     }
                     var (document, page) = pages[i];

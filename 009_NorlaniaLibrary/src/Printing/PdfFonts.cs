@@ -17,8 +17,8 @@ namespace Norlania.Library.Printing
 
         private static readonly string[] Folders =
         {
-            Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "/usr/share/fonts", "/usr/local/share/fonts",
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".fonts"),
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.Fonts), "/usr/share/fonts", "/usr/local/share/fonts",
+            Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), ".fonts"),
         };
 
         private readonly Dictionary<string, string> _files;

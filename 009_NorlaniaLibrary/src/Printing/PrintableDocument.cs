@@ -67,7 +67,7 @@ namespace Norlania.Library.Printing
         /// <summary>All text on the page, top to bottom; handy for searching and for tests.</summary>
         public string GetText()
         {
-            return string.Join(Environment.NewLine, Elements.OfType<TextElement>().OrderBy(t => t.Y).ThenBy(t => t.X).Select(t => t.Text));
+            return string.Join(System.Environment.NewLine, Elements.OfType<TextElement>().OrderBy(t => t.Y).ThenBy(t => t.X).Select(t => t.Text));
         }
     }
 
