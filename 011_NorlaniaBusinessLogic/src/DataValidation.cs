@@ -59,6 +59,12 @@ namespace Norlania.BusinessLogic
             _messages.Add(new KeyValuePair<string, DataValidationEnumeration>(message, validation));
         }
 
+        /// <summary>Takes over the messages of another validation.</summary>
+        public void AddDataValidation(DataValidation other)
+        {
+            _messages.AddRange(other._messages);
+        }
+
         /// <summary>
         /// Shows the messages, errors first. Returns true when there is nothing to show, after
         /// informations only, or when the user chooses to go on after warnings; false after errors.
