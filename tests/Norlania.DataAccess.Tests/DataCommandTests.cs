@@ -235,6 +235,35 @@ namespace Norlania.DataAccess.Tests
         }
 
         [Fact]
+        public void GroupingByAllFieldsLeavesConstantsOut()
+        {
+            Guid lawyer = Guid.NewGuid();
+            InsertCase(lawyer, "G-1", 1);
+            InsertCase(lawyer, "G-2", 1);
+            InsertCase(lawyer, "G-3", 2);
+
+            var counts = new Dictionary<int, int>();
+            using (var select = _factory.GetSelectDataCommand())
+            {
+                select.TableName = "Cases";
+                select.AddFieldAs("4", "Four");
+                select.AddFieldAs(_factory.ConvertToSqlValue(Guid.Empty, true), "SenderGUID");
+                select.AddField("CasesPhase");
+                select.AddGroupByFields();
+                select.AddCount("CasesGUID");
+                select.Where.AddWhere("CasesDefaultLawyerGUID", lawyer);
+                select.Execute();
+                while (select.Read())
+                {
+                    Assert.Equal(Guid.Empty, select.GetGuid("SenderGUID"));
+                    counts.Add(select.GetInteger("CasesPhase"), select.GetInteger("CountOfCasesGUID"));
+                }
+            }
+
+            Assert.Equal(new Dictionary<int, int> { { 1, 2 }, { 2, 1 } }, counts);
+        }
+
+        [Fact]
         public void EmptyValueListMatchesNothingAndItsNegationEverything()
         {
             Guid lawyer = Guid.NewGuid();

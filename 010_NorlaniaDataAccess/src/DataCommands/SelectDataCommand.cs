@@ -71,9 +71,17 @@ namespace Norlania.DataAccess.DataCommands
 
         public void AddGroupByField(string field) => _groupBy.Add(field);
 
+        /// <summary>Constants are left out: they need no grouping, and a number would be read as a column position.</summary>
         public void AddGroupByFields()
         {
-            _groupBy.AddRange(_plainFields.Where(field => !_groupBy.Contains(field)));
+            _groupBy.AddRange(_plainFields.Where(field => !_groupBy.Contains(field) && !IsConstant(field)));
+        }
+
+        private static bool IsConstant(string expression)
+        {
+            string text = expression.Trim();
+            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out _)
+                   || (text.Length >= 2 && text[0] == '\'' && text[text.Length - 1] == '\'');
         }
 
         public void AddOrderByField(string field, bool ascending = true)
