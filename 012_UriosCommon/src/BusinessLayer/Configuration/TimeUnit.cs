@@ -1,0 +1,25 @@
+namespace UriosCommon.BusinessLayer
+{
+    public partial class Configuration
+    {
+        /// <summary>
+        /// Unit in which durations are entered (setting ActivityTimeUnit).
+        /// </summary>
+        public enum TimeUnit
+        {
+            Minute = 0,
+            Ticks5Min = 1,
+            Ticks6Min = 2,
+            DecimalHours1 = 3,
+            DecimalHours2 = 4,
+            QuarterHour = 5,
+            HalfHour = 6,
+            Mixed = 7,
+
+            OneMinute = Minute,
+            FiveMinutes = Ticks5Min,
+            SixMinutes = Ticks6Min,
+            Tenth = Ticks6Min,
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace UriosCommon.DatabaseLayer.Enumerations
+{
+    public enum MobileDeviceState
+    {
+        Linked = 1,
+    }
+}
