@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using MySqlConnector;
+using Norlania.Library.DataTypes;
 
 namespace Norlania.DataAccess.DataCommands
 {
@@ -211,6 +212,8 @@ namespace Norlania.DataAccess.DataCommands
                     return Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType()), CultureInfo.InvariantCulture);
                 case char c:
                     return c.ToString();
+                case IDataValue dataValue:
+                    return dataValue.GetSqlValue();
                 default:
                     return value;
             }
