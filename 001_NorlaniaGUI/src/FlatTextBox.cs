@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Norlania.Library.Converters;
 
@@ -22,7 +23,7 @@ namespace Norlania.GUI
       "d-M-yyyy", "d-M-yy", "d/M/yyyy", "d/M/yy", "d.M.yyyy", "d.M.yy", "d M yyyy", "ddMMyyyy", "ddMMyy", "yyyy-M-d"
     };
     private static readonly string[] ShortDateFormats = { "d-M", "d/M", "d.M", "d M" };
-    private static readonly string[] TimeFormats = { "H:mm", "H.mm", "HHmm", "Hmm", "H" };
+    private static readonly string[] TimeFormats = { "H:mm", "H.mm", "HHmm", "%H" };
 
     private FlatTextBoxType _type = FlatTextBoxType.String;
     private decimal _defaultValue;
@@ -240,6 +241,10 @@ namespace Norlania.GUI
       }
       if (type == FlatTextBoxType.Time)
       {
+        if (clean.Length == 3 && clean.All(char.IsDigit))
+        {
+          clean = "0" + clean;
+        }
         if (!DateTime.TryParseExact(clean, TimeFormats, Dutch, DateTimeStyles.None, out DateTime time))
         {
           return false;
