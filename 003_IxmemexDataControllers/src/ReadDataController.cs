@@ -1,6 +1,5 @@
 using UriosCommon.DatabaseLayer.DataFilters;
 using Ixmemex.DataModels;
-using Norlania.DataAccess.CommonDataCommands;
 using Norlania.DataAccess.DataCommands;
 using System.Threading;
 using System;

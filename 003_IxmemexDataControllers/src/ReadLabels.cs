@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Ixmemex.DataModels;
 using Norlania.DataAccess.AbstractClasses;
-using Norlania.DataAccess.CommonDataCommands;
 using Norlania.DataAccess.DataCommands;
 using System.Diagnostics;
 using UriosCommon;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Documents;
 using Norlania.DataAccess;
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.Decorations;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer.Configuration;

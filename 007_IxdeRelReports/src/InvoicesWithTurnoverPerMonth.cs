@@ -13,9 +13,6 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 using Norlania.Library.Converters;
-using Norlania.DataAccess.Tools;
-using Norlania.Library.Environment;
-using Norlania.Library.Invoices;
 using Norlania.Library.DataTypes;
 using System.Windows.Data;
 

@@ -1,5 +1,4 @@
 using Norlania.BusinessLogic;
-using Norlania.DataAccess.Entities;
 using Norlania.Library.DataTypes;
 using System;
 using System.Collections.Generic;

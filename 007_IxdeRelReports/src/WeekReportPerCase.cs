@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.Interfaces;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.EntityControllers;
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.AgendaModels;
 

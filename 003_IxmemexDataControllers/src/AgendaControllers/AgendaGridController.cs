@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.EntityControllers;
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.AgendaModels;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.EntityControllers;
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.CaseModels;
 using Ixmemex.DataModels.SharedModels;

@@ -1,8 +1,6 @@
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
-using Norlania.Library.PageDataModel;
-using Norlania.Library.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -1,5 +1,4 @@
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.CommonDataCommands;
 using Ixmemex.DataModels;
 using Norlania.DataAccess.AbstractClasses;
 using Ixmemex.DataModels.RelationModels;

@@ -1,6 +1,5 @@
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
-using Norlania.Library.PageDataModel;
 using System.Diagnostics;
 using System.Text;
 using System.Threading.Tasks;

@@ -17,8 +17,6 @@ using UriosCommon.DatabaseLayer.Enumerations;
 using Norlania.BusinessLogic;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using Norlania.Library.GUI;
-using Norlania.Library.Windows;
 using Norlania.Library;
 using UriosCommon.Extentions;
 using Ookii.Dialogs.WinForms;

@@ -2,7 +2,6 @@ using BrightIdeasSoftware;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.Library.DataTypes;
-using Norlania.Library.Types;
 using Ixmemex.DataModels.EscrowPaymentModels;
 using ZenvaVex.Commands;
 using UriosCommon;

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.Library;
 using Norlania.Library.DataTypes;
-using Norlania.Library.Security;
 using ZenvaVex.Commands;
 using ZenvaVex.Controls;
 using ZenvaVex.Controls.ContextMenus;

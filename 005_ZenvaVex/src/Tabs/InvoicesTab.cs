@@ -6,7 +6,6 @@ using Norlania.BusinessLogic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using Norlania.GUI;
-using Norlania.Library.BaseApplication;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
 using Norlania.Library.Printing;

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
-using Norlania.Library.Structures;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;

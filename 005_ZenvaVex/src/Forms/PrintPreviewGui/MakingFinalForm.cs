@@ -9,10 +9,7 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.PrintPreview;
 using System.Windows.Forms;
 using ZenvaVex.Messages;
-using Norlania.Library.LogTool;
 using UriosCommon.DatabaseLayer;
-using Norlania.Library.FileAccess;
-using Norlania.Library.Messages;
 using Ookii.Dialogs.WinForms;
 
 namespace ZenvaVex.Forms.PrintPreviewGui

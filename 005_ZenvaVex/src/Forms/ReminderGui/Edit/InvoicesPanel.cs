@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
 using Norlania.Library.DataStructure;
-using Norlania.Library.Structures;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 

@@ -4,8 +4,6 @@ using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library;
 using Norlania.Library.DataTypes;
-using Norlania.Library.Dispatching;
-using Norlania.Library.Exceptions;
 using Ixmemex.DataControllers.Extensions;
 using Norlania.GUI;
 using Norlania.GUI.Dialogs;

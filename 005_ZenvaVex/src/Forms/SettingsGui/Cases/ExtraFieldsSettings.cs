@@ -1,10 +1,6 @@
 namespace ZenvaVex.Forms.SettingsGui.Cases
 {
 	using System.Windows.Forms;
-	using Norlania.Library.Dependency;
-	using Norlania.Library.Logging;
-	using Norlania.Library.Notices;
-	using Norlania.Library.Utils;
 	using ZenvaVex.Forms.ExtraFieldGui;
 	using ZenvaVex.Forms.SettingsGui.Shared;
 	using ZenvaVex.GridControls;

@@ -8,7 +8,6 @@ using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.Enumerations;
 using ZenvaVex.Properties;
 using Norlania.GUI;
-using Norlania.Library.Dialogs;
 using UriosCommon;
 using ZenvaVex.GridControls;
 

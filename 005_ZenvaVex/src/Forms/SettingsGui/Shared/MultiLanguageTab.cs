@@ -7,7 +7,6 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 	using Norlania.BusinessLogic;
 	using Norlania.GUI;
 	using Norlania.Library.DataTypes;
-	using Norlania.Library.Utils;
 	using SpiceLogic.HtmlEditorControl.Domain.DesignTime;
 	using SpiceLogic.WinHTMLEditor.WinForm;
 	using UriosCommon.BusinessLayer;

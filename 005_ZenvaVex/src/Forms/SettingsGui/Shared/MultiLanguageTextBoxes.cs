@@ -5,7 +5,6 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 	using Norlania.BusinessLogic;
 	using Norlania.GUI;
 	using Norlania.Library.DataTypes;
-	using Norlania.Library.Utils;
 	using UriosCommon.BusinessLayer;
 
 	/// <summary>
