@@ -3,38 +3,22 @@
 -- TableGUID (CHAR(36) primary key) and TableLastModifiedTime (DATETIME).
 
 -- core: settings
-CREATE TABLE IF NOT EXISTS OfficeSettings (
-    OfficeSettingsGUID CHAR(36) NOT NULL PRIMARY KEY,
-    OfficeSettingsLastModifiedTime DATETIME NULL,
-    OfficeSettingsName VARCHAR(100) NOT NULL,
-    OfficeSettingsLegalEntityGUID CHAR(36) NULL,
-    OfficeSettingsValue LONGTEXT NULL,
-    KEY IX_OfficeSettingsName (OfficeSettingsName)
+CREATE TABLE IF NOT EXISTS OfficeConfiguration (
+    OfficeConfigurationGUID CHAR(36) NOT NULL PRIMARY KEY,
+    OfficeConfigurationLastModifiedTime DATETIME NULL,
+    OfficeConfigurationKey VARCHAR(150) NOT NULL,
+    OfficeConfigurationValue LONGTEXT NULL,
+    UNIQUE KEY IX_OfficeConfigurationKey (OfficeConfigurationKey)
 );
 
-CREATE TABLE IF NOT EXISTS LocalSettings (
-    LocalSettingsGUID CHAR(36) NOT NULL PRIMARY KEY,
-    LocalSettingsLastModifiedTime DATETIME NULL,
-    LocalSettingsName VARCHAR(100) NOT NULL,
-    LocalSettingsUserName VARCHAR(100) NOT NULL,
-    LocalSettingsMachineName VARCHAR(100) NOT NULL,
-    LocalSettingsValue LONGTEXT NULL,
-    KEY IX_LocalSettingsName (LocalSettingsName, LocalSettingsUserName)
-);
-
-CREATE TABLE IF NOT EXISTS EmployeeSettings (
-    EmployeeSettingsGUID CHAR(36) NOT NULL PRIMARY KEY,
-    EmployeeSettingsLastModifiedTime DATETIME NULL,
-    EmployeeSettingsLawyerGUID CHAR(36) NOT NULL,
-    EmployeeSettingsName VARCHAR(100) NOT NULL,
-    EmployeeSettingsValue LONGTEXT NULL,
-    KEY IX_EmployeeSettingsLawyer (EmployeeSettingsLawyerGUID, EmployeeSettingsName)
-);
-
-CREATE TABLE IF NOT EXISTS DatabaseVersion (
-    DatabaseVersionGUID CHAR(36) NOT NULL PRIMARY KEY,
-    DatabaseVersionLastModifiedTime DATETIME NULL,
-    DatabaseVersionNumber INT NOT NULL DEFAULT 0
+CREATE TABLE IF NOT EXISTS LocalConfiguration (
+    LocalConfigurationGUID CHAR(36) NOT NULL PRIMARY KEY,
+    LocalConfigurationLastModifiedTime DATETIME NULL,
+    LocalConfigurationKey VARCHAR(150) NOT NULL,
+    LocalConfigurationUserName VARCHAR(100) NOT NULL,
+    LocalConfigurationMachineName VARCHAR(100) NOT NULL,
+    LocalConfigurationValue LONGTEXT NULL,
+    UNIQUE KEY IX_LocalConfigurationKey (LocalConfigurationUserName, LocalConfigurationMachineName, LocalConfigurationKey)
 );
 
 -- core: employees
