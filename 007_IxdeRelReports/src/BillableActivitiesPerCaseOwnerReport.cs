@@ -7,7 +7,7 @@ using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.InvoiceLogic;
 using UriosCommon.DatabaseLayer.Enumerations;

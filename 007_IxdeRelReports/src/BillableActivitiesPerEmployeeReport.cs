@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Documents;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;

@@ -3,7 +3,7 @@ using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using IxdeRel.WpfDocument;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 
 namespace IxdeRel.Reports
 {

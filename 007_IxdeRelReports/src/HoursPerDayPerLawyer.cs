@@ -12,7 +12,6 @@ using Norlania.Library.DataTypes;
 using UriosCommon;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.BusinessLayer.Enums;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.DataQueryReaders;
 using IxdeRel.WpfDocument;

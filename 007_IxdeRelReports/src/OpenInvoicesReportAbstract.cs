@@ -8,7 +8,6 @@ using Norlania.Library.Converters;
 using System.Linq;
 using Norlania.DataAccess.DataCommands;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.BusinessLayer.Configuration.Lists;
 using UriosCommon.BusinessLayer;
 using Norlania.Library.DataTypes;
 using UriosCommon.DatabaseLayer.Enumerations;

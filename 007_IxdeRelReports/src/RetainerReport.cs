@@ -7,7 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using IxdeRel.WpfDocument;
 

@@ -11,7 +11,6 @@ using Norlania.Library.Converters;
 using Norlania.Library.DataStructure;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.BusinessLayer.Enumerations;
 using UriosCommon.BusinessLayer.FinancialFactories;
 using UriosCommon.BusinessLayer.Logic;
 using UriosCommon.DatabaseLayer.Database;

@@ -3,7 +3,7 @@ using Norlania.DataAccess.DataCommands;
 using System.Diagnostics;
 using System.Text;
 using System.Threading.Tasks;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.DatabaseLayer.Enumerations;
 
 namespace Ixmemex.DataControllers.RelationControllers

@@ -4,7 +4,6 @@ using Internationalization;
 using UriosCommon;
 using System;
 using UriosCommon.DatabaseLayer.Enumerations;
-using UriosCommon.DatabaseLayer.Enumerations.LabelTypes;
 
 namespace Ixmemex.DataModels.ActivityModels
 {

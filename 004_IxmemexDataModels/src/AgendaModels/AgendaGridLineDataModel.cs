@@ -2,7 +2,6 @@ using Norlania.Library.DataTypes;
 using Internationalization;
 using System;
 using UriosCommon.DatabaseLayer.Enumerations;
-using UriosCommon.DatabaseLayer.Enumerations.LabelTypes;
 
 namespace Ixmemex.DataModels.AgendaModels
 {

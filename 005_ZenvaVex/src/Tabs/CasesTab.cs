@@ -10,7 +10,7 @@ using ZenvaVex.Controls.GridRenderers.Summary;
 using ZenvaVex.Controls.SearchControls;
 using ZenvaVex.GridControls;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;

@@ -13,7 +13,7 @@ using ZenvaVex.GridControls;
 using ZenvaVex.Properties;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 

@@ -7,7 +7,7 @@ using Norlania.GUI;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using ZenvaVex.Properties;

@@ -6,7 +6,7 @@ using Norlania.Library;
 using Norlania.Library.Converters;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.DataFilters;
 using ZenvaVex.GridControls;

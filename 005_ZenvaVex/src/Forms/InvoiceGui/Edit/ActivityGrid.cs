@@ -28,7 +28,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
             // Case numbers are shown instead of case names unless the configured case number
             // method is Unknown; this also decides whether the case column sizes to its data or
             // fills the remaining width.
-            _useCaseNumbers = (UriosCommon.BusinessLayer.Configuration.Instance.CaseNumberMethod != CaseNumberMethodType.Unknown);
+            _useCaseNumbers = (UriosCommon.BusinessLayer.Configuration.Instance.CaseNumberMethod != UriosCommon.BusinessLayer.Configuration.NumberMethod.None);
 
             NorlaniaGridColumn columnDate = new NorlaniaGridColumn("Datum");
             columnDate.Comparer = DateStringComparer.Instance;

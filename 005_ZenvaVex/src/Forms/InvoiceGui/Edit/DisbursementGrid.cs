@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Norlania.GUI;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
@@ -34,7 +34,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit {
 
             // The case column shows case numbers when a numbering method is configured, otherwise
             // case names, which get a variable width.
-            _useCaseNumbers = Configuration.Instance.CaseNumberMethod != CaseNumberMethods.None;
+            _useCaseNumbers = Configuration.Instance.CaseNumberMethod != Configuration.NumberMethod.None;
 
             _columnDate = AddColumn("Datum", _x75);
             // Dates are stored as display strings, so a date comparer is needed to sort them

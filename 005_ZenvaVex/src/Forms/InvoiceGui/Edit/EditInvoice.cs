@@ -9,7 +9,6 @@ using UriosCommon.DatabaseLayer.DataCommands;
 using UriosCommon.DatabaseLayer.Transactions;
 using UriosCommon.DatabaseLayer.DataFilters;
 using Ixmemex.DataControllers.DataFilters;
-using UriosCommon.BusinessLayer.Configuration.AmountRounding;
 using Norlania.Library.Converters;
 using ZenvaVex.Forms.InvoiceOrReminder;
 

@@ -7,7 +7,7 @@ using Norlania.BusinessLogic;
 using Norlania.GUI;
 using Ookii.Dialogs.WinForms;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.Modules;

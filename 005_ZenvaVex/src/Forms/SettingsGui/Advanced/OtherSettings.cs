@@ -4,7 +4,7 @@ using Norlania.BusinessLogic;
 using Norlania.GUI;
 using Norlania.GUI.ControlHelp;
 using ZenvaVex.Forms.Planning;
-using UriosCommon.BusinessLayer.Configuration;
+using static UriosCommon.BusinessLayer.Configuration;
 
 namespace ZenvaVex.Forms.SettingsGui.Advanced
 {
