@@ -132,6 +132,29 @@ namespace Norlania.GUI
     }
 
     /// <summary>
+    /// The value as its type's .NET type: int, decimal, DateTime or, for text types, the text.
+    /// Setting it writes an int, decimal, DateTime or other object (as text) into the box; null
+    /// empties it.
+    /// </summary>
+    public object Value
+    {
+      get => CurrentValue();
+      set
+      {
+        switch (value)
+        {
+          case null: Text = string.Empty; RaiseValueChanged(); break;
+          case int number when _type == FlatTextBoxType.Integer || _type.IsDecimal(): IntegerValue = number; break;
+          case decimal number when _type.IsNumeric(): DecimalValue = number; break;
+          case double number when _type.IsNumeric(): DecimalValue = (decimal)number; break;
+          case DateTime date when _type.IsDateOrTime(): DateValue = date; break;
+          case DateTime date: SetText(FormatDate(date, FlatTextBoxType.Date)); break;
+          default: SetText(Convert.ToString(value, Dutch)); break;
+        }
+      }
+    }
+
+    /// <summary>
     /// Suggested value, shown while the box is empty or still shows the previous suggestion.
     /// </summary>
     public decimal DefaultValue

@@ -102,6 +102,17 @@ namespace Norlania.GUI.Tests
     }
 
     [Fact]
+    public void ValueIsTypedPerBoxType()
+    {
+      var amount = new FlatTextBox { Type = FlatTextBoxType.Money, Value = 12.5m };
+      var date = new FlatTextBox { Type = FlatTextBoxType.Date, Value = new DateTime(2024, 3, 5) };
+      var text = new FlatTextBox { Type = FlatTextBoxType.String, Value = 42 };
+      Assert.Equal("12,50", amount.Text);
+      Assert.Equal(new DateTime(2024, 3, 5), date.Value);
+      Assert.Equal("42", text.Value);
+    }
+
+    [Fact]
     public void ValueChangedReportsOldAndNewValueOnce()
     {
       var box = new FlatTextBox { Type = FlatTextBoxType.Date };
