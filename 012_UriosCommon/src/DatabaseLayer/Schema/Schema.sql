@@ -44,3 +44,10 @@ CREATE TABLE IF NOT EXISTS Lawyers (
     LawyersIsDeleted TINYINT(1) NOT NULL DEFAULT 0,
     KEY IX_LawyersCode (LawyersCode)
 );
+
+-- core: licences (signed licence files, shared by every workstation)
+CREATE TABLE IF NOT EXISTS Licenses (
+    LicensesGUID CHAR(36) NOT NULL PRIMARY KEY,
+    LicensesLastModifiedTime DATETIME NULL,
+    LicensesXml LONGTEXT NOT NULL
+);
