@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Norlania.GUI;
-using ControlExtensions;
 using UriosCommon.BusinessLayer.Entities;
 using Norlania.BusinessLogic;
 using ZenvaVex.Commands;

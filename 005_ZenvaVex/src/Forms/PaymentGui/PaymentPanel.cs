@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using ControlExtensions;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
 using UriosCommon.BusinessLayer;
