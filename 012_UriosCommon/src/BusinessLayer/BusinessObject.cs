@@ -58,6 +58,15 @@ namespace UriosCommon.BusinessLayer
             Status = DataStatus.Unchanged;
         }
 
+        /// <summary>Fills the object from the current row of a select over its table (lists read this way).</summary>
+        internal void Load(IDbSelectCommand cmd)
+        {
+            Id = cmd.GetGuid(Column("GUID"));
+            ReadFields(cmd);
+            IsNew = false;
+            Status = DataStatus.Unchanged;
+        }
+
         public virtual DataValidation Validate()
         {
             return new DataValidation();
