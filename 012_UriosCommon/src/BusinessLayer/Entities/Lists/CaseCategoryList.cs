@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UriosCommon.BusinessLayer.Entities.Lists
+{
+    /// <summary>Case categories ordered by code.</summary>
+    public class CaseCategoryList : EntityList<CaseCategory>
+    {
+        public CaseCategoryList() : base("Categaries", true, "CategariesName") { }
+
+        /// <summary>Id and shown text of each category, for a search-as-you-type list.</summary>
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(category => category.Id, category => category.ToString());
+    }
+}

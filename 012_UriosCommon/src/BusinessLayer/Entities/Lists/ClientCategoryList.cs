@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UriosCommon.BusinessLayer.Entities.Lists
+{
+    /// <summary>Client categories ordered by code.</summary>
+    public class ClientCategoryList : EntityList<ClientCategory>
+    {
+        public ClientCategoryList() : base("ClientCategaries", true, "ClientCategariesName") { }
+
+        /// <summary>Id and shown text of each category, for a search-as-you-type list.</summary>
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(category => category.Id, category => category.ToString());
+    }
+}
