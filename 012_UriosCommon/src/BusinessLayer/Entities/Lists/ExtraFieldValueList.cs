@@ -1,0 +1,8 @@
+namespace UriosCommon.BusinessLayer.Entities.Lists
+{
+    /// <summary>Values entered in extra fields.</summary>
+    public class ExtraFieldValueList : EntityList<ExtraFieldValue>
+    {
+        public ExtraFieldValueList() : base("ExtraFieldValues", true) { }
+    }
+}
