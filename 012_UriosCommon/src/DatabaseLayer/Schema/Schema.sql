@@ -51,3 +51,14 @@ CREATE TABLE IF NOT EXISTS Licenses (
     LicensesLastModifiedTime DATETIME NULL,
     LicensesXml LONGTEXT NOT NULL
 );
+
+-- core: employees' Recofa experience factors
+CREATE TABLE IF NOT EXISTS RecofaFactors (
+    RecofaFactorsGUID CHAR(36) NOT NULL PRIMARY KEY,
+    RecofaFactorsLastModifiedTime DATETIME NULL,
+    RecofaFactorsLawyerGUID CHAR(36) NOT NULL,
+    RecofaFactorsStartDate DATE NOT NULL,
+    RecofaFactorsFactor DECIMAL(6,2) NOT NULL DEFAULT 1,
+    RecofaFactorsIsDeleted TINYINT(1) NOT NULL DEFAULT 0,
+    KEY IX_RecofaFactorsLawyer (RecofaFactorsLawyerGUID)
+);
