@@ -204,20 +204,13 @@ namespace Norlania.GUI
       {
         case FlatTextBoxType.CheckBox: return "ja/nee";
         case FlatTextBoxType.Integer: return "geheel getal";
-        case FlatTextBoxType.OneDecimal:
-        case FlatTextBoxType.Decimal1: return "getal met één decimaal";
+        case FlatTextBoxType.OneDecimal: return "getal met één decimaal";
         case FlatTextBoxType.TwoDecimals:
-        case FlatTextBoxType.Decimal:
         case FlatTextBoxType.DecimalText:
         case FlatTextBoxType.Decimal2: return "getal met twee decimalen";
-        case FlatTextBoxType.HourDecimals:
-        case FlatTextBoxType.Hours: return "aantal uren";
-        case FlatTextBoxType.Percentage:
-        case FlatTextBoxType.Percent: return "percentage";
-        case FlatTextBoxType.Money:
-        case FlatTextBoxType.Currency:
-        case FlatTextBoxType.Amount: return "bedrag";
-        case FlatTextBoxType.Factor: return "factor";
+        case FlatTextBoxType.HourDecimals: return "aantal uren";
+        case FlatTextBoxType.Percentage: return "percentage";
+        case FlatTextBoxType.Money: return "bedrag";
         case FlatTextBoxType.NonZeroDecimal: return "getal ongelijk aan nul";
         case FlatTextBoxType.OptionalDecimalNull: return "getal (optioneel)";
         case FlatTextBoxType.SelectionList: return "keuzelijst";

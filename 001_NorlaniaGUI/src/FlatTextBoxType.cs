@@ -2,7 +2,8 @@ namespace Norlania.GUI
 {
   /// <summary>
   /// Kind of value a FlatTextBox accepts. The first nine values are stored as extra-field types
-  /// (a byte), so their numbers must not change.
+  /// (a byte), so their numbers must not change. Several names stand for one kind; InputBox returns
+  /// a decimal for every name of Money, Percentage and OneDecimal.
   /// </summary>
   public enum FlatTextBoxType : byte
   {
@@ -19,18 +20,18 @@ namespace Norlania.GUI
     Date = 10,
     Time = 11,
     Money = 12,
-    Currency = 13,
-    Amount = 14,
-    Decimal = 15,
-    DecimalText = 16,
-    OneDecimal = 17,
-    Decimal1 = 18,
-    Decimal2 = 19,
-    Percent = 20,
-    Factor = 21,
-    Hours = 22,
-    NonZeroDecimal = 23,
-    OptionalDecimalNull = 24,
+    Currency = Money,
+    Amount = Money,
+    Decimal = Money,
+    DecimalText = 13,
+    OneDecimal = 14,
+    Decimal1 = OneDecimal,
+    Decimal2 = 15,
+    Percent = Percentage,
+    Factor = Percentage,
+    Hours = HourDecimals,
+    NonZeroDecimal = 16,
+    OptionalDecimalNull = 17,
   }
 
   public static class FlatTextBoxTypeExtensions
@@ -56,20 +57,13 @@ namespace Norlania.GUI
       switch (type)
       {
         case FlatTextBoxType.OneDecimal:
-        case FlatTextBoxType.Decimal1:
           return 1;
         case FlatTextBoxType.TwoDecimals:
         case FlatTextBoxType.HourDecimals:
         case FlatTextBoxType.Percentage:
         case FlatTextBoxType.Money:
-        case FlatTextBoxType.Currency:
-        case FlatTextBoxType.Amount:
-        case FlatTextBoxType.Decimal:
         case FlatTextBoxType.DecimalText:
         case FlatTextBoxType.Decimal2:
-        case FlatTextBoxType.Percent:
-        case FlatTextBoxType.Factor:
-        case FlatTextBoxType.Hours:
         case FlatTextBoxType.NonZeroDecimal:
         case FlatTextBoxType.OptionalDecimalNull:
           return 2;

@@ -626,7 +626,9 @@ namespace Norlania.GUI
           if (!_columns[i].Visible) continue;
           Color fore = row.Selected ? SystemColors.HighlightText : (row.GetColor(i).IsEmpty ? ForeColor : row.GetColor(i));
           var cell = new Rectangle(x + 2, y, _columns[i].ActualWidth - 4, rowHeight);
-          TextRenderer.DrawText(g, _columns[i].DisplayText(row[i]), Font, cell, fore, Flags(_columns[i], lines));
+          string text = _columns[i].DisplayText(row[i]);
+          if (lines == 1) text = text.Replace(Environment.NewLine, "  ");
+          TextRenderer.DrawText(g, text, Font, cell, fore, Flags(_columns[i], lines));
           x += _columns[i].ActualWidth;
         }
       }

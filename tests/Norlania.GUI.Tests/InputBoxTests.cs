@@ -47,6 +47,8 @@ namespace Norlania.GUI.Tests
       Assert.Equal(1250, Answer(FlatTextBoxType.Integer, "1.250").value);
       Assert.Equal(12.5m, Answer(FlatTextBoxType.Money, "12,50").value);
       Assert.Equal(1.5m, Answer(FlatTextBoxType.OneDecimal, "1,5").value);
+      Assert.Equal(1.25m, Answer(FlatTextBoxType.Factor, "1,25").value);
+      Assert.Equal(21m, Answer(FlatTextBoxType.Decimal, "21").value);
       Assert.Equal(new DateTime(2024, 3, 5), Answer(FlatTextBoxType.Date, "5-3-2024").value);
       Assert.Equal(new TimeSpan(17, 45, 0), ((DateTime)Answer(FlatTextBoxType.Time, "17:45").value).TimeOfDay);
     }

@@ -108,6 +108,20 @@ namespace Norlania.GUI.Tests
     }
 
     [Fact]
+    public void PaintsTheHeaderAndTheSelectedRow()
+    {
+      var grid = new TestGrid { HeaderBackColor = System.Drawing.Color.DarkBlue };
+      grid.Add("Jansen", "20,00");
+      grid.SelectRowFromY(grid.RowY(0));
+      using (var bitmap = new System.Drawing.Bitmap(grid.Width, grid.Height))
+      {
+        grid.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, grid.Width, grid.Height));
+        Assert.Equal(System.Drawing.Color.DarkBlue.ToArgb(), bitmap.GetPixel(grid.Width - 5, 2).ToArgb());
+        Assert.Equal(System.Drawing.SystemColors.Highlight.ToArgb(), bitmap.GetPixel(grid.Width - 5, grid.RowY(0)).ToArgb());
+      }
+    }
+
+    [Fact]
     public void ColumnVisibilityRoundTrips()
     {
       var grid = new TestGrid();
