@@ -9,7 +9,6 @@ using Norlania.DataAccess;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
-using Norlania.GUI.NorlaniaGrid;
 using Ixmemex.DataModels;
 using UriosCommon;
 using UriosCommon.BusinessLayer;

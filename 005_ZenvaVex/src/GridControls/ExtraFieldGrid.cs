@@ -5,7 +5,6 @@ using System.Linq;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.GUI;
-using Norlania.GUI.NorlaniaGrid;
 using Norlania.Library.DataTypes;
 
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Norlania.GUI.NorlaniaGrid;
 using Norlania.Library;
 using Norlania.Library.Comparers;
 using Norlania.Library.Converters;

@@ -1,7 +1,6 @@
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.GUI;
-using Norlania.GUI.NorlaniaGrid;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;

@@ -1,5 +1,4 @@
 using Norlania.Library.Converters;
-using Norlania.GUI.NorlaniaGrid;
 using UriosCommon.BusinessLayer.Entities;
 using Norlania.GUI;
 using Norlania.Library;

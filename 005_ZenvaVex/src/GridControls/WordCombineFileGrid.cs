@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 
 using Norlania.GUI;
-using Norlania.GUI.NorlaniaGrid;
 
 using Norlania.Library.DataTypes;
 

@@ -19,7 +19,6 @@ using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel;
-using Label = Norlania.GUI.Label;
 using Timer = System.Windows.Forms.Timer;
 
 namespace ZenvaVex.Tabs

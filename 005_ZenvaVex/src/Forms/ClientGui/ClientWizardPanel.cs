@@ -1,6 +1,7 @@
 using UriosCommon.BusinessLayer.Entities;
 using Norlania.BusinessLogic;
 using System;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.ClientGui
 {

@@ -6,6 +6,7 @@ using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.BusinessLogic;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.EmployeeGui
 {

@@ -3,6 +3,7 @@ using System;
 using Norlania.BusinessLogic;
 
 using UriosCommon.BusinessLayer.Entities;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.InvoiceGui
 {

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.InvoiceOrReminder
 {

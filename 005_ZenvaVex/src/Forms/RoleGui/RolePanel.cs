@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.RoleGui
 {

@@ -16,6 +16,7 @@ using Ixmemex.DataControllers.DataFilters;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.BusinessLayer.Access;
 using Norlania.Library.Iban;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.InvoiceGui.Edit {
     /// <summary>

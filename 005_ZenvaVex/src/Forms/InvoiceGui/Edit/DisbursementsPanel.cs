@@ -11,6 +11,7 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.DataFilters;
 using ZenvaVex.GridControls;
 using ZenvaVex.Commands;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.InvoiceGui.Edit {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Norlania.GUI;
-using Norlania.GUI.NorlaniaGrid;
 using Norlania.BusinessLogic;
 using Norlania.Library.Comparers;
 using Norlania.Library.DataTypes;

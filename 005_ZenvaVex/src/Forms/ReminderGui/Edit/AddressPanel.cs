@@ -6,6 +6,7 @@ using Norlania.Library.DataStructure;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
+using Norlania.GUI;
 
 namespace ZenvaVex.Forms.ReminderGui.Edit
 {

@@ -6,7 +6,6 @@ using Norlania.Library;
 using Norlania.Library.DataTypes;
 using Ixmemex.DataControllers.Extensions;
 using Norlania.GUI;
-using Norlania.GUI.Dialogs;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Translators;
