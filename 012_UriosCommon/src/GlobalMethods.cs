@@ -1,5 +1,11 @@
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using Autofac;
 using Norlania.Library.Converters;
 using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.CommandLineArguments;
 
 namespace UriosCommon
 {
@@ -22,6 +28,33 @@ namespace UriosCommon
                 default:
                     return NorlaniaToStringConverter.MinutesToDigitalClock(minutes);
             }
+        }
+
+        /// <summary>The program's services (LocalConfig, Configuration, FileController), registered at start-up.</summary>
+        public static IContainer AutofacContainer { get; set; }
+
+        /// <summary>An amount with the office's currency symbol: "€ 1.234,56".</summary>
+        public static string MoneyToPrintableStringWithCurrencySymbol(this decimal amount)
+        {
+            return Configuration.Instance.CurrencySymbol + " " + amount.MoneyToPrintableString();
+        }
+
+        /// <summary>
+        /// Opens the program's activity entry (ZenvaVex.exe beside this library, on the same config
+        /// file, with the computer's default employee) for a case and a description, to time a new
+        /// activity. The entry form has one size, whatever sizeMode asks. Problems are shown over owner.
+        /// </summary>
+        public static void StartStopwatch(IWin32Window owner, Case @case, string description, StopwatchFormSizeMode sizeMode)
+        {
+            string program = Path.Combine(Path.GetDirectoryName(typeof(GlobalMethods).Assembly.Location), "ZenvaVex.exe");
+            if (!File.Exists(program))
+            {
+                MessageBox.Show(owner, string.Format("Kan '{0}' niet vinden.", program), "Stopwatch starten", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            string arguments = string.Format("/config \"{0}\" /newActivity /case {1} /description \"{2}\"",
+                LocalConfig.Instance.ConfigFile, @case?.Id ?? System.Guid.Empty, (description ?? string.Empty).Replace("\"", "'"));
+            Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false });
         }
     }
 }

@@ -62,3 +62,13 @@ CREATE TABLE IF NOT EXISTS RecofaFactors (
     RecofaFactorsIsDeleted TINYINT(1) NOT NULL DEFAULT 0,
     KEY IX_RecofaFactorsLawyer (RecofaFactorsLawyerGUID)
 );
+
+-- core: VAT codes of the accounting package, per legal entity (office, lawyer or company) and rate
+CREATE TABLE IF NOT EXISTS VatCodes (
+    VatCodesGUID CHAR(36) NOT NULL PRIMARY KEY,
+    VatCodesLastModifiedTime DATETIME NULL,
+    VatCodesLegalEntityGUID CHAR(36) NOT NULL,
+    VatCodesPercentage DECIMAL(6,4) NOT NULL,
+    VatCodesCode VARCHAR(20) NULL,
+    KEY IX_VatCodesLegalEntity (VatCodesLegalEntityGUID)
+);
