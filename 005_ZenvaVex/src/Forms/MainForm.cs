@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Norlania.GUI;
+using UriosCommon;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using ZenvaVex.Tabs;
+
+namespace ZenvaVex.Forms
+{
+    /// <summary>
+    /// The main window: a menu, one tab per part of the program (the cockpit first) and a status
+    /// line with the employee and the database. One instance per run.
+    /// </summary>
+    internal class MainForm : UriosForm
+    {
+        private static MainForm _instance;
+
+        private readonly MenuStrip _menu = new MenuStrip();
+        private readonly TabControl _tabs = new TabControl();
+        private readonly ToolStripStatusLabel _statusEmployee = new ToolStripStatusLabel();
+        private Employee _employee;
+        private int _hourglassCount;
+
+        public static MainForm Instance => _instance == null || _instance.IsDisposed ? (_instance = new MainForm()) : _instance;
+
+        private MainForm()
+        {
+            Text = "Urios";
+            Icon = Properties.Resources.zenvavex;
+            StartPosition = FormStartPosition.CenterScreen;
+            ClientSize = new Size(DpiAwareX(1200), DpiAwareY(760));
+            MinimumSize = new Size(DpiAwareX(800), DpiAwareY(500));
+
+            _tabs.Dock = DockStyle.Fill;
+            _tabs.DrawMode = TabDrawMode.OwnerDrawFixed;
+            _tabs.SizeMode = TabSizeMode.Fixed;
+            _tabs.ItemSize = new Size(_x100 + _x25, _y25);
+            _tabs.DrawItem += OnTabsDrawItem;
+
+            var status = new StatusStrip();
+            status.Items.Add(_statusEmployee);
+            status.Items.Add(new ToolStripStatusLabel(LocalConfig.Instance.Database) { Spring = true, TextAlign = ContentAlignment.MiddleRight });
+
+            CreateMenu();
+            CreateTabs();
+
+            Controls.Add(_tabs);
+            Controls.Add(status);
+            Controls.Add(_menu);
+            MainMenuStrip = _menu;
+        }
+
+        /// <summary>The logged-in (or default) employee; setting it also sets the user's rights.</summary>
+        public Employee Employee
+        {
+            get => _employee;
+            set
+            {
+                _employee = value;
+                CurrentUserPermissions = value?.UserRights ?? LawyerPermission.AllRights;
+                _statusEmployee.Text = value == null ? string.Empty : "Medewerker: " + value.FullName;
+            }
+        }
+
+        public LawyerPermission CurrentUserPermissions { get; private set; } = LawyerPermission.AllRights;
+
+        /// <summary>Users with rights on their own invoices and reminders only see their own financial figures.</summary>
+        public bool OnlyOwnFinancialInformation => CurrentUserPermissions == LawyerPermission.AllPermissionOwnInvoicesReminders;
+
+        /// <summary>Set at start when the licence has expired: nothing new may be entered.</summary>
+        public bool ReadOnlyMode { get; set; }
+
+        /// <summary>The tabs of the window, in their order.</summary>
+        public IEnumerable<Control> TabItems => _tabs.TabPages.Cast<TabPage>().Select(page => page.Controls[0]);
+
+        /// <summary>Shows the wait cursor until every SetHourglass has had its ReleaseHourglass; callable from any thread.</summary>
+        public void SetHourglass()
+        {
+            if (Interlocked.Increment(ref _hourglassCount) == 1)
+                SetWaitCursor(true);
+        }
+
+        public void ReleaseHourglass()
+        {
+            int count = Interlocked.Decrement(ref _hourglassCount);
+            if (count < 0)
+                Interlocked.Exchange(ref _hourglassCount, 0);
+            if (count <= 0)
+                SetWaitCursor(false);
+        }
+
+        private void SetWaitCursor(bool wait)
+        {
+            if (InvokeRequired && IsHandleCreated)
+            {
+                BeginInvoke(new Action(() => SetWaitCursor(wait)));
+                return;
+            }
+            UseWaitCursor = wait;
+            Cursor.Current = wait ? Cursors.WaitCursor : Cursors.Default;
+        }
+
+        private void AddTab(string text, Control tab)
+        {
+            var page = new TabPage(text) { BackColor = tab.BackColor };
+            tab.Dock = DockStyle.Fill;
+            page.Controls.Add(tab);
+            _tabs.TabPages.Add(page);
+        }
+
+        private void AddTab(ITabItem tab) => AddTab(tab.Text, (Control)tab);
+
+        /// <summary>Selects the tab of the given type and returns it; null when the window has none.</summary>
+        private T SelectTab<T>() where T : Control
+        {
+            foreach (TabPage page in _tabs.TabPages)
+            {
+                if (page.Controls.Count > 0 && page.Controls[0] is T tab)
+                {
+                    _tabs.SelectedTab = page;
+                    return tab;
+                }
+            }
+            return null;
+        }
+
+        private void CreateTabs()
+        {
+            AddTab("Cockpit", new CockpitTab { BackColor = Global.NeutralColor });
+        }
+
+        private void CreateMenu()
+        {
+            var file = new ToolStripMenuItem("&Bestand");
+            file.DropDownItems.Add(new ToolStripMenuItem("&Afsluiten", null, (sender, e) => Close()));
+            _menu.Items.Add(file);
+        }
+
+        /// <summary>Draws each tab in the colour of its part of the program, the selected one in bold.</summary>
+        private void OnTabsDrawItem(object sender, DrawItemEventArgs e)
+        {
+            TabPage page = _tabs.TabPages[e.Index];
+            Color color = Global.NeutralColor;
+            using (var brush = new SolidBrush(color))
+                e.Graphics.FillRectangle(brush, e.Bounds);
+            bool selected = e.Index == _tabs.SelectedIndex;
+            TextRenderer.DrawText(e.Graphics, page.Text, selected ? UriosControl._boldFont : UriosControl._defaultFont, e.Bounds, Color.Black,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+        }
+    }
+}
