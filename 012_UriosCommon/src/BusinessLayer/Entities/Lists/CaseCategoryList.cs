@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlania.BusinessLogic;
 
 namespace UriosCommon.BusinessLayer.Entities.Lists
 {
     /// <summary>Case categories ordered by code.</summary>
-    public class CaseCategoryList : EntityList<CaseCategory>
+    public class CaseCategoryList : EntityList<CaseCategory>, ICoupleDataList
     {
         public CaseCategoryList() : base("Categaries", true, "CategariesName") { }
 

@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlania.BusinessLogic;
 
 namespace UriosCommon.BusinessLayer.Entities.Lists
 {
     /// <summary>Client categories ordered by code.</summary>
-    public class ClientCategoryList : EntityList<ClientCategory>
+    public class ClientCategoryList : EntityList<ClientCategory>, ICoupleDataList
     {
         public ClientCategoryList() : base("ClientCategaries", true, "ClientCategariesName") { }
 
