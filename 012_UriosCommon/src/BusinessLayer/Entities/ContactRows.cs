@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Norlania.BusinessLogic;
+using Norlania.DataAccess.DataCommands;
+using Norlania.Library.DataTypes;
+
+namespace UriosCommon.BusinessLayer.Entities
+{
+    /// <summary>
+    /// The phone numbers, fax numbers and e-mail addresses (table ContactInformation) of a relation
+    /// or of a contact person, changed in memory and written by Save.
+    /// </summary>
+    internal class ContactRows
+    {
+        private readonly string _ownerColumn;
+        private readonly List<Client.Contact> _contacts = new List<Client.Contact>();
+        private readonly List<Guid> _removed = new List<Guid>();
+
+        /// <param name="ownerColumn">ContactInformationClientGUID or ContactInformationContactPersonGUID.</param>
+        public ContactRows(string ownerColumn, Guid ownerId, bool read)
+        {
+            _ownerColumn = ownerColumn;
+            if (!read)
+                return;
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = "ContactInformation";
+                cmd.AddField("ContactInformationGUID");
+                cmd.AddField("ContactInformationType");
+                cmd.AddField("ContactInformationData");
+                cmd.Where.AddWhere(ownerColumn, ownerId);
+                cmd.Where.AddWhere("ContactInformationIsDeleted", false);
+                cmd.AddOrderByField("ContactInformationType");
+                cmd.Execute();
+                while (cmd.Read())
+                {
+                    _contacts.Add(new Client.Contact(cmd.GetGuid("ContactInformationGUID"),
+                        (ContactInformationTypeEnumeration)cmd.GetByte("ContactInformationType"),
+                        cmd.GetString("ContactInformationData")) { Status = DataStatus.Unchanged });
+                }
+            }
+        }
+
+        public IList<Client.Contact> All => _contacts;
+
+        public IEnumerable<string> OfTypes(params ContactInformationTypeEnumeration[] types)
+        {
+            return _contacts.Where(contact => types.Contains(contact.Type) && !string.IsNullOrWhiteSpace(contact.Value)).Select(contact => contact.Value);
+        }
+
+        public Guid Add(ContactInformationTypeEnumeration type, string value)
+        {
+            var contact = new Client.Contact(Guid.NewGuid(), type, value) { Status = DataStatus.New };
+            _contacts.Add(contact);
+            return contact.Id;
+        }
+
+        public void Update(Guid id, ContactInformationTypeEnumeration type, string value)
+        {
+            Client.Contact contact = _contacts.FirstOrDefault(c => c.Id == id);
+            if (contact == null)
+                return;
+            contact.Type = type;
+            contact.Value = value;
+            if (contact.Status == DataStatus.Unchanged)
+                contact.Status = DataStatus.Modified;
+        }
+
+        public void Remove(Guid id)
+        {
+            Client.Contact contact = _contacts.FirstOrDefault(c => c.Id == id);
+            if (contact == null)
+                return;
+            _contacts.Remove(contact);
+            if (contact.Status != DataStatus.New)
+                _removed.Add(id);
+        }
+
+        public void Save(Guid ownerId)
+        {
+            foreach (Guid id in _removed)
+            {
+                using (IDbUpdateCommand cmd = DataCommandFactory.Instance.GetUpdateDataCommand())
+                {
+                    cmd.TableName = "ContactInformation";
+                    cmd.AddValue("ContactInformationIsDeleted", true);
+                    cmd.AddValue("ContactInformationLastModifiedTime", DateTime.Now);
+                    cmd.Where.AddWhere("ContactInformationGUID", id);
+                    cmd.Execute();
+                }
+            }
+            _removed.Clear();
+            foreach (Client.Contact contact in _contacts.Where(c => c.Status != DataStatus.Unchanged))
+            {
+                using (IDbInsertOrUpdateCommand cmd = contact.Status == DataStatus.New
+                    ? (IDbInsertOrUpdateCommand)DataCommandFactory.Instance.GetInsertDataCommand()
+                    : DataCommandFactory.Instance.GetUpdateDataCommand())
+                {
+                    cmd.TableName = "ContactInformation";
+                    if (cmd is IDbUpdateCommand update)
+                        update.Where.AddWhere("ContactInformationGUID", contact.Id);
+                    else
+                        cmd.AddValue("ContactInformationGUID", contact.Id);
+                    cmd.AddValue("ContactInformationLastModifiedTime", DateTime.Now);
+                    cmd.AddValue(_ownerColumn, ownerId);
+                    cmd.AddValue("ContactInformationType", (byte)contact.Type);
+                    cmd.AddValue("ContactInformationData", contact.Value ?? string.Empty);
+                    cmd.Execute();
+                }
+                contact.Status = DataStatus.Unchanged;
+            }
+        }
+    }
+}
