@@ -1,6 +1,7 @@
 using System;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess;
+using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 
 namespace UriosCommon.BusinessLayer
@@ -74,6 +75,7 @@ namespace UriosCommon.BusinessLayer
 
         public virtual void Save()
         {
+            bool inserted = IsNew;
             if (IsNew)
             {
                 if (Id == Guid.Empty)
@@ -100,6 +102,7 @@ namespace UriosCommon.BusinessLayer
                 }
             }
             Status = DataStatus.Unchanged;
+            DataChangedEventListener.Instance.Raise(Table, inserted ? DataChangedEventArgs.DataAction.New : DataChangedEventArgs.DataAction.Edit, Id);
         }
 
         public virtual void Delete()
@@ -125,6 +128,7 @@ namespace UriosCommon.BusinessLayer
                 }
             }
             Status = DataStatus.Deleted;
+            DataChangedEventListener.Instance.Raise(Table, DataChangedEventArgs.DataAction.Delete, Id);
         }
     }
 }
