@@ -2,12 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
 
 namespace UriosCommon.BusinessLayer
 {
     /// <summary>Operations on several disbursements at once.</summary>
     public static class DisbursementLogic
     {
+        /// <summary>The labels made available for disbursements.</summary>
+        public static TagList DisbursementTags => TagList.GetAvailableTagsForObject("Disbursement");
+
         /// <summary>Moves the disbursements to another case; false, with the reason, when one of them is billed.</summary>
         public static bool MoveDisbursementsToCase(ICollection<Guid> disbursementIds, Guid caseId, out string message)
         {

@@ -12,9 +12,11 @@ namespace UriosCommon.BusinessLayer
             Ticks6Min = 2,
             DecimalHours1 = 3,
             DecimalHours2 = 4,
-            QuarterHour = 5,
-            HalfHour = 6,
             Mixed = 7,
+
+            // The duration box enters these as hours with one and two decimals (DurationTextBox).
+            QuarterHour = DecimalHours1,
+            HalfHour = DecimalHours2,
 
             OneMinute = Minute,
             FiveMinutes = Ticks5Min,

@@ -23,6 +23,9 @@ namespace UriosCommon.BusinessLayer.Entities
 
         protected override string Table => "Activities";
         protected override string Noun => "tijdregel";
+        protected override TagLinks Tags => TagLinksOfActivities;
+
+        private static readonly TagLinks TagLinksOfActivities = new TagLinks("ActivityTags", "Activity");
 
         public Guid EmployeeId
         {

@@ -13,7 +13,7 @@ namespace UriosCommon.BusinessLayer.Entities
     /// A new line, or one moved to another case, takes the shares of its case unless the shares
     /// were set with SetClientRelationship.
     /// </summary>
-    public abstract class ActivityOrDisbursement<TClient> : BusinessObject, IActivityOrDisbursement
+    public abstract class ActivityOrDisbursement<TClient> : BusinessObject, IActivityOrDisbursement, ITaggable
         where TClient : ItemClient, new()
     {
         private Guid _caseId;
@@ -51,6 +51,13 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>"tijdregel" or "verschot", for messages.</summary>
         protected abstract string Noun { get; }
 
+        /// <summary>The labels of the line (ActivityTags, DisbursementTags).</summary>
+        protected abstract TagLinks Tags { get; }
+
+        public void AddTag(Tag tag) => Tags.Add(Id, tag);
+        public void RemoveTag(Tag tag) => Tags.Remove(Id, tag);
+        public IEnumerable<Tag> GetAllTags() => Tags.GetAll(Id);
+
         protected override bool SoftDelete => true;
 
         public IList<TClient> Clients => _clients ?? (_clients = ReadClients());
@@ -82,6 +89,22 @@ namespace UriosCommon.BusinessLayer.Entities
             cmd.AddValue(Column("IsCanceled"), IsCanceled);
             cmd.AddValue(Column("IsBilled"), PercentageIsBilled);
             cmd.AddValue(Column("IsDeleted"), false);
+        }
+
+        /// <summary>
+        /// The line's shares as parties of its case: each client's link to the case, carrying the
+        /// line's share as its Percentage.
+        /// </summary>
+        public ICollection<IClientRelationship> GetAllPartyRelationships()
+        {
+            var result = new List<IClientRelationship>();
+            foreach (TClient share in Clients)
+            {
+                CaseClient party = CaseClient.GetCaseClient(CaseId, share.ClientId) ?? new CaseClient { CaseId = CaseId, ClientId = share.ClientId };
+                party.Percentage = share.Percentage;
+                result.Add(new Case.ClientRelationship(party, DataStatus.Unchanged));
+            }
+            return result;
         }
 
         /// <summary>Sets the share (a fraction of one) of a client in this line.</summary>

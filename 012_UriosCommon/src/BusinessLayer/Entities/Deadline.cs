@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
@@ -11,12 +12,14 @@ namespace UriosCommon.BusinessLayer.Entities
     /// An agenda item (table Deadlines): an appointment or deadline of an employee, on a date with
     /// an optional start time and expected duration in minutes, optionally for a case.
     /// </summary>
-    public class Deadline : BusinessObject
+    public class Deadline : BusinessObject, ITaggable
     {
         private Guid _caseId;
         private Guid _employeeId;
         private Case _case;
         private Employee _employee;
+
+        private static readonly TagLinks Tags = new TagLinks("DeadlineTags", "Deadline");
 
         public Deadline() { }
 
@@ -116,5 +119,9 @@ namespace UriosCommon.BusinessLayer.Entities
         }
 
         public static void Delete(Guid id) => new Deadline(id).Delete();
+
+        public void AddTag(Tag tag) => Tags.Add(Id, tag);
+        public void RemoveTag(Tag tag) => Tags.Remove(Id, tag);
+        public IEnumerable<Tag> GetAllTags() => Tags.GetAll(Id);
     }
 }

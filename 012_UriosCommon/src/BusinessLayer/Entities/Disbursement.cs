@@ -16,6 +16,9 @@ namespace UriosCommon.BusinessLayer.Entities
 
         protected override string Table => "Disbursements";
         protected override string Noun => "verschot";
+        protected override TagLinks Tags => TagLinksOfDisbursements;
+
+        private static readonly TagLinks TagLinksOfDisbursements = new TagLinks("DisbursementTags", "Disbursement");
 
         public decimal Amount { get; set; }
         public decimal VatPercentage { get; set; }

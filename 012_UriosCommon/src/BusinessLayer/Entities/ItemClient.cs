@@ -7,7 +7,7 @@ namespace UriosCommon.BusinessLayer.Entities
     /// One client's share (Percentage, a fraction of one) in an activity or disbursement, and
     /// whether that share is billed; tables ActivityForClient and DisbursementForClient.
     /// </summary>
-    public abstract class ItemClient : BusinessObject
+    public abstract class ItemClient : BusinessObject, IObjectClient
     {
         public Guid ItemId { get; set; }
         public Guid ClientId { get; set; }

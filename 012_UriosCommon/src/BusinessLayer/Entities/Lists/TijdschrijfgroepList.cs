@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Norlania.BusinessLogic;
+
+namespace UriosCommon.BusinessLayer.Entities.Lists
+{
+    /// <summary>The time-registration groups, by abbreviation; picked from by "abbreviation - name".</summary>
+    public class TijdschrijfgroepList : EntityList<Tijdschrijfgroep>, ICoupleDataList
+    {
+        public TijdschrijfgroepList() : base("Tijdschrijfgroepen", true, "TijdschrijfgroepenAbbreviation", "TijdschrijfgroepenName") { }
+
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(group => group.Id, group => group.ToString());
+    }
+}
