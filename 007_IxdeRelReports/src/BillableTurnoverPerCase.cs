@@ -168,37 +168,37 @@ namespace IxdeRel.Reports
 
             // Column 1
             table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell("Dossiernr", rightAllign: false));
+            tableRow.Cells.Add(CreateHeaderCell("Dossiernr", alignRight: false));
 
             // Column 2
             table.Columns.Add(new TableColumn { Width = new GridLength(wideColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell("Dossiernaam", rightAllign: false));
+            tableRow.Cells.Add(CreateHeaderCell("Dossiernaam", alignRight: false));
 
             // Column 3
             table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell(title: "Honorarium", rightAllign: true));
+            tableRow.Cells.Add(CreateHeaderCell(title: "Honorarium", alignRight: true));
 
             // Column 4
             table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell(title: "Reiskosten", rightAllign: true));
+            tableRow.Cells.Add(CreateHeaderCell(title: "Reiskosten", alignRight: true));
 
             // Column 5
             table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell(title: "Verschotten", rightAllign: true));
+            tableRow.Cells.Add(CreateHeaderCell(title: "Verschotten", alignRight: true));
 
             // Column 6
             table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell(title: "Af: voorschot", rightAllign: true));
+            tableRow.Cells.Add(CreateHeaderCell(title: "Af: voorschot", alignRight: true));
 
             // Column 7
             table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-            tableRow.Cells.Add(CreateHeaderCell(title: "Totaal", rightAllign: true));
+            tableRow.Cells.Add(CreateHeaderCell(title: "Totaal", alignRight: true));
 
             // Optional column 8
             if (ShowSaldoEscrowAccount.TypedAnswer)
             {
                 table.Columns.Add(new TableColumn { Width = new GridLength(smallColumnWidth) });
-                tableRow.Cells.Add(CreateHeaderCell(title: "Saldo derdengeld", rightAllign: true));
+                tableRow.Cells.Add(CreateHeaderCell(title: "Saldo derdengeld", alignRight: true));
             }
 
             // Create row

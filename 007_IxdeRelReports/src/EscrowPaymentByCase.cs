@@ -7,6 +7,7 @@ using Norlania.DataAccess;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
+using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;

@@ -192,10 +192,10 @@ namespace IxdeRel.Reports
 
 			// Amount
 			table.Columns.Add(new TableColumn { Width = new GridLength(100) });
-			row.Cells.Add(CreateHeaderCell("Bij", rightAligned: true));
+			row.Cells.Add(CreateHeaderCell("Bij", alignRight: true));
 
 			table.Columns.Add(new TableColumn { Width = new GridLength(100) });
-			row.Cells.Add(CreateHeaderCell("Af ", rightAligned: true));
+			row.Cells.Add(CreateHeaderCell("Af ", alignRight: true));
 
 			// Narrow empty spacer column that separates the amounts from the case columns; every
 			// row adds a matching empty cell for it.

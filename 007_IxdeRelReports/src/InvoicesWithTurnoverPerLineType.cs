@@ -175,29 +175,29 @@ namespace IxdeRel.Reports
 			{
 				Width = new GridLength(90.0)
 			});
-			tableRow.Cells.Add(CreateHeaderCell("Datum", moneyColumn: false));
+			tableRow.Cells.Add(CreateHeaderCell("Datum", alignRight: false));
 			table.Columns.Add(new TableColumn
 			{
 				Width = new GridLength(80.0)
 			});
-			tableRow.Cells.Add(CreateHeaderCell("Decl.nr.", moneyColumn: false));
+			tableRow.Cells.Add(CreateHeaderCell("Decl.nr.", alignRight: false));
 			table.Columns.Add(new TableColumn
 			{
 				Width = new GridLength(80.0)
 			});
-			tableRow.Cells.Add(CreateHeaderCell("Totaal", moneyColumn: true));
+			tableRow.Cells.Add(CreateHeaderCell("Totaal", alignRight: true));
 			table.Columns.Add(new TableColumn
 			{
 				Width = new GridLength(80.0)
 			});
-			tableRow.Cells.Add(CreateHeaderCell("Btw", moneyColumn: true));
+			tableRow.Cells.Add(CreateHeaderCell("Btw", alignRight: true));
 			foreach (TurnoverType visibleTurnoverType in visibleTurnoverTypes)
 			{
 				table.Columns.Add(new TableColumn
 				{
 					Width = new GridLength(80.0)
 				});
-				tableRow.Cells.Add(CreateHeaderCell(visibleTurnoverType.ColumnTitle, moneyColumn: true));
+				tableRow.Cells.Add(CreateHeaderCell(visibleTurnoverType.ColumnTitle, alignRight: true));
 			}
 			table.RowGroups[0].Rows.Add(tableRow);
 			table.CellSpacing = 0.0;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Documents;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
+using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Tables;
