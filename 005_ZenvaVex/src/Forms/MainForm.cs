@@ -47,12 +47,19 @@ namespace ZenvaVex.Forms
             status.Items.Add(new ToolStripStatusLabel(LocalConfig.Instance.Database) { Spring = true, TextAlign = ContentAlignment.MiddleRight });
 
             CreateMenu();
-            CreateTabs();
 
             Controls.Add(_tabs);
             Controls.Add(status);
             Controls.Add(_menu);
             MainMenuStrip = _menu;
+        }
+
+        /// <summary>The tabs are made when the window is first shown, after the database and the employee are known.</summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            if (_tabs.TabCount == 0)
+                CreateTabs();
+            base.OnLoad(e);
         }
 
         /// <summary>The logged-in (or default) employee; setting it also sets the user's rights.</summary>
@@ -75,8 +82,10 @@ namespace ZenvaVex.Forms
         /// <summary>Set at start when the licence has expired: nothing new may be entered.</summary>
         public bool ReadOnlyMode { get; set; }
 
-        /// <summary>The tabs of the window, in their order.</summary>
+        /// <summary>The tabs of the window and their captions, in their order.</summary>
         public IEnumerable<Control> TabItems => _tabs.TabPages.Cast<TabPage>().Select(page => page.Controls[0]);
+
+        public IEnumerable<string> TabCaptions => _tabs.TabPages.Cast<TabPage>().Select(page => page.Text);
 
         /// <summary>Shows the wait cursor until every SetHourglass has had its ReleaseHourglass; callable from any thread.</summary>
         public void SetHourglass()
@@ -145,7 +154,7 @@ namespace ZenvaVex.Forms
         private void OnTabsDrawItem(object sender, DrawItemEventArgs e)
         {
             TabPage page = _tabs.TabPages[e.Index];
-            Color color = Global.NeutralColor;
+            Color color = (page.Controls.Count > 0 ? page.Controls[0] as MainTab : null)?.TabColor ?? Global.NeutralColor;
             using (var brush = new SolidBrush(color))
                 e.Graphics.FillRectangle(brush, e.Bounds);
             bool selected = e.Index == _tabs.SelectedIndex;

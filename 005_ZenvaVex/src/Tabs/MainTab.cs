@@ -1,0 +1,184 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Norlania.DataAccess.AbstractClasses;
+using Norlania.GUI;
+using UriosCommon.BusinessLayer;
+using ZenvaVex.Controls.Filter;
+
+namespace ZenvaVex.Tabs
+{
+    /// <summary>
+    /// Base of the main window's list tabs: the grid on the left, and on the right a side panel
+    /// with the task box, the data selection (filters, whose state can be saved as the user's
+    /// default) and the summary of the selection. A timer delays the work on a selection change.
+    /// </summary>
+    internal abstract class MainTab : UriosControl
+    {
+        protected readonly int _panelWidth, _linkWidth;
+
+        private readonly Panel _sidePanel = new Panel { AutoScroll = true };
+        private readonly Timer _selectionChangedTimer = new Timer { Interval = 300 };
+
+        protected TaskBox _taskBox;
+        protected TaskBox _filterGroup;
+        protected ScrollableNorlaniaControlBox _summaryGroup;
+
+        /// <summary>While false, filter changes only update the filter; the grid is not queried.</summary>
+        protected bool _refreshGrid = true;
+
+        protected int _taskCreateTag = -1;
+
+        protected MainTab()
+        {
+            DoubleBuffered = true;
+            _panelWidth = DpiAwareX(250);
+            _linkWidth = DpiAwareX(210);
+            _sidePanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
+            Controls.Add(_sidePanel);
+            _selectionChangedTimer.Tick += (sender, e) =>
+            {
+                _selectionChangedTimer.Stop();
+                OnSelectionChangedTimerTick(sender, e);
+            };
+        }
+
+        /// <summary>The colour of the tab itself in the main window.</summary>
+        public Color TabColor { get; set; }
+
+        /// <summary>Name under which the tab keeps its settings, such as its default filter.</summary>
+        public string TabName { get; set; }
+
+        /// <summary>The kind of data the tab lists, as tags know it (e.g. "Case").</summary>
+        protected string ObjectName { get; set; }
+
+        /// <summary>The filter the grid is queried with.</summary>
+        protected abstract IDataFilter DataFilter { get; }
+
+        public abstract void RequeryGrid();
+
+        /// <summary>Runs once the selection has stopped changing for a moment.</summary>
+        protected virtual void OnSelectionChangedTimerTick(object sender, EventArgs e)
+        {
+        }
+
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            _sidePanel.SetBounds(ClientSize.Width - _panelWidth, 0, _panelWidth, ClientSize.Height);
+            base.OnLayout(e);
+        }
+
+        protected void SetTimer()
+        {
+            _selectionChangedTimer.Stop();
+        }
+
+        /// <summary>(Re)starts the delay after which OnSelectionChangedTimerTick runs.</summary>
+        protected void StartTimer()
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(StartTimer));
+                return;
+            }
+            _selectionChangedTimer.Stop();
+            _selectionChangedTimer.Start();
+        }
+
+        protected void CreateTaskBox()
+        {
+            _taskBox = (TaskBox)ReplaceBox(_taskBox, new TaskBox("Taken"));
+        }
+
+        protected void CreateDataSelectionBox()
+        {
+            _filterGroup = (TaskBox)ReplaceBox(_filterGroup, new TaskBox("Selectie"));
+        }
+
+        protected void CreateSummaryBox()
+        {
+            var summary = new ScrollableNorlaniaControlBox { Caption = "Overzicht", Height = DpiAwareY(300) };
+            _summaryGroup = (ScrollableNorlaniaControlBox)ReplaceBox(_summaryGroup, summary);
+        }
+
+        /// <summary>The links under the filters that save them as the user's default and load that default again.</summary>
+        protected void CreateSaveLoadDefaultLabels()
+        {
+            _filterGroup.AddTask("Opslaan als standaard", OnSaveDefaultClick);
+            _filterGroup.AddTask("Standaard laden", OnLoadDefaultClick);
+            LayoutSidePanel();
+        }
+
+        /// <summary>Enables or disables a task; -1 (a task that was not added) is ignored.</summary>
+        protected void EnableTask(int task, bool enabled)
+        {
+            if (_taskBox == null || task < 0 || task >= _taskBox.Count) return;
+            _taskBox[task].Enabled = enabled;
+        }
+
+        private string DefaultFilterSetting(int index) => TabName + "DefaultFilter" + index;
+
+        /// <summary>Stores the state of every filter of the data selection as this user's default.</summary>
+        protected void OnSaveDefaultClick(object sender, EventArgs e)
+        {
+            IStateFilter[] filters = StateFilters();
+            for (int i = 0; i < filters.Length; i++)
+                Configuration.Instance.SetLocalSetting(DefaultFilterSetting(i), filters[i].GetFilterState());
+        }
+
+        /// <summary>Gives every filter its saved default state (when there is one), then queries the grid once.</summary>
+        protected void OnLoadDefaultClick(object sender, EventArgs e)
+        {
+            _refreshGrid = false;
+            try
+            {
+                IStateFilter[] filters = StateFilters();
+                for (int i = 0; i < filters.Length; i++)
+                {
+                    string state = Configuration.Instance.GetSettingAsString(DefaultFilterSetting(i));
+                    if (!string.IsNullOrEmpty(state))
+                        filters[i].SetFilterState(state);
+                }
+            }
+            finally
+            {
+                _refreshGrid = true;
+            }
+            RequeryGrid();
+        }
+
+        private IStateFilter[] StateFilters() =>
+            _filterGroup == null ? new IStateFilter[0] : Enumerable.Range(0, _filterGroup.Count).Select(i => _filterGroup[i]).OfType<IStateFilter>().ToArray();
+
+        private Control ReplaceBox(Control old, Control box)
+        {
+            int index = old == null ? -1 : _sidePanel.Controls.GetChildIndex(old);
+            if (old != null)
+            {
+                _sidePanel.Controls.Remove(old);
+                old.Dispose();
+            }
+            box.Left = _x5;
+            box.Width = _panelWidth - _x10 - SystemInformation.VerticalScrollBarWidth;
+            box.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            _sidePanel.Controls.Add(box);
+            if (index >= 0) _sidePanel.Controls.SetChildIndex(box, index);
+            box.SizeChanged += (sender, e) => LayoutSidePanel();
+            LayoutSidePanel();
+            return box;
+        }
+
+        /// <summary>Stacks the boxes of the side panel: tasks, data selection, summary.</summary>
+        private void LayoutSidePanel()
+        {
+            int top = _y5;
+            foreach (Control box in new Control[] { _taskBox, _filterGroup, _summaryGroup })
+            {
+                if (box == null || box.IsDisposed) continue;
+                box.Top = top + _sidePanel.AutoScrollPosition.Y;
+                top += box.Height + _y10;
+            }
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System.Linq;
+using System.Windows.Forms;
+using Norlania.DataAccess.DataCommands;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using Xunit;
+using ZenvaVex.Forms;
+using ZenvaVex.Forms.EmployeeGui;
+
+namespace ZenvaVex.Tests
+{
+    [Collection("Database")]
+    public class MainFormTests
+    {
+        private readonly DatabaseFixture _db;
+
+        public MainFormTests(DatabaseFixture db) { _db = db; }
+
+        private static Employee NewEmployee(string name, LawyerPermission rights, string password = null)
+        {
+            var employee = new Employee { FullName = name, ShortName = name.Substring(0, 2).ToUpper(), UserRights = rights };
+            if (password != null) employee.SetNewPassword(string.Empty, password);
+            employee.Save();
+            return employee;
+        }
+
+        /// <summary>What Main does once the licence check has let start-up go on.</summary>
+        [Fact]
+        public void MainFormOpensOnAFreshDatabaseWithItsTabs()
+        {
+            Employee employee = NewEmployee("Anna de Vries", LawyerPermission.AllRights);
+            Configuration.Instance.SetOfficeSetting("DefEmployee", employee.Id);
+
+            MainForm form = MainForm.Instance;
+            form.Text += " " + LocalConfig.Instance.Database;
+            form.ReadOnlyMode = false;
+            form.Employee = new Employee(Configuration.Instance.GetSettingAsGUID("DefEmployee", System.Guid.Empty));
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+
+                Assert.EndsWith(_db.DatabaseName, form.Text);
+                Assert.Equal("Anna de Vries", form.Employee.FullName);
+                Assert.Equal(new[] { "Cockpit" }, form.TabCaptions.ToArray());
+                Assert.Equal(form.TabCaptions.Count(), form.TabItems.Count());
+            }
+            finally
+            {
+                form.Close();
+            }
+            Assert.True(form.IsDisposed);
+            Assert.NotSame(form, MainForm.Instance);
+        }
+
+        [Fact]
+        public void RightsFollowTheEmployee()
+        {
+            MainForm form = MainForm.Instance;
+            form.Employee = NewEmployee("Bert Jansen", LawyerPermission.AllPermissionOwnInvoicesReminders);
+            Assert.Equal(LawyerPermission.AllPermissionOwnInvoicesReminders, form.CurrentUserPermissions);
+            Assert.True(form.OnlyOwnFinancialInformation);
+
+            form.Employee = NewEmployee("Carla Smit", LawyerPermission.OnlyActivities);
+            Assert.False(form.OnlyOwnFinancialInformation);
+            form.Employee = null;
+            Assert.Equal(LawyerPermission.AllRights, form.CurrentUserPermissions);
+        }
+
+        [Fact]
+        public void HourglassStaysUntilEverySetIsReleased()
+        {
+            MainForm form = MainForm.Instance;
+            form.SetHourglass();
+            form.SetHourglass();
+            form.ReleaseHourglass();
+            Assert.True(form.UseWaitCursor);
+            form.ReleaseHourglass();
+            Assert.False(form.UseWaitCursor);
+            form.ReleaseHourglass();
+            form.SetHourglass();
+            Assert.True(form.UseWaitCursor);
+            form.ReleaseHourglass();
+        }
+
+        [Fact]
+        public void LoginNeedsTheEmployeesPassword()
+        {
+            Employee employee = NewEmployee("Daan Bakker", LawyerPermission.AllRights, "geheim");
+            using (var login = new LoginEmployeeForm())
+            {
+                Assert.False(login.TryLogin(employee, "fout"));
+                Assert.Null(login.Employee);
+                Assert.False(login.TryLogin(null, "geheim"));
+                Assert.True(login.TryLogin(new Employee(employee.Id), "geheim"));
+                Assert.Equal(DialogResult.OK, login.DialogResult);
+                Assert.Equal(employee.Id, login.Employee.Id);
+            }
+        }
+    }
+}
