@@ -314,6 +314,13 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>The relation's own contact information and that of its contact persons.</summary>
         public ICollection<Contact> GetAllContactInfo() => ContactRows.All.Concat(ContactPersons.SelectMany(person => person.GetAllContact())).ToList();
 
+        /// <summary>Sets contact information and contact persons read beforehand for many relations at once.</summary>
+        internal void SetContactsAndPersons(IEnumerable<Contact> contacts, IEnumerable<ContactPerson> persons)
+        {
+            _contactRows = new ContactRows("ContactInformationClientGUID", contacts);
+            _contactPersons = persons.ToList();
+        }
+
         public Guid AddContact(ContactInformationTypeEnumeration type, string value) => ContactRows.Add(type, value);
 
         public void UpdateContact(Guid id, ContactInformationTypeEnumeration type, string value) => ContactRows.Update(id, type, value);

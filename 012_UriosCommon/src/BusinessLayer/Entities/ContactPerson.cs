@@ -85,6 +85,11 @@ namespace UriosCommon.BusinessLayer.Entities
 
         public IEnumerable<Client.Contact> GetAllContact() => ContactRows.All;
 
+        internal void SetContacts(IEnumerable<Client.Contact> contacts)
+        {
+            _contactRows = new ContactRows("ContactInformationContactPersonGUID", contacts);
+        }
+
         public Guid AddContact(ContactInformationTypeEnumeration type, string value) => ContactRows.Add(type, value);
 
         public void UpdateContact(Guid id, ContactInformationTypeEnumeration type, string value) => ContactRows.Update(id, type, value);

@@ -42,6 +42,40 @@ namespace UriosCommon.BusinessLayer.Entities
             }
         }
 
+        /// <summary>Rows read beforehand for many owners at once (see ReadMany).</summary>
+        public ContactRows(string ownerColumn, IEnumerable<Client.Contact> contacts)
+        {
+            _ownerColumn = ownerColumn;
+            _contacts.AddRange(contacts);
+        }
+
+        /// <summary>The contact information of many owners in one read, by owner.</summary>
+        public static Dictionary<Guid, List<Client.Contact>> ReadMany(string ownerColumn, ICollection<Guid> ownerIds)
+        {
+            var result = ownerIds.Distinct().ToDictionary(id => id, id => new List<Client.Contact>());
+            if (result.Count == 0)
+                return result;
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = "ContactInformation";
+                cmd.AddField(ownerColumn);
+                cmd.AddField("ContactInformationGUID");
+                cmd.AddField("ContactInformationType");
+                cmd.AddField("ContactInformationData");
+                cmd.Where.AddWhere(ownerColumn, result.Keys.ToList());
+                cmd.Where.AddWhere("ContactInformationIsDeleted", false);
+                cmd.AddOrderByField("ContactInformationType");
+                cmd.Execute();
+                while (cmd.Read())
+                {
+                    result[cmd.GetGuid(ownerColumn)].Add(new Client.Contact(cmd.GetGuid("ContactInformationGUID"),
+                        (ContactInformationTypeEnumeration)cmd.GetByte("ContactInformationType"),
+                        cmd.GetString("ContactInformationData")) { Status = DataStatus.Unchanged });
+                }
+            }
+            return result;
+        }
+
         public IList<Client.Contact> All => _contacts;
 
         public IEnumerable<string> OfTypes(params ContactInformationTypeEnumeration[] types)

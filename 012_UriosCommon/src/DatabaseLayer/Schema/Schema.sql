@@ -508,14 +508,6 @@ CREATE TABLE IF NOT EXISTS ConceptInvoiceItems (
     KEY IX_ConceptInvoiceItemsInvoice (ConceptInvoiceItemsInvoiceGUID)
 );
 
-CREATE TABLE IF NOT EXISTS InvoiceNumbers (
-    InvoiceNumbersGUID CHAR(36) NOT NULL PRIMARY KEY,
-    InvoiceNumbersLastModifiedTime DATETIME NULL,
-    InvoiceNumbersNumber VARCHAR(50) NOT NULL,
-    InvoiceNumbersInvoiceGUID CHAR(36) NOT NULL,
-    UNIQUE KEY UX_InvoiceNumbersNumber (InvoiceNumbersNumber)
-);
-
 CREATE TABLE IF NOT EXISTS Emails (
     EmailsGUID CHAR(36) NOT NULL PRIMARY KEY,
     EmailsLastModifiedTime DATETIME NULL,
@@ -570,6 +562,16 @@ CREATE TABLE IF NOT EXISTS Reminders (
     RemindersType INT NOT NULL DEFAULT 1,
     RemindersLanguage INT NOT NULL DEFAULT 1,
     RemindersAddress TEXT NULL,
+    RemindersCompanyName VARCHAR(255) NULL,
+    RemindersFirstName VARCHAR(100) NULL,
+    RemindersInitials VARCHAR(50) NULL,
+    RemindersLastNamePrefix VARCHAR(50) NULL,
+    RemindersLastName VARCHAR(150) NULL,
+    RemindersStreetName VARCHAR(200) NULL,
+    RemindersStreetNumber VARCHAR(50) NULL,
+    RemindersPostalCode VARCHAR(20) NULL,
+    RemindersCity VARCHAR(100) NULL,
+    RemindersCountry VARCHAR(100) NULL,
     RemindersConcerning VARCHAR(1000) NULL,
     RemindersOurReference VARCHAR(500) NULL,
     RemindersYourReference VARCHAR(500) NULL,

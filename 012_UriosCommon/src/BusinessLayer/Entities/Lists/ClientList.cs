@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using Norlania.BusinessLogic;
+using UriosCommon.DatabaseLayer.DataFilters;
+
+namespace UriosCommon.BusinessLayer.Entities.Lists
+{
+    /// <summary>Relations that are not deleted, by company name and surname.</summary>
+    public class ClientList : EntityList<Client>, ICoupleDataList
+    {
+        public ClientList() : base(Client.TableName, true, "ClientsCompanyName", "ClientsLastname") { }
+
+        public void ReadList(ClientFilter filter) => base.ReadList(filter);
+
+        /// <summary>Name and address of every relation read, for choosing a relation by typing.</summary>
+        public Dictionary<Guid, string> GetCoupleDataDictionary()
+        {
+            var dictionary = new Dictionary<Guid, string>();
+            foreach (Client client in this)
+                dictionary[client.Id] = client.CompanyNamePersonNameAndAddress;
+            return dictionary;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace UriosCommon.DatabaseLayer.DataFilters
+{
+    /// <summary>Selects disbursements as billed on invoices.</summary>
+    public class InvoicedDisbursementFilter : InvoiceItemFilter
+    {
+        public InvoicedDisbursementFilter() : base("InvoicedDisbursements") { }
+    }
+}
