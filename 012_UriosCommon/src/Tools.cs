@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+using Norlania.DataAccess.DataCommands;
+
+namespace UriosCommon
+{
+    /// <summary>File dialogs returning (chosen, file name), and questions about the program's database.</summary>
+    public static class Tools
+    {
+        public static (bool, string) GetFileNameFromFileDialog(IWin32Window owner, string filter, FileDialog dialog)
+        {
+            using (dialog)
+            {
+                dialog.Filter = filter;
+                return dialog.ShowDialog(owner) == DialogResult.OK ? (true, dialog.FileName) : (false, string.Empty);
+            }
+        }
+
+        public static (bool, string) GetFileNameFromSaveFileDialog(IWin32Window owner, string filter)
+        {
+            return GetFileNameFromFileDialog(owner, filter, new SaveFileDialog { OverwritePrompt = true });
+        }
+
+        public static (bool, string) GetCSVFileNameFromSaveFileDialog(IWin32Window owner)
+        {
+            return GetFileNameFromSaveFileDialog(owner, "CSV-bestand (*.csv)|*.csv|Alle bestanden (*.*)|*.*");
+        }
+
+        public static DateTime GetServerTime() => DataCommandFactory.Instance.GetServerTime();
+
+        /// <summary>True when the database has a view of this name.</summary>
+        public static bool ViewExists(string viewName) => CountTables(viewName, true) > 0;
+
+        /// <summary>True when the database has no tables yet.</summary>
+        public static bool IsDatabaseEmpty() => CountTables(null, false) == 0;
+
+        private static int CountTables(string name, bool views)
+        {
+            using (IDbSelectCommand select = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                select.TableName = "INFORMATION_SCHEMA.TABLES";
+                select.AddCount("TABLE_NAME");
+                select.Where.AddWhere(DataCommandFactory.Instance.IsMySQL ? "TABLE_SCHEMA" : "TABLE_CATALOG", DataCommandFactory.Instance.Database);
+                if (views)
+                    select.Where.AddWhere("TABLE_TYPE", "VIEW");
+                if (name != null)
+                    select.Where.AddWhere("TABLE_NAME", name);
+                return select.ReadScalarAsInteger();
+            }
+        }
+
+        /// <summary>
+        /// The statutory extrajudicial collection costs (Besluit vergoeding voor buitengerechtelijke
+        /// incassokosten) on an outstanding amount: 15% of the first 2,500, 10% of the next 2,500,
+        /// 5% of the next 5,000, 1% of the next 190,000 and 0.5% above that; at least 40 and at
+        /// most 6,775. Nothing is due on nothing outstanding.
+        /// </summary>
+        public static decimal CollectionCost(decimal outstanding)
+        {
+            if (outstanding <= 0) return 0m;
+            decimal[] limits = { 2500m, 5000m, 10000m, 200000m, decimal.MaxValue };
+            decimal[] rates = { 0.15m, 0.10m, 0.05m, 0.01m, 0.005m };
+            decimal cost = 0m, lower = 0m;
+            for (int i = 0; i < limits.Length && outstanding > lower; i++)
+            {
+                cost += (Math.Min(outstanding, limits[i]) - lower) * rates[i];
+                lower = limits[i];
+            }
+            return Math.Round(Math.Min(Math.Max(cost, 40m), 6775m), 2);
+        }
+    }
+}
