@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using EConnectApi;
 using Norlania.GUI;
 using UriosCommon.BusinessLayer;
-using ZenvaVex.Forms;
 
 namespace ZenvaVex
 {

@@ -6,7 +6,6 @@ using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
-using ZenvaVex.Forms;
 using ZenvaVex.Forms.EmployeeGui;
 
 namespace ZenvaVex.Tests

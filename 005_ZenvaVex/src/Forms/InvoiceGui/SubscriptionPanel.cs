@@ -51,7 +51,7 @@ namespace ZenvaVex.Forms.InvoiceGui
 
 			int startPosY = 0;
 
-            _invoiceSenders = ZenvaVex.Forms.MainForm.Instance.GetInvoiceSenders();
+            _invoiceSenders = ZenvaVex.MainForm.Instance.GetInvoiceSenders();
 
 			// The sender list only appears with more than one sender; with one or none,
 			// GetSelectedSenderIds falls back to all senders.
@@ -85,7 +85,7 @@ namespace ZenvaVex.Forms.InvoiceGui
 
                 // Pre-checks the logged-in employee, or else the configured default employee; if
                 // neither id matches an item, nothing is checked.
-                var defaultSenderId = ZenvaVex.Forms.MainForm.Instance.Employee?.Id ?? Configuration.Instance.GetSettingAsGUID($"DefEmployee", Guid.Empty);
+                var defaultSenderId = ZenvaVex.MainForm.Instance.Employee?.Id ?? Configuration.Instance.GetSettingAsGUID($"DefEmployee", Guid.Empty);
 
                 for (int i = 0; i < _checkedListBoxSender.Items.Count; i++)
 				{

@@ -8,9 +8,10 @@ using Norlania.GUI;
 using UriosCommon;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
+using ZenvaVex.Forms;
 using ZenvaVex.Tabs;
 
-namespace ZenvaVex.Forms
+namespace ZenvaVex
 {
     /// <summary>
     /// The main window: a menu, one tab per part of the program (the cockpit first) and a status
