@@ -110,7 +110,7 @@ namespace UriosCommon.BusinessLayer
         {
             if (string.IsNullOrEmpty(pattern))
                 return string.Empty;
-            string Clean(string value) => PathTools.ReplaceInvalidPathNameChars((value ?? string.Empty).Replace(Path.DirectorySeparatorChar, '-').Replace(Path.AltDirectorySeparatorChar, '-')).Trim();
+            string Clean(string value) => PathTools.ReplaceInvalidFileNameChars(value ?? string.Empty).Trim();
             CultureInfo invariant = CultureInfo.InvariantCulture;
             return pattern
                 .Replace(PATTERN_CASENAME, Clean(c?.Name))
