@@ -6,7 +6,6 @@ using Ixmemex.DataModels.ReminderModels;
 using UriosCommon.DatabaseLayer.Enumerations;
 using UriosCommon.DatabaseLayer.DataGridReaders.Dto;
 using Norlania.Library.DataTypes;
-using UriosCommon.DatabaseLayer.DataGridReaders.Infrastructure;
 using UriosCommon.DatabaseLayer.ValueTypes;
 
 namespace Ixmemex.DataControllers.ReminderControllers
