@@ -6,7 +6,9 @@ using System.Threading;
 using System.Windows.Forms;
 using Norlania.GUI;
 using UriosCommon;
+using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.Enumerations;
 using ZenvaVex.Forms;
 using ZenvaVex.Tabs;
@@ -79,6 +81,28 @@ namespace ZenvaVex
 
         /// <summary>Users with rights on their own invoices and reminders only see their own financial figures.</summary>
         public bool OnlyOwnFinancialInformation => CurrentUserPermissions == LawyerPermission.AllPermissionOwnInvoicesReminders;
+
+        /// <summary>
+        /// Who may send invoices, by the office structure: every company, every active lawyer
+        /// (only the user himself when he sees only his own financial figures), or the office.
+        /// </summary>
+        public List<ILetterSender> GetInvoiceSenders()
+        {
+            switch (Configuration.Instance.GetCompanyStructure())
+            {
+                case Configuration.CompanyStructure.Companies:
+                    var companies = new CompanyList();
+                    companies.ReadAll();
+                    return companies.Cast<ILetterSender>().ToList();
+                case Configuration.CompanyStructure.OfficePerLawyer:
+                    var employees = new EmployeeList();
+                    employees.ReadActiveEmployees();
+                    return employees.Where(employee => !OnlyOwnFinancialInformation || employee.Id == Employee?.Id)
+                                    .Select(employee => LetterSender.For(Guid.Empty, employee.Id)).ToList();
+                default:
+                    return new List<ILetterSender> { LetterSender.Office };
+            }
+        }
 
         /// <summary>Set at start when the licence has expired: nothing new may be entered.</summary>
         public bool ReadOnlyMode { get; set; }

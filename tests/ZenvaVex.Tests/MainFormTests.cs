@@ -69,6 +69,34 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void InvoiceSendersFollowTheOfficeStructure()
+        {
+            MainForm form = MainForm.Instance;
+            Employee own = NewEmployee("Eva Mulder", LawyerPermission.AllRights);
+            Employee other = NewEmployee("Frank Visser", LawyerPermission.AllRights);
+            try
+            {
+                Configuration.Instance.SetOfficeSetting("OfficeStructure", (byte)Configuration.CompanyStructure.OneCompany);
+                Assert.Equal(new[] { System.Guid.Empty }, form.GetInvoiceSenders().Select(sender => sender.Id));
+
+                Configuration.Instance.SetOfficeSetting("OfficeStructure", (byte)Configuration.CompanyStructure.OfficePerLawyer);
+                form.Employee = own;
+                var senders = form.GetInvoiceSenders();
+                Assert.Contains(senders, sender => sender.Id == own.Id && sender.FullName == "Eva Mulder");
+                Assert.Contains(senders, sender => sender.Id == other.Id);
+
+                own.UserRights = LawyerPermission.AllPermissionOwnInvoicesReminders;
+                form.Employee = own;
+                Assert.Equal(new[] { own.Id }, form.GetInvoiceSenders().Select(sender => sender.Id));
+            }
+            finally
+            {
+                Configuration.Instance.SetOfficeSetting("OfficeStructure", (byte)Configuration.CompanyStructure.OneCompany);
+                form.Employee = null;
+            }
+        }
+
+        [Fact]
         public void HourglassStaysUntilEverySetIsReleased()
         {
             MainForm form = MainForm.Instance;

@@ -75,7 +75,7 @@ namespace ZenvaVex.Forms
                 _panel = value;
                 _panel.SetBounds(_x20, _panelHead.Height + _y10, ClientSize.Width - 2 * _x20, ClientSize.Height - _panelHead.Height - _panelButtons.Height - _y20);
                 _panel.Anchor = UriosControl.AllAnchorStyles();
-                _panel.AddToEnterControlList(_buttonSave);
+                ((IRepetitiveInputPanel)_panel).AddToEnterControlList(_buttonSave);
                 Controls.Add(_panel);
                 _panel.BringToFront();
             }
@@ -84,7 +84,7 @@ namespace ZenvaVex.Forms
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            _panel?.FocusFirstControl();
+            (_panel as IRepetitiveInputPanel)?.FocusFirstControl();
         }
 
         private void OnSaveClick(object sender, EventArgs e)

@@ -58,7 +58,7 @@ namespace ZenvaVex.Forms.ActivityGui
         private CostDistributionPanel _panelCostDistribution;
 
         // search controls
-        private CoupleGui.CoupleData
+        private CoupleData
             _searchCase, _searchEmployee, _searchTijdschrijfgroep;
 
         private Guid _caseId = Guid.Empty;
@@ -581,7 +581,7 @@ namespace ZenvaVex.Forms.ActivityGui
                 // an edited activity can still be shown.
                 employeeView.ReadListContainingAtLeast(_textEmployee.Tag);
 
-                _searchEmployee = new CoupleGui.CoupleData(employeeView);
+                _searchEmployee = new CoupleData(employeeView);
                 _searchEmployee.InputBox = _textEmployee;
                 _searchEmployee.InputForm = parentForm;
                 _searchEmployee.SetId(_repeatEmployee);
@@ -595,7 +595,7 @@ namespace ZenvaVex.Forms.ActivityGui
             TijdschrijfgroepList tijdschrijfgroepView = new TijdschrijfgroepList();
             tijdschrijfgroepView.ReadAll();
 
-            _searchTijdschrijfgroep = new CoupleGui.CoupleData(tijdschrijfgroepView);
+            _searchTijdschrijfgroep = new CoupleData(tijdschrijfgroepView);
             _searchTijdschrijfgroep.InputBox = _textTijdschrijfgroep;
             _searchTijdschrijfgroep.InputForm = parentForm;
             _searchTijdschrijfgroep.SetId(_repeatTijdschrijfgroep);
@@ -646,7 +646,7 @@ namespace ZenvaVex.Forms.ActivityGui
             CaseList caseView = new CaseList();
             caseView.ReadList(caseFilter);
 
-            _searchCase = new CoupleGui.CoupleData(caseView);
+            _searchCase = new CoupleData(caseView);
             _searchCase.InputBox = _textCase;
             _searchCase.InputForm = parentForm;
 
