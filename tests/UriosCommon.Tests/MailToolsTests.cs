@@ -61,5 +61,26 @@ namespace UriosCommon.Tests
             Assert.False(result.Item1);
             Assert.Contains("mailserver", result.Item2);
         }
+
+        [Fact]
+        public void InvoiceMailsWithTheSettingsOfItsLawyerWhileKeptPerLegalEntity()
+        {
+            var lawyer = Guid.NewGuid();
+            UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting("OfficeStructure", UriosCommon.BusinessLayer.Configuration.CompanyStructure.OfficePerLawyer);
+            UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting("EmailSettingsPerLegalEntity", true);
+            try
+            {
+                new EmailSettingsLegalEntity { LegalEntityId = lawyer, SmtpServer = "smtp.advocaat.nl", SenderAddress = "a@advocaat.nl" }.Save();
+                var settings = new EmailSettingsLegalEntity();
+                settings.LoadEmailSettingsForInvoice(new UriosCommon.BusinessLayer.Entities.FinalInvoice { EmployeeId = lawyer });
+                Assert.Equal("smtp.advocaat.nl", settings.SmtpServer);
+                Assert.Equal(lawyer, settings.LegalEntityId);
+            }
+            finally
+            {
+                UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting("EmailSettingsPerLegalEntity", false);
+                UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting("OfficeStructure", UriosCommon.BusinessLayer.Configuration.CompanyStructure.OneCompany);
+            }
+        }
     }
 }

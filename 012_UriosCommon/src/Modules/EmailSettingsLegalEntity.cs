@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 
 namespace UriosCommon.Modules
 {
@@ -38,6 +40,33 @@ namespace UriosCommon.Modules
             Password = config.GetSettingAsString(Key("EmailSmtpPassword"));
             SenderAddress = config.GetSettingAsString(Key("EmailSenderAddress"));
             SenderName = config.GetSettingAsString(Key("EmailSenderName"));
+        }
+
+        /// <summary>The settings of the invoice's sender: its company or its lawyer, by the office structure.</summary>
+        public void LoadEmailSettingsForInvoice(Invoice invoice)
+        {
+            switch (Configuration.Instance.GetCompanyStructure())
+            {
+                case Configuration.CompanyStructure.Companies:
+                    LoadEmailSettingsForLegalEntity(invoice.CompanyId);
+                    break;
+                case Configuration.CompanyStructure.OfficePerLawyer:
+                    LoadEmailSettingsForLegalEntity(invoice.EmployeeId);
+                    break;
+                default:
+                    LoadEmailSettingsForLegalEntity(Guid.Empty);
+                    break;
+            }
+        }
+
+        /// <summary>The settings of the sender of the reminder's (first) invoice; the office's without invoices.</summary>
+        public void LoadEmailSettingsForReminder(Reminder reminder)
+        {
+            FinalInvoice invoice = reminder.GetInvoices().FirstOrDefault();
+            if (invoice == null)
+                LoadEmailSettingsForLegalEntity(Guid.Empty);
+            else
+                LoadEmailSettingsForInvoice(invoice);
         }
 
         public void Save()
