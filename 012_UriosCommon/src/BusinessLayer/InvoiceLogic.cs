@@ -241,6 +241,8 @@ namespace UriosCommon.BusinessLayer
             DataCommandFactory.Instance.BeginTransaction();
             try
             {
+                if (string.IsNullOrEmpty(invoice.Number))
+                    invoice.Number = GenerateAndClaimNumber(invoice);
                 invoice.SaveHeader();
                 ConceptInvoice.DeleteItems(invoice.Id);
                 foreach (InvoiceLine line in invoice.GetAllLines())
@@ -458,6 +460,24 @@ namespace UriosCommon.BusinessLayer
         }
 
         #endregion
+
+        /// <summary>
+        /// A new number for an invoice made final without one, when numbers are given
+        /// automatically (monthly or not); empty for other numbering methods.
+        /// </summary>
+        private static string GenerateAndClaimNumber(FinalInvoice invoice)
+        {
+            Configuration.NumberMethod method = Configuration.Instance.InvoiceNumberMethod;
+            if (method != Configuration.NumberMethod.Automatic && method != Configuration.NumberMethod.MonthlyIncreaseNumbering)
+                return string.Empty;
+            for (int attempt = 0; attempt < 10; attempt++)
+            {
+                string number = NumberGenerator.Instance.GenerateNewInvoiceNumber(invoice.Date, invoice.EmployeeId, invoice.CompanyId);
+                if (NumberGenerator.Instance.ClaimInvoiceNumber(number, invoice.Id))
+                    return number;
+            }
+            throw new UriosException("No invoice number could be claimed.", "Er kon geen declaratienummer worden vastgelegd.");
+        }
 
         /// <summary>Releases the invoice number claimed for an invoice that did not become final.</summary>
         public static void RemoveClaimedNumber(Guid invoiceId) => NumberGenerator.Instance.ReleaseInvoiceNumber(invoiceId);

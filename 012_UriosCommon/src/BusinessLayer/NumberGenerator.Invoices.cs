@@ -53,7 +53,7 @@ namespace UriosCommon.BusinessLayer
                 cmd.TableName = "RegisteredNumbers";
                 cmd.Where.AddWhere("RegisteredNumbersKind", KindInvoice);
                 cmd.Where.AddWhere("RegisteredNumbersEntityGUID", invoiceId);
-                cmd.Where.AddWhereIn("RegisteredNumbersEntityGUID", "Invoices", "InvoicesGUID", "InvoicesIsConcept", true);
+                cmd.Where.AddWhere("RegisteredNumbersEntityGUID NOT IN (SELECT InvoicesGUID FROM Invoices WHERE InvoicesIsConcept=0 AND InvoicesIsDeleted=0)");
                 cmd.Execute();
             }
         }
