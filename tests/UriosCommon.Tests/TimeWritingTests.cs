@@ -7,6 +7,7 @@ using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.DataQueryReaders;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
 
@@ -116,6 +117,9 @@ namespace UriosCommon.Tests
             var shares = new Activity(activity.Id).Clients.ToDictionary(c => c.ClientId, c => c.Percentage);
             Assert.Equal(0.25M, shares[clientA]);
             Assert.Equal(0.75M, shares[clientB]);
+            Assert.Equal(23, SumQueries.SumNonBilledActivities(clientB, _openCase));
+            Assert.Equal(30, SumQueries.SumNonBilledActivities(Guid.Empty, _openCase));
+            Assert.Equal(30, SumQueries.CalculateTotalTimeOfCase(_openCase));
 
             Assert.True(ActivityLogic.MoveActivitiesToCase(new[] { activity.Id }, _archivedCase, out _));
             Assert.Empty(new Activity(activity.Id).Clients);
