@@ -166,7 +166,7 @@ namespace UriosCommon.BusinessLayer.Entities
         public string FullAddress => StringTools.JoinSkipEmpty(Environment.NewLine, AddressHead, FormattedAddress);
 
         /// <summary>The relation's own address and its extra addresses, at most maxLines lines.</summary>
-        public string AllAddressesEnumeration(int maxLines)
+        public string AllAddressesEnumeration(int maxLines = int.MaxValue)
         {
             IEnumerable<string> lines = FormattedAddress.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
                 .Concat(GetAllExtraAddress().SelectMany(address => address.FullAddressOneLine.Length > 0 ? new[] { address.FullAddressOneLine } : new string[0]));
@@ -300,6 +300,8 @@ namespace UriosCommon.BusinessLayer.Entities
             }
 
             public Guid Id { get; }
+            /// <summary>The contact person the row is of; empty for the relation's own.</summary>
+            public Guid ContactPersonId { get; internal set; }
             public ContactInformationTypeEnumeration Type { get; set; }
             public string Value { get; set; }
 
@@ -317,7 +319,7 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>Sets contact information and contact persons read beforehand for many relations at once.</summary>
         internal void SetContactsAndPersons(IEnumerable<Contact> contacts, IEnumerable<ContactPerson> persons)
         {
-            _contactRows = new ContactRows("ContactInformationClientGUID", contacts);
+            _contactRows = new ContactRows("ContactInformationClientGUID", Id, contacts);
             _contactPersons = persons.ToList();
         }
 
@@ -332,6 +334,24 @@ namespace UriosCommon.BusinessLayer.Entities
 
         /// <summary>The e-mail addresses of the relation and of its contact persons.</summary>
         public IEnumerable<string> GetAllEmailAddresses() => GetAllEmailAddressesWithContactPerson().Select(email => email.ContactInformation).Distinct().ToList();
+
+        /// <summary>The phone and mobile numbers of the relation and of its contact persons.</summary>
+        public IEnumerable<string> GetAllPhoneAndMobileNumbers() => GetAllTelephoneNumbersWithContactPerson().Select(phone => phone.ContactInformation).Distinct().ToList();
+
+        /// <summary>
+        /// Whom eConnect delivers the relation's invoices to: the recipient entered, else the
+        /// relation's OIN (scheme 0190) or KvK number (scheme 0106); empty when it has none.
+        /// </summary>
+        public string GetEconnectDocumentRecipient()
+        {
+            if (!string.IsNullOrWhiteSpace(EconnectRecipient))
+                return EconnectRecipient.Trim();
+            if (!string.IsNullOrWhiteSpace(OinNumber))
+                return "0190:" + OinNumber.Trim();
+            if (!string.IsNullOrWhiteSpace(TradeRegisterNumber))
+                return "0106:" + TradeRegisterNumber.Trim();
+            return string.Empty;
+        }
 
         public string GetFirstEmailAddress() => GetAllEmailAddresses().FirstOrDefault() ?? string.Empty;
 

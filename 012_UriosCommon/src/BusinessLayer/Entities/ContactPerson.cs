@@ -87,7 +87,7 @@ namespace UriosCommon.BusinessLayer.Entities
 
         internal void SetContacts(IEnumerable<Client.Contact> contacts)
         {
-            _contactRows = new ContactRows("ContactInformationContactPersonGUID", contacts);
+            _contactRows = new ContactRows("ContactInformationContactPersonGUID", Id, contacts);
         }
 
         public Guid AddContact(ContactInformationTypeEnumeration type, string value) => ContactRows.Add(type, value);

@@ -14,6 +14,7 @@ namespace UriosCommon.BusinessLayer.Entities
     internal class ContactRows
     {
         private readonly string _ownerColumn;
+        private readonly Guid _ownerId;
         private readonly List<Client.Contact> _contacts = new List<Client.Contact>();
         private readonly List<Guid> _removed = new List<Guid>();
 
@@ -21,6 +22,7 @@ namespace UriosCommon.BusinessLayer.Entities
         public ContactRows(string ownerColumn, Guid ownerId, bool read)
         {
             _ownerColumn = ownerColumn;
+            _ownerId = ownerId;
             if (!read)
                 return;
             using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
@@ -37,15 +39,18 @@ namespace UriosCommon.BusinessLayer.Entities
                 {
                     _contacts.Add(new Client.Contact(cmd.GetGuid("ContactInformationGUID"),
                         (ContactInformationTypeEnumeration)cmd.GetByte("ContactInformationType"),
-                        cmd.GetString("ContactInformationData")) { Status = DataStatus.Unchanged });
+                        cmd.GetString("ContactInformationData")) { Status = DataStatus.Unchanged, ContactPersonId = PersonId(ownerId) });
                 }
             }
         }
 
+        private Guid PersonId(Guid ownerId) => _ownerColumn == "ContactInformationContactPersonGUID" ? ownerId : Guid.Empty;
+
         /// <summary>Rows read beforehand for many owners at once (see ReadMany).</summary>
-        public ContactRows(string ownerColumn, IEnumerable<Client.Contact> contacts)
+        public ContactRows(string ownerColumn, Guid ownerId, IEnumerable<Client.Contact> contacts)
         {
             _ownerColumn = ownerColumn;
+            _ownerId = ownerId;
             _contacts.AddRange(contacts);
         }
 
@@ -68,9 +73,14 @@ namespace UriosCommon.BusinessLayer.Entities
                 cmd.Execute();
                 while (cmd.Read())
                 {
-                    result[cmd.GetGuid(ownerColumn)].Add(new Client.Contact(cmd.GetGuid("ContactInformationGUID"),
+                    Guid ownerId = cmd.GetGuid(ownerColumn);
+                    result[ownerId].Add(new Client.Contact(cmd.GetGuid("ContactInformationGUID"),
                         (ContactInformationTypeEnumeration)cmd.GetByte("ContactInformationType"),
-                        cmd.GetString("ContactInformationData")) { Status = DataStatus.Unchanged });
+                        cmd.GetString("ContactInformationData"))
+                    {
+                        Status = DataStatus.Unchanged,
+                        ContactPersonId = ownerColumn == "ContactInformationContactPersonGUID" ? ownerId : Guid.Empty
+                    });
                 }
             }
             return result;
@@ -85,7 +95,7 @@ namespace UriosCommon.BusinessLayer.Entities
 
         public Guid Add(ContactInformationTypeEnumeration type, string value)
         {
-            var contact = new Client.Contact(Guid.NewGuid(), type, value) { Status = DataStatus.New };
+            var contact = new Client.Contact(Guid.NewGuid(), type, value) { Status = DataStatus.New, ContactPersonId = PersonId(_ownerId) };
             _contacts.Add(contact);
             return contact.Id;
         }
