@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using UriosCommon.BusinessLayer.Entities.Lists;
 
@@ -35,6 +36,7 @@ namespace UriosCommon.BusinessLayer.Entities
                 cmd.AddValue(_table + "TagGUID", tag.Id);
                 cmd.Execute();
             }
+            DataChangedEventListener.Instance.Raise(_table, DataChangedEventArgs.DataAction.Insert, entityId);
         }
 
         public void Remove(Guid entityId, Tag tag)
@@ -47,8 +49,9 @@ namespace UriosCommon.BusinessLayer.Entities
                 cmd.Where.AddWhere(_entityColumn, entityId);
                 cmd.Where.AddWhere(_table + "TagGUID", tag.Id);
                 cmd.Where.AddWhere(_table + "IsDeleted", false);
-                cmd.Execute();
+                if (cmd.Execute() == 0) return;
             }
+            DataChangedEventListener.Instance.Raise(_table, DataChangedEventArgs.DataAction.Delete, entityId);
         }
 
         public IEnumerable<Tag> GetAll(Guid entityId)
