@@ -9,6 +9,7 @@ using Autofac;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
 using System.ComponentModel;
+using LicenseManager = UriosCommon.LicenseManager;
 using System.Threading;
 using Ixmemex.DataControllers.FileControllers;
 using UriosCommon.BusinessLayer.Entities;

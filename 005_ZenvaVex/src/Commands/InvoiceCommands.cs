@@ -21,7 +21,6 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.Modules;
-using UriosCommon.Modules.Mailing;
 using UriosCommon.Printing;
 using UriosCommon.Securities;
 using System.Threading.Tasks;

@@ -5,7 +5,7 @@ using Norlania.Library;
 using ZenvaVex.Forms.SettingsGui.UserSettings;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
-using UriosCommon.PrinterTools;
+using static UriosCommon.PrinterTools;
 
 namespace ZenvaVex.Forms.PrintPreviewGui
 {

@@ -15,7 +15,6 @@ using ZenvaVex.Forms.SettingsGui.Reminders;
 using ZenvaVex.Forms.SettingsGui.Reports;
 using ZenvaVex.Forms.SettingsGui.UserSettings;
 using UriosCommon.DatabaseLayer.Enumerations;
-using UriosCommon.Lawyer;
 using Norlania.BusinessLogic;
 using UriosCommon.BusinessLayer;
 using Norlania.GUI;
