@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using UriosCommon;
 using UriosCommon.DatabaseLayer.DataQueryReaders;
-using UriosCommon.DatabaseLayer.DataQueryReaders.Methods;
 using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 

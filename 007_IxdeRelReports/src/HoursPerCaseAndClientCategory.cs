@@ -10,9 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using UriosCommon.BusinessLayer.Entities;
-using IxdeRel.BusinessLayer.Helpers;
-using IxdeRel.BusinessLayer.Helpers.ReportAbstract;
-using IxdeRel.BusinessLayer.InputQuestionnaire;
 using IxdeRel.Utilities;
 using IxdeRel.WpfDocument;
 

@@ -13,7 +13,6 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.DataQueryReaders;
-using UriosCommon.GlobalReportManagement;
 using EmployeeList = UriosCommon.BusinessLayer.Entities.Lists.EmployeeList;
 
 namespace IxdeRel.Reports

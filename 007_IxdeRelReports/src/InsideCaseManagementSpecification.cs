@@ -7,11 +7,8 @@ using Norlania.DataAccess.AbstractClasses;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.BusinessLayer.ValueLists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.Printing;
-using UriosCommon.Printing.InvoiceWithAttachment;
-using IxdeRel.Library;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

@@ -12,7 +12,6 @@ using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.DatabaseLayer.DataCommands;
 using UriosCommon.DatabaseLayer.DataFilters;
 using IxdeRel.Utilities;
 using IxdeRel.WpfDocument;
