@@ -8,13 +8,9 @@ using UriosCommon.DatabaseLayer.DataFilters;
 
 namespace UriosCommon.BusinessLayer.Entities
 {
-    /// <summary>What the case summary, invoicing and archiving read of a case: time, disbursements, escrow, agenda and fee policy.</summary>
+    /// <summary>What the case summary, invoicing and archiving read of a case: time, disbursements, escrow and agenda.</summary>
     public partial class Case
     {
-        private FeePolicy _feePolicy;
-
-        public FeePolicy FeePolicy => FeePolicyId == Guid.Empty ? null : _feePolicy != null && _feePolicy.Id == FeePolicyId ? _feePolicy : (_feePolicy = new FeePolicy(FeePolicyId));
-
         /// <summary>The latest activity, or Activity.Undefined when the case has none.</summary>
         public Activity LastActivity => Activities.OrderBy(activity => activity.Date).ThenBy(activity => activity.DayOrder).LastOrDefault() ?? Activity.Undefined;
 
