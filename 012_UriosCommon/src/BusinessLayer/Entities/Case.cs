@@ -184,7 +184,7 @@ namespace UriosCommon.BusinessLayer.Entities
         }
 
         /// <summary>Every party, including those removed since the case was read (Status Deleted).</summary>
-        public IEnumerable<IClientRelationship> GetAllPartyRelationships() => Parties;
+        public ICollection<IClientRelationship> GetAllPartyRelationships() => Parties.ToList<IClientRelationship>();
 
         /// <summary>The parties that pay a share of the case.</summary>
         public ICollection<IClientRelationship> GetPayableRelationships()
