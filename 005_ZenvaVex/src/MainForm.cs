@@ -11,6 +11,7 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.Enumerations;
 using ZenvaVex.Forms;
+using ZenvaVex.Forms.ReportGui;
 using ZenvaVex.Tabs;
 
 namespace ZenvaVex
@@ -173,6 +174,10 @@ namespace ZenvaVex
             var file = new ToolStripMenuItem("&Bestand");
             file.DropDownItems.Add(new ToolStripMenuItem("&Afsluiten", null, (sender, e) => Close()));
             _menu.Items.Add(file);
+
+            var extra = new ToolStripMenuItem("&Extra");
+            extra.DropDownItems.Add(new ToolStripMenuItem("&Rapportages, exporteren en importeren...", Properties.Resources.table, (sender, e) => new ReportWizard().StartWizard()));
+            _menu.Items.Add(extra);
         }
 
         /// <summary>Draws each tab in the colour of its part of the program, the selected one in bold.</summary>

@@ -45,6 +45,8 @@ namespace ZenvaVex.Tests
                 Assert.Equal("Anna de Vries", form.Employee.FullName);
                 Assert.Equal(new[] { "Cockpit" }, form.TabCaptions.ToArray());
                 Assert.Equal(form.TabCaptions.Count(), form.TabItems.Count());
+                var menuItems = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(menu => menu.DropDownItems.OfType<ToolStripItem>());
+                Assert.Contains(menuItems, item => item.Text.StartsWith("&Rapportages"));
             }
             finally
             {
