@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using Ixmemex.DataControllers.CaseControllers;
+using Ixmemex.DataControllers.FileControllers;
+using Ixmemex.DataControllers.IncassoClaimControllers;
+using Ixmemex.DataModels.IncassoClaimModels;
 using Ixmemex.DataControllers.RelationControllers;
 using Ixmemex.DataModels;
 using Ixmemex.DataModels.CaseModels;
@@ -203,6 +206,63 @@ namespace UriosCommon.Tests
             {
                 Configuration.Instance.SetOfficeSetting("ClientsNumberMethod", (int)Configuration.NumberMethod.None);
             }
+        }
+
+        [Fact]
+        public void ContactPersonGridShowsPersonsWithTheirCasesAndLabelsShowOnCaseLines()
+        {
+            var company = new Client { Type = ClientType.Organization, CompanyName = "Zorg BV" };
+            var person = new ContactPerson { Surname = "Hendriks", CallName = "Els", BusinessUnit = "Juridische zaken" };
+            person.AddContact(ContactInformationTypeEnumeration.Telephone, "010-7654321");
+            company.ContactPersons.Add(person);
+            company.Save();
+            Case c = NewCase("Zorgcontract", (company, 0, 1m));
+            person.SaveCasesForClient(company.Id, new System.Collections.Generic.List<Guid> { c.Id });
+            person.Save();
+            Assert.Equal(new[] { c.Id }, new ContactPerson(person.Id).GetCaseIdsForClient(company.Id));
+
+            var persons = (GridDataModel)new ContactPersonGridController { Config = LocalConfig.Instance }.GetDataModel(new ContactPersonFilter { ClientId = company.Id });
+            ContactPersonGridLineDataModel line = persons.GetAllLines<ContactPersonGridLineDataModel>().Single();
+            Assert.Equal("Hendriks, Els (Juridische zaken)", line.BusinessUnitAndPersonName);
+            Assert.Equal("010-7654321", line.PhoneNumbersString);
+            Assert.Equal("Zorgcontract (D-Zorgcontract)", line.CasesString);
+
+            var tag = new Tag { Code = "SPOED", Color = 255, AvailableForCases = true };
+            tag.Save();
+            c.AddTag(tag);
+            c.AddTag(tag);
+            var cases = (GridDataModel)new CaseGridController { Config = LocalConfig.Instance }.GetDataModel(new CaseFilter { CaseId = c.Id, TagId = tag.Id });
+            Assert.Equal("SPOED", cases.GetAllLines<CaseGridLineDataModel>().Single().Labels.Single().Code);
+        }
+
+        [Fact]
+        public void IncassoClaimsOfACaseShowWithTheirClient()
+        {
+            Client debtor = NewPerson("Schuldenaar");
+            Case c = NewCase("Incasso", (debtor, 3, 0m));
+            var claim = new IncassoClaim { CaseId = c.Id, ClientId = debtor.Id, InvoiceNumber = "F-17", Amount = 250m, IsPaid = Trivalent.No };
+            Assert.Equal(DataValidationEnumeration.Valid, claim.Validate().Validation);
+            claim.Save();
+            Assert.Equal(DataValidationEnumeration.Error, new IncassoClaim { CaseId = c.Id, ClientId = debtor.Id }.Validate().Validation);
+
+            var model = (GridDataModel)new IncassoClaimGridController { Config = LocalConfig.Instance }.GetDataModel(new IncassoClaimFilter { CaseId = c.Id });
+            IncassoClaimDataModel line = model.GetAllLines<IncassoClaimDataModel>().Single();
+            Assert.Equal(250m, line.IncassoClaimAmount);
+            Assert.Equal("Deels voldaan", line.IncassoClaimIsPaidDisplayValue);
+            Assert.Equal("Schuldenaar, J.", line.GetClientLastNameFirstName);
+        }
+
+        [Fact]
+        public void FilesAreStoredByKeyAndReplacedInPlace()
+        {
+            var files = new FileController();
+            string key = "Template_" + Guid.NewGuid();
+            var first = files.InsertOrUpdateFileContent(key, new byte[] { 1, 2, 3 });
+            var second = files.InsertOrUpdateFileContent(key, new byte[] { 4 });
+            Assert.Equal(first.Id, second.Id);
+            Assert.Equal(new byte[] { 4 }, files.GetModel(key).FileContent);
+            files.DeleteFileContent(key);
+            Assert.Null(files.GetModel(key));
         }
 
         [Fact]
