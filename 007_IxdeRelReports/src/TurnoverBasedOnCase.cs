@@ -9,8 +9,6 @@ using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
-using UriosCommon.DatabaseLayer.Helpers;
-using IxdeRel.Engines;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

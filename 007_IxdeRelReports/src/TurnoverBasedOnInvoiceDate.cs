@@ -2,7 +2,6 @@ using System.Windows.Documents;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.DataQueryReaders;
-using IxdeRel.Helpers;
 using IxdeRel.WpfDocument;
 using System;
 using System.Collections.Generic;

@@ -21,7 +21,7 @@ namespace UriosCommon.BusinessLayer
             Open(id);
         }
 
-        public Guid Id { get; set; }
+        public virtual Guid Id { get; set; }
 
         /// <summary>True until the object is read from or saved to the database.</summary>
         public bool IsNew { get; private set; } = true;

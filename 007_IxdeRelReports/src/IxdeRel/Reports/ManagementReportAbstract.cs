@@ -199,10 +199,16 @@ namespace IxdeRel.Reports
             return cell;
         }
 
-        /// <summary>Minutes in the office's time notation; zero gives an empty text unless showZero.</summary>
-        protected string FormatDuration(int minutes, bool showZero)
+        /// <summary>Minutes as hours: "1,50" with a comma separator, else "1:30".</summary>
+        protected string FormatDuration(int minutes, bool useCommaSeparator)
         {
-            return minutes == 0 && !showZero ? string.Empty : GlobalMethods.FormatDuration(minutes);
+            return useCommaSeparator ? NorlaniaToStringConverter.MinutesToTwoDecimalClock(minutes) : NorlaniaToStringConverter.MinutesToDigitalClock(minutes);
+        }
+
+        /// <summary>An amount in Dutch notation with two decimals, zero included: "1.234,50".</summary>
+        protected string FormatAmount(decimal amount)
+        {
+            return NorlaniaToStringConverter.MoneyToPrintableString(amount);
         }
 
         protected Chart CreateStackedColumnChart(params SeriesDefinition[] series)
