@@ -90,7 +90,7 @@ namespace UriosCommon.BusinessLayer
         }
 
         private static ICollection<Guid> GetBillableItems(string table, string shareTable, string item, Guid clientId, Guid caseId, Guid companyId, Guid lawyerId,
-            DateTime startDate, DateTime endDate, out Set<Guid> billableCases)
+            DateTime startDate, DateTime endDate, out Set<Guid> billableCases, bool allCases = false)
         {
             var ids = new List<Guid>();
             billableCases = new Set<Guid>();
@@ -113,7 +113,7 @@ namespace UriosCommon.BusinessLayer
                 {
                     cmd.Where.AddWhere(table + "CaseGUID", caseId);
                 }
-                else
+                else if (!allCases)
                 {
                     cmd.Where.AddWhere("CasesBillSeparately", false);
                     cmd.Where.AddWhere("CasesType", (int)CaseType.Internal, DbFieldComparer.NotEqual);
@@ -133,6 +133,352 @@ namespace UriosCommon.BusinessLayer
                 }
             }
             return ids;
+        }
+
+        #endregion
+
+        #region Amounts to bill
+
+        /// <summary>An activity's share of one client with its amount at the hour fee.</summary>
+        private sealed class ActivityShare
+        {
+            public Guid ActivityId, ClientId, CaseId, LawyerId, CompanyId;
+            public bool BillSeparately;
+            public decimal Amount;
+        }
+
+        /// <summary>
+        /// The clients' shares of activities (not cancelled; not billed for that client unless
+        /// asked) with their amounts at the hour fee of the case's policy, times the share when asked.
+        /// </summary>
+        private static List<ActivityShare> ReadActivityShares(Action<WhereConditions> narrow, bool includeBilled, bool applyShare = true)
+        {
+            var result = new List<ActivityShare>();
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = "Activities";
+                cmd.AddInnerJoin("ActivityForClient", "ActivityForClientActivityGUID", "ActivitiesGUID");
+                cmd.AddInnerJoin("Cases", "CasesGUID", "ActivitiesCaseGUID");
+                foreach (string field in new[] { "ActivitiesGUID", "ActivitiesCaseGUID", "ActivitiesLawyerGUID", "ActivitiesDate", "ActivitiesDuration", "ActivitiesRateFactor",
+                    "ActivityForClientClientGUID", "ActivityForClientPercentage", "CasesFeePolicyGUID", "CasesDefaultLawyerGUID", "CasesCompanyGUID", "CasesBillSeparately" })
+                    cmd.AddField(field);
+                cmd.Where.AddWhere("ActivitiesIsDeleted", false);
+                cmd.Where.AddWhere("ActivitiesIsCanceled", false);
+                cmd.Where.AddWhere("ActivityForClientIsDeleted", false);
+                cmd.Where.AddWhere("CasesIsDeleted", false);
+                if (!includeBilled) cmd.Where.AddWhere("ActivityForClientIsBilled", false);
+                narrow(cmd.Where);
+                cmd.Execute();
+                while (cmd.Read())
+                {
+                    decimal share = applyShare ? cmd.GetDecimal("ActivityForClientPercentage") : 1M;
+                    decimal amount = FeePolicyCache.Instance.CalculateBillableAmount(cmd.GetGuid("CasesFeePolicyGUID"), cmd.GetGuid("ActivitiesLawyerGUID"),
+                        cmd.GetDateTime("ActivitiesDate"), cmd.GetInteger("ActivitiesDuration"), cmd.GetDecimal("ActivitiesRateFactor"));
+                    result.Add(new ActivityShare
+                    {
+                        ActivityId = cmd.GetGuid("ActivitiesGUID"), ClientId = cmd.GetGuid("ActivityForClientClientGUID"), CaseId = cmd.GetGuid("ActivitiesCaseGUID"),
+                        LawyerId = cmd.GetGuid("CasesDefaultLawyerGUID"), CompanyId = cmd.GetGuid("CasesCompanyGUID"), BillSeparately = cmd.GetBoolean("CasesBillSeparately"),
+                        Amount = Math.Round(amount * (share > 0 ? share : 1M), 2, MidpointRounding.AwayFromZero),
+                    });
+                }
+            }
+            return result;
+        }
+
+        private static void NarrowPeriod(WhereConditions where, DateTime startDate, DateTime endDate)
+        {
+            where.AddWhere("ActivitiesDate", startDate.Date, DbFieldComparer.GreaterThanOrEqual);
+            where.AddWhere("ActivitiesDate", endDate.Date.AddDays(1), DbFieldComparer.LessThan);
+        }
+
+        /// <summary>
+        /// The amounts to bill for the period per client (per case for cases billed on their own
+        /// invoice): the unbilled hour fees, plus the unbilled disbursements when asked, less the
+        /// retainers left (excluding VAT) when asked; for one lawyer, company or client when given.
+        /// </summary>
+        public static IDictionary<ClientBillingInformation, decimal> CalculateAmountsToBill(DateTime startDate, DateTime endDate, Guid lawyerId, Guid companyId,
+            bool disbursements, bool retainers, Guid clientId)
+        {
+            var sums = new Dictionary<Tuple<Guid, Guid>, decimal>();
+            void Narrow(WhereConditions where, string clientColumn)
+            {
+                if (lawyerId != Guid.Empty) where.AddWhere("CasesDefaultLawyerGUID", lawyerId);
+                if (companyId != Guid.Empty) where.AddWhere("CasesCompanyGUID", companyId);
+                if (clientId != Guid.Empty) where.AddWhere(clientColumn, clientId);
+            }
+            foreach (ActivityShare share in ReadActivityShares(where => { NarrowPeriod(where, startDate, endDate); Narrow(where, "ActivityForClientClientGUID"); }, false))
+                sums.AddToSum(Tuple.Create(share.ClientId, share.BillSeparately ? share.CaseId : Guid.Empty), share.Amount);
+            if (disbursements)
+            {
+                using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+                {
+                    cmd.TableName = "Disbursements";
+                    cmd.AddInnerJoin("DisbursementForClient", "DisbursementForClientDisbursementGUID", "DisbursementsGUID");
+                    cmd.AddInnerJoin("Cases", "CasesGUID", "DisbursementsCaseGUID");
+                    cmd.AddField("DisbursementForClientClientGUID");
+                    cmd.AddField("DisbursementsCaseGUID");
+                    cmd.AddField("CasesBillSeparately");
+                    cmd.AddFieldAs("DisbursementsAmount * (CASE WHEN DisbursementForClientPercentage > 0 THEN DisbursementForClientPercentage ELSE 1 END)", "BillableAmount");
+                    cmd.Where.AddWhere("DisbursementsIsDeleted", false);
+                    cmd.Where.AddWhere("DisbursementsIsCanceled", false);
+                    cmd.Where.AddWhere("DisbursementForClientIsDeleted", false);
+                    cmd.Where.AddWhere("DisbursementForClientIsBilled", false);
+                    cmd.Where.AddWhere("CasesIsDeleted", false);
+                    cmd.Where.AddWhere("DisbursementsDate", endDate.Date.AddDays(1), DbFieldComparer.LessThan);
+                    Narrow(cmd.Where, "DisbursementForClientClientGUID");
+                    cmd.Execute();
+                    while (cmd.Read())
+                        sums.AddToSum(Tuple.Create(cmd.GetGuid("DisbursementForClientClientGUID"), cmd.GetBoolean("CasesBillSeparately") ? cmd.GetGuid("DisbursementsCaseGUID") : Guid.Empty),
+                            Math.Round(cmd.GetDecimal("BillableAmount"), 2, MidpointRounding.AwayFromZero));
+                }
+            }
+            if (retainers)
+            {
+                foreach (Retainer retainer in EntityRows.Read<Retainer>("Retainers", cmd =>
+                {
+                    cmd.Where.AddWhere("RetainersIsDeleted", false);
+                    cmd.Where.AddWhere("RetainersAmountLeft", 0M, DbFieldComparer.GreaterThan);
+                    if (clientId != Guid.Empty) cmd.Where.AddWhere("RetainersClientGUID", clientId);
+                }))
+                {
+                    var key = sums.Keys.FirstOrDefault(k => k.Item1 == retainer.ClientId && (k.Item2 == retainer.CaseId || k.Item2 == Guid.Empty));
+                    if (key != null)
+                        sums[key] -= Math.Round(retainer.AmountLeft / (1 + retainer.VatPercentage), 2, MidpointRounding.AwayFromZero);
+                }
+            }
+            var result = new Dictionary<ClientBillingInformation, decimal>();
+            foreach (var pair in sums)
+            {
+                Client client;
+                try { client = new Client(pair.Key.Item1); }
+                catch (Norlania.DataAccess.DataNotFoundException) { continue; }
+                result[new ClientBillingInformation(client, pair.Key.Item2 == Guid.Empty ? null : new Case(pair.Key.Item2), lawyerId, companyId)] = pair.Value;
+            }
+            return result;
+        }
+
+        /// <summary>The amounts to bill to the client until today, for one case owner when given.</summary>
+        public static IDictionary<ClientBillingInformation, decimal> GetAmountsToBillForClient(Guid clientId, Guid lawyerId)
+        {
+            return CalculateAmountsToBill(NoStart, DateTime.Today, lawyerId, Guid.Empty, true, false, clientId);
+        }
+
+        /// <summary>
+        /// Per client and case (key1) and activity (key2) the amount of the activity's share at the
+        /// hour fee, for the activities meeting the raw condition (on Activities and Cases).
+        /// </summary>
+        public static IMatrixDictionary<KeyValuePair<Guid, Guid>, Guid, decimal> CalculateAmountsActivitiesToBill(string whereClause, bool includeBilled, bool applyClientShare)
+        {
+            var result = new MatrixDictionary<KeyValuePair<Guid, Guid>, Guid, decimal>();
+            foreach (ActivityShare share in ReadActivityShares(where => { if (!string.IsNullOrWhiteSpace(whereClause)) where.AddWhere(whereClause); }, includeBilled, applyClientShare))
+                result.Put(new KeyValuePair<Guid, Guid>(share.ClientId, share.CaseId), share.ActivityId, share.Amount);
+            return result;
+        }
+
+        /// <summary>The sum of the amounts of one client and case.</summary>
+        public static decimal GetSumByCaseAndClientId(this IMatrixDictionary<KeyValuePair<Guid, Guid>, Guid, decimal> amounts, Guid caseId, Guid clientId)
+        {
+            return amounts.ValuesByKey1(new KeyValuePair<Guid, Guid>(clientId, caseId)).Sum();
+        }
+
+        /// <summary>
+        /// The hour fees of the client's activities in the period (of the case when given, of the
+        /// lawyer or company when given), unbilled only unless includeBilled.
+        /// </summary>
+        public static decimal CalculateNetSalary(DateTime startDate, DateTime endDate, Guid lawyerId, Guid companyId, Guid clientId, Guid caseId, bool includeBilled)
+        {
+            return ReadActivityShares(where =>
+            {
+                NarrowPeriod(where, startDate, endDate);
+                if (lawyerId != Guid.Empty) where.AddWhere("CasesDefaultLawyerGUID", lawyerId);
+                if (companyId != Guid.Empty) where.AddWhere("CasesCompanyGUID", companyId);
+                if (clientId != Guid.Empty) where.AddWhere("ActivityForClientClientGUID", clientId);
+                if (caseId != Guid.Empty) where.AddWhere("ActivitiesCaseGUID", caseId);
+            }, includeBilled).Sum(share => share.Amount);
+        }
+
+        /// <summary>The unbilled hour fees of the client (and case) up to the period end.</summary>
+        public static decimal CalculateNetSalaryToBill(DateTime periodEnd, Guid lawyerId, Guid companyId, Guid clientId, Guid caseId)
+        {
+            return CalculateNetSalary(NoStart, periodEnd, lawyerId, companyId, clientId, caseId, false);
+        }
+
+        /// <summary>The hour fees of all the case's activities in the period, billed or not (for hour alarms).</summary>
+        public static decimal CalculateNetSalaryForCase(DateTime startDate, DateTime endDate, Guid caseId)
+        {
+            return ReadActivityShares(where => { NarrowPeriod(where, startDate, endDate); where.AddWhere("ActivitiesCaseGUID", caseId); }, true).Sum(share => share.Amount);
+        }
+
+        /// <summary>The office-cost percentage of one of the concept's activities (that of its case's fee policy).</summary>
+        public static decimal GetOfficeCostsOfRandomActivity(ConceptInvoice invoice)
+        {
+            Guid activityId = invoice.ActivityIds.FirstOrDefault();
+            if (activityId == Guid.Empty) return OfficeCosts.Instance.GetPercentage(invoice.Date, Guid.Empty);
+            Guid caseId = invoice.IsDebet ? new Activity(activityId).CaseId : new InvoicedActivity(activityId).CaseId;
+            FeePolicy policy = FeePolicyCache.Instance.GetFeePolicyByCaseId(caseId);
+            return OfficeCosts.Instance.GetPercentage(invoice.Date, policy?.Id ?? Guid.Empty);
+        }
+
+        #endregion
+
+        #region Checks before period billing
+
+        private static void NarrowSenders(WhereConditions where, Configuration.CompanyStructure structure, ICollection<Guid> senderIds)
+        {
+            if (structure == Configuration.CompanyStructure.Companies) where.AddWhere("CasesCompanyGUID", senderIds.ToList());
+            else if (structure == Configuration.CompanyStructure.OfficePerLawyer) where.AddWhere("CasesDefaultLawyerGUID", senderIds.ToList());
+        }
+
+        /// <summary>The number of relations in open cases of the senders for which it is not known whether they pay or get legal aid.</summary>
+        public static int GetCountOfClientsUnknownPayingOrProDeo(Configuration.CompanyStructure structure, ICollection<Guid> senderIds)
+        {
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = "CaseForClient";
+                cmd.Distinct = true;
+                cmd.AddField("CaseForClientClientGUID");
+                cmd.AddInnerJoin("Cases", "CasesGUID", "CaseForClientCaseGUID");
+                cmd.Where.AddWhere("CaseForClientIsDeleted", false);
+                cmd.Where.AddWhere("CasesIsDeleted", false);
+                cmd.Where.AddWhere("CasesPhase", (int)CasePhase.Active);
+                cmd.Where.AddWhere("CaseForClientPercentage", 0M, DbFieldComparer.GreaterThan);
+                cmd.Where.AddWhere("CaseForClientProDeo", (int)Trivalent.Unknown);
+                NarrowSenders(cmd.Where, structure, senderIds);
+                cmd.Execute();
+                int count = 0;
+                while (cmd.Read()) count++;
+                return count;
+            }
+        }
+
+        /// <summary>The number of open cases without a company of the office.</summary>
+        public static int GetCountOfCasesWithUnknownCompanies()
+        {
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = "Cases";
+                cmd.AddCount("CasesGUID");
+                cmd.Where.AddWhere("CasesIsDeleted", false);
+                cmd.Where.AddWhere("CasesPhase", (int)CasePhase.Active);
+                cmd.Where.AddWhere(GuidValue.IsEmpty("CasesCompanyGUID"));
+                cmd.Execute();
+                return cmd.ReadScalarAsInteger();
+            }
+        }
+
+        /// <summary>
+        /// A warning naming the employees with unbilled activities in the period on hour-fee cases
+        /// for which no hour fee is known; null when every activity has one.
+        /// </summary>
+        public static string GetMessageForMissingHourFees(Configuration.CompanyStructure structure, ICollection<Guid> senderIds, DateTime startDate, DateTime endDate)
+        {
+            var missing = new SortedSet<string>();
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = "Activities";
+                cmd.Distinct = true;
+                cmd.AddInnerJoin("Cases", "CasesGUID", "ActivitiesCaseGUID");
+                cmd.AddInnerJoin("Lawyers", "LawyersGUID", "ActivitiesLawyerGUID");
+                cmd.AddField("ActivitiesLawyerGUID");
+                cmd.AddField("ActivitiesDate");
+                cmd.AddField("CasesFeePolicyGUID");
+                cmd.AddField("LawyersName");
+                cmd.Where.AddWhere("ActivitiesIsDeleted", false);
+                cmd.Where.AddWhere("ActivitiesIsCanceled", false);
+                cmd.Where.AddWhere("ActivitiesIsBilled", 0.995M, DbFieldComparer.LessThan);
+                cmd.Where.AddWhere("CasesIsDeleted", false);
+                NarrowPeriod(cmd.Where, startDate, endDate);
+                NarrowSenders(cmd.Where, structure, senderIds);
+                cmd.Execute();
+                while (cmd.Read())
+                {
+                    FeePolicy policy = FeePolicyCache.Instance.GetFeePolicyById(cmd.GetGuid("CasesFeePolicyGUID"));
+                    if (policy != null && policy.BillsHours && policy.GetHourFee(cmd.GetGuid("ActivitiesLawyerGUID"), cmd.GetDateTime("ActivitiesDate")) == 0M)
+                        missing.Add(cmd.GetString("LawyersName"));
+                }
+            }
+            return missing.Count == 0 ? null : "Voor " + string.Join(", ", missing) + " is in deze periode geen uurtarief bekend.";
+        }
+
+        #endregion
+
+        #region Lists for editing concepts
+
+        /// <summary>The client's activities whose share for the client is not billed, of the company or the lawyer's cases when given.</summary>
+        public static ICollection<Guid> GetNonBilledActivityIdsForClient(Guid clientId) => NonBilled("Activities", "ActivityForClient", "Activity", clientId, null, Guid.Empty);
+        public static ICollection<Guid> GetNonBilledActivityIdsForClientAndCompany(Guid clientId, Guid companyId) => NonBilled("Activities", "ActivityForClient", "Activity", clientId, "CasesCompanyGUID", companyId);
+        public static ICollection<Guid> GetNonBilledActivityIdsForClientAndLawyer(Guid clientId, Guid lawyerId) => NonBilled("Activities", "ActivityForClient", "Activity", clientId, "CasesDefaultLawyerGUID", lawyerId);
+
+        /// <summary>The activities on final debit invoices of the client that are not credited, of the company or lawyer when given.</summary>
+        public static ICollection<Guid> GetNonCreditedInvoicedActivityIdsForClient(Guid clientId) => NonCredited("InvoicedActivities", clientId, null, Guid.Empty);
+        public static ICollection<Guid> GetNonCreditedInvoicedActivityIdsForClientAndCompany(Guid clientId, Guid companyId) => NonCredited("InvoicedActivities", clientId, "InvoicesCompanyGUID", companyId);
+        public static ICollection<Guid> GetNonCreditedInvoicedActivityIdsForClientAndLawyer(Guid clientId, Guid lawyerId) => NonCredited("InvoicedActivities", clientId, "InvoicesEmployeeGUID", lawyerId);
+        public static ICollection<Guid> GetNonCreditedInvoicedDisbursementIdsForClient(Guid clientId) => NonCredited("InvoicedDisbursements", clientId, null, Guid.Empty);
+        public static ICollection<Guid> GetNonCreditedInvoicedDisbursementIdsForClientAndCompany(Guid clientId, Guid companyId) => NonCredited("InvoicedDisbursements", clientId, "InvoicesCompanyGUID", companyId);
+        public static ICollection<Guid> GetNonCreditedInvoicedDisbursementIdsForClientAndLawyer(Guid clientId, Guid lawyerId) => NonCredited("InvoicedDisbursements", clientId, "InvoicesEmployeeGUID", lawyerId);
+
+        private static ICollection<Guid> NonBilled(string table, string shareTable, string item, Guid clientId, string column, Guid id)
+        {
+            return GetBillableItems(table, shareTable, item, clientId, Guid.Empty, column == "CasesCompanyGUID" ? id : Guid.Empty,
+                column == "CasesDefaultLawyerGUID" ? id : Guid.Empty, NoStart, DateTime.Today.AddYears(100), out Set<Guid> _, true);
+        }
+
+        private static ICollection<Guid> NonCredited(string table, Guid clientId, string column, Guid id)
+        {
+            var ids = new List<Guid>();
+            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+            {
+                cmd.TableName = table;
+                cmd.AddField(table + "GUID");
+                cmd.AddInnerJoin("Invoices", "InvoicesGUID", table + "InvoiceGUID");
+                cmd.Where.AddWhere("InvoicesClientGUID", clientId);
+                cmd.Where.AddWhere("InvoicesIsConcept", false);
+                cmd.Where.AddWhere("InvoicesIsDebet", true);
+                cmd.Where.AddWhere("InvoicesIsDeleted", false);
+                cmd.Where.AddWhere(table + "IsDeleted", false);
+                cmd.Where.AddWhere(table + "IsCredited", false);
+                if (column != null && id != Guid.Empty) cmd.Where.AddWhere(column, id);
+                cmd.AddOrderByField(table + "Date");
+                cmd.Execute();
+                while (cmd.Read()) ids.Add(cmd.GetGuid(table + "GUID"));
+            }
+            return ids;
+        }
+
+        #endregion
+
+        #region Invoices of cases and owners
+
+        /// <summary>The final debit invoices for the case that are not paid in full.</summary>
+        public static IEnumerator<FinalInvoice> GetListOfNonPaidInvoicesByCase(Guid caseId)
+        {
+            var ids = new HashSet<Guid>(InvoiceIdsOfCases(new[] { caseId }));
+            var list = new FinalInvoiceList();
+            if (ids.Count > 0)
+                list.ReadList(new DatabaseLayer.DataFilters.InvoiceFilter { InvoiceIds = ids, IsDebet = Trivalent.True, IsPaid = NoPartialYes.No });
+            return list.GetEnumerator();
+        }
+
+        private static List<Guid> InvoiceIdsOfCases(ICollection<Guid> caseIds)
+        {
+            var ids = new HashSet<Guid>();
+            foreach (var source in new[] { Tuple.Create("Invoices", "InvoicesGUID", "InvoicesCaseGUID"),
+                Tuple.Create("InvoicedActivities", "InvoicedActivitiesInvoiceGUID", "InvoicedActivitiesCaseGUID"),
+                Tuple.Create("InvoicedDisbursements", "InvoicedDisbursementsInvoiceGUID", "InvoicedDisbursementsCaseGUID"),
+                Tuple.Create("FixedTurnover", "FixedTurnoverInvoiceGUID", "FixedTurnoverCaseGUID") })
+            {
+                using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
+                {
+                    cmd.TableName = source.Item1;
+                    cmd.Distinct = true;
+                    cmd.AddField(source.Item2);
+                    cmd.Where.AddWhere(source.Item3, caseIds.ToList());
+                    cmd.Where.AddWhere(source.Item1 + "IsDeleted", false);
+                    cmd.Execute();
+                    while (cmd.Read()) ids.Add(cmd.GetGuid(source.Item2));
+                }
+            }
+            return ids.ToList();
         }
 
         #endregion

@@ -44,7 +44,15 @@ namespace UriosCommon.BusinessLayer.Entities
                 _clientId = value;
             }
         }
-        public virtual Client Client => _clientId == Guid.Empty ? null : _client ?? (_client = new Client(_clientId));
+        public virtual Client Client
+        {
+            get { return _clientId == Guid.Empty ? null : _client ?? (_client = new Client(_clientId)); }
+            set
+            {
+                _client = value;
+                _clientId = value?.Id ?? Guid.Empty;
+            }
+        }
         public Guid CaseId { get; set; }
         public Guid CompanyId { get; set; }
         public Guid EmployeeId { get; set; }

@@ -1,7 +1,6 @@
 using System;
-using UriosCommon.BusinessLayer.Entities;
 
-namespace UriosCommon.BusinessLayer
+namespace UriosCommon.BusinessLayer.Entities
 {
     /// <summary>A letter addressed to a relation.</summary>
     public interface IHasClient

@@ -1,7 +1,6 @@
 using System.Net.Mail;
-using UriosCommon.BusinessLayer.Entities;
 
-namespace UriosCommon.BusinessLayer
+namespace UriosCommon.BusinessLayer.Entities
 {
     /// <summary>A letter that can be sent by e-mail, with an optional custom message.</summary>
     public interface IHasEmail : IHasClient, ILetterObject

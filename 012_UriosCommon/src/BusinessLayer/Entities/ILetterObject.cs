@@ -1,7 +1,6 @@
 using System;
-using UriosCommon.BusinessLayer.Entities;
 
-namespace UriosCommon.BusinessLayer
+namespace UriosCommon.BusinessLayer.Entities
 {
     /// <summary>A letter that can be printed, saved as PDF or sent: an invoice or a reminder.</summary>
     public interface ILetterObject

@@ -1,4 +1,4 @@
-namespace UriosCommon.BusinessLayer
+namespace UriosCommon.BusinessLayer.Entities
 {
     /// <summary>The texts of a letter that the user can edit before it is sent.</summary>
     public interface IEditableLetter : ILetterObject

@@ -1,7 +1,6 @@
 using System.Net.Mail;
-using UriosCommon.BusinessLayer.Entities;
 
-namespace UriosCommon.BusinessLayer
+namespace UriosCommon.BusinessLayer.Entities
 {
     /// <summary>
     /// The addresses an e-mailed letter goes to: those of its custom message when it has one, else
