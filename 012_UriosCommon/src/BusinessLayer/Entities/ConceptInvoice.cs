@@ -160,9 +160,10 @@ namespace UriosCommon.BusinessLayer.Entities
             return ids.ToList();
         }
 
+        /// <summary>Saves the concept; one that has been made final (IsConcept off) is saved as the final invoice and is left alone here.</summary>
         public override void Save()
         {
-            IsConcept = true;
+            if (!IsConcept) return;
             DataCommandFactory.Instance.BeginTransaction();
             try
             {

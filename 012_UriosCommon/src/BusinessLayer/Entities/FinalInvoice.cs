@@ -21,6 +21,7 @@ namespace UriosCommon.BusinessLayer.Entities
         private List<InvoicedDisbursement> _disbursements;
         private List<Retainer> _settledRetainers = new List<Retainer>();
         private bool _fromConcept;
+        private ConceptInvoice _concept;
 
         public FinalInvoice()
         {
@@ -146,6 +147,7 @@ namespace UriosCommon.BusinessLayer.Entities
             invoice.CopyHeaderFrom(concept);
             invoice.IsConcept = true;
             invoice._fromConcept = true;
+            invoice._concept = concept;
             invoice._fixedTurnovers = concept.GetAllFixedTurnovers().ToList();
             invoice._removedFixedTurnovers.AddRange(concept._removedFixedTurnovers);
             invoice._activities = InvoiceLogic.ComposeInvoicedActivities(concept);
@@ -233,6 +235,7 @@ namespace UriosCommon.BusinessLayer.Entities
             {
                 InvoiceLogic.WriteFinalInvoice(this, _settledRetainers);
                 _fromConcept = false;
+                _concept.IsConcept = false;
             }
             else
             {
