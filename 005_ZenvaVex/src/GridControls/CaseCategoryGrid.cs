@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Norlania.Library.Converters;
 using Norlania.GUI;
-using ZenvaVex.Util;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.DataFilters;

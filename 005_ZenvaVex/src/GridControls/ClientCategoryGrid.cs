@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Norlania.GUI;
-using ZenvaVex.Util;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using Norlania.DataAccess.AbstractClasses;

@@ -4,14 +4,10 @@ using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library;
 using Norlania.Library.DataTypes;
-using Ixmemex.DataControllers.Extensions;
 using Norlania.GUI;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
-using UriosCommon.BusinessLayer.Translators;
-using UriosCommon.BusinessLayer.Workers;
 using UriosCommon.DatabaseLayer;
-using UriosCommon.DatabaseLayer.Columns;
 using UriosCommon.DatabaseLayer.Schema;
 using UriosCommon.DatabaseLayer.SchemaUpdater;
 
@@ -313,6 +309,5 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced {
             }
         }
 
-        private readonly EncryptionWorker _worker = new EncryptionWorker();
     }
 }

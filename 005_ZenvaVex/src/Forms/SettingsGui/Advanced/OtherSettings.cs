@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
-using ZenvaVex.Forms.Planning;
 using static UriosCommon.BusinessLayer.Configuration;
 
 namespace ZenvaVex.Forms.SettingsGui.Advanced

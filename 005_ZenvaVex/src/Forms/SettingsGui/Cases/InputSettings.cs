@@ -4,12 +4,9 @@ using Norlania.GUI;
 using Norlania.Library.DataTypes;
 
 using ZenvaVex.Controls;
-using ZenvaVex.DataControllers;
-using ZenvaVex.Forms.PrintGui;
 
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.DataAccess;
 
 using Configuration = UriosCommon.BusinessLayer.Configuration;
 

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 
 
-using ZenvaVex.Enums;
 using ZenvaVex.Forms.SettingsGui.Clients;
 using ZenvaVex.GridControls;
 
-using global::ZenvaVex.Resources;
 using global::ZenvaVex.Forms.SettingsGui.Shared;
 using global::ZenvaVex.Forms.CategoryGui;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.Library;
-using ZenvaVex.Gui;
 using ZenvaVex.Properties;
 using UriosCommon.BusinessLayer;
 

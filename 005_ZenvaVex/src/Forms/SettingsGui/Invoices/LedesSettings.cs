@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.GUI;
-using ZenvaVex.Forms.ErrorInFormsGui;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 

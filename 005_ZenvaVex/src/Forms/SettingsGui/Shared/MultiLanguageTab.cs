@@ -19,7 +19,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 		protected ConfigurationItem[] _configurationItems;
 		protected bool _useIntroductionAndClosingTab = false;
 		private bool[] _languageInUse;
-		private UserControl[,] _textBoxes;
+		private Control[,] _textBoxes;
 		private int _multiLineControlHeight = 75;
 		private readonly Dictionary<int, DictionaryFileInfo> _dictionaries = new Dictionary<int, DictionaryFileInfo>();
 
@@ -69,7 +69,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 
 		private void InitializeTextBoxArrays()
 		{
-			Array values = System.Enum.GetValues(typeof(Language));
+			Array values = System.Enum.GetValues(typeof(Language)).Cast<Language>().Distinct().ToArray();
 			// Concat with 0 keeps Max defined and non-negative even if the enum values are all
 			// negative; one extra slot lets index 0 be used.
 			var arrayLength = values.Cast<Language>()
@@ -78,7 +78,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 				.Max() + 1; // because index 0 is also used!
 			// Rows are enum values and columns are configuration items, so [language, item] gives
 			// one editor.
-			_textBoxes = new UserControl[arrayLength, _configurationItems.Length];
+			_textBoxes = new Control[arrayLength, _configurationItems.Length];
 
 			_languageInUse = new bool[arrayLength];
 			for (int i = 0; i < _languageInUse.Length; i++)
@@ -110,7 +110,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 				CreateAndAddLanguageTab(Language.DutchNetherlands);
 				return;
 			}
-			foreach (Language language in System.Enum.GetValues(typeof(Language)))
+			foreach (Language language in System.Enum.GetValues(typeof(Language)).Cast<Language>().Distinct())
 				if (language != Language.DontCare)
 					CreateAndAddLanguageTab(language);
 		}
@@ -146,7 +146,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			_languageInUse[(int)language] = true;
 		}
 
-		private int CreateLabelAndSingleLineTextBox(NorlaniaScrollablePanel panel, int top, string text, ref UserControl textBox)
+		private int CreateLabelAndSingleLineTextBox(NorlaniaScrollablePanel panel, int top, string text, ref Control textBox)
 		{
 			Label label = GuiMethods.CreateLabel(text, DpiAwareX(15), top);
 			panel.AddControl(label);
@@ -162,7 +162,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			return textBox.Bottom + _x10;
 		}
 
-		private int CreateLabelAndPlainMultiLineTextBox(NorlaniaScrollablePanel panel, int top, string text, ref UserControl textBox)
+		private int CreateLabelAndPlainMultiLineTextBox(NorlaniaScrollablePanel panel, int top, string text, ref Control textBox)
 		{
 			var y = top;
 			Label label = GuiMethods.CreateLabel(text, DpiAwareX(15), y);
@@ -179,7 +179,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			return y;
 		}
 
-		private int CreateLabelAndHtmlMultiLineTextBox(NorlaniaScrollablePanel panel, int top, string text, ref UserControl textBox, int language, bool showPayOnlineButton, string payOnlineUrl, string codeButtonIDeal)
+		private int CreateLabelAndHtmlMultiLineTextBox(NorlaniaScrollablePanel panel, int top, string text, ref Control textBox, int language, bool showPayOnlineButton, string payOnlineUrl, string codeButtonIDeal)
 		{
 			var y = top;
 

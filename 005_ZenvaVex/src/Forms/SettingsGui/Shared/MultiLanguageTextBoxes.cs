@@ -1,6 +1,7 @@
 namespace ZenvaVex.Forms.SettingsGui.Shared
 {
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.Windows.Forms;
 	using Norlania.BusinessLogic;
 	using Norlania.GUI;
@@ -16,7 +17,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 		protected ConfigurationItem _configurationItem;
 		private bool[] _languageInUse;
 
-		private System.Windows.Forms.UserControl[] _textBoxes;
+		private System.Windows.Forms.Control[] _textBoxes;
 
 		/// <summary>
 		/// Constructor
@@ -27,7 +28,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			if (!Configuration.Instance.ModuleLanguages)
 				nrOfLanguages++;
 			else
-				foreach (Language language in System.Enum.GetValues(typeof(Language)))
+				foreach (Language language in System.Enum.GetValues(typeof(Language)).Cast<Language>().Distinct())
 					if (language != Language.DontCare)
 						nrOfLanguages++;
 
@@ -64,7 +65,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			// The array is indexed by the enum value itself, so its length is the largest value
 			// plus one; unused indexes stay null.
 			var arrayLength = maxValue + 1; // because index 0 is also used!
-			_textBoxes = new System.Windows.Forms.UserControl[arrayLength];
+			_textBoxes = new System.Windows.Forms.Control[arrayLength];
 
 			_languageInUse = new bool[arrayLength];
 			for (int i = 0; i < _languageInUse.Length; i++)
@@ -86,7 +87,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			}
 			else
 			{
-				foreach (Language language in System.Enum.GetValues(typeof(Language)))
+				foreach (Language language in System.Enum.GetValues(typeof(Language)).Cast<Language>().Distinct())
 				{
 					if (language != Language.DontCare)
 					{
@@ -98,7 +99,7 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			Height = y;
 		}
 
-		private void CreateLabelAndTextBox(Language language, int y, ref System.Windows.Forms.UserControl textBox)
+		private void CreateLabelAndTextBox(Language language, int y, ref System.Windows.Forms.Control textBox)
 		{
 			var languageAttribute = Norlania.Library.DataTypes.LanguageTools.Instance.GetLanguageAttribute(language);
 			if (languageAttribute == null)
