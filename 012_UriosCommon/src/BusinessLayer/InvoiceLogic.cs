@@ -303,12 +303,6 @@ namespace UriosCommon.BusinessLayer
             return CalculateNetSalary(NoStart, periodEnd, lawyerId, companyId, clientId, caseId, false);
         }
 
-        /// <summary>The hour fees of all the case's activities in the period, billed or not (for hour alarms).</summary>
-        public static decimal CalculateNetSalaryForCase(DateTime startDate, DateTime endDate, Guid caseId)
-        {
-            return ReadActivityShares(where => { NarrowPeriod(where, startDate, endDate); where.AddWhere("ActivitiesCaseGUID", caseId); }, true).Sum(share => share.Amount);
-        }
-
         /// <summary>The office-cost percentage of one of the concept's activities (that of its case's fee policy).</summary>
         public static decimal GetOfficeCostsOfRandomActivity(ConceptInvoice invoice)
         {

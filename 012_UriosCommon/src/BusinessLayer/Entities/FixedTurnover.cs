@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
+using Newtonsoft.Json;
 using Norlania.DataAccess.DataCommands;
 using UriosCommon.DatabaseLayer.Enumerations;
 
@@ -10,7 +10,7 @@ namespace UriosCommon.BusinessLayer.Entities
     /// <summary>
     /// A fixed amount on an invoice (table FixedTurnover): fee, fixed price, retainer, pro deo
     /// amounts, reductions. Amount excludes VAT and office costs; OfficeCostsPercentage is charged on
-    /// top. Distribution divides the amount over employees ("id=amount;..."), for turnover reports.
+    /// top. Distribution divides the amount over employees (JSON, employee id to amount), for turnover reports.
     /// </summary>
     public class FixedTurnover : BusinessObject
     {
@@ -40,21 +40,15 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>The share of each employee; empty when the amount is not divided.</summary>
         public IDictionary<Guid, decimal> GetDistribution()
         {
-            var result = new Dictionary<Guid, decimal>();
-            foreach (string part in (Distribution ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] pair = part.Split('=');
-                if (pair.Length == 2 && Guid.TryParse(pair[0], out Guid employeeId)
-                    && decimal.TryParse(pair[1], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amount))
-                    result[employeeId] = amount;
-            }
-            return result;
+            string text = (Distribution ?? string.Empty).Trim();
+            return text.StartsWith("{") ? JsonConvert.DeserializeObject<Dictionary<Guid, decimal>>(text) ?? new Dictionary<Guid, decimal>() : new Dictionary<Guid, decimal>();
         }
 
+        /// <summary>Stores the shares (those that are not zero) as a JSON object of employee id and amount.</summary>
         public void SetDistribution(IDictionary<Guid, decimal> distribution)
         {
-            Distribution = distribution == null ? string.Empty
-                : string.Join(";", distribution.Where(pair => pair.Value != 0).Select(pair => pair.Key + "=" + pair.Value.ToString(CultureInfo.InvariantCulture)));
+            var shares = (distribution ?? new Dictionary<Guid, decimal>()).Where(pair => pair.Value != 0).ToDictionary(pair => pair.Key, pair => pair.Value);
+            Distribution = shares.Count == 0 ? string.Empty : JsonConvert.SerializeObject(shares);
         }
 
         internal FixedTurnover Copy(Guid invoiceId, decimal sign)
