@@ -1,13 +1,9 @@
 #region LibraryReferences
 
 using System.Windows.Controls;
-using Host = WPFExtensions.Controls.HostedPages.TwoColumnGridPanel;
 using Entities = UriosCommon.BusinessLayer.Entities;
 using System.Windows;
-using WPFExtensions.Listboxes;
-using WPFExtensions.Messages;
 using UriosCommon.BusinessLayer;
-using WPFExtensions.DataTypes;
 using WPFExtensions.Controls;
 
 #endregion

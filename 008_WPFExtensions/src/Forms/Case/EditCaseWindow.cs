@@ -2,13 +2,9 @@
 
 using System;
 using System.Windows.Controls;
-using Host = WPFExtensions.Controls.HostedPages.TwoColumnGridPanel;
 using Entities = UriosCommon.BusinessLayer.Entities;
 using System.Windows;
-using WPFExtensions.Listboxes;
-using WPFExtensions.Messages;
 using UriosCommon.BusinessLayer;
-using WPFExtensions.DataTypes;
 
 #endregion
 
