@@ -11,7 +11,7 @@ namespace UriosCommon.BusinessLayer.Entities
     /// A fee policy (table FeePolicies): an hour fee (DefaultAmount, or the HourRates by employee and
     /// start date), a fixed price or a subscription amount, with an optional reduction rate and office costs of its own.
     /// </summary>
-    public class FeePolicy : BusinessObject
+    public class FeePolicy : BusinessObject, IComparable<FeePolicy>, IComparable
     {
         private List<HourRate> _hourRates;
 
@@ -32,6 +32,8 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>Fraction of the period's hour fees given as reduction on hour-fee invoices.</summary>
         public decimal ReductionRate { get; set; }
         public int BundleMinutes { get; set; }
+        /// <summary>Whether the policy was deleted (cases may still name it).</summary>
+        public bool Deleted { get; private set; }
 
         /// <summary>Whether activities are billed at their hours (not for fixed prices and subscriptions).</summary>
         public bool BillsHours => Type == FeePolicyType.OneHourFee || Type == FeePolicyType.CompletePolicy;
@@ -44,6 +46,7 @@ namespace UriosCommon.BusinessLayer.Entities
             OfficeCosts = cmd.GetBoolean(Column("OfficeCosts"));
             ReductionRate = cmd.GetDecimal(Column("ReductionRate"));
             BundleMinutes = cmd.GetInteger(Column("BundleMinutes"));
+            Deleted = cmd.GetBoolean(Column("IsDeleted"));
             _hourRates = null;
         }
 
@@ -77,12 +80,12 @@ namespace UriosCommon.BusinessLayer.Entities
 
         /// <summary>
         /// The rate in force on the date: the employee's own rate when the policy has rates per
-        /// employee, else the general rate; null when no rate has started.
+        /// employee (CompletePolicy), else the general rate; null when no rate has started.
         /// </summary>
         public HourRate GetHourRate(Guid employeeId, DateTime date)
         {
             var started = GetAllHourRates().Where(rate => rate.StartDate <= date.Date).OrderByDescending(rate => rate.StartDate).ToList();
-            HourRate own = employeeId == Guid.Empty ? null : started.FirstOrDefault(rate => rate.EmployeeId == employeeId);
+            HourRate own = employeeId == Guid.Empty || Type != FeePolicyType.CompletePolicy ? null : started.FirstOrDefault(rate => rate.EmployeeId == employeeId);
             return own ?? started.FirstOrDefault(rate => rate.EmployeeId == Guid.Empty);
         }
 
@@ -100,6 +103,10 @@ namespace UriosCommon.BusinessLayer.Entities
 
         /// <summary>The office-cost percentage of cases with this policy on the date.</summary>
         public decimal GetOfficeCosts(DateTime date) => BusinessLayer.OfficeCosts.Instance.GetPercentage(date, Id);
+
+        public int CompareTo(FeePolicy other) => other == null ? 1 : string.Compare(Name, other.Name, StringComparison.CurrentCultureIgnoreCase);
+
+        public int CompareTo(object obj) => CompareTo(obj as FeePolicy);
 
         public override string ToString() => Name;
     }
