@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.DatabaseLayer.DataQueryReaders;
-using UriosCommon.DatabaseLayer.DataQueryReaders.Methods;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports {

@@ -103,16 +103,16 @@ namespace IxdeRel.Reports
             // Landscape gives room for up to eight columns, two widths of 250 plus six of 100.
             SetA4Landscape(_document);
 
-            string dateAsString = DateTools.ToLongDutchDate(DateTime.Today, withPrefixDate: false);
+            string dateAsString = DateTools.ToLongDutchDate(DateTime.Today);
 
             _document.Blocks.Add(DocumentTitle(_title));
             _document.Blocks.Add(StandardBold(dateAsString));
-            _document.Blocks.Add(Standard("Alle bedragen, ook het totaal, zijn exclusief kantoorkosten en exclusief btw."));
-            _document.Blocks.Add(Standard("Toevoegingen, abonnementen en insolventie dossiers zijn niet meegenomen."));
+            _document.Blocks.Add(ReportParagraphs.Standard("Alle bedragen, ook het totaal, zijn exclusief kantoorkosten en exclusief btw."));
+            _document.Blocks.Add(ReportParagraphs.Standard("Toevoegingen, abonnementen en insolventie dossiers zijn niet meegenomen."));
 
             if (_retainersForMultipleCases)
             {
-                _document.Blocks.Add(Standard("⚠ Voorschotten die niet gekoppeld zijn aan een dossier zijn niet opgenomen in dit rapport."));
+                _document.Blocks.Add(ReportParagraphs.Standard("⚠ Voorschotten die niet gekoppeld zijn aan een dossier zijn niet opgenomen in dit rapport."));
             }
 
             foreach (Employee employee in Employees.TypedAnswer)
@@ -231,7 +231,7 @@ namespace IxdeRel.Reports
 
         private TableCell CreateTextCell(string text)
         {
-            return new TableCell(Standard(text));
+            return new TableCell(ReportParagraphs.Standard(text));
         }
 
         private TableCell CreateMoneyCell(decimal amount)

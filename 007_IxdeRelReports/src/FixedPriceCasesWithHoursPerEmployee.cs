@@ -97,14 +97,14 @@ namespace IxdeRel.Reports
                 command.Where.AddWhere("CasesPhase", CasePhase.TypedAnswer.Select(phase => phase.Number));
                 // Limits the report to normal cases. Together with the DefinedFee policy type
                 // below, this keeps it to fixed-price cases.
-                command.Where.AddWhere("CasesType", (int)CaseKindEnum.Normal);
+                command.Where.AddWhere("CasesType", (int)UriosCommon.DatabaseLayer.Enumerations.CaseType.Standard);
 
                 //uitsluiten verwijderd
                 command.Where.AddWhere("ActivitiesIsDeleted", false);
                 command.Where.AddWhere("CasesIsDeleted", false);
                 command.Where.AddWhere("LawyersIsDeleted", false);
                 command.Where.AddWhere("FeePoliciesIsDeleted", false);
-                command.Where.AddWhere("FeePoliciesType", (int)InvoiceKindEnum.DefinedFee);
+                command.Where.AddWhere("FeePoliciesType", UriosCommon.DatabaseLayer.Enumerations.FeePolicyType.FixedPrice.IntegerValue);
 
                 command.Execute();
 

@@ -7,11 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using UriosCommon.BusinessLogic;
-using UriosCommon.BusinessLogic.DocumentGeneration.WrappedDocx;
-using UriosCommon.BusinessLogic.Printing;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.DataAccess;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

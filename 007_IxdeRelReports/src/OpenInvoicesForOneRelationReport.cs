@@ -62,7 +62,7 @@ namespace IxdeRel.Reports
                 invoiceFilter.ClientId = _client.Id;
 
                 _invoices = new FinalInvoiceList();
-                _invoices.ReadList(invoiceFilter);
+                ((FinalInvoiceList)_invoices).ReadList(invoiceFilter);
 
                 // Reminders and payments are limited to the invoices just read, so they always
                 // belong to this client's open invoices.
@@ -100,7 +100,7 @@ namespace IxdeRel.Reports
                 _document.Blocks.Add(ReportParagraphs.Standard("Memo: " + _client.Memo));
             }
 
-            _document.Blocks.Add(CreateClientTable(_client, IncludeMemoFields.TypedAnswer, true));
+            _document.Blocks.Add(CreateClientTable(_client, null, IncludeMemoFields.TypedAnswer, true));
         }
     }
 }

@@ -11,7 +11,6 @@ using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.BusinessLayer;
 using Norlania.Library.DataTypes;
 using UriosCommon.DatabaseLayer.Enumerations;
-using UriosCommon.BusinessLayer.Entities.ModulePropertiesEntities;
 
 namespace IxdeRel.Reports
 {
@@ -69,7 +68,7 @@ namespace IxdeRel.Reports
                     // Reminders add a dated line with zero amount, so they show in the history
                     // without changing the open amount.
                     lines.AddRange(_reminders
-                        .Where(reminder => reminder.CachedInvoiceIds.Contains(invoice.Id))
+                        .Where(reminder => reminder.InvoiceIds.Contains(invoice.Id))
                         .Select(reminder => new TableLine { Date = reminder.Date, Description = reminder.Type.LongName, Amount = 0m }));
                 }
 

@@ -12,7 +12,6 @@ using Norlania.BusinessLogic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
-using IxdeRel.ExportReports;
 
 namespace IxdeRel.Reports
 {

@@ -11,7 +11,7 @@ namespace IxdeRel.WpfDocument {
     /// <summary>
     /// Static helper methods which generate FlowDocument elements
     /// </summary>
-    public static class Elements {
+    public static partial class Elements {
         /// <summary>
         /// Generates a table element based on the given string array.
         /// Each string array element represents a column.
