@@ -768,6 +768,7 @@ namespace UriosCommon.BusinessLayer
                 cmd.AddValue("InvoicesLastPaymentDate", payments.Count == 0 ? (object)null : payments.Max(p => p.Date));
                 cmd.AddValue("InvoicesIsUncollectable", payments.Any(p => p.Type == PaymentType.Uncollectible));
                 cmd.AddValue("InvoicesIsCredited", isDebet && payments.Any(p => p.Type == PaymentType.Credit));
+                cmd.AddValue("InvoicesLastModifiedTime", DateTime.Now);
                 cmd.Where.AddWhere("InvoicesGUID", invoiceId);
                 cmd.Execute();
             }

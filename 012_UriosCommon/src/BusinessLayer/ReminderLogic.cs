@@ -130,6 +130,7 @@ namespace UriosCommon.BusinessLayer
                     cmd.TableName = "Invoices";
                     cmd.AddValue("InvoicesLastReminderDate", date == DateTime.MinValue ? (object)null : date);
                     cmd.AddValue("InvoicesLastReminderType", type);
+                    cmd.AddValue("InvoicesLastModifiedTime", DateTime.Now);
                     cmd.Where.AddWhere("InvoicesGUID", invoiceId);
                     cmd.Execute();
                 }
