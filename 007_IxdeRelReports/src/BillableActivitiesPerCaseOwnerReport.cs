@@ -9,7 +9,6 @@ using UriosCommon;
 using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.BusinessLayer.InvoiceLogic;
 using UriosCommon.DatabaseLayer.Enumerations;
 using IxdeRel.WpfDocument;
 using Norlania.Library;
@@ -126,7 +125,7 @@ namespace IxdeRel.Reports
             // The list is rebuilt on every run, so earlier results never mix into a new report.
             _openActivitiesDictionary = new List<OpenActivitiesInformation>();
 
-            var multipleCasesOrClient = new WhereClause();
+            var multipleCasesOrClient = new WhereConditions();
             // The owner filter here matches the one on the main query, so the precomputed totals
             // cover every hourly-rate row read below.
             multipleCasesOrClient.AddWhere("CasesDefaultLawyerGUID", Employees.TypedAnswer.Select(employee => employee.Id));

@@ -84,7 +84,7 @@ namespace IxdeRel.Reports
             IMatrixDictionary<KeyValuePair<Guid, Guid>, Guid, decimal> amountsActivitiesToBill = new
                 MatrixDictionary<KeyValuePair<Guid, Guid>, Guid, decimal>();
 
-            var whereClause = new WhereClause();
+            var whereClause = new WhereConditions();
             whereClause.AddWhere("CasesDefaultLawyerGUID", Employees.TypedAnswer.Select(employee => employee.Id));
             // Hourly amounts come from a separate calculation keyed by (client, case) pairs and
             // are matched to the query rows by the same pair, so both must use the same owner

@@ -10,9 +10,6 @@ using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Documents;
 using UriosCommon;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.BusinessLayer.Entities.Lists.Criteria;
-using UriosCommon.Database.StoredProcedures;
-using UriosCommon.Windows;
 using IxdeRel.WpfDocument;
 
 namespace IxdeRel.Reports

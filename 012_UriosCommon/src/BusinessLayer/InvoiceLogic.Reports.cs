@@ -37,33 +37,10 @@ namespace UriosCommon.BusinessLayer
             return ids;
         }
 
-        /// <summary>
-        /// The fee of the case's time written from startDate through endDate at its fee policy's
-        /// hour fees (excluding VAT and office costs); cancelled and deleted activities don't count.
-        /// </summary>
+        /// <summary>The hour fees of the case's activities from startDate through endDate, billed or not (an hour alarm's salary).</summary>
         public static decimal CalculateNetSalaryForCase(DateTime startDate, DateTime endDate, Guid caseId)
         {
-            decimal total = 0m;
-            using (IDbSelectCommand cmd = DataCommandFactory.Instance.GetSelectDataCommand())
-            {
-                cmd.TableName = "Activities";
-                cmd.AddField("ActivitiesLawyerGUID");
-                cmd.AddField("ActivitiesDate");
-                cmd.AddField("ActivitiesDuration");
-                cmd.AddField("ActivitiesRateFactor");
-                cmd.AddField("CasesFeePolicyGUID");
-                cmd.AddInnerJoin("Cases", "ActivitiesCaseGUID", "CasesGUID", false);
-                cmd.Where.AddWhere("ActivitiesCaseGUID", caseId);
-                cmd.Where.AddWhere("ActivitiesIsDeleted", false);
-                cmd.Where.AddWhere("ActivitiesIsCanceled", false);
-                cmd.Where.AddWhere("ActivitiesDate", startDate.Date, DbFieldComparer.GreaterThanOrEqual);
-                cmd.Where.AddWhere("ActivitiesDate", endDate.Date.AddDays(1), DbFieldComparer.LessThan);
-                cmd.Execute();
-                while (cmd.Read())
-                    total += FeePolicyCache.Instance.CalculateBillableAmount(cmd.GetGuid("CasesFeePolicyGUID"), cmd.GetGuid("ActivitiesLawyerGUID"),
-                        cmd.GetDateTime("ActivitiesDate"), cmd.GetInteger("ActivitiesDuration"), cmd.GetDecimal("ActivitiesRateFactor"));
-            }
-            return Math.Round(total, 2, MidpointRounding.AwayFromZero);
+            return CalculateNetSalary(startDate, endDate, Guid.Empty, Guid.Empty, Guid.Empty, caseId, true);
         }
     }
 }
