@@ -1,4 +1,5 @@
 using System;
+using Norlania.Library.DataTypes;
 using ZenvaVex.Forms;
 using ZenvaVex.Forms.ClientGui;
 using Norlania.GUI;
