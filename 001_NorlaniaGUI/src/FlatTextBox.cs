@@ -65,6 +65,43 @@ namespace Norlania.GUI
       set => Multiline = value;
     }
 
+    private bool _autoGrow;
+    private int _minHeight;
+
+    /// <summary>Lets the box grow with its (wrapped) text from its own height up to MaxHeight.</summary>
+    public bool AutoGrow
+    {
+      get => _autoGrow;
+      set
+      {
+        _autoGrow = value;
+        if (!value) return;
+        _minHeight = Height;
+        Multiline = true;
+        WordWrap = true;
+        Grow();
+      }
+    }
+
+    /// <summary>Largest height AutoGrow gives the box; 0 is no limit.</summary>
+    public int MaxHeight { get; set; }
+
+    protected override void OnTextChanged(EventArgs e)
+    {
+      base.OnTextChanged(e);
+      Grow();
+    }
+
+    private void Grow()
+    {
+      if (!_autoGrow) return;
+      int textHeight = TextRenderer.MeasureText(Text.Length == 0 ? " " : Text, Font, new Size(Math.Max(1, ClientSize.Width), int.MaxValue),
+                                                TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl).Height + Height - ClientSize.Height + 2;
+      int height = Math.Max(_minHeight, textHeight);
+      Height = MaxHeight > 0 ? Math.Min(height, MaxHeight) : height;
+      ScrollBars = MaxHeight > 0 && textHeight > MaxHeight ? ScrollBars.Vertical : ScrollBars.None;
+    }
+
     public bool UpperCaseOnly
     {
       get => CharacterCasing == CharacterCasing.Upper;

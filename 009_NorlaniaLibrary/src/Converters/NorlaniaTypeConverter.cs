@@ -15,5 +15,12 @@ namespace Norlania.Library.Converters
         {
             return date.Date == DateUnknown.Date;
         }
+
+        /// <summary>The Guid a value holds (a Guid or its text, e.g. a control's Tag); Guid.Empty for anything else.</summary>
+        public static Guid ObjectToGuid(this object value)
+        {
+            if (value is Guid id) return id;
+            return value is string text && Guid.TryParse(text, out id) ? id : Guid.Empty;
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace Norlania.Library.DataTypes
             return date.DateToString();
         }
 
-        public static string ToShortDate(DateTime date, Language language)
+        public static string ToShortDate(this DateTime date, Language language = Language.Dutch)
         {
             if (NorlaniaTypeConverter.IsDateUnknown(date)) return string.Empty;
             return date.ToString(LanguageTools.Instance.GetCulture(language).DateTimeFormat.ShortDatePattern, Dutch);

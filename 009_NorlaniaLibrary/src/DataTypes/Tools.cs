@@ -9,7 +9,7 @@ namespace Norlania.Library.DataTypes
     public static class GuidTools
     {
         /// <summary>True for null, Guid.Empty and anything that is not a Guid (e.g. an empty Tag).</summary>
-        public static bool IsNullOrEmpty(object value)
+        public static bool IsNullOrEmpty(this object value)
         {
             if (value is Guid id) return id == Guid.Empty;
             return !(value is string text) || !Guid.TryParse(text, out id) || id == Guid.Empty;
