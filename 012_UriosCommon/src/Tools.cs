@@ -1,12 +1,25 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Norlania.DataAccess.DataCommands;
 
 namespace UriosCommon
 {
     /// <summary>File dialogs returning (chosen, file name), and questions about the program's database.</summary>
-    public static class Tools
+    public sealed class Tools
     {
+        /// <summary>The instance for the members that are not static (hashing).</summary>
+        public static Tools Instance { get; } = new Tools();
+
+        private Tools() { }
+
+        /// <summary>SHA-256 of the text (UTF-8) as lower-case hex, e.g. to store a password without the password itself.</summary>
+        public string GetHashFromString(string text)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+                return string.Concat(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty)).Select(b => b.ToString("x2")));
+        }
+
         public static (bool, string) GetFileNameFromFileDialog(IWin32Window owner, string filter, FileDialog dialog)
         {
             using (dialog)

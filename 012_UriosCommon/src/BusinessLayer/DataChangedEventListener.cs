@@ -33,6 +33,7 @@ namespace UriosCommon.BusinessLayer
                 { "FeePolicies", () => FeePolicyChanged }, { "HourRates", () => HourRateChanged }, { "OfficeCosts", () => OfficeCostsChanged },
                 { "IncassoClaims", () => IncassoClaimChanged }, { "Invoices", () => InvoiceChanged }, { "InvoiceLines", () => InvoiceChanged },
                 { "Reminders", () => ReminderChanged }, { "Retainers", () => RetainerChanged }, { "EscrowAccount", () => ThirdPartyPaymentChanged },
+                { "Roles", () => RoleChanged }, { "MobileDevices", () => MobileDeviceChanged },
             };
         }
 
@@ -60,6 +61,8 @@ namespace UriosCommon.BusinessLayer
         public event DataChangedEventHandler RecofaFactorsChanged;
         public event DataChangedEventHandler ReminderChanged;
         public event DataChangedEventHandler RetainerChanged;
+        public event DataChangedEventHandler RoleChanged;
+        public event DataChangedEventHandler MobileDeviceChanged;
         public event DataChangedEventHandler TagActivityChanged;
         public event DataChangedEventHandler TagCaseChanged;
         public event DataChangedEventHandler TagChanged;

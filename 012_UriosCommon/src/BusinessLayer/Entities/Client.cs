@@ -37,43 +37,43 @@ namespace UriosCommon.BusinessLayer.Entities
 
         public Client(Guid id) : base(id) { }
 
-        public string Number { get; set; } = string.Empty;
+        public virtual string Number { get; set; } = string.Empty;
         public ClientType Type { get; set; } = ClientType.Default;
         /// <summary>The type the relation had when it was read; Save converts its names when the type changes.</summary>
         public ClientType PreviousType { get; set; } = ClientType.Default;
-        public string CompanyName { get; set; } = string.Empty;
-        public string CompanyPrefix { get; set; } = string.Empty;
+        public virtual string CompanyName { get; set; } = string.Empty;
+        public virtual string CompanyPrefix { get; set; } = string.Empty;
         public string Initials { get; set; } = string.Empty;
-        public string FirstName { get; set; } = string.Empty;
+        public virtual string FirstName { get; set; } = string.Empty;
         public string CallName { get; set; } = string.Empty;
         public string LastNamePrefix { get; set; } = string.Empty;
-        public string Surname { get; set; } = string.Empty;
+        public virtual string Surname { get; set; } = string.Empty;
         public string LastName { get => Surname; set => Surname = value; }
         /// <summary>ClientsSex: see Gender.</summary>
         public int Sex { get; set; }
         public DateTime BirthDate { get; set; } = NorlaniaTypeConverter.DateUnknown;
         public string SocialSecurityNumber { get; set; } = string.Empty;
         public string AlienNumber { get; set; } = string.Empty;
-        public string StreetName { get; set; } = string.Empty;
-        public string StreetNumber { get; set; } = string.Empty;
-        public string PostalCode { get; set; } = string.Empty;
-        public string City { get; set; } = string.Empty;
+        public virtual string StreetName { get; set; } = string.Empty;
+        public virtual string StreetNumber { get; set; } = string.Empty;
+        public virtual string PostalCode { get; set; } = string.Empty;
+        public virtual string City { get; set; } = string.Empty;
         public string State { get; set; } = string.Empty;
         public string Country { get; set; } = string.Empty;
         public string TradeRegisterNumber { get; set; } = string.Empty;
-        public string VatNumber { get; set; } = string.Empty;
+        public virtual string VatNumber { get; set; } = string.Empty;
         public string OinNumber { get; set; } = string.Empty;
         public Guid CategoryId { get; set; }
         public string Memo { get; set; } = string.Empty;
-        public Language Language { get; set; } = Language.DontCare;
+        public virtual Language Language { get; set; } = Language.DontCare;
         public bool NoVat { get; set; }
         public bool OutsideEU { get; set; }
-        public bool SendPdfInvoice { get; set; }
+        public virtual bool SendPdfInvoice { get; set; }
         public bool UseEconnect { get; set; }
         public bool UseLedes { get; set; }
-        public string BillingEmailAddress { get; set; } = string.Empty;
-        public string BillingCCEmailAddress { get; set; } = string.Empty;
-        public string BillingBCCEmailAddress { get; set; } = string.Empty;
+        public virtual string BillingEmailAddress { get; set; } = string.Empty;
+        public virtual string BillingCCEmailAddress { get; set; } = string.Empty;
+        public virtual string BillingBCCEmailAddress { get; set; } = string.Empty;
         public string EconnectRecipient { get; set; } = string.Empty;
 
         protected override string Table => TableName;
@@ -83,7 +83,7 @@ namespace UriosCommon.BusinessLayer.Entities
 
         #region Names
 
-        public Gender Gender => Gender.GetByDbValue(Sex);
+        public virtual Gender Gender { get => Gender.GetByDbValue(Sex); set => Sex = value.DbValue; }
 
         public bool IsMale
         {

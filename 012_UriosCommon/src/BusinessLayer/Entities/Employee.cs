@@ -10,7 +10,7 @@ using UriosCommon.DatabaseLayer.Enumerations;
 namespace UriosCommon.BusinessLayer.Entities
 {
     /// <summary>A lawyer or other employee of the office (table Lawyers).</summary>
-    public class Employee : BusinessObject
+    public class Employee : BusinessObject, ILetterSender
     {
         public Employee() { }
 
@@ -32,6 +32,11 @@ namespace UriosCommon.BusinessLayer.Entities
         public string KCode { get; set; } = string.Empty;
         public LawyerPermission UserRights { get; set; } = LawyerPermission.AllRights;
         public bool IsActive { get; set; } = true;
+        /// <summary>Own VAT and trade register number, for an employee who bills as an entrepreneur.</summary>
+        public string VatNumber { get; set; } = string.Empty;
+        public string TradeRegisterNumber { get; set; } = string.Empty;
+        /// <summary>Whether the employee may use the web app (limited by the licence's web app users).</summary>
+        public bool WebAppAccess { get; set; }
 
         private string _passwordHash = string.Empty;
         private string _passwordSalt = string.Empty;
@@ -52,6 +57,9 @@ namespace UriosCommon.BusinessLayer.Entities
             KCode = cmd.GetString(Column("KCode")) ?? string.Empty;
             UserRights = (LawyerPermission)cmd.GetInteger(Column("UserRights"));
             IsActive = cmd.GetBoolean(Column("IsActive"));
+            VatNumber = cmd.GetString(Column("VatNumber")) ?? string.Empty;
+            TradeRegisterNumber = cmd.GetString(Column("TradeRegisterNumber")) ?? string.Empty;
+            WebAppAccess = cmd.GetBoolean(Column("WebAppAccess"));
             _passwordHash = cmd.GetString(Column("PasswordHash")) ?? string.Empty;
             _passwordSalt = cmd.GetString(Column("PasswordSalt")) ?? string.Empty;
             _recofaFactors = null;
@@ -69,6 +77,9 @@ namespace UriosCommon.BusinessLayer.Entities
             cmd.AddValue(Column("KCode"), KCode);
             cmd.AddValue(Column("UserRights"), (int)UserRights);
             cmd.AddValue(Column("IsActive"), IsActive);
+            cmd.AddValue(Column("VatNumber"), VatNumber.Trim());
+            cmd.AddValue(Column("TradeRegisterNumber"), TradeRegisterNumber.Trim());
+            cmd.AddValue(Column("WebAppAccess"), WebAppAccess);
             cmd.AddValue(Column("PasswordHash"), _passwordHash);
             cmd.AddValue(Column("PasswordSalt"), _passwordSalt);
         }

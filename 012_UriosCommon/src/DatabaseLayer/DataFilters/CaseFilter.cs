@@ -41,7 +41,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
         /// <summary>Leaves out archived cases and cases on hold (closed).</summary>
         public bool NotArchivedOrClosed { get; set; }
         public bool NoInternal { get; set; }
-        public bool HasDocumentsFolder { get; set; }
+        public Trivalent HasDocumentsFolder { get; set; } = Trivalent.Unknown;
         /// <summary>Only cases whose fee policy is a subscription.</summary>
         public bool SubscriptionsOnly { get; set; }
 
@@ -65,7 +65,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             NotArchived = false;
             NotArchivedOrClosed = false;
             NoInternal = false;
-            HasDocumentsFolder = false;
+            HasDocumentsFolder = Trivalent.Unknown;
             SubscriptionsOnly = false;
         }
 
@@ -89,7 +89,8 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             if (NotArchived) where.AddWhere("CasesPhase", (int)CasePhase.Archived, DbFieldComparer.NotEqual);
             if (NotArchivedOrClosed) where.AddWhere("CasesPhase", new List<int> { (int)CasePhase.OnHold, (int)CasePhase.Archived }, DbFieldComparer.NotEqual);
             if (NoInternal) where.AddWhere("CasesType", (int)CaseType.Internal, DbFieldComparer.NotEqual);
-            if (HasDocumentsFolder) where.AddWhereIsNotNullOrEmpty("CasesDocumentsFolder");
+            if (HasDocumentsFolder == Trivalent.True) where.AddWhereIsNotNullOrEmpty("CasesDocumentsFolder");
+            else if (HasDocumentsFolder == Trivalent.False) where.AddWhere("(CasesDocumentsFolder IS NULL OR CasesDocumentsFolder='')");
             if (ClientId != Guid.Empty || ClientIds != null)
             {
                 object clients = ClientId != Guid.Empty ? (object)ClientId : ClientIds.ToList();

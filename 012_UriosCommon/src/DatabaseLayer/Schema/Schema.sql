@@ -904,3 +904,8 @@ CREATE TABLE IF NOT EXISTS RegisteredNumbers (
     RegisteredNumbersEntityGUID CHAR(36) NOT NULL,
     UNIQUE KEY UX_RegisteredNumbersNumber (RegisteredNumbersKind, RegisteredNumbersNumber)
 );
+
+-- office administration screens: an employee as entrepreneur (own VAT and trade register number) and web app access
+ALTER TABLE Lawyers ADD COLUMN IF NOT EXISTS LawyersVatNumber VARCHAR(50) NULL;
+ALTER TABLE Lawyers ADD COLUMN IF NOT EXISTS LawyersTradeRegisterNumber VARCHAR(50) NULL;
+ALTER TABLE Lawyers ADD COLUMN IF NOT EXISTS LawyersWebAppAccess TINYINT(1) NOT NULL DEFAULT 0;

@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Norlania.BusinessLogic;
 using UriosCommon.DatabaseLayer.DataFilters;
 
 namespace UriosCommon.BusinessLayer.Entities.Lists
 {
     /// <summary>Employees (table Lawyers), by name.</summary>
-    public class EmployeeList : EntityList<Employee>
+    public class EmployeeList : EntityList<Employee>, ICoupleDataList
     {
         public EmployeeList() : base("Lawyers", true, "LawyersName") { }
+
+        /// <summary>Id and name of each employee, for a search-as-you-type list.</summary>
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(employee => employee.Id, employee => employee.FullName);
 
         public void ReadActiveEmployees()
         {
