@@ -196,13 +196,4 @@ namespace Norlania.Library.DataTypes
             return conjuncts.All(group => group.Any(disjunct => disjunct.IsMatch(content ?? string.Empty)));
         }
     }
-
-    public static class NumberTools
-    {
-        /// <summary>Amount with euro sign, e.g. "€ 1.234,56" and "€ -5,00".</summary>
-        public static string MoneyToPrintableStringWithCurrencySymbol(this decimal amount)
-        {
-            return "€ " + amount.MoneyToPrintableString();
-        }
-    }
 }
