@@ -8,7 +8,6 @@ using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Norlania.Library.DataTypes;
-using UriosCommon.BusinessLayer.Resources;
 using IxdeRel.WpfDocument;
 using System.Windows.Documents;
 

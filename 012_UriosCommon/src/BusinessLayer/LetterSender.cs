@@ -10,10 +10,10 @@ namespace UriosCommon.BusinessLayer
     /// </summary>
     public class LetterSender : ILetterSender
     {
-        private LetterSender() { }
+        public LetterSender() { }
 
-        public Guid Id { get; private set; }
-        public string FullName { get; private set; } = string.Empty;
+        public Guid Id { get; set; }
+        public string FullName { get; set; } = string.Empty;
         public string ShortName { get; private set; } = string.Empty;
         public string VatNumber { get; private set; } = string.Empty;
         public string TradeRegisterNumber { get; private set; } = string.Empty;
