@@ -27,6 +27,8 @@ namespace UriosCommon.BusinessLayer.Entities
         public FeePolicyType Type { get; set; } = FeePolicyType.OneHourFee;
         /// <summary>The hour fee, fixed price or subscription amount, by Type.</summary>
         public decimal DefaultAmount { get; set; }
+        /// <summary>The price of a fixed-price or subscription policy (its DefaultAmount).</summary>
+        public decimal FixedPrice => DefaultAmount;
         /// <summary>Whether the policy has office-cost percentages of its own.</summary>
         public bool OfficeCosts { get; set; }
         /// <summary>Fraction of the period's hour fees given as reduction on hour-fee invoices.</summary>
