@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.GUI;
+using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
 
 namespace ZenvaVex.Forms.SettingsGui.Advanced
