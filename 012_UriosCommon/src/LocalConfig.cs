@@ -135,6 +135,11 @@ namespace UriosCommon
             if (_loaded)
                 return;
             _loaded = true;
+            // Another file starts from the defaults, not from the values of the file read before.
+            Backend = DataCommandFactoryBase.DatabaseBackend.MySQL;
+            UseUriosCloudDatabase = IsTrustedConnection = false;
+            ServerName = Database = UserId = Password = CloudServer = CloudDatabase = string.Empty;
+            Port = CloudPort = 3306;
             if (!File.Exists(ConfigFile))
                 return;
             XElement root = XDocument.Load(ConfigFile).Root;
