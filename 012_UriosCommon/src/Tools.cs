@@ -20,6 +20,13 @@ namespace UriosCommon
                 return string.Concat(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty)).Select(b => b.ToString("x2")));
         }
 
+        /// <summary>The same Guid for the same text (MD5 of its UTF-8 bytes), e.g. a row id for a file path.</summary>
+        public Guid GuidFromString(string text)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty)));
+        }
+
         public static (bool, string) GetFileNameFromFileDialog(IWin32Window owner, string filter, FileDialog dialog)
         {
             using (dialog)
