@@ -27,6 +27,9 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			public string Stored;
 		}
 
+		/// <summary>Numbers are typed and shown the Dutch way (1.250,50), as the rest of the program does.</summary>
+		private static readonly CultureInfo Dutch = new CultureInfo("nl-NL");
+
 		private readonly List<Field> _fields = new List<Field>();
 		private NorlaniaControlBox _group;
 		private int _groupY, _y;
@@ -45,8 +48,8 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			EndGroup();
 			foreach (Field field in _fields)
 			{
-				field.Stored = Configuration.Instance.GetSetting(field.Key);
-				field.Write(field.Stored);
+				field.Write(Configuration.Instance.GetSetting(field.Key));
+				field.Stored = field.Read();
 			}
 		}
 
@@ -100,15 +103,15 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 		protected FlatTextBox Number(string caption, string key, int defaultValue = 0, bool local = false)
 		{
 			return Parsed(caption, key, local, defaultValue.ToString(CultureInfo.InvariantCulture),
-				text => int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out int v) ? v.ToString(CultureInfo.InvariantCulture) : null,
-				text => int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v.ToString(CultureInfo.CurrentCulture) : text);
+				text => int.TryParse(text, NumberStyles.Integer, Dutch, out int v) ? v.ToString(CultureInfo.InvariantCulture) : null,
+				text => int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v.ToString(Dutch) : text);
 		}
 
 		protected FlatTextBox Amount(string caption, string key, decimal defaultValue = 0m, bool local = false)
 		{
 			return Parsed(caption, key, local, defaultValue.ToString(CultureInfo.InvariantCulture),
-				text => decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal v) ? v.ToString(CultureInfo.InvariantCulture) : null,
-				text => decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal v) ? v.ToString("0.00##", CultureInfo.CurrentCulture) : text);
+				text => decimal.TryParse(text, NumberStyles.Number, Dutch, out decimal v) ? v.ToString(CultureInfo.InvariantCulture) : null,
+				text => decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal v) ? v.ToString("0.00##", Dutch) : text);
 		}
 
 		/// <summary>A pick list; the stored value is the number paired with the chosen text.</summary>
@@ -137,6 +140,9 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			Field field = _fields.Find(f => f.Key == key);
 			return field == null ? null : field.Read();
 		}
+
+		/// <summary>The control showing a key (null when the page has no field for it or is not shown yet).</summary>
+		internal Control FieldControl(string key) => _fields.Find(f => f.Key == key)?.Control;
 
 		/// <summary>Adds a control of the page's own in the current group, on its own line.</summary>
 		protected T AddControl<T>(T control) where T : Control

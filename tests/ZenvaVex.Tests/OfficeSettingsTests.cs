@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Windows.Forms;
+using System.Xml;
+using Norlania.BusinessLogic;
+using Norlania.GUI;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using Xunit;
+using ZenvaVex.Forms.EmployeeGui;
+using ZenvaVex.Forms.RoleGui;
+using ZenvaVex.Forms.SettingsGui.OfficeSettings;
+using ZenvaVex.Forms.SettingsGui.Reminders;
+using ZenvaVex.Forms.TagGui;
+
+namespace ZenvaVex.Tests
+{
+    [Collection("Database")]
+    public class OfficeSettingsTests
+    {
+        public OfficeSettingsTests(DatabaseFixture db) { }
+
+        private static T Shown<T>(T panel) where T : Control
+        {
+            panel.Size = new System.Drawing.Size(900, 1400);
+            return panel;
+        }
+
+        /// <summary>Runs an action that may show message boxes; closes them and gives their captions.</summary>
+        private static List<string> ClosingMessages(Action action)
+        {
+            var captions = new List<string>();
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        captions.Add(form.Text);
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return captions;
+        }
+
+        [Fact]
+        public void ReminderTermSavedByItsPageIsReadBackByConfiguration()
+        {
+            var page = Shown(new ReminderCostsSettings());
+            page.InitializeControls();
+            var days = (FlatTextBox)page.FieldControl("ReminderDaysAfterInvoice");
+            Assert.Equal("14", days.Text);
+            days.Text = "21";
+            ((FlatTextBox)page.FieldControl("ReminderAdministrativeCostsFirst")).Text = "12,50";
+            ((CheckBox)page.FieldControl("ReminderLegalInterestLast")).Checked = true;
+
+            var validation = new DataValidation();
+            page.Validate(validation);
+            Assert.Equal(0, validation.MessageCount);
+            page.Save();
+
+            Assert.Equal(21, Configuration.Instance.GetSettingAsInteger("ReminderDaysAfterInvoice", 14));
+            Assert.Equal(12.5m, Configuration.Instance.GetSettingAsDecimal("ReminderAdministrativeCostsFirst"));
+            Assert.True(UriosCommon.DatabaseLayer.ValueTypes.ReminderType.FinalReminder.AddLegalInterest);
+            Assert.Equal(string.Empty, Configuration.Instance.GetSetting("ReminderDaysAfterSecondReminder"));
+        }
+
+        [Fact]
+        public void PageRefusesANumberThatIsNone()
+        {
+            var page = Shown(new ReminderCostsSettings());
+            page.InitializeControls();
+            ((FlatTextBox)page.FieldControl("ReminderDaysAfterFirstReminder")).Text = "veertien";
+            var validation = new DataValidation();
+            page.Validate(validation);
+            Assert.Equal(DataValidationEnumeration.Error, validation.Validation);
+        }
+
+        [Fact]
+        public void LicenceWithoutRoomRefusesANewEmployee()
+        {
+            Assert.Equal(0, LicenseManager.Instance.MaxNumberOfEmployees);
+            var panel = new EmployeePanel();
+            panel.Controls.OfType<FlatTextBox>().ElementAt(1).Text = "Jan de Boer";
+            DataValidation validation = panel.ValidateUserInput();
+            Assert.Equal(1, validation.MessageCount);
+            Assert.Equal(DataValidationEnumeration.Warning, validation.Validation);
+        }
+
+        [Fact]
+        public void LicenceFileSignedByAnotherKeyIsRefused()
+        {
+            var xml = new XmlDocument { PreserveWhitespace = true };
+            xml.LoadXml("<License><Id>" + Guid.NewGuid() + "</Id><OfficeName>Kantoor</OfficeName><NumberOfFeeEarners>50</NumberOfFeeEarners>"
+                        + "<ExpirationDate>2099-12-31</ExpirationDate></License>");
+            using (var key = new RSACryptoServiceProvider(2048))
+            {
+                var signed = new SignedXml(xml) { SigningKey = key };
+                var reference = new Reference("");
+                reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+                signed.AddReference(reference);
+                signed.ComputeSignature();
+                xml.DocumentElement.AppendChild(xml.ImportNode(signed.GetXml(), true));
+            }
+            string file = Path.Combine(Path.GetTempPath(), "licentie-" + Guid.NewGuid().ToString("N") + ".xml");
+            xml.Save(file);
+            try
+            {
+                bool added = true;
+                List<string> messages = ClosingMessages(() => added = LicenseSettings.CheckFileAndAddLicense(file));
+                Assert.False(added);
+                Assert.Contains("Ongeldig licentiebestand", messages);
+                Assert.Empty(LicenseManager.Instance.GetAllValidLicenses());
+                Assert.Equal(0, LicenseManager.Instance.MaxNumberOfEmployees);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void RoleEnteredThroughItsPanelGetsAnOwnNumber()
+        {
+            var panel = new RolePanel();
+            FlatTextBox[] boxes = panel.Controls.OfType<FlatTextBox>().ToArray();
+            boxes[0].Text = "Getuige";
+            boxes[1].Text = "GET";
+            Assert.True(panel.Save());
+
+            var roles = new RoleList();
+            roles.ReadAll();
+            Role role = roles.Single(r => r.Name == "Getuige");
+            Assert.Equal("GET", role.Code, ignoreCase: true);
+            Assert.True(role.Number >= Role.FirstOwnNumber);
+        }
+
+        [Fact]
+        public void TagEnteredThroughItsPanelKeepsColourAndKinds()
+        {
+            var panel = new TagPanel();
+            FlatTextBox[] boxes = panel.Controls.OfType<FlatTextBox>().ToArray();
+            boxes[0].Text = "SPD";
+            boxes[1].Text = "Spoed";
+            panel.Controls.OfType<CheckBox>().First(c => c.Text.EndsWith("dossiers")).Checked = true;
+            Assert.True(panel.Save());
+
+            var tags = new TagList();
+            tags.ReadAll();
+            Tag tag = tags.Single(t => t.Code == "SPD");
+            Assert.Equal("Spoed", tag.Name);
+            Assert.True(tag.AvailableForCases);
+            Assert.False(tag.AvailableForRelations);
+            Assert.Equal(System.Drawing.Color.Black.ToArgb(), tag.Color);
+        }
+    }
+}
