@@ -80,10 +80,12 @@ namespace IxdeRel.Tests
             {
                 Configuration.Instance.SetOfficeSetting("OfficeStructure", (byte)Configuration.CompanyStructure.OneCompany);
                 Assert.Null(ReportQuestionAnswers.GetDefaultAnswer(senders));
+                Assert.False(ReportQuestionAnswers.IsAsked(senders));
 
                 Configuration.Instance.SetOfficeSetting("OfficeStructure", (byte)Configuration.CompanyStructure.OfficePerLawyer);
                 var perLawyer = (List<ILetterSender>)ReportQuestionAnswers.GetDefaultAnswer(senders);
                 Assert.Contains(perLawyer, s => s.Id == lawyer.Id && s.FullName == "mr. S. Sender");
+                Assert.True(ReportQuestionAnswers.IsAsked(senders));
 
                 Configuration.Instance.SetOfficeSetting("OfficeStructure", (byte)Configuration.CompanyStructure.Companies);
                 var companies = (List<ILetterSender>)ReportQuestionAnswers.GetDefaultAnswer(senders);

@@ -27,7 +27,8 @@ namespace IxdeRel.Reports
         public ReportQuestion<List<ILetterSender>> Senders = new ReportQuestion<List<ILetterSender>>
         {
             Question = "Afzender(s)",
-            QuestionType = QuestionTypeEnum.SelectSenders
+            QuestionType = QuestionTypeEnum.SelectSenders,
+            IsRequiredParameter = false
         };
 
         public string Description { get { return _description; } }

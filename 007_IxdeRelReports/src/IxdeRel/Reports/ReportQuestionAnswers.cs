@@ -107,6 +107,13 @@ namespace IxdeRel.Reports
             }
         }
 
+        /// <summary>Whether the wizard asks the question: senders only when the office structure has senders to choose from.</summary>
+        public static bool IsAsked(ReportQuestion question)
+        {
+            return question.QuestionType != QuestionTypeEnum.SelectSenders
+                || Configuration.Instance.GetCompanyStructure() != Configuration.CompanyStructure.OneCompany;
+        }
+
         /// <summary>Gives every unanswered question of the report its default answer.</summary>
         public static void FillDefaults(IReportWithQuestions report)
         {
