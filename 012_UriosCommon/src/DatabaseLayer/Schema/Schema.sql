@@ -909,3 +909,15 @@ CREATE TABLE IF NOT EXISTS RegisteredNumbers (
 ALTER TABLE Lawyers ADD COLUMN IF NOT EXISTS LawyersVatNumber VARCHAR(50) NULL;
 ALTER TABLE Lawyers ADD COLUMN IF NOT EXISTS LawyersTradeRegisterNumber VARCHAR(50) NULL;
 ALTER TABLE Lawyers ADD COLUMN IF NOT EXISTS LawyersWebAppAccess TINYINT(1) NOT NULL DEFAULT 0;
+
+-- time writing: numbered insolvency (Recofa) reports of a case over a period
+CREATE TABLE IF NOT EXISTS RecofaReports (
+    RecofaReportsGUID CHAR(36) NOT NULL PRIMARY KEY,
+    RecofaReportsLastModifiedTime DATETIME NULL,
+    RecofaReportsIsDeleted TINYINT(1) NOT NULL DEFAULT 0,
+    RecofaReportsCaseGUID CHAR(36) NOT NULL,
+    RecofaReportsNumber INT NOT NULL DEFAULT 0,
+    RecofaReportsBeginDate DATE NULL,
+    RecofaReportsEndDate DATE NULL,
+    KEY IX_RecofaReportsCase (RecofaReportsCaseGUID)
+);
