@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ZenvaVex.Main;
 using ZenvaVex.Tabs;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
@@ -18,7 +17,7 @@ using Norlania.BusinessLogic;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
 using Norlania.Library;
-using UriosCommon.Extentions;
+using Activity = UriosCommon.BusinessLayer.Entities.Activity;
 using Ookii.Dialogs.WinForms;
 using Configuration = UriosCommon.BusinessLayer.Configuration;
 
