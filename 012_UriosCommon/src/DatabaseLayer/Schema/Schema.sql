@@ -921,3 +921,17 @@ CREATE TABLE IF NOT EXISTS RecofaReports (
     RecofaReportsEndDate DATE NULL,
     KEY IX_RecofaReportsCase (RecofaReportsCaseGUID)
 );
+
+-- management reports: hour and fee alarms of a case (report "Dossier: Uren- en bedragmelders")
+CREATE TABLE IF NOT EXISTS TimeReminders (
+    TimeRemindersGUID CHAR(36) NOT NULL PRIMARY KEY,
+    TimeRemindersLastModifiedTime DATETIME NULL,
+    TimeRemindersIsDeleted TINYINT(1) NOT NULL DEFAULT 0,
+    TimeRemindersCaseGUID CHAR(36) NOT NULL,
+    TimeRemindersMessage VARCHAR(500) NULL,
+    TimeRemindersBeepHours DECIMAL(10,2) NOT NULL DEFAULT 0,
+    TimeRemindersBeepSalary DECIMAL(18,2) NOT NULL DEFAULT 0,
+    TimeRemindersStartDate DATE NULL,
+    TimeRemindersIsShown TINYINT(1) NOT NULL DEFAULT 0,
+    KEY IX_TimeRemindersCase (TimeRemindersCaseGUID)
+);
