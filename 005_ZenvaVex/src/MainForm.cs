@@ -164,9 +164,12 @@ namespace ZenvaVex
             return null;
         }
 
+
         private void CreateTabs()
         {
             AddTab("Cockpit", new CockpitTab { BackColor = Global.NeutralColor });
+            AddTab(new AgendaTab());
+            AddTab(new WeekAgendaTab());
         }
 
         private void CreateMenu()

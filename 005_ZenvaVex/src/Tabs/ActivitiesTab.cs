@@ -20,8 +20,6 @@ using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.Enumerations;
-using UriosCommon.DatabaseLayer.Utilities;
-using ZenvaVex.GridControls.Lines;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Collections;

@@ -8,17 +8,12 @@ using Norlania.GUI;
 using ZenvaVex.Commands;
 using ZenvaVex.Controls;
 using ZenvaVex.Controls.Filter;
-using ZenvaVex.Controls.Filter.Base;
-using ZenvaVex.Controls.Filter.Enumerations;
-using ZenvaVex.Controls.Filter.FormGroups;
-using ZenvaVex.Controls.Label;
 using ZenvaVex.GridControls;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
-using IxdeRel;
 using Timer = System.Windows.Forms.Timer;
 
 namespace ZenvaVex.Tabs

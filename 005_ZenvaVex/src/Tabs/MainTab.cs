@@ -5,7 +5,11 @@ using System.Windows.Forms;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.GUI;
 using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using ZenvaVex.Controls;
 using ZenvaVex.Controls.Filter;
+using ZenvaVex.GridControls;
 
 namespace ZenvaVex.Tabs
 {
@@ -167,6 +171,83 @@ namespace ZenvaVex.Tabs
             box.SizeChanged += (sender, e) => LayoutSidePanel();
             LayoutSidePanel();
             return box;
+        }
+
+        /// <summary>The tab's grid, left of the side panel.</summary>
+        protected UriosListView _newGrid;
+
+        /// <summary>The search above the grid; searching narrows the grid to the lines that contain the words.</summary>
+        protected SearchBox _searchGroup;
+
+        protected CasePhaseFilter _casePhaseFilter;
+        protected CaseSortFilter _caseSortFilter;
+        protected IsCanceledFilterLink _isCanceledFilterLink;
+        protected DateFilterLink _dateFilterLink;
+        protected CaseFilterLink _caseFilterLink;
+        protected EmployeeFilterLink _employeeFilterLink;
+        protected IsBilledFilterLink _isBilledFilterLink;
+
+        /// <summary>Puts the grid beside the side panel, filling the tab as it resizes.</summary>
+        protected void SetGridProperties()
+        {
+            int top = _searchGroup?.Bottom ?? 0;
+            _newGrid.SetBounds(0, top, ClientSize.Width - _panelWidth, ClientSize.Height - top);
+            _newGrid.Anchor = AllAnchorStyles();
+            if (!Controls.Contains(_newGrid)) Controls.Add(_newGrid);
+        }
+
+        /// <summary>The search box above the grid (the grid moves down under it).</summary>
+        protected void CreateSearchBox()
+        {
+            _searchGroup = new SearchBox { ButtonsPosition = ButtonsPosition.ButtonsPositionRight, Left = 0, Top = 0 };
+            _searchGroup.Width = ClientSize.Width - _panelWidth - _x5;
+            _searchGroup.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            _searchGroup.Search += (sender, e) => _newGrid?.Search(e.SearchString);
+            _searchGroup.Clear += (sender, e) => _newGrid?.Search(string.Empty);
+            Controls.Add(_searchGroup);
+            if (_newGrid != null)
+                _newGrid.SetBounds(0, _searchGroup.Bottom, _newGrid.Width, ClientSize.Height - _searchGroup.Bottom);
+        }
+
+        /// <summary>The label filter of the tab's kind of data; it sets TagId of the tab's filter.</summary>
+        protected TagFilterLink CreateTagFilter(IDataFilter filter)
+        {
+            var link = new TagFilterLink(ObjectName) { Width = _linkWidth };
+            link.FilterChanged += (sender, e) =>
+            {
+                ((dynamic)filter).TagId = link.TagId;
+                RequeryGrid();
+            };
+            return link;
+        }
+
+        /// <summary>
+        /// A menu of the labels of the tab's kind of data at the mouse; choosing one sets it on every
+        /// selected line, or removes it when they all have it already.
+        /// </summary>
+        protected void CreateTagContextMenu<T>() where T : ITaggable
+        {
+            var ids = _newGrid?.GetSelectedRowIds();
+            if (ids == null || ids.Count == 0)
+            {
+                MessageBox.Show("U heeft niets geselecteerd.");
+                return;
+            }
+            var items = ids.Select(id => (T)Activator.CreateInstance(typeof(T), id)).ToList();
+            var menu = new ContextMenu();
+            foreach (Tag tag in TagList.GetAvailableTagsForObject(ObjectName))
+            {
+                bool all = items.All(item => item.GetAllTags().Any(t => t.Id == tag.Id));
+                menu.MenuItems.Add(new MenuItem(tag.Code + " - " + tag.Name, (sender, e) =>
+                {
+                    foreach (T item in items)
+                    {
+                        if (all) item.RemoveTag(tag);
+                        else item.AddTag(tag);
+                    }
+                }) { Checked = all });
+            }
+            menu.Show(this, PointToClient(Cursor.Position));
         }
 
         /// <summary>Stacks the boxes of the side panel: tasks, data selection, summary.</summary>

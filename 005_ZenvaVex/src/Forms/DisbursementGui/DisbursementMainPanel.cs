@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.DataCommands;
 using Norlania.GUI;
-using ZenvaVex.Common;
-using ZenvaVex.Forms.SearchGUIs;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 
