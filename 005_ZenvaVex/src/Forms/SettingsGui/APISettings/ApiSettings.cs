@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using Norlania.BusinessLogic;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities.Lists;
 using ZenvaVex.Forms.SettingsGui.Shared;
+using ZenvaVex.GridControls;
 
 namespace ZenvaVex.Forms.SettingsGui.APISettings
 {
@@ -17,9 +21,12 @@ namespace ZenvaVex.Forms.SettingsGui.APISettings
 		}
 	}
 
-	/// <summary>The VoIP account of this user and the phone helper shown on an incoming call.</summary>
+	/// <summary>The VoIP account of this user, and the phone helper shown on an incoming call (how long, for which lawyers).</summary>
 	internal class ViaVoipSettings : KeySettingsPanel
 	{
+		private const string ShowForLawyersKey = "IxmemexPhoneHelperShowForLawyers";
+		private CheckLawyersGrid _gridLawyers;
+
 		protected override void Build()
 		{
 			Group("VoIP-account (per gebruiker)");
@@ -27,6 +34,29 @@ namespace ZenvaVex.Forms.SettingsGui.APISettings
 			Text("Wachtwoord", "ViaVoipPassword", _x200, local: true).UseSystemPasswordChar = true;
 			Group("Telefoonhulp");
 			Number("Sluiten na (seconden)", "IxmemexPhoneHelperCloseAfterXSeconds", 120, local: true);
+			Info("Telefoonhulp tonen bij oproepen voor:");
+			string lawyerIds = Configuration.Instance.GetSettingAsString(ShowForLawyersKey, "ALL");
+			_gridLawyers = new CheckLawyersGrid(lawyerIds == "ALL" ? string.Empty : lawyerIds) { Width = _x400, Height = _y100 * 2 };
+			if (lawyerIds == "ALL")
+				_gridLawyers.Requery(string.Join(Global.StringSeparator, ActiveEmployeeIds()));
+			AddControl(_gridLawyers);
+		}
+
+		public override void Save()
+		{
+			base.Save();
+			if (_gridLawyers == null) return;
+			string selection = _gridLawyers.GetSelectionLawyers();
+			int checkedCount = selection.Split(new[] { Global.StringSeparator }, StringSplitOptions.RemoveEmptyEntries).Length;
+			// None or all checked: the helper shows for every lawyer, also ones entered later.
+			Configuration.Instance.SetLocalSetting(ShowForLawyersKey, checkedCount == 0 || checkedCount == ActiveEmployeeIds().Count ? "ALL" : selection);
+		}
+
+		private static List<Guid> ActiveEmployeeIds()
+		{
+			var employees = new EmployeeList();
+			employees.ReadActiveEmployees();
+			return employees.ConvertAll(e => e.Id);
 		}
 	}
 

@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
+using Norlania.Library.Printing;
 using UriosCommon;
+using ZenvaVex.Forms.PrintPreviewGui;
 
 namespace ZenvaVex.Forms.SettingsGui.Shared
 {
@@ -24,6 +26,9 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 		/// <summary>Asks the user when the file does not look like a template of this kind; false to refuse it.</summary>
 		protected abstract bool CheckTemplate(TemplateLayoutSettings templates, string fileName);
 
+		/// <summary>The example printout (ExampleInvoice, ExampleReminder) in the template now in use.</summary>
+		protected abstract PrintableDocument CreateExample();
+
 		/// <summary>The page's own settings below the template.</summary>
 		protected virtual void BuildSettings() { }
 
@@ -37,8 +42,11 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 			load.Click += OnLoadClick;
 			Button standard = GuiMethods.CreateButton("Standaardsjabloon gebruiken", 0, 0, _x200, Properties.Resources.delete);
 			standard.Click += OnStandardClick;
+			Button example = GuiMethods.CreateButton("Voorbeeld", 0, 0, _x150, Properties.Resources.page_white_paint);
+			example.Click += (sender, e) => new PrintPreviewForm(CreateExample()) { PreviewOnly = true }.Show();
 			buttons.Controls.Add(load);
 			buttons.Controls.Add(standard);
+			buttons.Controls.Add(example);
 			AddControl(buttons);
 			ShowState();
 			BuildSettings();
@@ -72,6 +80,9 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 
 namespace ZenvaVex.Forms.SettingsGui.Invoices
 {
+	using Norlania.Library.Printing;
+	using ZenvaVex.Commands;
+	using ZenvaVex.Forms.SettingsGui.LayoutSettings;
 	using ZenvaVex.Forms.SettingsGui.Shared;
 
 	/// <summary>Layout of the invoice: its template and what it shows.</summary>
@@ -80,6 +91,8 @@ namespace ZenvaVex.Forms.SettingsGui.Invoices
 		public InvoiceLayoutSettings() : base("InvoiceTemplate", "declaratie") { }
 
 		protected override bool CheckTemplate(TemplateLayoutSettings templates, string fileName) => templates.CheckInvoiceTemplate(fileName);
+
+		protected override PrintableDocument CreateExample() => InvoiceCommands.GeneratePrintableInvoice(new ExampleInvoice());
 
 		protected override void BuildSettings()
 		{
@@ -96,6 +109,8 @@ namespace ZenvaVex.Forms.SettingsGui.Invoices
 
 		protected override bool CheckTemplate(TemplateLayoutSettings templates, string fileName) => templates.CheckSpecificationTemplate(fileName);
 
+		protected override PrintableDocument CreateExample() => InvoiceCommands.GeneratePrintableSpecification(new ExampleInvoice());
+
 		protected override void BuildSettings()
 		{
 			Group("Specificatie");
@@ -106,6 +121,9 @@ namespace ZenvaVex.Forms.SettingsGui.Invoices
 
 namespace ZenvaVex.Forms.SettingsGui.Reminders
 {
+	using Norlania.Library.Printing;
+	using ZenvaVex.Commands;
+	using ZenvaVex.Forms.SettingsGui.LayoutSettings;
 	using ZenvaVex.Forms.SettingsGui.Shared;
 
 	/// <summary>Layout of the reminder: its template.</summary>
@@ -114,5 +132,7 @@ namespace ZenvaVex.Forms.SettingsGui.Reminders
 		public ReminderLayoutSettings() : base("ReminderTemplate", "herinnering") { }
 
 		protected override bool CheckTemplate(TemplateLayoutSettings templates, string fileName) => templates.CheckReminderTemplate(fileName);
+
+		protected override PrintableDocument CreateExample() => ReminderCommands.GeneratePrintableReminder(new ExampleReminder());
 	}
 }
