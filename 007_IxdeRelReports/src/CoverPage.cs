@@ -375,7 +375,7 @@ namespace IxdeRel.Reports
 			AddLineIfNotEmpty(table, "KvK-nummer", client.TradeRegisterNumber);
 			AddLineIfNotEmpty(table, "Btw-nummer", client.VatNumber);
 
-			var contactInfo = client.GetAllContactInfo();
+			var contactInfo = client.GetAllContactInfo().AsEnumerable();
 			if (contactPerson != null)
 			{
 				// With a contact person on the relationship, only general contact data and that

@@ -115,6 +115,25 @@ namespace IxdeRel.Tests
         }
 
         [Fact]
+        public void LegalAidsOfAClientInACaseAreReadByDecision()
+        {
+            Case c = NewCase(NewEmployee("LAC"));
+            var client = Guid.NewGuid();
+            new LegalAid { CaseId = c.Id, ClientId = client, Number = "1AB234", Decision = LegalAidDecision.Given, CopyIsSentToCourt = true, BasisBedrag = 1210.50m }.Save();
+            new LegalAid { CaseId = c.Id, ClientId = client, Number = "1AB999", Decision = LegalAidDecision.Rejected }.Save();
+            new LegalAid { CaseId = c.Id, ClientId = Guid.NewGuid(), Number = "2CD345", Decision = LegalAidDecision.Given }.Save();
+
+            var given = new UriosCommon.BusinessLayer.Entities.Lists.LegalAidList();
+            given.ReadList(new LegalAidFilter { CaseId = c.Id, ClientId = client, Decision = LegalAidDecision.Given });
+
+            var legalAid = Assert.Single(given);
+            Assert.Equal("1AB234", legalAid.Number);
+            Assert.True(legalAid.CopyIsSentToCourt);
+            Assert.Equal(1210.50m, legalAid.BasisBedrag);
+            Assert.Equal("ja", TrivalentLogic.ToString(Norlania.Library.DataTypes.Trivalent.Yes));
+        }
+
+        [Fact]
         public void SubscriptionPeriodsRunFromTheStartDate()
         {
             var calculator = new SubscriptionsCalculator();

@@ -935,3 +935,13 @@ CREATE TABLE IF NOT EXISTS TimeReminders (
     TimeRemindersIsShown TINYINT(1) NOT NULL DEFAULT 0,
     KEY IX_TimeRemindersCase (TimeRemindersCaseGUID)
 );
+
+-- management reports and pro deo invoicing: a legal aid belongs to a client of the case; whether its copy went to court; the amounts of the Raad voor Rechtsbijstand
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidClientGUID CHAR(36) NULL;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidCopyIsSentToCourt TINYINT(1) NOT NULL DEFAULT 0;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidBasisBedrag DECIMAL(18,2) NOT NULL DEFAULT 0;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidRvRReistijdvergoeding DECIMAL(18,2) NOT NULL DEFAULT 0;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidRvRReiskostenvergoeding DECIMAL(18,2) NOT NULL DEFAULT 0;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidRvRVasteKostenvergoeding DECIMAL(18,2) NOT NULL DEFAULT 0;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidVergoedingKostenRechtsbijstandSubstractedByRvR DECIMAL(18,2) NOT NULL DEFAULT 0;
+ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidProceskostenveroordelingImposedByCourt DECIMAL(18,2) NOT NULL DEFAULT 0;

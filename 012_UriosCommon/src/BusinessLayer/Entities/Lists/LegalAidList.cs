@@ -1,0 +1,8 @@
+namespace UriosCommon.BusinessLayer.Entities.Lists
+{
+    /// <summary>Legal aids ordered by application date.</summary>
+    public class LegalAidList : EntityList<LegalAid>
+    {
+        public LegalAidList() : base("LegalAid", true, "LegalAidApplicationDate") { }
+    }
+}
