@@ -22,6 +22,9 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
             _orderBy = orderBy;
         }
 
+        /// <summary>An enumerator of the list that can be reset (the callers step through a list twice).</summary>
+        public new IEnumerator<T> GetEnumerator() => base.GetEnumerator();
+
         public virtual void ReadList(IDataFilter filter)
         {
             Read(filter, false);
