@@ -945,3 +945,11 @@ ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidRvRReiskostenvergoeding DE
 ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidRvRVasteKostenvergoeding DECIMAL(18,2) NOT NULL DEFAULT 0;
 ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidVergoedingKostenRechtsbijstandSubstractedByRvR DECIMAL(18,2) NOT NULL DEFAULT 0;
 ALTER TABLE LegalAid ADD COLUMN IF NOT EXISTS LegalAidProceskostenveroordelingImposedByCourt DECIMAL(18,2) NOT NULL DEFAULT 0;
+
+-- server settings: the key the database's encrypted values are kept with (Norlania.DataAccess DatabaseEncryption)
+CREATE TABLE IF NOT EXISTS DatabaseEncryption (
+    DatabaseEncryptionGUID CHAR(36) NOT NULL PRIMARY KEY,
+    DatabaseEncryptionLastModifiedTime DATETIME NULL,
+    DatabaseEncryptionKey VARCHAR(200) NOT NULL,
+    DatabaseEncryptionIsDeleted TINYINT(1) NOT NULL DEFAULT 0
+);
