@@ -164,12 +164,15 @@ namespace ZenvaVex
             return null;
         }
 
+        /// <summary>Shows the disbursements of a case (billed or not) on their tab.</summary>
+        public void SelectDisbursementsTab(CaseGuidAndIsBilled caseAndBilled) => SelectTab<DisbursementsTab>()?.SetCaseFilterState(caseAndBilled);
 
         private void CreateTabs()
         {
             AddTab("Cockpit", new CockpitTab { BackColor = Global.NeutralColor });
             AddTab(new AgendaTab());
             AddTab(new WeekAgendaTab());
+            AddTab(new DisbursementsTab());
         }
 
         private void CreateMenu()

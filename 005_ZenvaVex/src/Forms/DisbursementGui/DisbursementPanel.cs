@@ -119,14 +119,6 @@ namespace ZenvaVex.Forms.DisbursementGui
             if (current != Guid.Empty) _searchCase.SetId(current);
         }
 
-        public void SetCase(Guid id)
-        {
-            _repeatCase = id;
-            SetSearchCaseList(FindForm());
-        }
-
-        public void SetDescription(string description) => _textDescription.Text = description ?? string.Empty;
-
         public override void ReadProperties(IBusinessObject obj)
         {
             _disbursement = obj as Disbursement;

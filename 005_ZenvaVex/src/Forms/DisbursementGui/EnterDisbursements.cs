@@ -1,23 +1,18 @@
-using System;
-
 namespace ZenvaVex.Forms.DisbursementGui
 {
     /// <summary>Entering disbursements one after another (details and labels); the panel keeps what the repeat keys bring back.</summary>
     internal class EnterDisbursements
     {
         private readonly RepetitiveInputForm _inputForm;
-        private readonly DisbursementMainPanel _panel = new DisbursementMainPanel();
 
         public EnterDisbursements()
         {
             _inputForm = new RepetitiveInputForm();
             _inputForm.Height += _inputForm.DpiAwareY(60);
-            _inputForm.Panel = _panel;
+            _inputForm.Panel = new DisbursementMainPanel();
             _inputForm.Caption = "Verschotten invoeren";
             _inputForm.CaptionColor = Global.DisbursementColor;
         }
-
-        public void SetCase(Guid id) => _panel.DisbursementPanel.SetCase(id);
 
         public void Show() => GuiMethods.ShowForm(_inputForm);
     }

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Ixmemex.DataControllers.ActivityControllers;
+using Ixmemex.DataModels;
+using Ixmemex.DataModels.ActivityModels;
+using Norlania.GUI;
+using Norlania.Library.DataTypes;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.DataFilters;
+using UriosCommon.DatabaseLayer.Enumerations;
+using Xunit;
+using ZenvaVex.Controls.Filter;
+using ZenvaVex.Forms;
+using ZenvaVex.Forms.ActivityGui;
+using ZenvaVex.Forms.DeadlineGui;
+using ZenvaVex.Forms.DisbursementGui;
+using ZenvaVex.GridControls;
+using ZenvaVex.Tabs;
+
+namespace ZenvaVex.Tests
+{
+    /// <summary>Time writing, agenda and disbursements entered through their screens, on the database.</summary>
+    [Collection("Database")]
+    public class TimeWritingScreensTests
+    {
+        private readonly Employee _employee;
+        private readonly Case _case;
+
+        public TimeWritingScreensTests(DatabaseFixture db)
+        {
+            _employee = new Employee { FullName = "Iris Peters", ShortName = "IP", UserRights = LawyerPermission.AllRights };
+            _employee.Save();
+            MainForm.Instance.Employee = _employee;
+            _case = new Case { Name = "Huur Kerkstraat", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _employee.Id };
+            _case.Save();
+        }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        /// <summary>Clicks "Opslaan" of a shown input form; any message box that comes up is closed and its text returned.</summary>
+        private static List<string> Save(Form form)
+        {
+            var messages = new List<string>();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f != MainForm.Instance && f.Modal).ToList())
+                    {
+                        // Mono's message box draws its text itself; it is kept in a field of the form.
+                        string text = open.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                                          .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(open) as string)
+                                          .FirstOrDefault(t => !string.IsNullOrEmpty(t) && t != open.Text);
+                        messages.Add(open.Text + ": " + text);
+                        open.Close();
+                    }
+                };
+                timer.Start();
+                All(form).OfType<Button>().Single(button => button.Text.Trim() == "Opslaan").PerformClick();
+            }
+            return messages;
+        }
+
+        [Fact]
+        public void AnActivityEnteredInTheActivityFormIsSaved()
+        {
+            var enter = new EnterActivities();
+            Form form = enter.InputForm;
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                enter.SetEmployee(_employee.Id);
+                enter.SetCase(_case.Id);
+                enter.SetDescription("Dagvaarding opgesteld");
+                enter.SetDuration(90);
+
+                Assert.Empty(Save(form));
+
+                var lines = new ActivityGridController { Config = LocalConfig.Instance }
+                    .GetDataModel(new ActivityFilter { CaseId = _case.Id, IsBilled = NoPartialYes.All }) as IGridDataModel;
+                ActivityGridLineDataModel line = lines.GetAllLines<ActivityGridLineDataModel>().Single();
+                Assert.Equal("Dagvaarding opgesteld", line.ActivityDescription);
+                Assert.Equal(90, line.ActivityDuration);
+                Assert.Equal(_employee.Id, new Activity(line.Id).EmployeeId);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AnActivityWithoutCaseIsRefused()
+        {
+            var enter = new EnterActivities();
+            Form form = enter.InputForm;
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                enter.SetDescription("Zonder dossier");
+                enter.SetDuration(30);
+
+                Assert.Contains(Save(form), message => message.Contains("U heeft geen dossier geselecteerd."));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ADeadlineEnteredInTheAgendaFormIsSaved()
+        {
+            var form = Field<RepetitiveInputForm>(new EnterDeadlines(), "_inputForm");
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                DeadlinePanel panel = ((DeadlineMainPanel)form.Panel).DeadlinePanel;
+                panel.SetEmployee(_employee.Id);
+                panel.SetCase(_case.Id);
+                Field<FlatTextBox>(panel, "_textDate").DateValue = DateTime.Today.AddDays(14);
+                Field<FlatTextBox>(panel, "_textDescription").Text = "Termijn conclusie van antwoord";
+                Field<RadioButton[]>(panel, "_radioDeadlineType")[(int)AgendaType.Deadline].Checked = true;
+
+                Assert.Empty(Save(form));
+
+                var deadlines = new UriosCommon.BusinessLayer.Entities.Lists.DeadlineList();
+                deadlines.ReadList(new DeadlineFilter { CaseId = _case.Id });
+                Deadline deadline = deadlines.Single();
+                Assert.Equal("Termijn conclusie van antwoord", deadline.Description);
+                Assert.Equal(AgendaType.Deadline, deadline.Type);
+                Assert.Equal(DateTime.Today.AddDays(14), deadline.Date.Date);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ADisbursementEnteredInTheDisbursementFormIsSaved()
+        {
+            var form = Field<RepetitiveInputForm>(new EnterDisbursements(), "_inputForm");
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                DisbursementPanel panel = ((DisbursementMainPanel)form.Panel).DisbursementPanel;
+                Field<FlatTextBox>(panel, "_textDate").DateValue = new DateTime(2024, 2, 1);
+                Field<FlatTextBox>(panel, "_textCase").Tag = _case.Id;
+                Field<FlatTextBox>(panel, "_textDescription").Text = "Griffierecht";
+                Field<FlatTextBox>(panel, "_textAmount").DecimalValue = 320.50M;
+                Field<CheckBox>(panel, "_checkVat").Checked = false;
+
+                Assert.Empty(Save(form));
+
+                var disbursements = new UriosCommon.BusinessLayer.Entities.Lists.DisbursementList();
+                disbursements.ReadList(new DisbursementFilter { CaseId = _case.Id, IsBilled = NoPartialYes.All });
+                Disbursement disbursement = disbursements.Single();
+                Assert.Equal("Griffierecht", disbursement.Description);
+                Assert.Equal(320.50M, disbursement.Amount);
+                Assert.Equal(0M, disbursement.VatPercentage);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void TheAgendaTabsFiltersNarrowItsGrid()
+        {
+            var other = new Case { Name = "Arbeidszaak", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _employee.Id };
+            other.Save();
+            new Deadline { CaseId = _case.Id, EmployeeId = _employee.Id, Date = DateTime.Today, Description = "Zitting", Type = AgendaType.Appointment }.Save();
+            new Deadline { CaseId = _case.Id, EmployeeId = _employee.Id, Date = DateTime.Today, Description = "Appeltermijn", Type = AgendaType.Deadline }.Save();
+            new Deadline { CaseId = other.Id, EmployeeId = _employee.Id, Date = DateTime.Today, Description = "Bespreking", Type = AgendaType.Appointment }.Save();
+
+            var tab = new AgendaTab { Dock = DockStyle.Fill };
+            using (var form = new Form { Width = 1200, Height = 800 })
+            {
+                form.Controls.Add(tab);
+                form.Show();
+                tab.Refresh();
+                Application.DoEvents();
+                AgendaGrid grid = All(tab).OfType<AgendaGrid>().Single();
+                Func<string[]> shown = () => grid.GetVisibleLines<Ixmemex.DataModels.AgendaModels.AgendaGridLineDataModel>().Select(line => line.AgendaDescription).OrderBy(d => d).ToArray();
+                Assert.Subset(new HashSet<string>(shown()), new HashSet<string> { "Zitting", "Appeltermijn", "Bespreking" });
+
+                All(tab).OfType<CaseFilterLink>().Single().SetFilterState(_case.Id.ToString());
+                Assert.Equal(new[] { "Appeltermijn", "Zitting" }, shown());
+
+                All(tab).OfType<DeadlineSortFilter>().Single().SetFilterState(((int)AgendaType.Deadline).ToString());
+                Assert.Equal(new[] { "Appeltermijn" }, shown());
+
+                All(tab).OfType<IsFinishedFilterLink>().Single().SetFilterState(((int)Trivalent.True).ToString());
+                Assert.Empty(shown());
+            }
+        }
+    }
+}
