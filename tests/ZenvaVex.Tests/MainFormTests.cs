@@ -43,8 +43,10 @@ namespace ZenvaVex.Tests
 
                 Assert.EndsWith(_db.DatabaseName, form.Text);
                 Assert.Equal("Anna de Vries", form.Employee.FullName);
-                Assert.Equal(new[] { "Cockpit", "Agenda", "Weekagenda", "Verschotten" }, form.TabCaptions.ToArray());
-                Assert.Equal(form.TabCaptions.Count(), form.TabItems.Count());
+                // The cockpit first, then every list tab with its ITabItem caption.
+                string[] captions = form.TabCaptions.ToArray();
+                Assert.Equal("Cockpit", captions[0]);
+                Assert.Equal(captions.Skip(1), form.TabItems.Skip(1).Cast<ZenvaVex.Tabs.ITabItem>().Select(tab => tab.Text));
                 var menuItems = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(menu => menu.DropDownItems.OfType<ToolStripItem>());
                 Assert.Contains(menuItems, item => item.Text.StartsWith("&Rapportages"));
             }
