@@ -16,6 +16,7 @@ namespace ZenvaVex.GridControls
 
     public EmployeeGrid()
     {
+      Name = "EmployeeGrid";
       HeaderBackColor = Global.NeutralColor;
       _columnShortName = AddColumn("Afkorting", DpiAwareX(75));
       _columnName = AddColumn("Naam", DpiAwareX(200));

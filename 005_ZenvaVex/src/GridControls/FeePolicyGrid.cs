@@ -13,6 +13,7 @@ namespace ZenvaVex.GridControls
 
     public FeePolicyGrid()
     {
+      Name = "FeePolicyGrid";
       HeaderBackColor = Global.NeutralColor;
       _columnName = AddColumn("Naam", DpiAwareX(150));
       _columns[_columnName].WidthType = NorlaniaGridColumn.ColumnWidthType.Fill;

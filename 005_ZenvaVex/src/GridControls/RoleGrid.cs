@@ -16,6 +16,7 @@ namespace ZenvaVex.GridControls
 
     public RoleGrid()
     {
+      Name = "RoleGrid";
       HeaderBackColor = Global.NeutralColor;
       var number = new NorlaniaGridColumn("Nummer", DpiAwareX(60));
       number.AlignLeft = false;

@@ -274,11 +274,11 @@ namespace ZenvaVex.Forms.FeePolicyGui
 			_editForm.CaptionDeleteButton = "Verwijder tariefbeleid";
 			_editForm.BusinessObject = policy;
 			_editForm.AddTab("Tariefbeleid", panel);
-			var rates = new HourRateGrid();
+			var rates = new HourRateGrid { Name = "FeePolicyHourRateGrid" };
 			rates.Requery(policy);
 			_editForm.AddTab("Uurtarieven", new GridTabPanel(rates, () => new EnterHourRates(id).Show(), rateId => new EditHourRate(rateId).Show(),
 				rateId => new HourRate(rateId).Delete()));
-			var costs = new OfficeCostsGrid();
+			var costs = new OfficeCostsGrid { Name = "FeePolicyOfficeCostsGrid" };
 			costs.Requery(id);
 			UriosCommon.BusinessLayer.DataChangedEventListener.Instance.OfficeCostsChanged += (sender, e) => costs.Requery(id);
 			_editForm.AddTab("Kantoorkosten", new GridTabPanel(costs, () => new AddOfficeCostsPercentages(id).Show(),

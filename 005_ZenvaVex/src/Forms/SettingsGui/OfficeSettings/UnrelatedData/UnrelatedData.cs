@@ -26,7 +26,7 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings.UnrelatedData
 		{
 			_table = table;
 			var panel = new UriosControl();
-			_grid = new UnrelatedGrid(columns);
+			_grid = new UnrelatedGrid(columns) { Name = "Unrelated" + table + "Grid" };
 			_comboCompany = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = panel.DpiAwareX(250) };
 			Button buttonLink = GuiMethods.CreateButton("Koppelen aan onderneming", 0, 0, panel.DpiAwareX(200));
 			buttonLink.Click += OnLinkClick;
