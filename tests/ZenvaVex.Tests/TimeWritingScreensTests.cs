@@ -208,5 +208,25 @@ namespace ZenvaVex.Tests
                 Assert.Empty(shown());
             }
         }
+
+        [Fact]
+        public void TheWeekAgendaShowsTheEmployeesItemsOnTheirDay()
+        {
+            new Deadline { CaseId = _case.Id, EmployeeId = _employee.Id, Date = DateTime.Today, StartTime = DateTime.Today.AddHours(14), Description = "Comparitie", Type = AgendaType.Appointment }.Save();
+
+            var tab = new WeekAgendaTab { Dock = DockStyle.Fill };
+            using (var form = new Form { Width = 1400, Height = 800 })
+            {
+                form.Controls.Add(tab);
+                form.Show();
+                tab.Refresh();
+                Application.DoEvents();
+                var days = All(tab).OfType<ZenvaVex.Controls.DayCalendarControl>().ToList();
+                Assert.Equal(7, days.Count);
+                var today = days[((int)DateTime.Today.DayOfWeek + 6) % 7];
+                Assert.Contains(today.Items, item => item.Description == "Comparitie" && item.StartDateTime == DateTime.Today.AddHours(14));
+                Assert.DoesNotContain(days.Where(day => day != today).SelectMany(day => day.Items), item => item.Description == "Comparitie");
+            }
+        }
     }
 }
