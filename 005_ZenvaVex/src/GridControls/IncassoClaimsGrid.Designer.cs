@@ -5,8 +5,6 @@ using Norlania.GUI;
 using ZenvaVex.GridControls;
 using UriosCommon.BusinessLayer;
 using ZenvaVex.Commands;
-using ZenvaVex.Dialogs;
-using ZenvaVex.Functions;
 using Ixmemex.DataControllers.IncassoClaimControllers;
 using UriosCommon;
 
