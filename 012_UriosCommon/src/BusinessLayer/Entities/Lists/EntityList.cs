@@ -9,7 +9,7 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
     /// Entities of one table, read through a select command with the caller's filter; rows marked
     /// TableIsDeleted are left out unless asked for.
     /// </summary>
-    public abstract class EntityList<T> : List<T> where T : BusinessObject, new()
+    public abstract class EntityList<T> : GenericEntityList<T> where T : BusinessObject, new()
     {
         private readonly string _table;
         private readonly bool _softDelete;
