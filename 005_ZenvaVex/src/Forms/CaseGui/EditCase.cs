@@ -21,6 +21,7 @@ namespace ZenvaVex.Forms.CaseGui
             _editForm.Height += _editForm.DpiAwareY(200);
             _editForm.AddTab("Dossier", new EditCasePanel());
             _editForm.AddTab("Relaties", new MultipleClientsPanel());
+            _editForm.AddTab(MemoTab, new ActivityMemosPanel());
             if (c.CaseType == CaseType.Incasso)
                 _editForm.AddTab("Vorderingen", new IncassoClaimGui.IncassoClaimsCasePanel());
             if (CaseLogic.ExtraFieldsExist || CaseLogic.TagsExist)
