@@ -21,6 +21,8 @@ namespace ZenvaVex.Forms.CaseGui
             _editForm.Height += _editForm.DpiAwareY(200);
             _editForm.AddTab("Dossier", new EditCasePanel());
             _editForm.AddTab("Relaties", new MultipleClientsPanel());
+            if (Configuration.Instance.ModuleDocumentManagement)
+                _editForm.AddTab("Documenten", new DocumentsPanel());
             _editForm.AddTab(MemoTab, new ActivityMemosPanel());
             if (c.CaseType == CaseType.Incasso)
                 _editForm.AddTab("Vorderingen", new IncassoClaimGui.IncassoClaimsCasePanel());
