@@ -265,6 +265,37 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void ClaimsEnteredForADebtCollectionCaseAreListedOnItsScreen()
+        {
+            Client debtor = NewClient("Schuldenaar");
+            var c = new Case { Name = "Incasso Schuldenaar", EmployeeId = _employee.Id, CaseType = CaseType.Incasso };
+            c.AddParty(debtor.Id, 1m, Norlania.Library.DataTypes.Trivalent.False, 0);
+            c.Save();
+
+            RepetitiveInputForm form = IncassoClaimCommands.EnterIncassoClaims(c.Id);
+            try
+            {
+                Application.DoEvents();
+                var panel = (Forms.IncassoClaimGui.IncassoClaimMainPanel)form.Panel;
+                Field<FlatTextBox>(panel.IncassoClaimPanel, "_textInvoiceNumber").Text = "F-1001";
+                Field<FlatTextBox>(panel.IncassoClaimPanel, "_textAmount").DecimalValue = 250m;
+                List<string> dialogs = Answering(() => All(form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
+                Assert.Empty(dialogs);
+            }
+            finally
+            {
+                form.Dispose();
+            }
+
+            var edit = new EditCase(c.Id);
+            var claims = (Forms.IncassoClaimGui.IncassoClaimsCasePanel)edit.Form.Tab.Panels.Single(p => p is Forms.IncassoClaimGui.IncassoClaimsCasePanel);
+            var line = claims.Grid.GetVisibleLines<Ixmemex.DataModels.IncassoClaimModels.IncassoClaimDataModel>().Single();
+            Assert.Equal("F-1001", line.IncassoClaimInvoiceNumber);
+            Assert.Equal(250m, line.IncassoClaimAmount);
+            edit.Form.Dispose();
+        }
+
+        [Fact]
         public void ADocumentIsRenderedFromTheTemplateIntoTheCaseFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "zv-case-" + Guid.NewGuid().ToString("N"));
