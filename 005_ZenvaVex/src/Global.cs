@@ -70,5 +70,17 @@ namespace ZenvaVex
                             "Controleer of Microsoft Word (of een ander programma voor Word-documenten) is geïnstalleerd.",
                             "Document openen", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
+
+        /// <summary>What is missing in the office's e-mail settings to send letters by e-mail; empty when they are complete.</summary>
+        public static string CheckMailSettings()
+        {
+            var settings = new UriosCommon.Modules.EmailSettingsLegalEntity();
+            settings.LoadEmailSettingsForLegalEntity(System.Guid.Empty);
+            if (string.IsNullOrWhiteSpace(settings.SmtpServer))
+                return "Er is geen mailserver (SMTP) ingesteld. Declaraties en herinneringen die per e-mail gaan, worden dan niet verzonden. Toch doorgaan?";
+            if (string.IsNullOrWhiteSpace(settings.SenderAddress))
+                return "Er is geen afzenderadres voor e-mail ingesteld. Declaraties en herinneringen die per e-mail gaan, worden dan niet verzonden. Toch doorgaan?";
+            return string.Empty;
+        }
     }
 }

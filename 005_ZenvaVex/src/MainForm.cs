@@ -169,10 +169,22 @@ namespace ZenvaVex
 
         private void CreateTabs()
         {
-            AddTab("Cockpit", new CockpitTab { BackColor = Global.NeutralColor });
+            AddTab("Cockpit", CreateCockpit());
             AddTab(new AgendaTab());
             AddTab(new WeekAgendaTab());
             AddTab(new DisbursementsTab());
+            AddTab(new InvoicesTab());
+        }
+
+        /// <summary>The cockpit: today's open balance and invoices to remind, per invoice sender.</summary>
+        private CockpitTab CreateCockpit()
+        {
+            var cockpit = new CockpitTab { BackColor = Global.NeutralColor };
+            var senders = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+            foreach (ILetterSender sender in GetInvoiceSenders())
+                senders.Controls.Add(new TodayContainers.OpenInvoices(sender) { Width = DpiAwareX(650) });
+            cockpit.Controls.Add(senders);
+            return cockpit;
         }
 
         private void CreateMenu()
@@ -183,6 +195,9 @@ namespace ZenvaVex
 
             var extra = new ToolStripMenuItem("&Extra");
             extra.DropDownItems.Add(new ToolStripMenuItem("&Rapportages, exporteren en importeren...", Properties.Resources.table, (sender, e) => new ReportWizard().StartWizard()));
+            extra.DropDownItems.Add(new ToolStripMenuItem("&Herinneringen maken...", null, (sender, e) => Commands.ReminderCommands.CreateReminders()));
+            extra.DropDownItems.Add(new ToolStripMenuItem("&Voorschotten invoeren...", null, (sender, e) => new Forms.RetainerGui.EnterRetainers(Guid.Empty).Show()));
+            extra.DropDownItems.Add(new ToolStripMenuItem("&Derdengelden invoeren...", null, (sender, e) => new Forms.ThirdPartyPaymentGui.EnterThirdPartyPayment().Show()));
             _menu.Items.Add(extra);
         }
 

@@ -39,6 +39,12 @@ namespace UriosCommon
             return Configuration.Instance.CurrencySymbol + " " + amount.MoneyToPrintableString();
         }
 
+        /// <summary>An amount with the currency symbol, written as the language writes numbers ("€ 1.234,56", "€ 1,234.56").</summary>
+        public static string MoneyToPrintableStringWithCurrencySymbol(decimal amount, Norlania.Library.DataTypes.Language language)
+        {
+            return Configuration.Instance.CurrencySymbol + " " + amount.ToString("N2", Norlania.Library.DataTypes.LanguageTools.Instance.GetCulture(language));
+        }
+
         /// <summary>
         /// Opens the program's activity entry (ZenvaVex.exe beside this library, on the same config
         /// file, with the computer's default employee) for a case and a description, to time a new

@@ -10,6 +10,11 @@ namespace UriosCommon
             UserMessage = userMessage;
         }
 
+        /// <summary>A message meant for the user, shown as it is.</summary>
+        public UriosException(string userMessage) : this(userMessage, userMessage)
+        {
+        }
+
         public string UserMessage { get; }
     }
 }

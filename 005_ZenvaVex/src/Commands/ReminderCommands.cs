@@ -17,7 +17,6 @@ using ZenvaVex.Forms.ReminderGui;
 using UriosCommon;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.Collections;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.Printing;
 using Ixmemex.DataControllers.FileControllers;

@@ -29,6 +29,15 @@ namespace Norlania.Library.DataTypes
             return string.Join(", ", list.Take(list.Count - 1)) + " " + conjunction + " " + list[list.Count - 1];
         }
 
+        /// <summary>The text with each pair's first string replaced by its second, in the order given.</summary>
+        public static string MultiReplace(this string text, params Tuple<string, string>[] replacements)
+        {
+            if (string.IsNullOrEmpty(text)) return text;
+            foreach (var replacement in replacements)
+                text = text.Replace(replacement.Item1, replacement.Item2);
+            return text;
+        }
+
         public static string CapitalizeFirstLetter(this string text)
         {
             if (string.IsNullOrEmpty(text)) return text ?? string.Empty;

@@ -7,10 +7,13 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;
+using Norlania.DataAccess.AbstractClasses;
+using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.BusinessLayer.Export.Invoices;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
 
@@ -93,21 +96,60 @@ namespace UriosCommon.Modules
             return count;
         }
 
+        /// <summary>
+        /// Books a final invoice in the office's Yuki administration (Sales web service) when Yuki is
+        /// set up; what goes wrong is kept on the invoice (the invoices tab shows it) and in the log.
+        /// </summary>
+        public static void UploadInvoiceIntoYuki(FinalInvoice invoice)
+        {
+            if (!IsConfigured || invoice == null) return;
+            string error = string.Empty;
+            try
+            {
+                string file = Path.GetTempFileName();
+                new ExportInvoicesToYuki().Export(new[] { invoice.Id }, file);
+                XElement salesInvoices = XDocument.Load(file).Root;
+                File.Delete(file);
+                string session = Call("Authenticate", ("accessKey", Configuration.Instance.GetSettingAsString("YukiAccessKey")));
+                XElement result = CallForXml("ProcessSalesInvoices", "Sales", ("sessionId", session),
+                    ("administrationId", Configuration.Instance.GetSettingAsString("YukiAdministrationId")), ("xmlDoc", salesInvoices));
+                XElement failed = result.Descendants().FirstOrDefault(e => e.Name.LocalName == "Succeeded" && e.Value.Trim() == "false");
+                if (failed != null)
+                    error = Value(failed.Parent, "Message");
+            }
+            catch (Exception exc) when (exc is WebException || exc is IOException || exc is System.Xml.XmlException || exc is InvalidOperationException)
+            {
+                error = exc.Message;
+            }
+            using (IDbUpdateCommand update = DataCommandFactory.Instance.GetUpdateDataCommand())
+            {
+                update.TableName = "Invoices";
+                update.AddValue("InvoicesLastYukiErrorMessage", error);
+                update.Where.AddWhere("InvoicesGUID", invoice.Id);
+                update.Execute();
+            }
+            if (error.Length > 0)
+                WriteLog(LogType.Error, "Declaratie " + invoice.Number + " niet in Yuki geboekt: " + error);
+        }
+
         private static string Value(XElement item, string name) => item.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value.Trim() ?? string.Empty;
 
         private static decimal ParseAmount(string text) => decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amount) ? amount : 0m;
 
-        private static string Call(string operation, params (string Name, string Value)[] parameters) => CallForXml(operation, parameters).Value.Trim();
+        private static string Call(string operation, params (string Name, object Value)[] parameters) => CallForXml(operation, "Accounting", parameters).Value.Trim();
 
         /// <summary>Calls an operation of the Accounting service and gives its result element.</summary>
-        private static XElement CallForXml(string operation, params (string Name, string Value)[] parameters)
+        private static XElement CallForXml(string operation, params (string Name, object Value)[] parameters) => CallForXml(operation, "Accounting", parameters);
+
+        /// <summary>Calls an operation of a Yuki web service (Accounting, Sales) and gives its result element.</summary>
+        private static XElement CallForXml(string operation, string service, params (string Name, object Value)[] parameters)
         {
             XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
             XNamespace yuki = Namespace;
             var envelope = new XDocument(new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", soap),
                 new XElement(soap + "Body", new XElement(yuki + operation, parameters.Select(p => new XElement(yuki + p.Name, p.Value))))));
 
-            string url = Configuration.Instance.GetSettingAsString("YukiServiceUrl", "https://api.yukiworks.nl/ws/").TrimEnd('/') + "/Accounting.asmx";
+            string url = Configuration.Instance.GetSettingAsString("YukiServiceUrl", "https://api.yukiworks.nl/ws/").TrimEnd('/') + "/" + service + ".asmx";
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "text/xml; charset=utf-8";

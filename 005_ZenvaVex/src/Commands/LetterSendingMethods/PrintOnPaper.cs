@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing.Printing;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer;
+using Enumerations = UriosCommon.DatabaseLayer.Enumerations;
 #nullable enable
 
 namespace ZenvaVex.Commands.LetterSendingMethods

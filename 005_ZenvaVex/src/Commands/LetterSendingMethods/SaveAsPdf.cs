@@ -6,6 +6,7 @@ using Norlania.Library.DataTypes;
 using Norlania.Library.Printing;
 using UriosCommon.BusinessLayer;
 using UriosCommon.DatabaseLayer;
+using Enumerations = UriosCommon.DatabaseLayer.Enumerations;
 
 #nullable enable
 namespace ZenvaVex.Commands.LetterSendingMethods

@@ -9,6 +9,7 @@ using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Export.Invoices;
 using UriosCommon.DatabaseLayer;
+using Enumerations = UriosCommon.DatabaseLayer.Enumerations;
 using EmailSettingsLegalEntity = UriosCommon.Modules.EmailSettingsLegalEntity;
 
 #nullable enable

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer.Export.Invoices;
 using UriosCommon.DatabaseLayer;
+using Enumerations = UriosCommon.DatabaseLayer.Enumerations;
 
 #nullable enable
 namespace ZenvaVex.Commands.LetterSendingMethods

@@ -10,6 +10,7 @@ using UriosCommon.BusinessLayer.Export.Invoices;
 using ZenvaVex.Forms.InvoiceGui;
 using UriosCommon.Modules;
 using UriosCommon.DatabaseLayer;
+using Enumerations = UriosCommon.DatabaseLayer.Enumerations;
 
 #nullable enable
 

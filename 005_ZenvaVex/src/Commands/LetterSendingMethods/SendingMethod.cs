@@ -7,6 +7,7 @@ using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer;
+using Enumerations = UriosCommon.DatabaseLayer.Enumerations;
 
 #nullable enable
 

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Norlania.GUI;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
 using ZenvaVex.Properties;
 
 namespace ZenvaVex.Forms.InvoiceGui

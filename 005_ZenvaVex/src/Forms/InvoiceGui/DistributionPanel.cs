@@ -46,7 +46,7 @@ namespace ZenvaVex.Forms.InvoiceGui
 
             var employeeList = new EmployeeList();
 			employeeList.ReadActiveEmployees();
-			var employeeEnumerator = employeeList.GetEnumerator();
+			IEnumerator<Employee> employeeEnumerator = employeeList.GetEnumerator();
 
 			// The turnover list must be loaded before the loop, because the loop count and amounts
 			// come from it.

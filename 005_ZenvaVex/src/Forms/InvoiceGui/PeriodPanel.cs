@@ -8,7 +8,6 @@ using Norlania.GUI;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
-using UriosCommon.BusinessLayer.DatabaseLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 

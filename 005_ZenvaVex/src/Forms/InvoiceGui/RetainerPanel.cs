@@ -4,7 +4,6 @@ using Norlania.BusinessLogic;
 using Norlania.GUI;
 using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
-using UriosCommon.BusinessLayer.DatabaseLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 

@@ -5,7 +5,6 @@ using Norlania.Library.Converters;
 using Norlania.BusinessLogic;
 using Norlania.Library.Comparers;
 using ZenvaVex.GridControls;
-using UriosCommon.Reports;
 using UriosCommon.BusinessLayer;
 using System.Windows.Forms;
 using UriosCommon.BusinessLayer.Entities.Lists;

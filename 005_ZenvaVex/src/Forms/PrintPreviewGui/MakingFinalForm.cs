@@ -6,9 +6,7 @@ using ZenvaVex.Forms.PrintPreviewGui;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.BusinessLayer.PrintPreview;
 using System.Windows.Forms;
-using ZenvaVex.Messages;
 using UriosCommon.DatabaseLayer;
 using Ookii.Dialogs.WinForms;
 

@@ -11,6 +11,7 @@ namespace ZenvaVex.Forms.ReminderGui
     /// </summary>
 	internal class StartPanel : PathWizardPanel
 	{
+		public override string Caption => "Soort herinnering kiezen";
         /// <summary>
         /// Identifier of the wizard page for a single client.
         /// </summary>

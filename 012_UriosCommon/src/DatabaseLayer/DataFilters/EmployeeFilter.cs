@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 
@@ -8,9 +10,13 @@ namespace UriosCommon.DatabaseLayer.DataFilters
     {
         public bool? IsActive { get; set; }
 
+        /// <summary>Only these employees (null: all).</summary>
+        public IEnumerable<Guid> EmployeeIds { get; set; }
+
         public void Reset()
         {
             IsActive = null;
+            EmployeeIds = null;
         }
 
         public string GetWhereString() => WhereText.Of(this);
@@ -19,6 +25,8 @@ namespace UriosCommon.DatabaseLayer.DataFilters
         {
             if (IsActive.HasValue)
                 command.Where.AddWhere("LawyersIsActive", IsActive.Value);
+            if (EmployeeIds != null)
+                command.Where.AddWhere("LawyersGUID", EmployeeIds);
         }
     }
 }

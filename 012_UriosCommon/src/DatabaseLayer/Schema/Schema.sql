@@ -922,6 +922,23 @@ CREATE TABLE IF NOT EXISTS RecofaReports (
     KEY IX_RecofaReportsCase (RecofaReportsCaseGUID)
 );
 
+-- invoicing: requests for an advance on the curator's fee (billed to the estate by the new-invoice wizard)
+CREATE TABLE IF NOT EXISTS RecofaRetainerRequests (
+    RecofaRetainerRequestsGUID CHAR(36) NOT NULL PRIMARY KEY,
+    RecofaRetainerRequestsLastModifiedTime DATETIME NULL,
+    RecofaRetainerRequestsIsDeleted TINYINT(1) NOT NULL DEFAULT 0,
+    RecofaRetainerRequestsCaseGUID CHAR(36) NOT NULL,
+    RecofaRetainerRequestsDate DATE NULL,
+    RecofaRetainerRequestsFirstReportNumber INT NOT NULL DEFAULT 0,
+    RecofaRetainerRequestsLastReportNumber INT NOT NULL DEFAULT 0,
+    RecofaRetainerRequestsBeginDate DATE NULL,
+    RecofaRetainerRequestsEndDate DATE NULL,
+    RecofaRetainerRequestsTotalSalary DECIMAL(18,2) NOT NULL DEFAULT 0,
+    RecofaRetainerRequestsTotalDisbursements DECIMAL(18,2) NOT NULL DEFAULT 0,
+    RecofaRetainerRequestsTotalAmount DECIMAL(18,2) NOT NULL DEFAULT 0,
+    KEY IX_RecofaRetainerRequestsCase (RecofaRetainerRequestsCaseGUID)
+);
+
 -- management reports: hour and fee alarms of a case (report "Dossier: Uren- en bedragmelders")
 CREATE TABLE IF NOT EXISTS TimeReminders (
     TimeRemindersGUID CHAR(36) NOT NULL PRIMARY KEY,

@@ -10,11 +10,8 @@ using static UriosCommon.BusinessLayer.Configuration;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.DataFilters;
 using ZenvaVex.GridControls;
-using UriosCommon.DatabaseLayer.DataCommands;
 using Norlania.DataAccess.DataCommands;
-using Ixmemex.DataControllers.DataFilters;
 using UriosCommon.BusinessLayer.Entities.Lists;
-using UriosCommon.BusinessLayer.Access;
 using Norlania.Library.Iban;
 using Norlania.GUI;
 

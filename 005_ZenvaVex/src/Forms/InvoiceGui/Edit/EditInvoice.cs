@@ -5,10 +5,7 @@ using ZenvaVex.Forms.ActivityGui;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
-using UriosCommon.DatabaseLayer.DataCommands;
-using UriosCommon.DatabaseLayer.Transactions;
 using UriosCommon.DatabaseLayer.DataFilters;
-using Ixmemex.DataControllers.DataFilters;
 using Norlania.Library.Converters;
 using ZenvaVex.Forms.InvoiceOrReminder;
 

@@ -45,7 +45,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 		private string							_htmlBody;
 		private RadioButton						_radioDefaultEmail;
 		private RadioButton						_radioCustomEmail;
-		private UserControl						_textBox;
+		private Control						_textBox;
 		private Label							_labelTo;
 		private Label							_labelCC;
 		private Label							_labelBCC;
@@ -203,7 +203,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 			this._htmlBody = Configuration.Instance.GetSettingAsLanguageString((this._invoiceOrReminder is ConceptInvoice ? "EmailHTMLBody" : "EmailReminderHTMLBody") , this._invoiceOrReminder.Client.Language);
 			bool html = !StringTools.IsNullOrEmptyHtml(this._htmlBody);
 
-			this._textBox = html ? (UserControl) new WinFormHtmlEditorCustom() : new FlatTextBox() { MultiLine = true };
+			this._textBox = html ? (Control) new WinFormHtmlEditorCustom() : new FlatTextBox() { MultiLine = true };
 			this._textBox.Name = "textBodyMessage";
 			this._textBox.Top = top;
 			this._textBox.Width = this.Width;

@@ -31,7 +31,7 @@ namespace ZenvaVex.Forms.ReminderGui.Edit
         /// The key is the address string itself. Its value is the address object
         /// it belongs to.
         /// </summary>
-        private Dictionary<string, IAddress> _dictionaryAddress;
+        private Dictionary<string, Client> _dictionaryAddress;
 
         /// <summary>
         /// A list with all radio buttons that represent the addresses on the form,
@@ -52,7 +52,7 @@ namespace ZenvaVex.Forms.ReminderGui.Edit
         {
             _invoicesPanel = invoicesPanel;
 
-            _dictionaryAddress = new Dictionary<string, IAddress>();
+            _dictionaryAddress = new Dictionary<string, Client>();
             _radioListAddresses = new List<RadioButton>();
         }
 
@@ -190,7 +190,7 @@ namespace ZenvaVex.Forms.ReminderGui.Edit
         /// <param name="addressString">The address that has been selected.</param>
         private void SetReminderAddressFields(string addressString)
         {
-            IAddress address = null;
+            Client address = null;
             // An address missing from the dictionary leaves the name and address fields unchanged.
             if (_dictionaryAddress.TryGetValue(addressString, out address) && address != null)
             {

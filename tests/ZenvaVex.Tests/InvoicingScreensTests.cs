@@ -1,0 +1,198 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autofac;
+using Ixmemex.DataControllers.FileControllers;
+using Norlania.GUI;
+using Norlania.Library.DataTypes;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.ValueTypes;
+using UriosCommon.Tests;
+using Xunit;
+using ZenvaVex.Commands;
+using ZenvaVex.Commands.LetterSendingMethods;
+using ZenvaVex.Forms.InvoiceGui;
+using ZenvaVex.Forms.PaymentGui;
+using ZenvaVex.Forms.ReminderGui;
+
+namespace ZenvaVex.Tests
+{
+    /// <summary>Invoices made, made final, saved, e-mailed, paid and reminded through the program's own invoicing classes.</summary>
+    [Collection("Database")]
+    public class InvoicingScreensTests
+    {
+        private static readonly DateTime InvoiceDate = new DateTime(2026, 3, 31);
+        private readonly Employee _lawyer;
+        private readonly Client _client;
+
+        public InvoicingScreensTests(DatabaseFixture db)
+        {
+            if (GlobalMethods.AutofacContainer == null)
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(LocalConfig.Instance);
+                builder.RegisterInstance(Configuration.Instance);
+                builder.RegisterType<FileController>().SingleInstance().AsSelf();
+                GlobalMethods.AutofacContainer = builder.Build();
+            }
+            _lawyer = new Employee { FullName = "Iris Smit", ShortName = "IS", UserRights = LawyerPermission.AllRights };
+            _lawyer.Save();
+            MainForm.Instance.Employee = _lawyer;
+            _client = new Client { Surname = "Jansen", Language = Language.Dutch, BillingEmailAddress = "jansen@example.nl", SendPdfInvoice = true };
+            _client.Save();
+        }
+
+        /// <summary>The route of "1 dossier", "Honorarium declareren" and the hour-fee step, as the wizard's panels add it.</summary>
+        private InvoiceWizardSession HourFeeSession(Case c)
+        {
+            var session = new InvoiceWizardSession();
+            session.AddToRoute(InvoiceType.Normal);
+            const uint hourFee = (uint)InvoiceWizardSession.Choice3.HourFee, hourFeePanel = (uint)InvoiceWizardSession.Choice4.HourFee;
+            session.AddToRoute(hourFee);
+            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.ClientWithCase, new ClientBillingInformation(new Client(_client.Id), c, c.EmployeeId, Guid.Empty));
+            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.InvoiceDate, InvoiceDate);
+            session.AddToRoute(hourFeePanel);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.PeriodEnd, InvoiceDate);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.Disbursements, false);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.ApplyRetainer, RetainerSettlement.None);
+            return session;
+        }
+
+        private ConceptInvoice ConceptForCaseActivities()
+        {
+            var policy = new FeePolicy { Name = "Uurtarief", Type = FeePolicyType.OneHourFee, DefaultAmount = 200M };
+            policy.Save();
+            var c = new Case { Name = "Jansen huur", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _lawyer.Id, FeePolicyId = policy.Id };
+            c.Save();
+            new CaseClient { CaseId = c.Id, ClientId = _client.Id, Percentage = 1M }.Save();
+            new Activity { CaseId = c.Id, EmployeeId = _lawyer.Id, Duration = 90, Factor = 1M, Date = InvoiceDate.AddDays(-10), Description = "Dagvaarding" }.Save();
+            new Activity { CaseId = c.Id, EmployeeId = _lawyer.Id, Duration = 60, Factor = 1M, Date = InvoiceDate.AddDays(5), Description = "Later" }.Save();
+
+            InvoiceWizardSession session = HourFeeSession(new Case(c.Id));
+            Assert.Equal((uint)InvoiceWizardSession.Choice1.Case, session.Level1);
+            Assert.Equal((uint)InvoiceWizardSession.Choice3.HourFee, session.Level3);
+            return new InvoiceGenerator(session).CreateInvoices().Single();
+        }
+
+        private FinalInvoice MakeFinal(ConceptInvoice concept)
+        {
+            concept.Save();
+            FinalInvoice final = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
+            Assert.True(InvoiceCommands.Finalize(final, null));
+            return new FinalInvoice(final.Id);
+        }
+
+        [Fact]
+        public void HourFeeConceptOfACaseBillsItsActivitiesUpToThePeriodEnd()
+        {
+            ConceptInvoice concept = ConceptForCaseActivities();
+
+            Assert.Equal(_client.Id, concept.ClientId);
+            Assert.Single(concept.ActivityIds);
+            FinalInvoice preview = Invoice.CreateFinalInvoice(concept);
+            Assert.Equal(300M, preview.TotalExclVat);
+            Assert.Equal(363M, preview.TotalAmount);
+        }
+
+        [Fact]
+        public void MadeFinalItGetsTheNextNumberAndIsSavedAsPdf()
+        {
+            Configuration.Instance.SetOfficeSetting("InvoicesNumberPattern", "Z{YYYY}-{NNN}");
+            try
+            {
+                FinalInvoice first = MakeFinal(ConceptForCaseActivities());
+                FinalInvoice second = MakeFinal(ConceptForCaseActivities());
+                Assert.False(first.IsConcept);
+                Assert.Matches(@"^Z2026-\d{3}$", first.Number);
+                Assert.Equal(int.Parse(first.Number.Substring(6)) + 1, int.Parse(second.Number.Substring(6)));
+
+                string folder = Path.Combine(Path.GetTempPath(), "pdf" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                var pdf = new SaveAsPdf { Document = first, OutputFolder = folder, SaveSendOrPrintSpecification = false };
+                pdf.Send();
+                Assert.True(File.Exists(pdf.OutputFile));
+                Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(pdf.OutputFile), 0, 4));
+                Assert.True(CommandsHelper.IsPdfAlreadyCreated(pdf, folder));
+                Directory.Delete(folder, true);
+            }
+            finally
+            {
+                Configuration.Instance.SetOfficeSetting("InvoicesNumberPattern", string.Empty);
+            }
+        }
+
+        [Fact]
+        public void FinalInvoiceIsEmailedWithItsPdfThroughTheSmtpServerOfTheSettings()
+        {
+            using (var smtp = new FakeSmtpServer())
+            {
+                Configuration.Instance.SetOfficeSetting("EmailSmtpServer", "127.0.0.1");
+                Configuration.Instance.SetOfficeSetting("EmailSmtpPort", smtp.Port);
+                Configuration.Instance.SetOfficeSetting("EmailSmtpUseSsl", false);
+                Configuration.Instance.SetOfficeSetting("EmailSenderAddress", "kantoor@example.nl");
+                Assert.Equal(string.Empty, Global.CheckMailSettings());
+                FinalInvoice invoice = MakeFinal(ConceptForCaseActivities());
+
+                SendingMethod method = SendingMethod.GetInvoiceSendingMethod(invoice);
+                Assert.IsType<SendByEmail>(method);
+                method.Send();
+
+                string message = Assert.Single(smtp.Messages);
+                Assert.Contains("jansen@example.nl", message);
+                Assert.Contains(".pdf", message);
+                Configuration.Instance.SetOfficeSetting("EmailSmtpServer", string.Empty);
+            }
+        }
+
+        [Fact]
+        public void PaymentEnteredOnThePaymentPanelLeavesTheRestOpen()
+        {
+            FinalInvoice invoice = MakeFinal(ConceptForCaseActivities());
+            var panel = new PaymentPanel();
+            using (var form = new Form { Width = 600, Height = 500 })
+            {
+                form.Controls.Add(panel);
+                panel.SetInvoice(invoice);
+                form.Show();
+                Application.DoEvents();
+                var amount = (FlatTextBox)typeof(PaymentPanel).GetField("_textAmount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+                amount.DecimalValue = 100M;
+                Assert.True(panel.Save());
+            }
+
+            var paid = new FinalInvoice(invoice.Id);
+            Assert.Equal(100M, paid.AmountPaid);
+            Assert.Equal(263M, paid.AmountToPay);
+            Assert.NotEqual(Trivalent.True, paid.IsSettled);
+        }
+
+        [Fact]
+        public void RemindersAreGeneratedForTheOverdueInvoicesOfAClient()
+        {
+            var overdue = new[] { -60, -45 }.Select(days =>
+            {
+                var concept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today.AddDays(days), PayWithinDays = 14 };
+                concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+                return MakeFinal(concept);
+            }).ToList();
+
+            var session = new ReminderWizardSession();
+            const uint firstReminderPage = 0x20000000u;
+            session.AddToRoute(firstReminderPage);
+            session.AddUserInput(firstReminderPage, ReminderWizardSession.SessionKeys.ReminderType, ReminderType.FirstReminder);
+            session.AddUserInput(firstReminderPage, ReminderWizardSession.SessionKeys.ReminderDate, DateTime.Today);
+            foreach (FinalInvoice invoice in new ReminderLogic(LetterSender.Office, DateTime.Today).GetInvoicesToRemind(ReminderType.FirstReminder))
+                session.AddUserInput(firstReminderPage, ReminderWizardSession.SessionKeys.InvoiceId, invoice.Id);
+
+            Reminder reminder = new ReminderGenerator(session).CreateReminders().Single(r => r.ClientId == _client.Id);
+            Assert.Equal(ReminderType.FirstReminder, reminder.Type);
+            Assert.Equal(overdue.Select(i => i.Id).OrderBy(id => id), reminder.InvoiceIds.OrderBy(id => id));
+            Assert.Equal(242M, reminder.InvoicesSum);
+        }
+    }
+}
