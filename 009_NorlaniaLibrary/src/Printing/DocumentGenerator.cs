@@ -21,7 +21,7 @@ namespace Norlania.Library.Printing
         public PrintableDocument GenerateDocument(string pdfBackground)
         {
             if (Template == null || TemplateBody == null) throw new InvalidOperationException("Sjabloon en gegevens moeten gezet zijn.");
-            var document = new PrintableDocument { PdfBackground = pdfBackground, Landscape = Template.Landscape };
+            var document = new PrintableDocument { PdfBackground = pdfBackground, Landscape = Template.Landscape, SourceId = Guid.TryParse(TemplateBody.GetValue("document.sourceid"), out Guid sourceId) ? sourceId : Guid.Empty };
             var page = NewPage(document, true);
 
             float y = 0;

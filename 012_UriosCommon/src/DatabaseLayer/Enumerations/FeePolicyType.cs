@@ -36,6 +36,7 @@ namespace UriosCommon.DatabaseLayer.Enumerations
         public string AmountLabel { get; }
         public int NumberOfMonthsInSubscription { get; }
         public bool IsSubscription => NumberOfMonthsInSubscription > 0;
+        public bool IsHourFeeBased => this == OneHourFee || this == CompletePolicy;
 
         public static FeePolicyType GetByDbValue(int value)
         {
