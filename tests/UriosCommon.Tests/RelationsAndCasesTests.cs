@@ -266,6 +266,26 @@ namespace UriosCommon.Tests
         }
 
         [Fact]
+        public void SavedEmailShowsSubjectSenderAndRecipients()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".eml");
+            System.IO.File.WriteAllText(file, "From: =?utf-8?q?J=C3=A9_Jansen?= <je@example.nl>\r\nTo: piet@example.nl\r\nSubject: Dagvaarding\r\n\r\nTekst\r\n");
+            try
+            {
+                Assert.True(MessageReader.IsSupportedExtension("EML"));
+                Assert.False(MessageReader.IsSupportedExtension("DOCX"));
+                MessageReaderInfo info = MessageReader.GetMessageReaderInfo(file);
+                Assert.Equal("Dagvaarding", info.Subject);
+                Assert.Contains("Jé Jansen", info.From);
+                Assert.Contains("piet@example.nl", info.To);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ValidationAsksForTheNameOfThePersonOrCompany()
         {
             Assert.Equal(DataValidationEnumeration.Error, new Client { Type = ClientType.PrivatePerson }.Validate().Validation);
