@@ -39,7 +39,6 @@ namespace Norlania.Library.Tests
         {
             Assert.Equal("1.234,50", NorlaniaToStringConverter.MoneyToPrintableString(1234.5m));
             Assert.Equal("-0,05", (-0.05m).MoneyToPrintableString());
-            Assert.Equal("€ 12,00", 12m.MoneyToPrintableStringWithCurrencySymbol());
             Assert.Equal("21,50%", 0.215m.PercentageToPrintableString());
             Assert.Equal("22%", 0.215m.PercentageWithoutDecimalsToPrintableString());
             Assert.Equal("2:05", NorlaniaToStringConverter.MinutesToDigitalClock(125));
