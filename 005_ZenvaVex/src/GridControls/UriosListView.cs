@@ -140,7 +140,7 @@ namespace ZenvaVex.GridControls
 
         protected void AddDateColumn(OLVColumn column, HorizontalAlignment alignment = HorizontalAlignment.Left)
         {
-            if (string.IsNullOrEmpty(column.Text)) column.Text = "Datum";
+            if (string.IsNullOrEmpty(column.Text) || column.Text == new ColumnHeader().Text) column.Text = "Datum";
             if (column.Width <= 60) column.Width = _x75;
             column.TextAlign = alignment;
             column.AspectToStringConverter = value => value is DateTime date ? date.DateToString() : value?.ToString() ?? string.Empty;

@@ -93,17 +93,20 @@ namespace ZenvaVex.Tabs
         protected void CreateTaskBox()
         {
             _taskBox = (TaskBox)ReplaceBox(_taskBox, new TaskBox("Taken"));
+            LayoutSidePanel();
         }
 
         protected void CreateDataSelectionBox()
         {
             _filterGroup = (TaskBox)ReplaceBox(_filterGroup, new TaskBox("Selectie"));
+            LayoutSidePanel();
         }
 
         protected void CreateSummaryBox()
         {
             var summary = new ScrollableNorlaniaControlBox { Caption = "Overzicht", Height = DpiAwareY(300) };
             _summaryGroup = (ScrollableNorlaniaControlBox)ReplaceBox(_summaryGroup, summary);
+            LayoutSidePanel();
         }
 
         /// <summary>The links under the filters that save them as the user's default and load that default again.</summary>
@@ -169,7 +172,6 @@ namespace ZenvaVex.Tabs
             _sidePanel.Controls.Add(box);
             if (index >= 0) _sidePanel.Controls.SetChildIndex(box, index);
             box.SizeChanged += (sender, e) => LayoutSidePanel();
-            LayoutSidePanel();
             return box;
         }
 
