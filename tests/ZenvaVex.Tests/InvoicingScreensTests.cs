@@ -99,6 +99,29 @@ namespace ZenvaVex.Tests
             Assert.Equal(363M, preview.TotalAmount);
         }
 
+        private static Button FindButton(Control parent, string text) =>
+            parent.Controls.OfType<Control>().Select(c => c is Button b && b.Text.Trim() == text ? b : FindButton(c, text)).FirstOrDefault(b => b != null);
+
+        /// <summary>"1 dossier" from the cases tab: the case's client, "Honorarium declareren", the hour-fee step, then the preview of the concept.</summary>
+        [Fact]
+        public void WizardWalksFromTheCaseToThePreviewOfItsHourFeeInvoice()
+        {
+            ConceptInvoice made = ConceptForCaseActivities();
+            Guid caseId = made.GetAllCaseIds().Single();
+            new NewInvoiceWizard(InvoiceType.Normal, caseId).StartWizard();
+            Application.DoEvents();
+            Form wizardForm = Application.OpenForms.OfType<Form>().Last(f => f.Text == "Nieuwe declaratie(s) maken");
+            FindButton(wizardForm, "Honorarium declareren").PerformClick();
+            Application.DoEvents();
+            FindButton(wizardForm, "Volgende").PerformClick();
+            Application.DoEvents();
+
+            var preview = Application.OpenForms.OfType<Forms.PrintPreviewGui.PrintPreviewForm>().Last();
+            Assert.True(wizardForm.IsDisposed);
+            Assert.NotEqual(Guid.Empty, preview.CurrentSourceId);
+            preview.Close();
+        }
+
         [Fact]
         public void MadeFinalItGetsTheNextNumberAndIsSavedAsPdf()
         {

@@ -77,6 +77,18 @@ namespace ZenvaVex.Forms.PrintPreviewGui
         {
         }
 
+        /// <summary>
+        /// Opened without documents (the new-invoice wizard), the form asks its owner for them as for
+        /// a change of the specification choice, so they are made with or without specification.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (_pages.Count == 0)
+                SpecificationCheckedChanged?.Invoke(_checkSpecification, EventArgs.Empty);
+            ShowPage(0);
+        }
+
         private Button AddButton(string text, EventHandler handler)
         {
             Button button = GuiMethods.CreateButton(text, 0, 0, _x200);
