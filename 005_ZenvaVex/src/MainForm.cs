@@ -158,6 +158,8 @@ namespace ZenvaVex
                 if (page.Controls.Count > 0 && page.Controls[0] is T tab)
                 {
                     _tabs.SelectedTab = page;
+                    // A tab builds its controls on its first paint; painting now lets the caller set its filters at once.
+                    tab.Refresh();
                     return tab;
                 }
             }
