@@ -122,6 +122,32 @@ namespace ZenvaVex.Tests
             preview.Close();
         }
 
+        private static System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.OfType<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        [Fact]
+        public void TheInvoicesTabListsFinalInvoicesAndItsFiltersNarrowTheList()
+        {
+            FinalInvoice invoice = MakeFinal(ConceptForCaseActivities());
+            var tab = new Tabs.InvoicesTab { Dock = DockStyle.Fill };
+            using (var form = new Form { Width = 1200, Height = 800 })
+            {
+                form.Controls.Add(tab);
+                form.Show();
+                tab.Refresh();
+                Application.DoEvents();
+                var grid = All(tab).OfType<GridControls.InvoiceGrid>().Single();
+                Func<Guid[]> shown = () => grid.GetVisibleLines<Ixmemex.DataModels.InvoiceModels.InvoiceGridLineDataModel>().Select(line => line.InvoiceId).ToArray();
+                Assert.Contains(invoice.Id, shown());
+
+                All(tab).OfType<Controls.Filter.IsPaidFilterLink>().Single().SetFilterState(((int)NoPartialYes.Yes).ToString());
+                Assert.DoesNotContain(invoice.Id, shown());
+                All(tab).OfType<Controls.Filter.IsPaidFilterLink>().Single().SetFilterState(((int)NoPartialYes.No).ToString());
+                Assert.Contains(invoice.Id, shown());
+                All(tab).OfType<Controls.Filter.IsDebetFilterLink>().Single().SetFilterState(((int)Trivalent.False).ToString());
+                Assert.DoesNotContain(invoice.Id, shown());
+            }
+        }
+
         [Fact]
         public void MadeFinalItGetsTheNextNumberAndIsSavedAsPdf()
         {
