@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using ZenvaVex.Commands;
 using ZenvaVex.Controls;
 using ZenvaVex.Controls.Filter;
-using ZenvaVex.Controls.GridRenderers.Summary;
-using ZenvaVex.Controls.SearchControls;
 using ZenvaVex.GridControls;
 using UriosCommon.BusinessLayer;
 using static UriosCommon.BusinessLayer.Configuration;
@@ -24,7 +22,7 @@ namespace ZenvaVex.Tabs
     /// Tab that lists case files, builds its task, filter and summary panels on first paint, and
     /// runs single and bulk actions on the grid selection.
     /// </summary>
-    internal class CasesTab : MainTab, ITabItem
+    internal partial class CasesTab : MainTab, ITabItem
     {
         /// <summary>
         /// Each task index stays -1 when its task is not added for the current user permissions or
@@ -934,7 +932,7 @@ namespace ZenvaVex.Tabs
             if (_linkClientFilter == null) return;
             _linkClientFilter.SetFilterState(clientId.ToString());
             _employeeFilterLink?.SetFilterState(EmployeeFilterLink.DEFAULT_STATE);
-            _casePhaseFilter?.SetFilterState(Controls.Filter.CasePhaseFilter.DEFAULT_STATE);
+            _casePhaseFilter?.SetFilterState(CasePhaseFilter.DEFAULT_STATE);
             _caseSortFilter?.SetFilterState(CaseSortFilter.DEFAULT_STATE);
             _linkFeePolicyFilter?.SetFilterState(FeePolicyFilterLink.DEFAULT_STATE);
         }

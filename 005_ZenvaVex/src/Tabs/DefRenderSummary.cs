@@ -245,10 +245,10 @@ namespace ZenvaVex.Tabs
       this._summaryGroup.AddLabel("Rechter-com.: " + c.RechterCommissaris);
       RecofaReportList recofaReportList = new RecofaReportList();
       recofaReportList.ReadByCaseId(c.Id);
-      if (((GenericEntityList<RecofaReport>) recofaReportList).Count > 0)
+      if (((EntityList<RecofaReport>) recofaReportList).Count > 0)
       {
         this._summaryGroup.AddUnderlineLabel("Verslagen");
-        foreach (RecofaReport recofaReport in (GenericEntityList<RecofaReport>) recofaReportList)
+        foreach (RecofaReport recofaReport in (EntityList<RecofaReport>) recofaReportList)
         {
           LinkLabel linkLabel = new LinkLabel();
           linkLabel.Text = recofaReport.Number + ") " + recofaReport.BeginDate.ToShortDateString() + " t/m " + (object) recofaReport.EndDate.ToShortDateString();
@@ -260,10 +260,10 @@ namespace ZenvaVex.Tabs
       RecofaRetainerRequestList byCaseId = new RecofaRetainerRequestList();
       byCaseId.ReadByCaseId(c.Id);
       // With no retainer requests the method ends without a heading.
-      if (((GenericEntityList<RecofaRetainerRequest>) byCaseId).Count <= 0)
+      if (((EntityList<RecofaRetainerRequest>) byCaseId).Count <= 0)
         return;
       this._summaryGroup.AddUnderlineLabel("Voorschotverzoeken");
-      foreach (RecofaRetainerRequest retainerRequest in (GenericEntityList<RecofaRetainerRequest>) byCaseId)
+      foreach (RecofaRetainerRequest retainerRequest in (EntityList<RecofaRetainerRequest>) byCaseId)
       {
         LinkLabel linkLabel = new LinkLabel();
         linkLabel.Text = NorlaniaToStringConverter.DateToString(retainerRequest.Date) + " " + GlobalMethods.MoneyToPrintableStringWithCurrencySymbol(retainerRequest.TotalSalary);
@@ -342,10 +342,10 @@ namespace ZenvaVex.Tabs
       hourAlarmFilter.CaseId = c.Id;
       HourAlarmList hourAlarmList = new HourAlarmList();
       hourAlarmList.ReadList((IDataFilter) hourAlarmFilter);
-      if (((GenericEntityList<HourAlarm>) hourAlarmList).Count == 0)
+      if (((EntityList<HourAlarm>) hourAlarmList).Count == 0)
         return;
       this._summaryGroup.AddUnderlineLabel(Environment.NewLine + "Urenmelders");
-      foreach (HourAlarm hourAlarm in (GenericEntityList<HourAlarm>) hourAlarmList)
+      foreach (HourAlarm hourAlarm in (EntityList<HourAlarm>) hourAlarmList)
       {
         string str1 = string.Empty;
         string str2 = string.Empty;
