@@ -23,6 +23,8 @@ namespace ZenvaVex.Forms.CaseGui
             _editForm.AddTab("Relaties", new MultipleClientsPanel());
             if (Configuration.Instance.ModuleDocumentManagement)
                 _editForm.AddTab("Documenten", new DocumentsPanel());
+            if (Configuration.Instance.ModuleThirdPartyPaymentAdministration)
+                _editForm.AddTab(ThirdPartyTab, new ThirdPartyPaymentPanel());
             _editForm.AddTab(MemoTab, new ActivityMemosPanel());
             if (c.CaseType == CaseType.Incasso)
                 _editForm.AddTab("Vorderingen", new IncassoClaimGui.IncassoClaimsCasePanel());
