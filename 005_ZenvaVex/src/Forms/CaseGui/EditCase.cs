@@ -20,6 +20,8 @@ namespace ZenvaVex.Forms.CaseGui
             _editForm.Width += _editForm.DpiAwareX(250);
             _editForm.Height += _editForm.DpiAwareY(200);
             _editForm.AddTab("Dossier", new EditCasePanel());
+            if (c.CaseType == CaseType.Insolvency)
+                _editForm.AddTab("Insolventie", new InsolvencyPanel());
             _editForm.AddTab("Relaties", new MultipleClientsPanel());
             if (Configuration.Instance.ModuleDocumentManagement)
                 _editForm.AddTab("Documenten", new DocumentsPanel());

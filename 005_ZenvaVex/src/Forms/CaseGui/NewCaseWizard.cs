@@ -22,7 +22,8 @@ namespace ZenvaVex.Forms.CaseGui
         private readonly EditCasePanel _casePanel = new EditCasePanel();
         private readonly List<AddClientToCasePanel> _clientPanels = new List<AddClientToCasePanel>();
         private readonly CaseLastStepPanel _lastStepPanel = new CaseLastStepPanel();
-        private readonly LinkLabel _linkAddClient;
+        private readonly InsolvencyPanel _insolvencyPanel = new InsolvencyPanel();
+        private readonly LinkLabel _linkAddClient, _linkCaseType;
 
         public NewCaseWizard()
         {
@@ -31,6 +32,37 @@ namespace ZenvaVex.Forms.CaseGui
             _linkAddClient = new LinkLabel { Text = "Relatie toevoegen", AutoSize = true, Visible = false, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
             _linkAddClient.Click += (sender, e) => AddClientStep();
             _wizardForm.Controls.Add(_linkAddClient);
+            _linkCaseType = new LinkLabel { Text = "Soort dossier wijzigen", AutoSize = true, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
+            _linkCaseType.Click += (sender, e) => CaseTypeMenu().Show(_linkCaseType, new System.Drawing.Point(0, _linkCaseType.Height));
+            _wizardForm.Controls.Add(_linkCaseType);
+            // The case panel's own conversion link works on the case of an edit form only; here the wizard's link converts.
+            foreach (LinkLabel link in _casePanel.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Prepend(c)).OfType<LinkLabel>().Where(l => l.Text == "Omzetten"))
+                link.Visible = false;
+        }
+
+        private ContextMenu CaseTypeMenu()
+        {
+            var menu = new ContextMenu();
+            void Add(string caption, CaseType type, bool offered)
+            {
+                if (offered) menu.MenuItems.Add(new MenuItem(caption, (sender, e) => SetCaseType(type)) { Checked = _case.CaseType == type });
+            }
+            Add("Standaard", CaseType.Standard, true);
+            Add("Insolventie", CaseType.Insolvency, Configuration.Instance.ModuleInsolvency);
+            Add("Procesadvocaat", CaseType.Procuratie, Configuration.Instance.ModuleTrialLawyer);
+            Add("Intern", CaseType.Internal, true);
+            Add("Incasso", CaseType.Incasso, Configuration.Instance.ModuleIncasso);
+            return menu;
+        }
+
+        /// <summary>Converts the case being entered to another kind; an insolvency gets its own step and no legal aid for its parties.</summary>
+        public void SetCaseType(CaseType type)
+        {
+            _casePanel.WriteProperties(_case);
+            _case.CaseType = type;
+            _casePanel.ReadProperties(_case);
+            foreach (AddClientToCasePanel panel in _clientPanels)
+                panel.IsInsolventie = type == CaseType.Insolvency;
         }
 
         /// <summary>The case being entered.</summary>
@@ -57,12 +89,16 @@ namespace ZenvaVex.Forms.CaseGui
             _wizardForm.CurrentPanel = panel;
             bool clientStep = panel is AddClientToCasePanel;
             _wizardForm.PreviousButtonEnabled = panel != _casePanel;
-            _wizardForm.SaveButtonEnabled = panel != _casePanel;
-            _wizardForm.NextButtonEnabled = panel == _casePanel || clientStep && _clientPanels.Count > 1;
+            _wizardForm.SaveButtonEnabled = panel != _casePanel && panel != _insolvencyPanel;
+            _wizardForm.NextButtonEnabled = panel == _casePanel || panel == _insolvencyPanel || clientStep && _clientPanels.Count > 1;
             _linkAddClient.Visible = clientStep;
             _linkAddClient.Left = _wizardForm.DpiAwareX(20);
             _linkAddClient.Top = panel.Bottom + _wizardForm.DpiAwareY(2);
             _linkAddClient.BringToFront();
+            _linkCaseType.Visible = panel == _casePanel;
+            _linkCaseType.Left = _wizardForm.DpiAwareX(20);
+            _linkCaseType.Top = panel.Bottom + _wizardForm.DpiAwareY(2);
+            _linkCaseType.BringToFront();
         }
 
         /// <summary>A step for one more party.</summary>
@@ -80,9 +116,15 @@ namespace ZenvaVex.Forms.CaseGui
         protected override void OnWizardNextClicked(object sender, EventArgs args)
         {
             if (!_wizardForm.CurrentPanel.ValidateUserInput().ShowMessages()) return;
-            if (_wizardForm.CurrentPanel == _casePanel)
+            if (_wizardForm.CurrentPanel == _casePanel && _case.CaseType == CaseType.Insolvency)
             {
                 _casePanel.WriteProperties(_case);
+                _insolvencyPanel.ReadProperties(_case);
+                ShowStep(_insolvencyPanel);
+            }
+            else if (_wizardForm.CurrentPanel == _casePanel || _wizardForm.CurrentPanel == _insolvencyPanel)
+            {
+                _wizardForm.CurrentPanel.WriteProperties(_case);
                 if (_clientPanels.Count == 0) AddClientStep();
                 else ShowStep(_clientPanels[0]);
             }
@@ -99,6 +141,8 @@ namespace ZenvaVex.Forms.CaseGui
                 ShowStep(_clientPanels.Last());
             else if (CurrentClientStep > 0)
                 ShowStep(_clientPanels[CurrentClientStep - 1]);
+            else if (CurrentClientStep == 0 && _case.CaseType == CaseType.Insolvency)
+                ShowStep(_insolvencyPanel);
             else
                 ShowStep(_casePanel);
         }
@@ -126,8 +170,6 @@ namespace ZenvaVex.Forms.CaseGui
                 MessageBox.Show("Een dossier heeft ten minste één relatie.");
                 return false;
             }
-            if (_case.CaseType == CaseType.Standard && _case.EmployeeId == Guid.Empty)
-                _casePanel.WriteProperties(_case);
             foreach (AddClientToCasePanel panel in _clientPanels)
             {
                 if (!panel.SaveClient()) return false;
