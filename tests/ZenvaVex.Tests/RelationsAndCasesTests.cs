@@ -168,6 +168,39 @@ namespace ZenvaVex.Tests
             Assert.Equal(2, parties[opponent.Id]);
         }
 
+        [Fact]
+        public void ANewInsolvencyGetsItsInsolvencyStep()
+        {
+            Client bankrupt = NewClient("Failliet");
+            var wizard = new OpenCaseWizard();
+            wizard.StartWizard();
+            WizardForm form = wizard.Form;
+            try
+            {
+                Application.DoEvents();
+                Field<FlatTextBox>(form.CurrentPanel, "_textCaseName").Text = "Faillissement Failliet BV";
+                wizard.SetCaseType(CaseType.Insolvency);
+                form.FireNextClick();
+                var insolvency = Assert.IsType<InsolvencyPanel>(form.CurrentPanel);
+                Field<Control>(insolvency, "_textRechtbank").Text = "Rechtbank Midden-Nederland";
+                form.FireNextClick();
+                AddClientToCasePanel party = Assert.IsType<AddClientToCasePanel>(form.CurrentPanel);
+                SetParty(party, bankrupt.Id, 0);
+                Assert.True(party.IsInsolventie);
+                bool saved = false;
+                Answering(() => saved = wizard.Save());
+                Assert.True(saved);
+            }
+            finally
+            {
+                form.Dispose();
+            }
+            var read = new Case(wizard.Case.Id);
+            Assert.Equal(CaseType.Insolvency, read.CaseType);
+            Assert.Equal("Rechtbank Midden-Nederland", read.Court);
+            Assert.Equal(Norlania.Library.DataTypes.Trivalent.False, read.GetAllPartyRelationships().Single().Relationship.IsProDeo);
+        }
+
         private static void SetParty(AddClientToCasePanel panel, Guid clientId, int role)
         {
             panel.Refresh();
