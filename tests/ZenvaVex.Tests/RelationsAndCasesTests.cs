@@ -130,6 +130,53 @@ namespace ZenvaVex.Tests
             Assert.Equal("NL", saved.Country);
         }
 
+        private class OpenContactPersonWizard : Forms.ContactPersonGui.NewContactPersonWizard
+        {
+            public OpenContactPersonWizard(Guid clientId) : base(clientId) { }
+
+            public WizardForm Form => _wizardForm;
+        }
+
+        [Fact]
+        public void ARelationChangedOnItsScreenIsSavedAndListsItsNewContactPerson()
+        {
+            var organisation = new Client { Type = ClientType.ManyContactPersons, CompanyName = "Stichting Ruimte" };
+            organisation.Save();
+
+            var wizard = new OpenContactPersonWizard(organisation.Id);
+            wizard.StartWizard();
+            try
+            {
+                Application.DoEvents();
+                Field<FlatTextBox>(wizard.Form.CurrentPanel, "_textSurname").Text = "Dekker";
+                Field<FlatTextBox>(wizard.Form.CurrentPanel, "_textInitials").Text = "M.";
+                Answering(() => All(wizard.Form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
+            }
+            finally
+            {
+                wizard.Form.Dispose();
+            }
+
+            var edit = new EditClient(organisation.Id);
+            try
+            {
+                edit.Show();
+                Application.DoEvents();
+                var persons = All(edit.Form).OfType<ContactPersonsPanel>().Single();
+                Assert.Equal(1, persons.PersonCount);
+                var namePanel = (ClientPanel)edit.Form.Tab.Panels[0];
+                Field<FlatTextBox>(namePanel, "_textCompanyName").Text = "Stichting Ruimte en Zo";
+                Answering(() => All(edit.Form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
+            }
+            finally
+            {
+                edit.Form.Dispose();
+            }
+            var read = new Client(organisation.Id);
+            Assert.Equal("Stichting Ruimte en Zo", read.CompanyName);
+            Assert.Equal("Dekker", read.ContactPersons.Single().Surname);
+        }
+
         [Fact]
         public void ANewCaseWithTwoRelationsInTheirRolesIsSaved()
         {
