@@ -15,6 +15,7 @@ using UriosCommon.BusinessLayer.Entities.Lists;
 using Xunit;
 using ZenvaVex.Forms.EmployeeGui;
 using ZenvaVex.Forms.RoleGui;
+using ZenvaVex.Forms.SettingsGui;
 using ZenvaVex.Forms.SettingsGui.OfficeSettings;
 using ZenvaVex.Forms.SettingsGui.Reminders;
 using ZenvaVex.Forms.TagGui;
@@ -50,6 +51,31 @@ namespace ZenvaVex.Tests
                 action();
             }
             return captions;
+        }
+
+        [Fact]
+        public void SettingsFormOpensFromTheMainMenuWithItsGroups()
+        {
+            MainForm form = MainForm.Instance;
+            form.Employee = null;
+            ToolStripMenuItem item = form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
+                .SelectMany(menu => menu.DropDownItems.OfType<ToolStripMenuItem>()).Single(i => i.Text == "&Instellingen...");
+            string[] groups = null;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    SettingsForm settings = Application.OpenForms.OfType<SettingsForm>().FirstOrDefault();
+                    if (settings == null) return;
+                    timer.Stop();
+                    groups = settings.Controls.OfType<TreeView>().Single().Nodes.Cast<TreeNode>().Select(node => node.Text).ToArray();
+                    settings.Close();
+                };
+                timer.Start();
+                item.PerformClick();
+            }
+            Assert.Equal(new[] { "Kantoor", "Gebruiksinstellingen", "Relaties", "Dossiers", "Tijdregels", "Verschotten", "Declaraties",
+                "Herinnering", "Termijnen & Agenda", "Documentenbeheer", "Managementrapporten", "Koppelingen", "Geavanceerd" }, groups);
         }
 
         [Fact]
