@@ -166,6 +166,9 @@ namespace ZenvaVex
             return null;
         }
 
+        /// <summary>Shows the activities of a case (billed or not) on their tab.</summary>
+        public void SelectActivitiesTab(CaseGuidAndIsBilled caseAndBilled) => SelectTab<ActivitiesTab>()?.SetCaseFilterState(caseAndBilled);
+
         /// <summary>Shows the disbursements of a case (billed or not) on their tab.</summary>
         public void SelectDisbursementsTab(CaseGuidAndIsBilled caseAndBilled) => SelectTab<DisbursementsTab>()?.SetCaseFilterState(caseAndBilled);
 
@@ -174,6 +177,7 @@ namespace ZenvaVex
             AddTab("Cockpit", CreateCockpit());
             AddTab(new AgendaTab());
             AddTab(new WeekAgendaTab());
+            AddTab(new ActivitiesTab());
             AddTab(new DisbursementsTab());
             AddTab(new InvoicesTab());
         }

@@ -29,6 +29,11 @@ namespace ZenvaVex.Tests
                 Control selected = form.Controls.OfType<TabControl>().Single().SelectedTab.Controls[0];
                 Assert.IsType<DisbursementsTab>(selected);
                 Assert.NotEmpty(selected.Controls.OfType<ZenvaVex.GridControls.UriosListView>());
+
+                form.SelectActivitiesTab(new CaseGuidAndIsBilled(Guid.NewGuid(), NoPartialYes.Partial));
+                selected = form.Controls.OfType<TabControl>().Single().SelectedTab.Controls[0];
+                Assert.IsType<ActivitiesTab>(selected);
+                Assert.NotEmpty(selected.Controls.OfType<ZenvaVex.GridControls.UriosListView>());
             }
             finally
             {
