@@ -40,24 +40,6 @@ namespace UriosCommon.Printing
         }
 
         public abstract IEnumerable<ITemplateBody> GetRows(string source);
-
-        /// <summary>A row: its own fields, the others from the body.</summary>
-        protected class Row : ITemplateBody
-        {
-            private readonly ITemplateBody _parent;
-            private readonly Dictionary<string, string> _fields = new Dictionary<string, string>();
-
-            public Row(ITemplateBody parent, params string[] keysAndValues)
-            {
-                _parent = parent;
-                for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-                    _fields[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-
-            public string GetValue(string key) => _fields.TryGetValue(key, out string value) ? value : _parent.GetValue(key);
-
-            public IEnumerable<ITemplateBody> GetRows(string source) => _parent.GetRows(source);
-        }
     }
 
     /// <summary>
@@ -67,12 +49,18 @@ namespace UriosCommon.Printing
     public class InsolvencyRecofaReportBody : InsolvencyBody
     {
         private Case _case;
+        private RecofaReport _report;
+        private List<Activity> _activities;
 
-        public RecofaReport RecofaReport { get; set; }
+        public RecofaReport RecofaReport
+        {
+            get => _report;
+            set { _report = value; _activities = null; }
+        }
 
         protected override Case Case => RecofaReport == null ? null : _case != null && _case.Id == RecofaReport.CaseId ? _case : (_case = new Case(RecofaReport.CaseId));
 
-        private List<Activity> ActivitiesUpToEnd => RecofaTools.ReadActivities(RecofaReport.CaseId, DateTime.MinValue, RecofaReport.EndDate);
+        private List<Activity> ActivitiesUpToEnd => _activities ?? (_activities = RecofaTools.ReadActivities(RecofaReport.CaseId, DateTime.MinValue, RecofaReport.EndDate));
 
         public override string GetValue(string key)
         {
@@ -97,7 +85,7 @@ namespace UriosCommon.Printing
             return ActivitiesUpToEnd.GroupBy(a => a.TijdschrijfgroepId)
                 .Select(g => new { Group = groups.FirstOrDefault(t => t.Id == g.Key), Activities = g.ToList() })
                 .OrderBy(g => g.Group?.Abbreviation)
-                .Select(g => (ITemplateBody)new Row(this,
+                .Select(g => (ITemplateBody)new InvoiceBody.FieldsBody(this,
                     "group.abbreviation", g.Group?.Abbreviation ?? string.Empty,
                     "group.name", g.Group?.Name ?? "Overig",
                     "group.hours", Hours(g.Activities.Where(a => a.Date >= RecofaReport.BeginDate).Sum(a => a.Duration)),
@@ -138,7 +126,7 @@ namespace UriosCommon.Printing
         public override IEnumerable<ITemplateBody> GetRows(string source)
         {
             if (RetainerRequest == null || source != "request.groups") return null;
-            return RetainerRequest.ListOfGroupTotals.Select(g => (ITemplateBody)new Row(this,
+            return RetainerRequest.ListOfGroupTotals.Select(g => (ITemplateBody)new InvoiceBody.FieldsBody(this,
                 "group.employee", g.Employee?.FullName ?? string.Empty,
                 "group.period", g.Period.ToString(),
                 "group.hours", Hours(g.Duration),
