@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Norlania.DataAccess.DataCommands;
+using Norlania.Library.Converters;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 
@@ -109,7 +110,7 @@ namespace UriosCommon.BusinessLayer
             {
                 CaseId = c.Id,
                 Number = last == null ? 1 : last.Number + 1,
-                BeginDate = last != null ? last.EndDate.AddDays(1) : c.DateOfVerdict.Year > FirstYear ? c.DateOfVerdict.Date : DateTime.Today,
+                BeginDate = last != null ? last.EndDate.AddDays(1) : NorlaniaTypeConverter.IsDateUnknown(c.DateOfVerdict) ? DateTime.Today : c.DateOfVerdict.Date,
                 EndDate = DateTime.Today,
             };
         }
