@@ -228,5 +228,44 @@ namespace ZenvaVex.Tests
                 Assert.DoesNotContain(days.Where(day => day != today).SelectMany(day => day.Items), item => item.Description == "Comparitie");
             }
         }
+
+        [Fact]
+        public void TheActivitiesTabsFiltersNarrowItsGrid()
+        {
+            Activity Saved(string description, DateTime date, bool cancelled = false, decimal billed = 0M)
+            {
+                var activity = new Activity { CaseId = _case.Id, EmployeeId = _employee.Id, Date = date, Description = description, Duration = 30, IsCanceled = cancelled, PercentageIsBilled = billed };
+                activity.Save();
+                return activity;
+            }
+            Saved("Brief aan wederpartij", new DateTime(2024, 3, 4));
+            Saved("Geannuleerd overleg", new DateTime(2024, 3, 5), cancelled: true);
+            Saved("Gedeclareerde zitting", new DateTime(2024, 3, 6), billed: 1M);
+
+            var tab = new ActivitiesTab { Dock = DockStyle.Fill };
+            using (var form = new Form { Width = 1200, Height = 800 })
+            {
+                form.Controls.Add(tab);
+                form.Show();
+                tab.Refresh();
+                Application.DoEvents();
+                ActivityGrid grid = All(tab).OfType<ActivityGrid>().Single();
+                Func<string[]> shown = () => grid.GetVisibleLines<ActivityGridLineDataModel>().Select(line => line.ActivityDescription).OrderBy(d => d).ToArray();
+
+                All(tab).OfType<CaseFilterLink>().Single().SetFilterState(_case.Id.ToString());
+                Assert.Equal(new[] { "Brief aan wederpartij" }, shown());
+
+                All(tab).OfType<IsCanceledFilterLink>().Single().SetFilterState(((int)Trivalent.Unknown).ToString());
+                Assert.Equal(new[] { "Brief aan wederpartij", "Geannuleerd overleg" }, shown());
+
+                All(tab).OfType<IsBilledFilterLink>().Single().SetFilterState(((int)NoPartialYes.All).ToString());
+                Assert.Equal(3, shown().Length);
+
+                DateTime day = new DateTime(2024, 3, 6);
+                All(tab).OfType<DateFilterLink>().Single().SetFilterState(day.Ticks + ";" + day.Ticks);
+                Assert.Equal(new[] { "Gedeclareerde zitting" }, shown());
+                Assert.Equal(30, grid.TotalDuration);
+            }
+        }
     }
 }
