@@ -172,9 +172,14 @@ namespace ZenvaVex
         /// <summary>Shows the disbursements of a case (billed or not) on their tab.</summary>
         public void SelectDisbursementsTab(CaseGuidAndIsBilled caseAndBilled) => SelectTab<DisbursementsTab>()?.SetCaseFilterState(caseAndBilled);
 
+        /// <summary>Shows the cases of a relation on their tab.</summary>
+        public void SelectCasesTab(Guid clientId) => SelectTab<CasesTab>()?.SetCaseFilterState(clientId);
+
         private void CreateTabs()
         {
             AddTab("Cockpit", CreateCockpit());
+            AddTab(new ClientsTab());
+            AddTab(new CasesTab());
             AddTab(new AgendaTab());
             AddTab(new WeekAgendaTab());
             AddTab(new ActivitiesTab());
