@@ -376,6 +376,29 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void ARelationIsExportedAsVCardAndReachedByMailMapAndPhone()
+        {
+            var client = new Client { Type = ClientType.PrivatePerson, Initials = "A.", FirstName = "Anna", Surname = "Bos", StreetName = "Markt", StreetNumber = "1", PostalCode = "1234 AB", City = "Gouda", Country = "NL" };
+            client.AddContact(Norlania.Library.DataTypes.ContactInformationTypeEnumeration.Email, "anna@bos.nl");
+            client.AddContact(Norlania.Library.DataTypes.ContactInformationTypeEnumeration.Mobile, "06-12345678");
+            client.Save();
+            var c = new Case { Name = "Bos; huur", Number = "2026-0077" };
+
+            string card = ClientCommands.CreateVCard(new Client(client.Id), null);
+            Assert.StartsWith("BEGIN:VCARD\r\nVERSION:3.0\r\n", card);
+            Assert.Contains("N:Bos;Anna;;;A.\r\n", card);
+            Assert.Contains("ADR;TYPE=WORK:;;Markt 1;Gouda;;1234 AB;NL\r\n", card);
+            Assert.Contains("EMAIL;TYPE=INTERNET:anna@bos.nl\r\n", card);
+            Assert.Contains("TEL;TYPE=CELL:06-12345678\r\n", card);
+
+            Assert.Equal("https://www.google.com/maps/search/?api=1&query=Markt%201%201234%20AB%20Gouda%20NL", ClientCommands.MapUrl(client));
+            string mail = SendMailOrCallFromTab.MailUrl("anna@bos.nl", c, client);
+            Assert.StartsWith("mailto:anna@bos.nl?subject=", mail);
+            Assert.Equal("Bos; huur (2026-0077)", Uri.UnescapeDataString(mail.Substring("mailto:anna@bos.nl?subject=".Length)));
+            Assert.Equal("tel:0612345678", SendMailOrCallFromTab.PhoneUrl("06-12345678"));
+        }
+
+        [Fact]
         public void ADocumentIsRenderedFromTheTemplateIntoTheCaseFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "zv-case-" + Guid.NewGuid().ToString("N"));
