@@ -98,10 +98,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
                     new Condition { FieldName = "CaseForClientClientGUID", Value = clients },
                     new Condition { FieldName = "CaseForClientIsDeleted", Value = false });
             }
-            if (TagId != Guid.Empty)
-                where.AddWhereIn("CasesGUID", "CaseTags", "CaseTagsCaseGUID",
-                    new Condition { FieldName = "CaseTagsTagGUID", Value = TagId },
-                    new Condition { FieldName = "CaseTagsIsDeleted", Value = false });
+            WhereText.AddTag(where, "CasesGUID", "CaseTags", TagId);
             if (SubscriptionsOnly)
                 where.AddWhereIn("CasesFeePolicyGUID", "FeePolicies", "FeePoliciesGUID",
                     new Condition { FieldName = "FeePoliciesType", Value = FeePolicyType.Subscriptions.Select(type => type.IntegerValue).ToList() });

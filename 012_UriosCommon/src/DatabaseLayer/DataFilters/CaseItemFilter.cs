@@ -96,21 +96,12 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             AddCondition(where, employeeConditions, employeeColumn, EmployeeId);
             if (EmployeeIds != null) AddCondition(where, employeeConditions, employeeColumn, EmployeeIds.ToList());
 
-            if (!NorlaniaTypeConverter.IsDateUnknown(FromDate))
-                where.AddWhere(Column("Date"), FromDate.Date, DbFieldComparer.GreaterThanOrEqual);
-            if (!NorlaniaTypeConverter.IsDateUnknown(ToDate))
-                where.AddWhere(Column("Date"), ToDate.Date.AddDays(1), DbFieldComparer.LessThan);
+            WhereText.AddPeriod(where, Column("Date"), FromDate, ToDate);
 
             if (IsCanceled != Trivalent.Unknown) where.AddWhere(Column("IsCanceled"), IsCanceled == Trivalent.True);
             AddBilledCondition(where);
 
-            if (TagId != Guid.Empty)
-            {
-                string entityColumn = _tagsTable + _tagsTable.Substring(0, _tagsTable.Length - "Tags".Length) + "GUID";
-                where.AddWhereIn(Column("GUID"), _tagsTable, entityColumn,
-                    new Condition { FieldName = _tagsTable + "TagGUID", Value = TagId },
-                    new Condition { FieldName = _tagsTable + "IsDeleted", Value = false });
-            }
+            WhereText.AddTag(where, Column("GUID"), _tagsTable, TagId);
 
             if (CasePhase != CasePhase.Any) caseConditions.Add(new Condition { FieldName = "CasesPhase", Value = (int)CasePhase });
             if ((int)CaseType >= 0) caseConditions.Add(new Condition { FieldName = "CasesType", Value = (int)CaseType });

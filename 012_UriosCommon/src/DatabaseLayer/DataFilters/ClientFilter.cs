@@ -93,10 +93,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
                 caseConditions.Add(new Condition { FieldName = "CasesIsDeleted", Value = false });
                 where.AddWhereIn("ClientsGUID", "CaseForClient INNER JOIN Cases ON CaseForClientCaseGUID=CasesGUID", "CaseForClientClientGUID", caseConditions.ToArray());
             }
-            if (TagId != Guid.Empty)
-                where.AddWhereIn("ClientsGUID", "ClientTags", "ClientTagsClientGUID",
-                    new Condition { FieldName = "ClientTagsTagGUID", Value = TagId },
-                    new Condition { FieldName = "ClientTagsIsDeleted", Value = false });
+            WhereText.AddTag(where, "ClientsGUID", "ClientTags", TagId);
         }
     }
 }

@@ -1,25 +1,8 @@
-using System;
-using Norlania.DataAccess.AbstractClasses;
-using Norlania.DataAccess.DataCommands;
-
 namespace UriosCommon.DatabaseLayer.DataFilters
 {
     /// <summary>Selects the contact persons of one relation; an empty id selects all.</summary>
-    public class ContactPersonFilter : IDataFilter
+    public class ContactPersonFilter : ClientRowsFilter
     {
-        public Guid ClientId { get; set; }
-
-        public void Reset()
-        {
-            ClientId = Guid.Empty;
-        }
-
-        public string GetWhereString() => WhereText.Of(this);
-
-        public void SetWhereClauses(IDbWhereClause command)
-        {
-            if (ClientId != Guid.Empty)
-                command.Where.AddWhere("ContactPersonsClientGUID", ClientId);
-        }
+        public ContactPersonFilter() : base("ContactPersonsClientGUID") { }
     }
 }

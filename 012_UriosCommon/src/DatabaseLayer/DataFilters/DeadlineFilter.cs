@@ -1,7 +1,6 @@
 using System;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
-using Norlania.DataAccess.DataCommands.WhereClause;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
 using UriosCommon.DatabaseLayer.Enumerations;
@@ -45,16 +44,10 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             WhereConditions where = command.Where;
             if (EmployeeId != Guid.Empty) where.AddWhere("DeadlinesEmployeeGUID", EmployeeId);
             if (CaseId != Guid.Empty) where.AddWhere("DeadlinesCaseGUID", CaseId);
-            if (!NorlaniaTypeConverter.IsDateUnknown(FromDate))
-                where.AddWhere("DeadlinesDate", FromDate.Date, DbFieldComparer.GreaterThanOrEqual);
-            if (!NorlaniaTypeConverter.IsDateUnknown(ToDate))
-                where.AddWhere("DeadlinesDate", ToDate.Date.AddDays(1), DbFieldComparer.LessThan);
+            WhereText.AddPeriod(where, "DeadlinesDate", FromDate, ToDate);
             if ((int)Type >= 0) where.AddWhere("DeadlinesType", (int)Type);
             if (IsFinished != Trivalent.Unknown) where.AddWhere("DeadlinesIsFinished", IsFinished == Trivalent.True);
-            if (TagId != Guid.Empty)
-                where.AddWhereIn("DeadlinesGUID", "DeadlineTags", "DeadlineTagsDeadlineGUID",
-                    new Condition { FieldName = "DeadlineTagsTagGUID", Value = TagId },
-                    new Condition { FieldName = "DeadlineTagsIsDeleted", Value = false });
+            WhereText.AddTag(where, "DeadlinesGUID", "DeadlineTags", TagId);
         }
     }
 }

@@ -87,8 +87,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             if (CompanyIds != null) where.AddWhere("InvoicesCompanyGUID", CompanyIds.ToList());
             if (EmployeeId != Guid.Empty) where.AddWhere("InvoicesEmployeeGUID", EmployeeId);
             if (EmployeeIds != null) where.AddWhere("InvoicesEmployeeGUID", EmployeeIds.ToList());
-            if (!NorlaniaTypeConverter.IsDateUnknown(FromDate)) where.AddWhere("InvoicesDate", FromDate.Date, DbFieldComparer.GreaterThanOrEqual);
-            if (!NorlaniaTypeConverter.IsDateUnknown(ToDate)) where.AddWhere("InvoicesDate", ToDate.Date.AddDays(1), DbFieldComparer.LessThan);
+            WhereText.AddPeriod(where, "InvoicesDate", FromDate, ToDate);
             if (IsConcept.HasValue) where.AddWhere("InvoicesIsConcept", IsConcept.Value);
             if (IsDebet != Trivalent.Unknown) where.AddWhere("InvoicesIsDebet", IsDebet == Trivalent.True);
             if (IsSentToEConnect) where.AddWhereIsNotNullOrEmpty("InvoicesEConnectExternalId");
@@ -115,10 +114,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             if (NotInvoiceLineType.HasValue)
                 where.AddWhere("InvoicesGUID NOT IN (SELECT InvoiceLinesInvoiceGUID FROM InvoiceLines WHERE InvoiceLinesIsDeleted=0 AND InvoiceLinesType="
                     + (int)NotInvoiceLineType.Value + ")");
-            if (TagId != Guid.Empty)
-                where.AddWhereIn("InvoicesGUID", "InvoiceTags", "InvoiceTagsInvoiceGUID",
-                    new Condition { FieldName = "InvoiceTagsTagGUID", Value = TagId },
-                    new Condition { FieldName = "InvoiceTagsIsDeleted", Value = false });
+            WhereText.AddTag(where, "InvoicesGUID", "InvoiceTags", TagId);
         }
     }
 }
