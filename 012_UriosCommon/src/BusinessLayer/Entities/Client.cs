@@ -88,25 +88,25 @@ namespace UriosCommon.BusinessLayer.Entities
         public bool IsMale
         {
             get => Sex == Gender.Male.DbValue;
-            set { if (value) Sex = Gender.Male.DbValue; else if (IsMale) Sex = Gender.Unknown.DbValue; }
+            set => Sex = Gender.Male.Tick(Sex, value);
         }
 
         public bool IsFemale
         {
             get => Sex == Gender.Female.DbValue;
-            set { if (value) Sex = Gender.Female.DbValue; else if (IsFemale) Sex = Gender.Unknown.DbValue; }
+            set => Sex = Gender.Female.Tick(Sex, value);
         }
 
         public bool UnknownGender
         {
             get => !IsMale && !IsFemale;
-            set { if (value) Sex = Gender.Unknown.DbValue; }
+            set => Sex = Gender.Unknown.Tick(Sex, value);
         }
 
         /// <summary>An organisation with a company name; a person, or one without a name, is not.</summary>
         public bool IsCompany => Type != ClientType.PrivatePerson && !string.IsNullOrWhiteSpace(CompanyName);
 
-        private string GivenName => !string.IsNullOrWhiteSpace(CallName) ? CallName : !string.IsNullOrWhiteSpace(Initials) ? Initials : StringTools.TillFirstSpace(FirstName);
+        private string GivenName => PersonName.Given(CallName, Initials, FirstName);
 
         /// <summary>The person's name: call name (or initials), prefix and surname.</summary>
         public string FullName => StringTools.JoinSkipEmpty(" ", GivenName, LastNamePrefix, Surname);

@@ -42,30 +42,23 @@ namespace UriosCommon.BusinessLayer.Entities
         public bool IsMale
         {
             get => Sex == Gender.Male.DbValue;
-            set { if (value) Sex = Gender.Male.DbValue; else if (IsMale) Sex = Gender.Unknown.DbValue; }
+            set => Sex = Gender.Male.Tick(Sex, value);
         }
 
         public bool IsFemale
         {
             get => Sex == Gender.Female.DbValue;
-            set { if (value) Sex = Gender.Female.DbValue; else if (IsFemale) Sex = Gender.Unknown.DbValue; }
+            set => Sex = Gender.Female.Tick(Sex, value);
         }
 
         public bool UnknownGender
         {
             get => !IsMale && !IsFemale;
-            set { if (value) Sex = Gender.Unknown.DbValue; }
+            set => Sex = Gender.Unknown.Tick(Sex, value);
         }
 
         /// <summary>Call name (or initials, or first name), prefix and surname.</summary>
-        public string FullNameWithoutBusinessUnit
-        {
-            get
-            {
-                string given = !string.IsNullOrWhiteSpace(CallName) ? CallName : !string.IsNullOrWhiteSpace(Initials) ? Initials : StringTools.TillFirstSpace(FirstName);
-                return StringTools.JoinSkipEmpty(" ", given, SurnamePrefix, Surname);
-            }
-        }
+        public string FullNameWithoutBusinessUnit => StringTools.JoinSkipEmpty(" ", PersonName.Given(CallName, Initials, FirstName), SurnamePrefix, Surname);
 
         /// <summary>"Name (business unit)", or whichever of the two is filled in.</summary>
         public string FullName

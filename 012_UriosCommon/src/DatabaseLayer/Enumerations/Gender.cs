@@ -26,6 +26,9 @@ namespace UriosCommon.DatabaseLayer.Enumerations
             return value == Male.DbValue ? Male : value == Female.DbValue ? Female : Unknown;
         }
 
+        /// <summary>The sex value after ticking this gender on (value true) or off: off only clears it to unknown when it was this gender.</summary>
+        internal int Tick(int sex, bool value) => value ? DbValue : sex == DbValue ? Unknown.DbValue : sex;
+
         public override string ToString() => ManVrouw;
     }
 }

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 
 namespace UriosCommon.BusinessLayer.Import.Payments
@@ -16,21 +14,19 @@ namespace UriosCommon.BusinessLayer.Import.Payments
 
         protected override IEnumerable<ImportedPayment> ReadPayments()
         {
-            XDocument document = XDocument.Load(Filename);
-            foreach (XElement line in document.Descendants().Where(element => element.Name.LocalName == "GLTransactionLine"))
+            foreach (XElement line in XmlElements("GLTransactionLine"))
             {
-                XElement Child(XElement element, string name) => element?.Elements().FirstOrDefault(child => child.Name.LocalName == name);
-                string invoice = Child(Child(line, "Payment"), "InvoiceNumber")?.Value;
-                if (string.IsNullOrWhiteSpace(invoice)) invoice = Child(line, "YourRef")?.Value;
-                decimal value = ParseAmount(Child(Child(line, "Amount"), "Value")?.Value);
+                string invoice = ChildValue(Child(line, "Payment"), "InvoiceNumber");
+                if (string.IsNullOrWhiteSpace(invoice)) invoice = ChildValue(line, "YourRef");
+                decimal value = ParseAmount(ChildValue(Child(line, "Amount"), "Value"));
                 if (string.IsNullOrWhiteSpace(invoice) || value >= 0m)
                     continue;
                 yield return new ImportedPayment
                 {
                     InvoiceNumber = invoice,
-                    Date = ParseDate(Child(line, "Date")?.Value),
+                    Date = ParseDate(ChildValue(line, "Date")),
                     Amount = -value,
-                    Description = Child(line, "Description")?.Value ?? string.Empty
+                    Description = ChildValue(line, "Description")
                 };
             }
         }

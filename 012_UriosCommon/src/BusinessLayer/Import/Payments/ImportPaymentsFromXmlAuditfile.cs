@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 
 namespace UriosCommon.BusinessLayer.Import.Payments
@@ -14,21 +13,19 @@ namespace UriosCommon.BusinessLayer.Import.Payments
 
         protected override IEnumerable<ImportedPayment> ReadPayments()
         {
-            XDocument document = XDocument.Load(Filename);
-            foreach (XElement line in document.Descendants().Where(element => element.Name.LocalName == "trLine"))
+            foreach (XElement line in XmlElements("trLine"))
             {
-                string Value(XElement element, string name) => element?.Elements().FirstOrDefault(child => child.Name.LocalName == name)?.Value ?? string.Empty;
-                if (Value(line, "amntTp").Trim().ToUpperInvariant() != "C")
+                if (ChildValue(line, "amntTp").Trim().ToUpperInvariant() != "C")
                     continue;
-                string date = Value(line, "effDate");
-                if (date.Length == 0) date = Value(line, "trDt");
-                if (date.Length == 0) date = Value(line.Parent, "trDt");
+                string date = ChildValue(line, "effDate");
+                if (date.Length == 0) date = ChildValue(line, "trDt");
+                if (date.Length == 0) date = ChildValue(line.Parent, "trDt");
                 yield return new ImportedPayment
                 {
-                    InvoiceNumber = Value(line, "invRef"),
+                    InvoiceNumber = ChildValue(line, "invRef"),
                     Date = ParseDate(date),
-                    Amount = ParseAmount(Value(line, "amnt")),
-                    Description = Value(line, "desc")
+                    Amount = ParseAmount(ChildValue(line, "amnt")),
+                    Description = ChildValue(line, "desc")
                 };
             }
         }

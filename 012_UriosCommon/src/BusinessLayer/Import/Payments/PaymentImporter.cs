@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
 using Norlania.DataAccess.DataCommands;
 using Norlania.Library.Converters;
 using Norlania.Library.DataTypes;
@@ -82,6 +84,17 @@ namespace UriosCommon.BusinessLayer.Import.Payments
                 return cmd.ReadScalarAsInteger() > 0;
             }
         }
+
+        /// <summary>The elements of the XML file with this local name (namespaces ignored), in document order.</summary>
+        protected IEnumerable<XElement> XmlElements(string localName) =>
+            XDocument.Load(Filename).Descendants().Where(element => element.Name.LocalName == localName);
+
+        /// <summary>The first child element with this local name; null when element or child is missing.</summary>
+        protected static XElement Child(XElement element, string name) =>
+            element?.Elements().FirstOrDefault(child => child.Name.LocalName == name);
+
+        /// <summary>The text of that child; empty when it is missing.</summary>
+        protected static string ChildValue(XElement element, string name) => Child(element, name)?.Value ?? string.Empty;
 
         /// <summary>Dutch ("1.234,50") or plain ("1234.50") notation; 0 when neither.</summary>
         protected static decimal ParseAmount(string text)
