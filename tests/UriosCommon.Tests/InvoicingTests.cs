@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataStructure;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;
@@ -10,6 +9,7 @@ using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
 using UriosCommon.DatabaseLayer.ValueTypes;
 using Xunit;
+using static UriosCommon.Tests.TestRows;
 
 namespace UriosCommon.Tests
 {
@@ -208,20 +208,6 @@ namespace UriosCommon.Tests
         private static void NewActivity(Guid caseId, Guid employeeId, int minutes, decimal factor, DateTime date)
         {
             new Activity { CaseId = caseId, EmployeeId = employeeId, Duration = minutes, Factor = factor, Date = date, Description = "werk" }.Save();
-        }
-
-        private static Guid Insert(string table, params (string Field, object Value)[] values)
-        {
-            Guid id = Guid.NewGuid();
-            using (IDbInsertCommand cmd = DataCommandFactory.Instance.GetInsertDataCommand())
-            {
-                cmd.TableName = table;
-                cmd.AddValue(table + "GUID", id);
-                foreach (var value in values)
-                    cmd.AddValue(table + value.Field, value.Value);
-                cmd.Execute();
-            }
-            return id;
         }
     }
 }

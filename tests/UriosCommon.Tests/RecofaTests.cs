@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
@@ -8,6 +7,7 @@ using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
+using static UriosCommon.Tests.TestRows;
 
 namespace UriosCommon.Tests
 {
@@ -96,20 +96,6 @@ namespace UriosCommon.Tests
         private static void AddActivity(Guid caseId, Guid employeeId, DateTime date, int minutes, ActivityInsolvencyStatus status)
         {
             Insert("Activities", ("CaseGUID", caseId), ("LawyerGUID", employeeId), ("Date", date), ("Duration", minutes), ("RateFactor", 1m), ("InsolvencyStatus", (int)status));
-        }
-
-        private static Guid Insert(string table, params (string Field, object Value)[] values)
-        {
-            Guid id = Guid.NewGuid();
-            using (IDbInsertCommand cmd = DataCommandFactory.Instance.GetInsertDataCommand())
-            {
-                cmd.TableName = table;
-                cmd.AddValue(table + "GUID", id);
-                foreach (var value in values)
-                    cmd.AddValue(table + value.Field, value.Value);
-                cmd.Execute();
-            }
-            return id;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Norlania.BusinessLogic;
-using Norlania.DataAccess.DataCommands;
 using Norlania.Library.DataTypes;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
@@ -10,6 +9,7 @@ using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.DataQueryReaders;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
+using static UriosCommon.Tests.TestRows;
 
 namespace UriosCommon.Tests
 {
@@ -163,19 +163,5 @@ namespace UriosCommon.Tests
         private static Guid NewEmployee(string name) => Insert("Lawyers", ("Name", name), ("Code", name.Substring(0, 2)));
 
         private static Guid NewCase(string name, CasePhase phase) => Insert("Cases", ("Name", name), ("Phase", (int)phase));
-
-        private static Guid Insert(string table, params (string Field, object Value)[] values)
-        {
-            Guid id = Guid.NewGuid();
-            using (IDbInsertCommand cmd = DataCommandFactory.Instance.GetInsertDataCommand())
-            {
-                cmd.TableName = table;
-                cmd.AddValue(table + "GUID", id);
-                foreach (var value in values)
-                    cmd.AddValue(table + value.Field, value.Value);
-                cmd.Execute();
-            }
-            return id;
-        }
     }
 }
