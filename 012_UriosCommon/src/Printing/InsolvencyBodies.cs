@@ -14,13 +14,13 @@ namespace UriosCommon.Printing
     {
         protected abstract Case Case { get; }
 
-        protected static string Money(decimal amount) => amount.MoneyToPrintableStringWithCurrencySymbol();
+        protected static string Money(decimal amount) => TemplateValues.Money(amount);
 
         protected static string Hours(int minutes) => NorlaniaToStringConverter.MinutesToTwoDecimalClock(minutes);
 
         public virtual string GetValue(string key)
         {
-            if (key.StartsWith("office.") && key.Length > 7) return Configuration.Instance.GetSettingAsString("Office" + char.ToUpperInvariant(key[7]) + key.Substring(8));
+            if (key.StartsWith("office.") && key.Length > 7) return TemplateValues.OfficeSetting(key);
             Case c = Case;
             if (c == null) return null;
             switch (key)

@@ -24,12 +24,12 @@ namespace UriosCommon.Printing
 
         protected Language Language => Invoice?.Language ?? Language.Dutch;
 
-        protected static string Money(decimal amount) => amount.MoneyToPrintableStringWithCurrencySymbol();
+        protected static string Money(decimal amount) => TemplateValues.Money(amount);
 
         public virtual string GetValue(string key)
         {
             if (key.StartsWith("t.")) return TemplateVariables.Translate(key.Substring(2), Language);
-            if (key.StartsWith("office.")) return Configuration.Instance.GetSettingAsString("Office" + Capitalized(key.Substring(7)));
+            if (key.StartsWith("office.")) return TemplateValues.OfficeSetting(key);
             if (Invoice == null) return null;
             switch (key)
             {
@@ -83,8 +83,6 @@ namespace UriosCommon.Printing
                 default: return null;
             }
         }
-
-        private static string Capitalized(string text) => text.Length == 0 ? text : char.ToUpperInvariant(text[0]) + text.Substring(1);
 
         public virtual IEnumerable<ITemplateBody> GetRows(string source)
         {

@@ -20,12 +20,12 @@ namespace UriosCommon.Printing
 
         public static ReminderBody GetBody() => new ReminderBody();
 
-        private static string Money(decimal amount) => amount.MoneyToPrintableStringWithCurrencySymbol();
+        private static string Money(decimal amount) => TemplateValues.Money(amount);
 
         public string GetValue(string key)
         {
             if (key.StartsWith("t.")) return TemplateVariables.Translate(key.Substring(2), Reminder?.Language ?? Language.Dutch);
-            if (key.StartsWith("office.")) return Configuration.Instance.GetSettingAsString("Office" + char.ToUpperInvariant(key[7]) + key.Substring(8));
+            if (key.StartsWith("office.")) return TemplateValues.OfficeSetting(key);
             if (Reminder == null) return null;
             switch (key)
             {

@@ -109,25 +109,7 @@ namespace UriosCommon.BusinessLayer
             lock (_lock)
             {
                 EnsureLoaded();
-                using (IDbUpdateCommand update = Factory.GetUpdateDataCommand())
-                {
-                    update.TableName = "OfficeConfiguration";
-                    update.AddValue("OfficeConfigurationValue", text);
-                    update.AddValue("OfficeConfigurationLastModifiedTime", DateTime.Now);
-                    update.Where.AddWhere("OfficeConfigurationKey", key);
-                    if (update.Execute() == 0)
-                    {
-                        using (IDbInsertCommand insert = Factory.GetInsertDataCommand())
-                        {
-                            insert.TableName = "OfficeConfiguration";
-                            insert.AddValue("OfficeConfigurationGUID", Guid.NewGuid());
-                            insert.AddValue("OfficeConfigurationLastModifiedTime", DateTime.Now);
-                            insert.AddValue("OfficeConfigurationKey", key);
-                            insert.AddValue("OfficeConfigurationValue", text);
-                            insert.Execute();
-                        }
-                    }
-                }
+                Store("OfficeConfiguration", text, ("Key", key));
                 _office[key] = text;
                 if (key == "OfficeSettingsType")
                     _loadedFrom = null;
@@ -140,31 +122,33 @@ namespace UriosCommon.BusinessLayer
             lock (_lock)
             {
                 EnsureLoaded();
-                string machine = MachineName;
-                using (IDbUpdateCommand update = Factory.GetUpdateDataCommand())
-                {
-                    update.TableName = "LocalConfiguration";
-                    update.AddValue("LocalConfigurationValue", text);
-                    update.AddValue("LocalConfigurationLastModifiedTime", DateTime.Now);
-                    update.Where.AddWhere("LocalConfigurationKey", key);
-                    update.Where.AddWhere("LocalConfigurationUserName", UserName);
-                    update.Where.AddWhere("LocalConfigurationMachineName", machine);
-                    if (update.Execute() == 0)
-                    {
-                        using (IDbInsertCommand insert = Factory.GetInsertDataCommand())
-                        {
-                            insert.TableName = "LocalConfiguration";
-                            insert.AddValue("LocalConfigurationGUID", Guid.NewGuid());
-                            insert.AddValue("LocalConfigurationLastModifiedTime", DateTime.Now);
-                            insert.AddValue("LocalConfigurationKey", key);
-                            insert.AddValue("LocalConfigurationUserName", UserName);
-                            insert.AddValue("LocalConfigurationMachineName", machine);
-                            insert.AddValue("LocalConfigurationValue", text);
-                            insert.Execute();
-                        }
-                    }
-                }
+                Store("LocalConfiguration", text, ("Key", key), ("UserName", UserName), ("MachineName", MachineName));
                 _local[key] = text;
+            }
+        }
+
+        /// <summary>Writes the value into the table's row with these key fields, adding the row when there is none.</summary>
+        private void Store(string table, string text, params (string Field, object Value)[] keys)
+        {
+            using (IDbUpdateCommand update = Factory.GetUpdateDataCommand())
+            {
+                update.TableName = table;
+                update.AddValue(table + "Value", text);
+                update.AddValue(table + "LastModifiedTime", DateTime.Now);
+                foreach (var (field, value) in keys)
+                    update.Where.AddWhere(table + field, value);
+                if (update.Execute() > 0)
+                    return;
+            }
+            using (IDbInsertCommand insert = Factory.GetInsertDataCommand())
+            {
+                insert.TableName = table;
+                insert.AddValue(table + "GUID", Guid.NewGuid());
+                insert.AddValue(table + "LastModifiedTime", DateTime.Now);
+                foreach (var (field, value) in keys)
+                    insert.AddValue(table + field, value);
+                insert.AddValue(table + "Value", text);
+                insert.Execute();
             }
         }
 
