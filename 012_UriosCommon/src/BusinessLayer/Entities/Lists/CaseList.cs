@@ -13,12 +13,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
         public void ReadList(CaseFilter filter) => base.ReadList(filter);
 
         /// <summary>Name and number of every case read, for choosing a case by typing.</summary>
-        public Dictionary<Guid, string> GetCoupleDataDictionary()
-        {
-            var dictionary = new Dictionary<Guid, string>();
-            foreach (Case c in this)
-                dictionary[c.Id] = c.NameAndNumber;
-            return dictionary;
-        }
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(c => c.NameAndNumber);
     }
 }

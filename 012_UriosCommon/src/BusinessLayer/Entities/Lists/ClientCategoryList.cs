@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Norlania.BusinessLogic;
 
 namespace UriosCommon.BusinessLayer.Entities.Lists
@@ -11,6 +10,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
         public ClientCategoryList() : base("ClientCategaries", true, "ClientCategariesName") { }
 
         /// <summary>Id and shown text of each category, for a search-as-you-type list.</summary>
-        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(category => category.Id, category => category.ToString());
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(category => category.ToString());
     }
 }

@@ -13,12 +13,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
         public void ReadList(ClientFilter filter) => base.ReadList(filter);
 
         /// <summary>Name and address of every relation read, for choosing a relation by typing.</summary>
-        public Dictionary<Guid, string> GetCoupleDataDictionary()
-        {
-            var dictionary = new Dictionary<Guid, string>();
-            foreach (Client client in this)
-                dictionary[client.Id] = client.CompanyNamePersonNameAndAddress;
-            return dictionary;
-        }
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(client => client.CompanyNamePersonNameAndAddress);
     }
 }

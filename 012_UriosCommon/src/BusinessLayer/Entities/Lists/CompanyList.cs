@@ -9,12 +9,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
     {
         public CompanyList() : base("Companies", true, "CompaniesCompanyName") { }
 
-        public Dictionary<Guid, string> GetCoupleDataDictionary()
-        {
-            var dictionary = new Dictionary<Guid, string>();
-            foreach (Company company in this)
-                dictionary[company.Id] = company.FullName;
-            return dictionary;
-        }
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(company => company.FullName);
     }
 }

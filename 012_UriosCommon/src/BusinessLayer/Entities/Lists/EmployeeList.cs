@@ -12,7 +12,7 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
         public EmployeeList() : base("Lawyers", true, "LawyersName") { }
 
         /// <summary>Id and name of each employee, for a search-as-you-type list.</summary>
-        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(employee => employee.Id, employee => employee.FullName);
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(employee => employee.FullName);
 
         public void ReadActiveEmployees()
         {

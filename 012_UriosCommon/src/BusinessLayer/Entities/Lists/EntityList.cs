@@ -22,6 +22,15 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
             _orderBy = orderBy;
         }
 
+        /// <summary>Id and the given text of every entity read, for an ICoupleDataList (choosing an entity by typing).</summary>
+        protected Dictionary<Guid, string> CoupleData(Func<T, string> text)
+        {
+            var dictionary = new Dictionary<Guid, string>();
+            foreach (T entity in this)
+                dictionary[entity.Id] = text(entity);
+            return dictionary;
+        }
+
         /// <summary>An enumerator of the list that can be reset (the callers step through a list twice).</summary>
         public new IEnumerator<T> GetEnumerator() => base.GetEnumerator();
 

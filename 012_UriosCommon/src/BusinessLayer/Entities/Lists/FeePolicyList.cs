@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Norlania.BusinessLogic;
 
 namespace UriosCommon.BusinessLayer.Entities.Lists
@@ -22,6 +21,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
         }
 
         /// <summary>Id and name of each policy, for a search-as-you-type list.</summary>
-        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(policy => policy.Id, policy => policy.Name);
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(policy => policy.Name);
     }
 }

@@ -37,12 +37,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
             cmd.AddOrderByField("InvoicesNumber");
         }
 
-        public Dictionary<Guid, string> GetCoupleDataDictionary()
-        {
-            var dictionary = new Dictionary<Guid, string>();
-            foreach (FinalInvoice invoice in this)
-                dictionary[invoice.Id] = invoice.ToString();
-            return dictionary;
-        }
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(invoice => invoice.ToString());
     }
 }

@@ -21,6 +21,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
             }));
         }
 
-        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(request => request.Id, request => request.ToString());
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(request => request.ToString());
     }
 }

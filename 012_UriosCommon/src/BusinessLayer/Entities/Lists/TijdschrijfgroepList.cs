@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Norlania.BusinessLogic;
 
 namespace UriosCommon.BusinessLayer.Entities.Lists
@@ -10,6 +9,6 @@ namespace UriosCommon.BusinessLayer.Entities.Lists
     {
         public TijdschrijfgroepList() : base("Tijdschrijfgroepen", true, "TijdschrijfgroepenAbbreviation", "TijdschrijfgroepenName") { }
 
-        public Dictionary<Guid, string> GetCoupleDataDictionary() => this.ToDictionary(group => group.Id, group => group.ToString());
+        public Dictionary<Guid, string> GetCoupleDataDictionary() => CoupleData(group => group.ToString());
     }
 }
