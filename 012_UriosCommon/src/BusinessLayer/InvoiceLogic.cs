@@ -578,8 +578,7 @@ namespace UriosCommon.BusinessLayer
         /// </summary>
         internal static void WriteFinalInvoice(FinalInvoice invoice, IList<Retainer> settledRetainers)
         {
-            DataCommandFactory.Instance.BeginTransaction();
-            try
+            Transactions.Run(() =>
             {
                 if (string.IsNullOrEmpty(invoice.Number))
                     invoice.Number = GenerateAndClaimNumber(invoice);
@@ -631,13 +630,7 @@ namespace UriosCommon.BusinessLayer
                     WriteCreditPayments(invoice);
                 }
                 UpdatePaymentState(invoice.Id);
-                DataCommandFactory.Instance.CommitTransaction();
-            }
-            catch
-            {
-                DataCommandFactory.Instance.RollbackTransaction();
-                throw;
-            }
+            });
         }
 
         /// <summary>

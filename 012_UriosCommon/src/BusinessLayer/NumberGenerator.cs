@@ -127,9 +127,7 @@ namespace UriosCommon.BusinessLayer
         public void ResetRegisteredNumbers()
         {
             DataCommandFactory factory = DataCommandFactory.Instance;
-            factory.BeginTransaction();
-            bool done = false;
-            try
+            Transactions.Run(() =>
             {
                 using (IDbDeleteCommand delete = factory.GetDeleteDataCommand())
                 {
@@ -156,14 +154,7 @@ namespace UriosCommon.BusinessLayer
                         }
                     }
                 }
-                factory.CommitTransaction();
-                done = true;
-            }
-            finally
-            {
-                if (!done)
-                    factory.RollbackTransaction();
-            }
+            });
         }
 
         /// <summary>

@@ -139,8 +139,7 @@ namespace UriosCommon.BusinessLayer.Entities
                     foreach (TClient share in Clients.Where(c => !_clientsSet.Contains(c.ClientId)).ToList())
                         RemoveShare(share);
             }
-            DataCommandFactory.Instance.BeginTransaction();
-            try
+            Transactions.Run(() =>
             {
                 base.Save();
                 foreach (TClient share in Clients)
@@ -150,13 +149,7 @@ namespace UriosCommon.BusinessLayer.Entities
                 }
                 foreach (TClient share in _removedClients.Where(c => !c.IsNew))
                     share.Delete();
-                DataCommandFactory.Instance.CommitTransaction();
-            }
-            catch
-            {
-                DataCommandFactory.Instance.RollbackTransaction();
-                throw;
-            }
+            });
             _removedClients.Clear();
             _clientsSet.Clear();
             _savedCaseId = CaseId;
@@ -219,21 +212,14 @@ namespace UriosCommon.BusinessLayer.Entities
                 message = $"{billed} van de {items.Count} geselecteerde {plural} zijn (gedeeltelijk) gedeclareerd en kunnen niet naar een ander dossier worden verplaatst.";
                 return false;
             }
-            DataCommandFactory.Instance.BeginTransaction();
-            try
+            Transactions.Run(() =>
             {
                 foreach (T item in items)
                 {
                     item.CaseId = caseId;
                     item.Save();
                 }
-                DataCommandFactory.Instance.CommitTransaction();
-            }
-            catch
-            {
-                DataCommandFactory.Instance.RollbackTransaction();
-                throw;
-            }
+            });
             return true;
         }
 

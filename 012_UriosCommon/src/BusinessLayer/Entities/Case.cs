@@ -258,10 +258,7 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>Saves the case and its parties in one transaction.</summary>
         public override void Save()
         {
-            DataCommandFactory factory = DataCommandFactory.Instance;
-            factory.BeginTransaction();
-            bool done = false;
-            try
+            Transactions.Run(() =>
             {
                 base.Save();
                 if (_parties != null)
@@ -281,14 +278,7 @@ namespace UriosCommon.BusinessLayer.Entities
                         party.Status = DataStatus.Unchanged;
                     }
                 }
-                factory.CommitTransaction();
-                done = true;
-            }
-            finally
-            {
-                if (!done)
-                    factory.RollbackTransaction();
-            }
+            });
         }
 
         /// <summary>Sets the phase (see CasePhase) and saves the case, with whatever else was changed on it.</summary>

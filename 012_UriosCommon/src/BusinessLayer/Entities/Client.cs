@@ -629,10 +629,7 @@ namespace UriosCommon.BusinessLayer.Entities
         /// <summary>Saves the relation with its contact information, addresses, documents and contact persons in one transaction.</summary>
         public override void Save()
         {
-            DataCommandFactory factory = DataCommandFactory.Instance;
-            factory.BeginTransaction();
-            bool done = false;
-            try
+            Transactions.Run(() =>
             {
                 if (!IsNew && PreviousType != ClientType.Default && PreviousType != Type)
                     ConvertType();
@@ -649,14 +646,7 @@ namespace UriosCommon.BusinessLayer.Entities
                     }
                 }
                 PreviousType = Type;
-                factory.CommitTransaction();
-                done = true;
-            }
-            finally
-            {
-                if (!done)
-                    factory.RollbackTransaction();
-            }
+            });
         }
 
         /// <summary>

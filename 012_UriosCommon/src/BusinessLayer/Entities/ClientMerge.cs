@@ -18,9 +18,7 @@ namespace UriosCommon.BusinessLayer.Entities
             if (otherClientId == Guid.Empty || otherClientId == Id)
                 return;
             DataCommandFactory factory = DataCommandFactory.Instance;
-            factory.BeginTransaction();
-            bool done = false;
-            try
+            Transactions.Run(() =>
             {
                 foreach (KeyValuePair<string, string> tableAndColumn in ClientReferenceColumns())
                 {
@@ -34,14 +32,7 @@ namespace UriosCommon.BusinessLayer.Entities
                     }
                 }
                 MergeExtraFieldValues(otherClientId);
-                factory.CommitTransaction();
-                done = true;
-            }
-            finally
-            {
-                if (!done)
-                    factory.RollbackTransaction();
-            }
+            });
             _contactRows = null;
             _extraAddresses = null;
             _wwftDocuments = null;

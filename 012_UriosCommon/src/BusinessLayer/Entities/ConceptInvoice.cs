@@ -164,8 +164,7 @@ namespace UriosCommon.BusinessLayer.Entities
         public override void Save()
         {
             if (!IsConcept) return;
-            DataCommandFactory.Instance.BeginTransaction();
-            try
+            Transactions.Run(() =>
             {
                 base.Save();
                 SaveFixedTurnovers();
@@ -186,20 +185,13 @@ namespace UriosCommon.BusinessLayer.Entities
                         }
                     }
                 }
-                DataCommandFactory.Instance.CommitTransaction();
-            }
-            catch
-            {
-                DataCommandFactory.Instance.RollbackTransaction();
-                throw;
-            }
+            });
         }
 
         /// <summary>Deletes the concept with its fixed amounts, payments entered with it and custom e-mail.</summary>
         public override void Delete()
         {
-            DataCommandFactory.Instance.BeginTransaction();
-            try
+            Transactions.Run(() =>
             {
                 DeleteItems(Id);
                 foreach (FixedTurnover fixedTurnover in GetAllFixedTurnovers().Where(ft => !ft.IsNew))
@@ -212,13 +204,7 @@ namespace UriosCommon.BusinessLayer.Entities
                     payment.Delete();
                 Email?.Delete();
                 if (!IsNew) base.Delete();
-                DataCommandFactory.Instance.CommitTransaction();
-            }
-            catch
-            {
-                DataCommandFactory.Instance.RollbackTransaction();
-                throw;
-            }
+            });
         }
 
         internal static void DeleteItems(Guid invoiceId)

@@ -266,8 +266,7 @@ namespace UriosCommon.BusinessLayer.Entities
         public override void Save()
         {
             TotalAmount = CurrentTotalAmount;
-            DataCommandFactory.Instance.BeginTransaction();
-            try
+            Transactions.Run(() =>
             {
                 base.Save();
                 using (IDbDeleteCommand cmd = DataCommandFactory.Instance.GetDeleteDataCommand())
@@ -291,13 +290,7 @@ namespace UriosCommon.BusinessLayer.Entities
                 }
                 if (!IsConcept)
                     ReminderLogic.UpdateLastReminder(Ids());
-                DataCommandFactory.Instance.CommitTransaction();
-            }
-            catch
-            {
-                DataCommandFactory.Instance.RollbackTransaction();
-                throw;
-            }
+            });
         }
 
         public DataValidation DeleteValidation()
