@@ -98,14 +98,11 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             if ((IsPaid & NoPartialYes.Yes) != 0) paid.Add("InvoicesIsPaid=1");
             if (paid.Count > 0 && IsPaid != NoPartialYes.All) where.AddWhereOr(paid.ToArray());
 
-            if (!NorlaniaTypeConverter.IsDateUnknown(FromPaymentDate) || !NorlaniaTypeConverter.IsDateUnknown(ToPaymentDate))
+            var paymentConditions = new List<Condition>(WhereText.Period("PaymentsDate", FromPaymentDate, ToPaymentDate));
+            if (paymentConditions.Count > 0)
             {
-                var conditions = new List<Condition> { new Condition { FieldName = "PaymentsIsDeleted", Value = false } };
-                if (!NorlaniaTypeConverter.IsDateUnknown(FromPaymentDate))
-                    conditions.Add(new Condition { FieldName = "PaymentsDate", Value = FromPaymentDate.Date, Comparer = DbFieldComparer.GreaterThanOrEqual });
-                if (!NorlaniaTypeConverter.IsDateUnknown(ToPaymentDate))
-                    conditions.Add(new Condition { FieldName = "PaymentsDate", Value = ToPaymentDate.Date.AddDays(1), Comparer = DbFieldComparer.LessThan });
-                where.AddWhereIn("InvoicesGUID", "Payments", "PaymentsInvoiceGUID", conditions.ToArray());
+                paymentConditions.Insert(0, new Condition { FieldName = "PaymentsIsDeleted", Value = false });
+                where.AddWhereIn("InvoicesGUID", "Payments", "PaymentsInvoiceGUID", paymentConditions.ToArray());
             }
             if (InvoiceLineType.HasValue)
                 where.AddWhereIn("InvoicesGUID", "InvoiceLines", "InvoiceLinesInvoiceGUID",

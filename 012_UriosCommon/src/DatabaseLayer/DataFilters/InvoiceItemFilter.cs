@@ -51,10 +51,7 @@ namespace UriosCommon.DatabaseLayer.DataFilters
                 invoiceConditions.Add(new Condition { FieldName = "InvoicesIsConcept", Value = false });
                 invoiceConditions.Add(new Condition { FieldName = "InvoicesIsDeleted", Value = false });
             }
-            if (!NorlaniaTypeConverter.IsDateUnknown(InvoicedFromDate))
-                invoiceConditions.Add(new Condition { FieldName = "InvoicesDate", Value = InvoicedFromDate.Date, Comparer = DbFieldComparer.GreaterThanOrEqual });
-            if (!NorlaniaTypeConverter.IsDateUnknown(InvoicedToDate))
-                invoiceConditions.Add(new Condition { FieldName = "InvoicesDate", Value = InvoicedToDate.Date.AddDays(1), Comparer = DbFieldComparer.LessThan });
+            invoiceConditions.AddRange(WhereText.Period("InvoicesDate", InvoicedFromDate, InvoicedToDate));
             if (invoiceConditions.Count > 0)
                 where.AddWhereIn(_table + "InvoiceGUID", "Invoices", "InvoicesGUID", invoiceConditions.ToArray());
         }

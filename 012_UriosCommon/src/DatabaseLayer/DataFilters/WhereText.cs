@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using Norlania.DataAccess.DataCommands.WhereClause;
@@ -21,11 +22,20 @@ namespace UriosCommon.DatabaseLayer.DataFilters
             return filter.GetType().Name + ":" + holder.Where;
         }
 
-        /// <summary>Rows whose date column lies in the period from..to (whole days); an unknown date leaves its side open.</summary>
+        /// <summary>The conditions that the date column lies in the period from..to (whole days); an unknown date leaves its side open.</summary>
+        public static IEnumerable<Condition> Period(string column, DateTime from, DateTime to)
+        {
+            if (!NorlaniaTypeConverter.IsDateUnknown(from))
+                yield return new Condition { FieldName = column, Value = from.Date, Comparer = DbFieldComparer.GreaterThanOrEqual };
+            if (!NorlaniaTypeConverter.IsDateUnknown(to))
+                yield return new Condition { FieldName = column, Value = to.Date.AddDays(1), Comparer = DbFieldComparer.LessThan };
+        }
+
+        /// <summary>Rows whose date column lies in the period from..to (see Period).</summary>
         public static void AddPeriod(WhereConditions where, string column, DateTime from, DateTime to)
         {
-            if (!NorlaniaTypeConverter.IsDateUnknown(from)) where.AddWhere(column, from.Date, DbFieldComparer.GreaterThanOrEqual);
-            if (!NorlaniaTypeConverter.IsDateUnknown(to)) where.AddWhere(column, to.Date.AddDays(1), DbFieldComparer.LessThan);
+            foreach (Condition condition in Period(column, from, to))
+                where.AddWhere(condition.FieldName, condition.Value, condition.Comparer);
         }
 
         /// <summary>Rows carrying the label tagId through their tags table (e.g. CaseTags: CaseTagsCaseGUID, CaseTagsTagGUID); an empty id leaves it out.</summary>
