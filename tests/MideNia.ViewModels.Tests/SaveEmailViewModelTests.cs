@@ -15,7 +15,7 @@ namespace MideNia.ViewModels.Tests
 {
     /// <summary>
     /// The Outlook add-in's view model on a database with relations and cases. The host's part
-    /// (SaveToCaseFolder) is what the add-in does with the user's choice: save the mail and its
+    /// (OutlookAddInHost.Program.SaveToCaseFolder, the example host) is what the add-in does with the user's choice: save the mail and its
     /// attachments into the chosen subfolder of the case folder.
     /// </summary>
     [Collection("Database")]
@@ -116,7 +116,7 @@ namespace MideNia.ViewModels.Tests
 
             viewModel.SelectedCase = viewModel.CasesForEmails.Single(c => c.Value.Id == _jansenCase);
             viewModel.Attachments[1].SelectedSubfolder = "Processtukken";
-            List<string> saved = SaveToCaseFolder(viewModel, mail);
+            List<string> saved = OutlookAddInHost.Program.SaveToCaseFolder(viewModel, mail);
 
             string mailFolder = Path.Combine(_caseFolder, emailFolder);
             Assert.Equal(new[]
@@ -139,23 +139,6 @@ namespace MideNia.ViewModels.Tests
             Assert.Empty(viewModel.Subfolders);
             Assert.False(viewModel.OneEmailSelected);
             Assert.Equal(string.Empty, viewModel.FileName);
-        }
-
-        /// <summary>The host's part: the chosen mail into SelectedSubfolder, each attachment into its own subfolder.</summary>
-        private static List<string> SaveToCaseFolder(SaveEmailViewModel viewModel, MailItem mail)
-        {
-            string caseFolder = viewModel.SelectedCase.Value.DocumentsFolder;
-            var saved = new List<string> { Path.Combine(caseFolder, viewModel.SelectedSubfolder ?? string.Empty, viewModel.FileName) };
-            Directory.CreateDirectory(Path.GetDirectoryName(saved[0]));
-            mail.SaveAs(saved[0], OlSaveAsType.olMSG);
-            foreach (AttachmentDTO attachment in viewModel.Attachments)
-            {
-                string file = Path.Combine(caseFolder, attachment.SelectedSubfolder ?? string.Empty, attachment.Path);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                attachment.Value.SaveAsFile(file);
-                saved.Add(file);
-            }
-            return saved;
         }
 
         private static MailItem Mail(string from, string subject) => new MailItem
