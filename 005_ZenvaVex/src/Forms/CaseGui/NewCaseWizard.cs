@@ -74,6 +74,7 @@ namespace ZenvaVex.Forms.CaseGui
             _case.CasePhase = (int)CasePhase.Active;
             if (MainForm.Instance?.Employee != null)
                 _case.EmployeeId = MainForm.Instance.Employee.Id;
+            _case.FeePolicyId = Configuration.Instance.GetSettingAsGUID("OfficeDefaultFeePolicy", Guid.Empty);
             _wizardForm.Caption = "Nieuw dossier invoeren";
             _wizardForm.CaptionColor = Global.CaseDarkColor;
             _casePanel.ReadProperties(_case);

@@ -370,6 +370,12 @@ CREATE TABLE IF NOT EXISTS OfficeCosts (
     OfficeCostsPercentage DECIMAL(12,6) NOT NULL DEFAULT 0
 );
 
+-- invoicing: a database without fee policies gets an hour-fee policy, the office's standard fee policy for new cases
+INSERT INTO FeePolicies (FeePoliciesGUID, FeePoliciesLastModifiedTime, FeePoliciesName, FeePoliciesType)
+    SELECT '5e7a0000-0000-4000-8000-000000000001', NOW(), 'Standaard', 0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM FeePolicies);
+INSERT IGNORE INTO OfficeConfiguration (OfficeConfigurationGUID, OfficeConfigurationLastModifiedTime, OfficeConfigurationKey, OfficeConfigurationValue)
+    SELECT '5e7a0000-0000-4000-8000-000000000002', NOW(), 'OfficeDefaultFeePolicy', FeePoliciesGUID FROM FeePolicies WHERE FeePoliciesGUID = '5e7a0000-0000-4000-8000-000000000001';
+
 -- invoicing: invoices (concept and final), their lines, billed activities and disbursements, fixed amounts, concept selections
 CREATE TABLE IF NOT EXISTS Invoices (
     InvoicesGUID CHAR(36) NOT NULL PRIMARY KEY,

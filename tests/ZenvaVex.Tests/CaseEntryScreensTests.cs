@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autofac;
+using Ixmemex.DataControllers.FileControllers;
+using Norlania.GUI;
+using Norlania.Library.DataTypes;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using Xunit;
+using ZenvaVex.Commands;
+using ZenvaVex.Controls;
+using ZenvaVex.Forms;
+using ZenvaVex.Forms.CaseClientRelationshipGui;
+using ZenvaVex.Forms.CaseGui;
+using ZenvaVex.Forms.ClientGui;
+using ZenvaVex.Forms.IncassoClaimGui;
+using ZenvaVex.Forms.InvoiceGui;
+
+namespace ZenvaVex.Tests
+{
+    /// <summary>Cases entered through the new-case wizard and then invoiced, their parties' shares and their claims, on a fresh database.</summary>
+    [Collection("Database")]
+    public class CaseEntryScreensTests
+    {
+        private readonly Employee _employee;
+
+        public CaseEntryScreensTests(DatabaseFixture db)
+        {
+            if (GlobalMethods.AutofacContainer == null)
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(LocalConfig.Instance);
+                builder.RegisterInstance(Configuration.Instance);
+                builder.RegisterType<FileController>().SingleInstance().AsSelf();
+                GlobalMethods.AutofacContainer = builder.Build();
+            }
+            _employee = new Employee { FullName = "Els de Groot", ShortName = "EG", UserRights = LawyerPermission.AllRights };
+            _employee.Save();
+            MainForm.Instance.Employee = _employee;
+            MainForm.Instance.ReadOnlyMode = false;
+        }
+
+        private class OpenCaseWizard : NewCaseWizard
+        {
+            public WizardForm Form => _wizardForm;
+        }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        private static Button FindButton(Control parent, string text) => All(parent).OfType<Button>().FirstOrDefault(b => b.Text.Trim() == text);
+
+        /// <summary>Runs the action while a timer answers every modal dialog with Yes and keeps the dialogs' captions and texts.</summary>
+        private static List<string> Answering(Action action)
+        {
+            var dialogs = new List<string>();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        dialogs.Add(open.Text + " " + string.Join(" ", All(open).Select(c => c.Text)));
+                        open.DialogResult = DialogResult.Yes;
+                        open.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return dialogs;
+        }
+
+        /// <summary>The new-case wizard's first step filled in (name, lawyer), then Volgende to the first party's step.</summary>
+        private AddClientToCasePanel StartCase(OpenCaseWizard wizard, string name)
+        {
+            wizard.StartWizard();
+            Application.DoEvents();
+            Field<FlatTextBox>(wizard.Form.CurrentPanel, "_textCaseName").Text = name;
+            Field<CoupleData>(wizard.Form.CurrentPanel, "_searchEmployee")?.SetId(_employee.Id);
+            wizard.Form.FireNextClick();
+            var party = (AddClientToCasePanel)wizard.Form.CurrentPanel;
+            party.Refresh();
+            Application.DoEvents();
+            return party;
+        }
+
+        [Fact]
+        public void ANewCaseGetsTheOfficesStandardFeePolicyAndTheInvoiceWizardOffersItsKinds()
+        {
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Visser", City = "Leiden" };
+            client.Save();
+            var wizard = new OpenCaseWizard();
+            try
+            {
+                AddClientToCasePanel party = StartCase(wizard, "Visser arbeid");
+                All(party).OfType<RadioButton>().Single(r => r.Name == "_radioClientExists").PerformClick();
+                All(party).OfType<SearchClientPanel>().Single().SetClientId(client.Id);
+                bool saved = false;
+                Answering(() => saved = wizard.Save());
+                Assert.True(saved);
+            }
+            finally
+            {
+                wizard.Form.Dispose();
+            }
+
+            var read = new Case(wizard.Case.Id);
+            Assert.Equal("Standaard", read.FeePolicy?.Name);
+            new NewInvoiceWizard(InvoiceType.Normal, read.Id).StartWizard();
+            Application.DoEvents();
+            Form invoiceWizard = Application.OpenForms.OfType<Form>().Last(f => f.Text == "Nieuwe declaratie(s) maken");
+            try
+            {
+                Assert.NotNull(FindButton(invoiceWizard, "Honorarium declareren"));
+                Assert.NotNull(FindButton(invoiceWizard, "Voorschot declareren"));
+            }
+            finally
+            {
+                invoiceWizard.Dispose();
+            }
+        }
+    }
+}
