@@ -127,5 +127,41 @@ namespace ZenvaVex.Tests
                 invoiceWizard.Dispose();
             }
         }
+
+        [Fact]
+        public void ANewRelationTypedInTheNewCaseWizardIsSavedWithItsNameAddressAndEmail()
+        {
+            var wizard = new OpenCaseWizard();
+            try
+            {
+                AddClientToCasePanel party = StartCase(wizard, "Brouwer burenruzie");
+                Field<RadioButton>(Field<ClientPanel>(party, "_clientPanel"), "_radioIsPrivatePerson").Checked = true;
+                Field<FlatTextBox>(Field<ClientPanel>(party, "_clientPanel"), "_textClientInitials").Text = "K.";
+                Field<FlatTextBox>(Field<ClientPanel>(party, "_clientPanel"), "_textClientSurname").Text = "Brouwer";
+                var address = Field<AddressPanel>(party, "_addressPanel");
+                address.Refresh();
+                Application.DoEvents();
+                FlatTextBox[] texts = All(Field<ExtraAddressGroup>(address, "_billingAddressGroup")).OfType<FlatTextBox>().ToArray();
+                texts[1].Text = "Breestraat";
+                texts[2].Text = "7";
+                texts[3].Text = "2311 cs";
+                texts[4].Text = "Leiden";
+                Field<FlatTextBox[]>(Field<Forms.ClientGui.ContactPanel>(party, "_contactPanel"), "_detailValue")[6].Text = "k.brouwer@example.nl";
+                bool saved = false;
+                Answering(() => saved = wizard.Save());
+                Assert.True(saved);
+            }
+            finally
+            {
+                wizard.Form.Dispose();
+            }
+
+            Client client = new Case(wizard.Case.Id).GetAllPartyRelationships().Single().Client;
+            Client read = new Client(client.Id);
+            Assert.Equal("Brouwer", read.Surname);
+            Assert.Equal("Breestraat", read.StreetName);
+            Assert.Equal("Leiden", read.City);
+            Assert.Equal("k.brouwer@example.nl", read.GetEmailAddresses().Single());
+        }
     }
 }

@@ -173,8 +173,8 @@ namespace ZenvaVex.Forms.CaseGui
             }
             foreach (AddClientToCasePanel panel in _clientPanels)
             {
-                if (!panel.SaveClient()) return false;
                 panel.WriteProperties(_case);
+                if (!panel.SaveClient()) return false;
             }
             if (string.IsNullOrWhiteSpace(_case.Number) && Configuration.Instance.CaseNumberMethod == Configuration.NumberMethod.Automatic)
                 _case.Number = NextCaseNumber();
