@@ -163,5 +163,48 @@ namespace ZenvaVex.Tests
             Assert.Equal("Leiden", read.City);
             Assert.Equal("k.brouwer@example.nl", read.GetEmailAddresses().Single());
         }
+
+        [Fact]
+        public void AChangedClaimKeepsItsDebtorAndAClaimIsDeletedFromItsEditForm()
+        {
+            var creditor = new Client { Type = ClientType.PrivatePerson, Surname = "Schuldeiser" };
+            creditor.Save();
+            var debtor = new Client { Type = ClientType.PrivatePerson, Surname = "Wanbetaler" };
+            debtor.Save();
+            var c = new Case { Name = "Incasso Wanbetaler", EmployeeId = _employee.Id, CaseType = CaseType.Incasso };
+            c.AddParty(creditor.Id, 1m, Trivalent.False, 0);
+            c.AddParty(debtor.Id, 0m, Trivalent.False, 3);
+            c.Save();
+            var claim = new IncassoClaim { CaseId = c.Id, ClientId = debtor.Id, InvoiceNumber = "F-2001", Amount = 100m };
+            claim.Save();
+
+            IncassoClaimCommands.EditIncassoClaim(claim.Id);
+            Application.DoEvents();
+            var edit = Application.OpenForms.OfType<EditForm>().Last(f => f.Text == "Vordering bewerken");
+            var panel = (IncassoClaimPanel)edit.Tab.Panels.Single();
+            Field<FlatTextBox>(panel, "_textCase").Focus();
+            Application.DoEvents();
+            Field<FlatTextBox>(panel, "_textAmount").Focus();
+            Field<FlatTextBox>(panel, "_textAmount").Text = "150";
+            Application.DoEvents();
+            Assert.Empty(Answering(() => FindButton(edit, "Opslaan").PerformClick()));
+            Assert.True(edit.IsDisposed);
+            var changed = new IncassoClaim(claim.Id);
+            Assert.Equal(150m, changed.Amount);
+            Assert.Equal(debtor.Id, changed.ClientId);
+
+            IncassoClaimCommands.EditIncassoClaim(claim.Id);
+            Application.DoEvents();
+            edit = Application.OpenForms.OfType<EditForm>().Last(f => f.Text == "Vordering bewerken");
+            Button delete = FindButton(edit, "Verwijder vordering");
+            Assert.True(delete.Visible);
+            Answering(() => delete.PerformClick());
+            Assert.True(edit.IsDisposed);
+
+            var caseForm = new EditCase(c.Id);
+            var claims = (IncassoClaimsCasePanel)caseForm.Form.Tab.Panels.Single(p => p is IncassoClaimsCasePanel);
+            Assert.Empty(claims.Grid.GetVisibleLines<Ixmemex.DataModels.IncassoClaimModels.IncassoClaimDataModel>());
+            caseForm.Form.Dispose();
+        }
     }
 }

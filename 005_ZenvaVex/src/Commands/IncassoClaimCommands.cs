@@ -29,7 +29,7 @@ namespace ZenvaVex.Commands
             }
             try
             {
-                var form = new EditForm { BusinessObject = new IncassoClaim(id), Caption = "Vordering bewerken", CaptionColor = Global.CaseDarkColor, CaptionDeleteButton = "Verwijder vordering" };
+                var form = new EditForm { BusinessObject = new IncassoClaim(id), Caption = "Vordering bewerken", CaptionColor = Global.CaseDarkColor, CaptionDeleteButton = "Verwijder vordering", ShowDeleteButton = true };
                 form.AddTab("Vordering", new IncassoClaimPanel());
                 form.DeleteButtonClicked += (sender, e) => e.IsDeleted = DeleteIncassoClaim(e.Id);
                 GuiMethods.ShowForm(form);

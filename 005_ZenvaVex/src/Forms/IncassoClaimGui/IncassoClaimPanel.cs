@@ -62,7 +62,7 @@ namespace ZenvaVex.Forms.IncassoClaimGui
             var cases = new CaseList();
             cases.ReadList(new CaseFilter { NotArchived = true });
             _searchCase = new CoupleData(cases) { InputBox = _textCase, InputForm = FindForm() };
-            _searchCase.SelectionChanged += (sender, e) => SetCase(_searchCase.GetId());
+            _searchCase.SelectionChanged += (sender, e) => { if (_searchCase.GetId() != _caseId) SetCase(_searchCase.GetId()); };
             if (_caseId != Guid.Empty) _searchCase.SetId(_caseId);
         }
 
