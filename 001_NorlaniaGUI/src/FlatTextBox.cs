@@ -145,15 +145,18 @@ namespace Norlania.GUI
       }
     }
 
+    /// <summary>The number in the text; a percentage box shows percents and holds fractions ("100" is 1).</summary>
     public decimal DecimalValue
     {
-      get => TryParseDecimal(Text, out decimal value) ? value : 0m;
+      get => TryParseDecimal(Text, out decimal value) ? value / PercentScale : 0m;
       set
       {
-        if (_type.IsDecimal()) SetText(FormatDecimal(value, _type));
+        if (_type.IsDecimal()) SetText(FormatDecimal(value * PercentScale, _type));
         else if (_type == FlatTextBoxType.Integer) SetText(decimal.Round(value).ToString(Dutch));
       }
     }
+
+    private decimal PercentScale => _type == FlatTextBoxType.Percentage ? 100m : 1m;
 
     /// <summary>
     /// The date, date and time, or time (on today's date) in the text; DateUnknown when the text is
@@ -394,7 +397,7 @@ namespace Norlania.GUI
       if (valid && Text.Trim().Length > 0)
       {
         if (_type == FlatTextBoxType.Integer) Text = FormatInteger();
-        else if (_type.IsDecimal()) Text = FormatDecimal(DecimalValue, _type);
+        else if (_type.IsDecimal()) Text = FormatDecimal(DecimalValue * PercentScale, _type);
         else if (_type.IsDateOrTime()) Text = FormatDate(DateValue, _type);
         else if (_type == FlatTextBoxType.CheckBox && TryParseYesNo(Text, out bool yes)) Text = yes ? "Ja" : "Nee";
       }

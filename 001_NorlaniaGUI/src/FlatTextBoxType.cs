@@ -28,7 +28,7 @@ namespace Norlania.GUI
     Decimal1 = OneDecimal,
     Decimal2 = 15,
     Percent = Percentage,
-    Factor = Percentage,
+    Factor = Money,
     Hours = HourDecimals,
     NonZeroDecimal = 16,
     OptionalDecimalNull = 17,

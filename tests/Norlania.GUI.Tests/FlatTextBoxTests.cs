@@ -26,7 +26,7 @@ namespace Norlania.GUI.Tests
     [Theory]
     [InlineData(FlatTextBoxType.Money, "1.234,56", "1234.56")]
     [InlineData(FlatTextBoxType.Money, "€ 12,5", "12.5")]
-    [InlineData(FlatTextBoxType.Percentage, "12.5", "12.5")]
+    [InlineData(FlatTextBoxType.Percentage, "12.5", "0.125")]
     [InlineData(FlatTextBoxType.OneDecimal, "1.250", "1250")]
     [InlineData(FlatTextBoxType.Money, "abc", "0")]
     public void DecimalTextGivesDecimalValue(FlatTextBoxType type, string text, string expected)

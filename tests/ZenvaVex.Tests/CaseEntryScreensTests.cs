@@ -206,5 +206,33 @@ namespace ZenvaVex.Tests
             Assert.Empty(claims.Grid.GetVisibleLines<Ixmemex.DataModels.IncassoClaimModels.IncassoClaimDataModel>());
             caseForm.Form.Dispose();
         }
+
+        [Fact]
+        public void APartysShareIsShownAndTypedInPercents()
+        {
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Mulder" };
+            client.Save();
+            var c = new Case { Name = "Mulder erfenis", EmployeeId = _employee.Id };
+            c.AddParty(client.Id, 1m, Trivalent.False, 0);
+            c.Save();
+            c = new Case(c.Id);
+            CaseClient share = c.GetAllPartyRelationships().Single().Relationship;
+
+            var dialog = new EditCaseClientRelationship(c, share);
+            try
+            {
+                ((Form)dialog).Show();
+                Application.DoEvents();
+                FlatTextBox percentage = Field<FlatTextBox>(dialog, "_textPercentage");
+                Assert.Equal("100,00", percentage.Text);
+                percentage.Text = "50";
+                Assert.Empty(Answering(() => FindButton(dialog, "OK").PerformClick()));
+            }
+            finally
+            {
+                dialog.Dispose();
+            }
+            Assert.Equal(0.5m, c.GetClientRelationshipByRelationshipId(share.RelationshipId).Relationship.Percentage);
+        }
     }
 }

@@ -86,7 +86,7 @@ namespace ZenvaVex.Forms.DisbursementGui
         {
             if (_editMode) return;
             DateTime date = HasDate(_textDate) ? _textDate.DateValue : DateTime.Today;
-            _textVat.DecimalValue = Vat.GetDefaultRate(date) * 100M;
+            _textVat.DecimalValue = Vat.GetDefaultRate(date);
         }
 
         private static bool HasDate(FlatTextBox box) => box.Text.Trim().Length > 0 && box.IsValid;
@@ -132,7 +132,7 @@ namespace ZenvaVex.Forms.DisbursementGui
             _textDescription.Text = _disbursement.Description;
             _textAmount.DecimalValue = _disbursement.Amount;
             _checkVat.Checked = _disbursement.VatPercentage != 0;
-            _textVat.DecimalValue = _disbursement.VatPercentage * 100M;
+            _textVat.DecimalValue = _disbursement.VatPercentage;
 
             // A billed disbursement stays on its case.
             if (_disbursement.IsBilled) _textCase.ReadOnly = true;
@@ -145,7 +145,7 @@ namespace ZenvaVex.Forms.DisbursementGui
             disbursement.CaseId = _textCase.Tag is Guid caseId ? caseId : Guid.Empty;
             disbursement.Description = _textDescription.Text.Trim();
             disbursement.Amount = _textAmount.DecimalValue;
-            disbursement.VatPercentage = _checkVat.Checked ? _textVat.DecimalValue / 100M : 0M;
+            disbursement.VatPercentage = _checkVat.Checked ? _textVat.DecimalValue : 0M;
         }
 
         public override DataValidation ValidateUserInput()
@@ -159,7 +159,7 @@ namespace ZenvaVex.Forms.DisbursementGui
                 validation.AddMessage("U heeft geen omschrijving ingegeven.", DataValidationEnumeration.Error);
             if (!_textAmount.IsValid)
                 validation.AddMessage("Het bedrag is ongeldig.", DataValidationEnumeration.Error);
-            if (_checkVat.Checked && (_textVat.DecimalValue < 0 || _textVat.DecimalValue >= 100))
+            if (_checkVat.Checked && (_textVat.DecimalValue < 0 || _textVat.DecimalValue >= 1))
                 validation.AddMessage("Het btw-percentage is ongeldig.", DataValidationEnumeration.Error);
             return validation;
         }
