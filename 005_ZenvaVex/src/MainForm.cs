@@ -208,7 +208,6 @@ namespace ZenvaVex
             extra.DropDownItems.Add(new ToolStripMenuItem("&Rapportages, exporteren en importeren...", Properties.Resources.table, (sender, e) => new ReportWizard().StartWizard()));
             extra.DropDownItems.Add(new ToolStripMenuItem("&Instellingen...", Properties.Resources.table_gear, (sender, e) => new Forms.SettingsGui.SettingsForm().ShowDialog(this)));
             extra.DropDownItems.Add(new ToolStripMenuItem("&Herinneringen maken...", null, (sender, e) => Commands.ReminderCommands.CreateReminders()));
-            extra.DropDownItems.Add(new ToolStripMenuItem("&Voorschotten invoeren...", null, (sender, e) => new Forms.RetainerGui.EnterRetainers(Guid.Empty).Show()));
             extra.DropDownItems.Add(new ToolStripMenuItem("&Derdengelden invoeren...", null, (sender, e) => new Forms.ThirdPartyPaymentGui.EnterThirdPartyPayment().Show()));
             _menu.Items.Add(extra);
         }
