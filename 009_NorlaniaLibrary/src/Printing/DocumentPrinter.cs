@@ -99,12 +99,21 @@ namespace Norlania.Library.Printing
             public void DrawText(TextElement text)
             {
                 var style = (text.Bold ? FontStyle.Bold : FontStyle.Regular) | (text.Italic ? FontStyle.Italic : FontStyle.Regular);
+                // Mono's libgdiplus lays DrawString out in device units whatever the PageUnit, so the text is filled as an
+                // outline in millimetres instead; at 100 times its size under a 1/100 scale, as libgdiplus also strokes a
+                // filled path one unit wide.
                 using (var font = new Font(text.FontName, text.FontSize, style, GraphicsUnit.Point))
                 using (var format = new StringFormat())
+                using (var path = new GraphicsPath())
                 {
                     format.Alignment = text.Alignment == HorizontalAlignment.Center ? StringAlignment.Center
                         : text.Alignment == HorizontalAlignment.Right ? StringAlignment.Far : StringAlignment.Near;
-                    _graphics.DrawString(text.Text, font, Brushes.Black, new RectangleF(text.X, text.Y, text.Width, text.Height), format);
+                    path.AddString(text.Text, font.FontFamily, (int)font.Style, text.FontSize * 25.4f / 72 * 100,
+                        new RectangleF(text.X * 100, text.Y * 100, text.Width * 100, text.Height * 100), format);
+                    var state = _graphics.Save();
+                    _graphics.ScaleTransform(0.01f, 0.01f);
+                    _graphics.FillPath(Brushes.Black, path);
+                    _graphics.Restore(state);
                 }
             }
 

@@ -1,0 +1,64 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Norlania.Library.Printing;
+using Norlania.BusinessLogic;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using Xunit;
+using ZenvaVex.Commands;
+using ZenvaVex.Forms.PrintPreviewGui;
+
+namespace ZenvaVex.Tests
+{
+    /// <summary>Print previews, as the program opens them for its documents.</summary>
+    [Collection("Database")]
+    public class PrintingTests
+    {
+        public PrintingTests(DatabaseFixture db) { }
+
+        /// <summary>The Recofa report's preview draws its text: blanking the texts takes dark pixels off the page.</summary>
+        [Fact]
+        public void PreviewDrawsTheTextOfItsPage()
+        {
+            var curator = new Employee { FullName = "Petra Preview", ShortName = "PP" };
+            curator.Save();
+            var c = new Case { Name = "Failliet Drukkerij BV", CaseType = CaseType.Insolvency, EmployeeId = curator.Id, InsolvencyNumber = "F.01/26/15" };
+            c.Save();
+            RecofaReport report = RecofaTools.NewReport(c);
+            report.BeginDate = new DateTime(2026, 3, 1);
+            report.EndDate = new DateTime(2026, 3, 31);
+            RecofaTools.SaveReport(report);
+            RecofaReportCommands.ShowReport(report);
+            Application.DoEvents();
+            PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+
+            int withText = DarkPixels(preview);
+            PrintableDocument document = RecofaReportCommands.GeneratePrintableRecofaReports(new IBusinessObject[] { report }).Single();
+            foreach (TextElement text in document.Pages.SelectMany(page => page.Elements.OfType<TextElement>())) text.Text = string.Empty;
+            preview.SetPrintableDocuments(new[] { document });
+            preview.RefreshPreview();
+            int withoutText = DarkPixels(preview);
+            preview.Close();
+
+            Assert.True(withText > withoutText + 1000, withText + " dark pixels with the text, " + withoutText + " without");
+        }
+
+        /// <summary>Dark pixels of the preview's page panel.</summary>
+        private static int DarkPixels(Form form)
+        {
+            Panel page = form.Controls.OfType<Panel>().First(panel => panel.Dock == DockStyle.Fill);
+            using (var bitmap = new Bitmap(page.Width, page.Height))
+            {
+                page.DrawToBitmap(bitmap, new Rectangle(0, 0, page.Width, page.Height));
+                int count = 0;
+                for (int x = 0; x < bitmap.Width; x++)
+                    for (int y = 0; y < bitmap.Height; y++)
+                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f) count++;
+                return count;
+            }
+        }
+    }
+}
