@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Norlania.Library.Printing;
@@ -13,7 +14,7 @@ using ZenvaVex.Forms.PrintPreviewGui;
 
 namespace ZenvaVex.Tests
 {
-    /// <summary>Print previews, as the program opens them for its documents.</summary>
+    /// <summary>Print previews and printing on paper, as the program opens them for its documents.</summary>
     [Collection("Database")]
     public class PrintingTests
     {
@@ -44,6 +45,48 @@ namespace ZenvaVex.Tests
             preview.Close();
 
             Assert.True(withText > withoutText + 1000, withText + " dark pixels with the text, " + withoutText + " without");
+        }
+
+        /// <summary>
+        /// "Afdrukken" in the report's preview, OK in the printer dialog: the pages go to the default printer, the
+        /// PDF printer of CUPS (.ci/setup), which writes them as a PDF file into ~/PDF.
+        /// </summary>
+        [Fact]
+        public void PrintedOnPaperTheReportEndsAsAPdfFromThePdfPrinter()
+        {
+            var curator = new Employee { FullName = "Paula Papier", ShortName = "PPA" };
+            curator.Save();
+            var c = new Case { Name = "Failliet Papier BV", CaseType = CaseType.Insolvency, EmployeeId = curator.Id, InsolvencyNumber = "F.01/26/16" };
+            c.Save();
+            RecofaReport report = RecofaTools.NewReport(c);
+            report.BeginDate = new DateTime(2026, 4, 1);
+            report.EndDate = new DateTime(2026, 4, 30);
+            RecofaTools.SaveReport(report);
+            string output = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            DateTime printed = DateTime.Now.AddSeconds(-1);
+            RecofaReportCommands.ShowReport(report);
+            Application.DoEvents();
+            PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(form => form.Modal && form.AcceptButton != null);
+                    if (dialog == null) return;
+                    timer.Stop();
+                    dialog.AcceptButton.PerformClick();
+                };
+                timer.Start();
+                preview.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(button => button.Text.Trim() == "Afdrukken").PerformClick();
+            }
+            Assert.True(preview.IsDisposed);
+
+            FileInfo pdf = null;
+            for (int i = 0; i < 60 && pdf == null; i++, System.Threading.Thread.Sleep(500))
+                pdf = Directory.Exists(output) ? new DirectoryInfo(output).GetFiles("*.pdf").FirstOrDefault(file => file.LastWriteTime >= printed) : null;
+            Assert.NotNull(pdf);
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf.FullName).Substring(0, 4));
         }
 
         /// <summary>Dark pixels of the preview's page panel.</summary>
