@@ -67,6 +67,17 @@ namespace ZenvaVex.Tabs
         {
         }
 
+        /// <summary>A box of the side panel that the tab adds to itself (e.g. the task box when its tasks are set) goes back into the side panel.</summary>
+        protected override void OnControlAdded(ControlEventArgs e)
+        {
+            base.OnControlAdded(e);
+            if (e.Control == _taskBox || e.Control == _filterGroup || e.Control == _summaryGroup)
+            {
+                _sidePanel.Controls.Add(e.Control);
+                LayoutSidePanel();
+            }
+        }
+
         protected override void OnLayout(LayoutEventArgs e)
         {
             _sidePanel.SetBounds(ClientSize.Width - _panelWidth, 0, _panelWidth, ClientSize.Height);
