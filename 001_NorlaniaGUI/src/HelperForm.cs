@@ -45,11 +45,28 @@ namespace Norlania.GUI
         _inputBox = value;
         if (_inputBox != null)
         {
-          _textBoxEnterHandler = _textBoxEnterHandler ?? OnInputBoxEnter;
+          _textBoxEnterHandler = _textBoxEnterHandler ?? OnTextBoxEnter;
           _textBoxLeaveHandler = _textBoxLeaveHandler ?? OnInputBoxLeave;
           _inputBox.TextBox.Enter += _textBoxEnterHandler;
           _inputBox.TextBox.Leave += _textBoxLeaveHandler;
+          // A helper bound to its box while the box is being entered (by a handler of that Enter) takes that Enter too.
+          if (_inputBox.GetContainerControl()?.ActiveControl == _inputBox)
+          {
+            OnInputBoxEnter(_inputBox, EventArgs.Empty);
+          }
         }
+      }
+    }
+
+    /// <summary>
+    /// The box's Enter reaches the helper only while the helper still has the box: an earlier
+    /// handler of the same Enter may have replaced the helper and disposed it, which takes its box.
+    /// </summary>
+    private void OnTextBoxEnter(object sender, EventArgs e)
+    {
+      if (_inputBox != null)
+      {
+        OnInputBoxEnter(sender, e);
       }
     }
 

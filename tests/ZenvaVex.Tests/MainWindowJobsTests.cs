@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Norlania.GUI;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
+using ZenvaVex.Forms;
+using ZenvaVex.Forms.ActivityGui;
+using ZenvaVex.Forms.DeadlineGui;
 using ZenvaVex.Tabs;
 
 namespace ZenvaVex.Tests
@@ -22,6 +27,9 @@ namespace ZenvaVex.Tests
             MainForm.Instance.Employee = _employee;
             MainForm.Instance.ReadOnlyMode = false;
         }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
         private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
@@ -42,6 +50,40 @@ namespace ZenvaVex.Tests
                     TaskBox selection = All(tab).OfType<TaskBox>().Single(box => box.Caption == "Selectie");
                     Assert.Same(selection.Parent, tasks.Parent);
                     Assert.True(tasks.Bottom <= selection.Top, tab.GetType().Name);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheCaseBoxOfTheTimeLineAndAgendaFormsFindsTheCaseTypedInItAndKeepsItWhenEnteredAgain()
+        {
+            var c = new Case { Name = "Erfenis Maasland", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _employee.Id };
+            c.Save();
+            var activityForm = new EnterActivities().InputForm;
+            var deadlineForm = Field<RepetitiveInputForm>(new EnterDeadlines(), "_inputForm");
+            foreach (Form form in new[] { activityForm, deadlineForm })
+            {
+                try
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Control panel = form is RepetitiveInputForm input && input.Panel is DeadlineMainPanel main ? main.DeadlinePanel : All(form).OfType<ActivityPanel>().Single();
+                    var caseBox = Field<FlatTextBox>(panel, "_textCase");
+                    var description = Field<FlatTextBox>(panel, "_textDescription");
+
+                    caseBox.Focus();
+                    caseBox.Text = "Maasland";
+                    description.Focus();
+                    Assert.Equal(c.Id, caseBox.Tag);
+
+                    caseBox.Focus();
+                    description.Focus();
+                    Assert.Equal(c.Id, caseBox.Tag);
+                    Assert.StartsWith("Erfenis Maasland", caseBox.Text);
+                }
+                finally
+                {
+                    form.Close();
                 }
             }
         }
