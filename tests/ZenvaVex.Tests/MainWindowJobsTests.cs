@@ -87,5 +87,28 @@ namespace ZenvaVex.Tests
                 }
             }
         }
+
+        [Fact]
+        public void CancelClosesTheRelationEditForm()
+        {
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Annuleerman" };
+            client.Save();
+
+            Commands.ClientCommands.EditClient(client.Id);
+            Application.DoEvents();
+            EditForm form = Application.OpenForms.OfType<EditForm>().Single();
+            try
+            {
+                All(form).OfType<Button>().Single(button => button.Text.Trim() == "Annuleren").PerformClick();
+                Application.DoEvents();
+
+                Assert.False(form.Visible);
+                Assert.DoesNotContain(form, Application.OpenForms.Cast<Form>());
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
     }
 }

@@ -58,6 +58,8 @@ namespace ZenvaVex.Forms
             _buttonSave.Click += OnSaveClick;
             _buttonCancel = GuiMethods.CreateButton("Annuleren", 0, _y10, Properties.Resources.cross);
             _buttonCancel.DialogResult = DialogResult.Cancel;
+            // The form is mostly shown without blocking (GuiMethods.ShowForm), where a dialog result alone does not close it.
+            _buttonCancel.Click += (sender, e) => Close();
             _buttonSave.Anchor = _buttonCancel.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             _panelButtons.Width = ClientSize.Width;
             _buttonCancel.Left = ClientSize.Width - _buttonCancel.Width - _x10;
