@@ -61,21 +61,47 @@ namespace ZenvaVex
         /// <summary>The tabs are made when the window is first shown, after the database and the employee are known.</summary>
         protected override void OnLoad(EventArgs e)
         {
+            if (_employee == null)
+                Employee = DefaultEmployee();
             if (_tabs.TabCount == 0)
                 CreateTabs();
             base.OnLoad(e);
         }
 
-        /// <summary>The logged-in (or default) employee; setting it also sets the user's rights.</summary>
+        /// <summary>
+        /// The logged-in (or default) employee; setting it also sets the user's rights. Without a login
+        /// or a default employee ("(geen)", or a fresh start) it is the one DefaultEmployee gives.
+        /// </summary>
         public Employee Employee
         {
-            get => _employee;
+            get => _employee ?? (Employee = DefaultEmployee());
             set
             {
                 _employee = value;
                 CurrentUserPermissions = value?.UserRights ?? LawyerPermission.AllRights;
                 _statusEmployee.Text = value == null ? string.Empty : "Medewerker: " + value.FullName;
             }
+        }
+
+        /// <summary>
+        /// The employee the program goes by when nobody logged in: the default employee of the settings,
+        /// else the office's first active employee; on a fresh database, which has none, a first
+        /// employee named after the user is made.
+        /// </summary>
+        private static Employee DefaultEmployee()
+        {
+            Guid id = Configuration.Instance.GetSettingAsGUID("DefEmployee", Guid.Empty);
+            if (id != Guid.Empty)
+                return new Employee(id);
+            var employees = new EmployeeList();
+            employees.ReadActiveEmployees();
+            Employee employee = employees.OrderBy(e => e.FullName).FirstOrDefault();
+            if (employee == null)
+            {
+                employee = new Employee { FullName = Environment.UserName };
+                employee.Save();
+            }
+            return employee;
         }
 
         public LawyerPermission CurrentUserPermissions { get; private set; } = LawyerPermission.AllRights;

@@ -3,13 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Ixmemex.DataModels.ActivityModels;
 using Norlania.GUI;
+using Norlania.Library.DataTypes;
+using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
 using ZenvaVex.Forms;
 using ZenvaVex.Forms.ActivityGui;
 using ZenvaVex.Forms.DeadlineGui;
+using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
 
 namespace ZenvaVex.Tests
@@ -108,6 +112,61 @@ namespace ZenvaVex.Tests
             finally
             {
                 form.Dispose();
+            }
+        }
+
+        /// <summary>Runs a click; every modal window that comes up meanwhile (a message, an error) is closed and its text returned.</summary>
+        private static List<string> Click(Action click)
+        {
+            var messages = new List<string>();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        // Mono's message box draws its text itself; it is kept in a field of the form.
+                        messages.Add(open.Text + ": " + string.Join(" ", open.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                                                                          .Select(f => f.GetValue(open)).OfType<string>()));
+                        open.Close();
+                    }
+                };
+                timer.Start();
+                click();
+                Application.DoEvents();
+            }
+            return messages;
+        }
+
+        [Fact]
+        public void WithoutLoginOrDefaultEmployeeTheTimeLinesTabShowsATimeLineSaved()
+        {
+            var c = new Case { Name = "Huur Dorpsstraat", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _employee.Id };
+            c.Save();
+            Configuration.Instance.SetOfficeSetting("DefEmployee", Guid.Empty);
+            MainForm main = MainForm.Instance;
+            main.Employee = null;
+            try
+            {
+                main.Show();
+                Application.DoEvents();
+                var enter = new EnterActivities();
+                Form form = enter.InputForm;
+                form.Show();
+                Application.DoEvents();
+                enter.SetCase(c.Id);
+                enter.SetDescription("Huurcontract gelezen");
+                enter.SetDuration(24);
+                Assert.Empty(Click(() => All(form).OfType<Button>().Single(button => button.Text.Trim() == "Opslaan").PerformClick()));
+                form.Close();
+
+                Assert.Empty(Click(() => main.SelectActivitiesTab(new CaseGuidAndIsBilled(c.Id, NoPartialYes.No))));
+                ActivityGrid grid = All(main).OfType<ActivityGrid>().Single();
+                Assert.Contains(grid.GetVisibleLines<ActivityGridLineDataModel>(), line => line.ActivityDescription == "Huurcontract gelezen");
+            }
+            finally
+            {
+                main.Close();
             }
         }
     }
