@@ -141,8 +141,6 @@ namespace ZenvaVex.Tests
         [Fact]
         public void WithoutLoginOrDefaultEmployeeTheTimeLinesTabShowsATimeLineSaved()
         {
-            var c = new Case { Name = "Huur Dorpsstraat", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _employee.Id };
-            c.Save();
             Configuration.Instance.SetOfficeSetting("DefEmployee", Guid.Empty);
             MainForm main = MainForm.Instance;
             main.Employee = null;
@@ -150,6 +148,9 @@ namespace ZenvaVex.Tests
             {
                 main.Show();
                 Application.DoEvents();
+                // The case of the employee the window goes by, so that saving asks nothing.
+                var c = new Case { Name = "Huur Dorpsstraat", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = main.Employee?.Id ?? Guid.Empty };
+                c.Save();
                 var enter = new EnterActivities();
                 Form form = enter.InputForm;
                 form.Show();
