@@ -70,11 +70,12 @@ namespace ZenvaVex
 
         /// <summary>
         /// The logged-in (or default) employee; setting it also sets the user's rights. Without a login
-        /// or a default employee ("(geen)", or a fresh start) it is the one DefaultEmployee gives.
+        /// or a default employee ("(geen)", or a fresh start) it is the one DefaultEmployee gives, looked
+        /// for again while the office has no employee stored.
         /// </summary>
         public Employee Employee
         {
-            get => _employee ?? (Employee = DefaultEmployee());
+            get => _employee == null || _employee.IsNew ? (Employee = DefaultEmployee()) : _employee;
             set
             {
                 _employee = value;
@@ -85,8 +86,9 @@ namespace ZenvaVex
 
         /// <summary>
         /// The employee the program goes by when nobody logged in: the default employee of the settings,
-        /// else the office's first active employee; on a fresh database, which has none, a first
-        /// employee named after the user is made.
+        /// else the office's first active employee; on a fresh database, which has none, an employee named
+        /// after the user that is not stored (employees are entered in the settings, under the licence's
+        /// number of employees).
         /// </summary>
         private static Employee DefaultEmployee()
         {
@@ -95,13 +97,7 @@ namespace ZenvaVex
                 return new Employee(id);
             var employees = new EmployeeList();
             employees.ReadActiveEmployees();
-            Employee employee = employees.OrderBy(e => e.FullName).FirstOrDefault();
-            if (employee == null)
-            {
-                employee = new Employee { FullName = Environment.UserName };
-                employee.Save();
-            }
-            return employee;
+            return employees.OrderBy(e => e.FullName).FirstOrDefault() ?? new Employee { FullName = Environment.UserName };
         }
 
         public LawyerPermission CurrentUserPermissions { get; private set; } = LawyerPermission.AllRights;
