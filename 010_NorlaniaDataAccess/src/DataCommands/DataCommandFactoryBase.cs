@@ -29,6 +29,7 @@ namespace Norlania.DataAccess.DataCommands
             public DbConnection Connection;
             public DbTransaction Transaction;
             public int Depth;
+            public readonly List<Action> AfterCommit = new List<Action>();
         }
 
         private readonly ThreadLocal<TransactionState> _transaction = new ThreadLocal<TransactionState>();
@@ -79,7 +80,9 @@ namespace Norlania.DataAccess.DataCommands
 
         public DateTime GetServerTime()
         {
-            return Run(IsMySQL ? "SELECT NOW(6)" : "SELECT SYSDATETIME()", null, CommandType.Text,
+            // On MySQL to the whole second, as the DATETIME columns keep the modification times: a
+            // change in the same second as a read then counts as newer than the read.
+            return Run(IsMySQL ? "SELECT NOW()" : "SELECT SYSDATETIME()", null, CommandType.Text,
                        command => Convert.ToDateTime(command.ExecuteScalar(), CultureInfo.InvariantCulture));
         }
 
@@ -102,6 +105,14 @@ namespace Norlania.DataAccess.DataCommands
         #region Transactions
 
         public bool InTransaction => _transaction.Value != null;
+
+        /// <summary>Runs the action now, or when a transaction runs on this thread, after its commit (not after a rollback).</summary>
+        public void AfterCommit(Action action)
+        {
+            TransactionState state = _transaction.Value;
+            if (state == null) action();
+            else state.AfterCommit.Add(action);
+        }
 
         /// <summary>
         /// Starts a transaction on this thread, or joins the running one (committed by the outermost
@@ -142,6 +153,7 @@ namespace Norlania.DataAccess.DataCommands
             {
                 EndTransaction(state);
             }
+            state.AfterCommit.ForEach(action => action());
         }
 
         /// <summary>Rolls back the whole running transaction, however deeply it was joined.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Norlania.DataAccess.AbstractClasses;
+using Norlania.DataAccess.DataCommands;
 
 namespace UriosCommon.BusinessLayer
 {
@@ -71,11 +72,11 @@ namespace UriosCommon.BusinessLayer
         public event DataChangedEventHandler TagDisbursementChanged;
         public event DataChangedEventHandler ThirdPartyPaymentChanged;
 
-        /// <summary>Raises the event of the table's kind of data (tables without one are ignored).</summary>
+        /// <summary>Raises the event of the table's kind of data (tables without one are ignored), inside a transaction after its commit.</summary>
         public void Raise(string table, DataChangedEventArgs.DataAction action, Guid id)
         {
             if (table != null && _eventsByTable.TryGetValue(table, out Func<DataChangedEventHandler> handler))
-                handler()?.Invoke(this, new DataChangedEventArgs(action, id));
+                DataCommandFactory.Instance.AfterCommit(() => handler()?.Invoke(this, new DataChangedEventArgs(action, id)));
         }
     }
 }
