@@ -9,6 +9,9 @@ using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
+using Norlania.GUI;
+using ZenvaVex.Forms;
+using ZenvaVex.Forms.ClientGui;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
 
@@ -74,6 +77,37 @@ namespace ZenvaVex.Tests
                 Application.DoEvents();
                 Assert.Contains(names(), name => name.Contains("Hernoemer"));
                 Assert.DoesNotContain(names(), name => name.Contains("Nieuwkomer"));
+            }
+        }
+
+        [Fact]
+        public void TheRelationScreenListsAContactPersonAddedThroughItsWizard()
+        {
+            var organisation = new Client { Type = ClientType.ManyContactPersons, CompanyName = "Stichting Lijst" };
+            organisation.Save();
+
+            var edit = new EditClient(organisation.Id);
+            try
+            {
+                edit.Show();
+                Application.DoEvents();
+                var persons = All(edit.Form).OfType<ContactPersonsPanel>().Single();
+                Assert.Equal(0, persons.PersonCount);
+
+                LinkLabel link = All(persons).OfType<LinkLabel>().Single(l => l.Text == "Nieuwe contactpersoon");
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { EventArgs.Empty });
+                WizardForm wizard = Application.OpenForms.OfType<WizardForm>().Single();
+                Application.DoEvents();
+                Field<FlatTextBox>(wizard.CurrentPanel, "_textSurname").Text = "Verhoef";
+                All(wizard).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick();
+                Application.DoEvents();
+
+                Assert.True(wizard.IsDisposed);
+                Assert.Equal(1, persons.PersonCount);
+            }
+            finally
+            {
+                edit.Form.Dispose();
             }
         }
     }

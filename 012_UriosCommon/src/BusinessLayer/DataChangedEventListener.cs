@@ -26,7 +26,7 @@ namespace UriosCommon.BusinessLayer
                 { "Disbursements", () => DisbursementChanged }, { "DisbursementForClient", () => DisbursementChanged },
                 { "DisbursementTags", () => TagDisbursementChanged }, { "DisbursementAbbreviations", () => DisbursementAbbreviationChanged },
                 { "Cases", () => CaseChanged }, { "CaseForClient", () => CaseChanged }, { "CaseTags", () => TagCaseChanged },
-                { "Clients", () => ClientChanged }, { "ClientTags", () => TagClientChanged }, { "Companies", () => CompanyChanged },
+                { "Clients", () => ClientChanged }, { "ContactPersons", () => ClientChanged }, { "ClientTags", () => TagClientChanged }, { "Companies", () => CompanyChanged },
                 { "Categaries", () => CaseCategoryChanged }, { "ClientCategaries", () => ClientCategoryChanged },
                 { "Lawyers", () => EmployeeChanged }, { "RecofaFactors", () => RecofaFactorsChanged },
                 { "ExtraFields", () => ExtraFieldChanged }, { "ExtraFieldValues", () => ExtraFieldValueChanged },

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using Norlania.DataAccess.AbstractClasses;
 using Norlania.GUI;
+using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.DataFilters;
@@ -61,13 +63,20 @@ namespace ZenvaVex.Forms.ClientGui
             new EditContactPerson(person.Id).Show();
         }
 
-        /// <summary>The person screens are not modal: the list is read again when the user comes back to this form.</summary>
+        /// <summary>The person screens are not modal: the list is read again when a person (or the relation) is saved.</summary>
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            Form form = FindForm();
-            if (form != null) form.Activated += (sender, args) => Reload();
+            DataChangedEventListener.Instance.ClientChanged += OnClientChanged;
         }
+
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            DataChangedEventListener.Instance.ClientChanged -= OnClientChanged;
+            base.OnHandleDestroyed(e);
+        }
+
+        private void OnClientChanged(object sender, DataChangedEventArgs e) => Reload();
 
         /// <summary>Lists the relation's persons as stored now (after a person was added or changed).</summary>
         private void Reload()
