@@ -7,11 +7,15 @@ using System.Windows.Forms;
 using Ixmemex.DataModels.RelationModels;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.Enumerations;
 using Xunit;
 using Norlania.GUI;
 using ZenvaVex.Forms;
+using ZenvaVex.Forms.CaseGui;
 using ZenvaVex.Forms.ClientGui;
+using ZenvaVex.Forms.SettingsGui.Cases;
+using ZenvaVex.Forms.SettingsGui.Clients;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
 
@@ -108,6 +112,61 @@ namespace ZenvaVex.Tests
             finally
             {
                 edit.Form.Dispose();
+            }
+        }
+
+        private class OpenCaseWizard : NewCaseWizard
+        {
+            public WizardForm Form => _wizardForm;
+        }
+
+        /// <summary>Enters a category through its settings page's Invoeren button; gives the ids its grid lists after.</summary>
+        private static List<Guid> EnterCategory(Control settings, string code, string name)
+        {
+            All(settings).OfType<Button>().Single(b => b.Text.Trim() == "Invoeren").PerformClick();
+            using (Form input = Application.OpenForms.OfType<RepetitiveInputForm>().Single())
+            {
+                Control panel = All(input).OfType<WizardPanel>().Single();
+                Field<FlatTextBox>(panel, "_textCode").Text = code;
+                Field<FlatTextBox>(panel, "_textName").Text = name;
+                All(input).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick();
+                Application.DoEvents();
+            }
+            return Field<List<NorlaniaGridRow>>(Field<UriosGrid>(settings, "_grid"), "_allRows").Select(row => row.Id).ToList();
+        }
+
+        [Fact]
+        public void CategoriesEnteredInTheSettingsShowInTheirGridsAndInTheNewCaseWizard()
+        {
+            CaseCategory caseCategory;
+            var caseSettings = new CaseCategorySettings();
+            var clientSettings = new ClientCategorySettings();
+            using (Host(caseSettings))
+            using (Host(clientSettings))
+            {
+                List<Guid> caseRows = EnterCategory(caseSettings, "HUUR", "Huurrecht");
+                var caseCategories = new CaseCategoryList();
+                caseCategories.ReadAll();
+                caseCategory = caseCategories.Single(c => c.Code == "HUUR");
+                Assert.Contains(caseCategory.Id, caseRows);
+
+                List<Guid> clientRows = EnterCategory(clientSettings, "PART", "Particulieren");
+                var clientCategories = new ClientCategoryList();
+                clientCategories.ReadAll();
+                Assert.Contains(clientCategories.Single(c => c.Code == "PART").Id, clientRows);
+            }
+
+            var wizard = new OpenCaseWizard();
+            wizard.StartWizard();
+            try
+            {
+                Application.DoEvents();
+                Field<CoupleData>(wizard.Form.CurrentPanel, "_searchCategory").SetId(caseCategory.Id);
+                Assert.Equal("HUUR - Huurrecht", Field<FlatTextBox>(wizard.Form.CurrentPanel, "_textCategory").Text);
+            }
+            finally
+            {
+                wizard.Form.Dispose();
             }
         }
     }

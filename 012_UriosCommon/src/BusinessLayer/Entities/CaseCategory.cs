@@ -12,6 +12,19 @@ namespace UriosCommon.BusinessLayer.Entities
         protected override string Table => "Categaries";
         protected override string UsedBy => "Cases";
 
+        /// <summary>Saves the category; the case screens read their categories again (CaseLogic).</summary>
+        public override void Save()
+        {
+            CaseLogic.Invalidate();
+            base.Save();
+        }
+
+        public override void Delete()
+        {
+            CaseLogic.Invalidate();
+            base.Delete();
+        }
+
         public static void Delete(Guid id)
         {
             new CaseCategory(id).Delete();

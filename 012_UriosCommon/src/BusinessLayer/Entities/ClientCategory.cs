@@ -12,6 +12,19 @@ namespace UriosCommon.BusinessLayer.Entities
         protected override string Table => "ClientCategaries";
         protected override string UsedBy => "Clients";
 
+        /// <summary>Saves the category; the relation screens read their categories again (ClientLogic).</summary>
+        public override void Save()
+        {
+            ClientLogic.Invalidate();
+            base.Save();
+        }
+
+        public override void Delete()
+        {
+            ClientLogic.Invalidate();
+            base.Delete();
+        }
+
         public static void Delete(Guid id)
         {
             new ClientCategory(id).Delete();
