@@ -4,20 +4,27 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Autofac;
+using Ixmemex.DataControllers.FileControllers;
 using Ixmemex.DataModels.RelationModels;
+using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
 using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.ValueTypes;
 using Xunit;
 using Norlania.GUI;
+using ZenvaVex.Commands;
 using ZenvaVex.Forms;
 using ZenvaVex.Forms.CaseGui;
+using ZenvaVex.Forms.ReminderGui;
 using ZenvaVex.Forms.ClientGui;
 using ZenvaVex.Forms.SettingsGui.Cases;
 using ZenvaVex.Forms.SettingsGui.Clients;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
+using ZenvaVex.TodayContainers;
 
 namespace ZenvaVex.Tests
 {
@@ -57,6 +64,24 @@ namespace ZenvaVex.Tests
             control.Refresh();
             Application.DoEvents();
             return form;
+        }
+
+        /// <summary>Runs the action while a timer answers every modal dialog with Yes.</summary>
+        private static void Answering(Action action)
+        {
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        open.DialogResult = DialogResult.Yes;
+                        open.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
         }
 
         [Fact]
@@ -167,6 +192,59 @@ namespace ZenvaVex.Tests
             finally
             {
                 wizard.Form.Dispose();
+            }
+        }
+
+        /// <summary>The cockpit's "Open voor eerste herinnering" count once its figures are read again (within five seconds).</summary>
+        private static int FirstReminderCount(OpenInvoices cockpit, int before)
+        {
+            Label label = Field<Label>(cockpit, "_labelNumberOfInvoicesForFirstReminder");
+            Func<int> count = () => int.Parse(label.Text.Split(' ')[0]);
+            for (DateTime end = DateTime.Now.AddSeconds(5); count() == before && DateTime.Now < end; Thread.Sleep(20))
+                Application.DoEvents();
+            return count();
+        }
+
+        [Fact]
+        public void TheCockpitNoLongerCountsAnInvoiceForAFirstReminderOnceThatReminderIsMade()
+        {
+            if (GlobalMethods.AutofacContainer == null)
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(LocalConfig.Instance);
+                builder.RegisterInstance(Configuration.Instance);
+                builder.RegisterType<FileController>().SingleInstance().AsSelf();
+                GlobalMethods.AutofacContainer = builder.Build();
+            }
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Wanbetaler" };
+            client.Save();
+            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today.AddDays(-60), PayWithinDays = 14 };
+            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+            concept.Save();
+            FinalInvoice invoice = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
+            Assert.True(InvoiceCommands.Finalize(invoice, null));
+
+            ILetterSender sender = MainForm.Instance.GetInvoiceSenders().First();
+            var cockpit = new OpenInvoices(sender);
+            using (Host(cockpit))
+            {
+                int due = FirstReminderCount(cockpit, -1);
+                Assert.True(due >= 1);
+
+                // "Maak eerste": the session of the invoices due, its reminders made and made final.
+                var session = new ReminderWizardSession();
+                const uint firstReminderPage = 0x20000000u;
+                session.AddToRoute(firstReminderPage);
+                session.AddUserInput(firstReminderPage, ReminderWizardSession.SessionKeys.ReminderType, ReminderType.FirstReminder);
+                session.AddUserInput(firstReminderPage, ReminderWizardSession.SessionKeys.ReminderDate, DateTime.Today);
+                session.AddUserInput(firstReminderPage, ReminderWizardSession.SessionKeys.InvoiceId, invoice.Id);
+                Reminder reminder = new ReminderGenerator(session).CreateReminders().Single();
+                reminder.IsConcept = false;
+                reminder.Save();
+                Assert.Equal(due - 1, FirstReminderCount(cockpit, due));
+
+                Answering(() => ReminderCommands.DeleteReminders(new List<Guid> { reminder.Id }));
+                Assert.Equal(due, FirstReminderCount(cockpit, due - 1));
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlania.DataAccess.AbstractClasses;
 using Norlania.DataAccess.DataCommands;
 using UriosCommon.BusinessLayer.Entities;
 using UriosCommon.BusinessLayer.Entities.Lists;
@@ -99,7 +100,7 @@ namespace UriosCommon.BusinessLayer
             return VariableDefinitions.TemplateVariables.SubstituteVariables(text, body);
         }
 
-        /// <summary>Records on each invoice its latest final reminder (date and kind), or none.</summary>
+        /// <summary>Records on each invoice its latest final reminder (date and kind), or none, and tells the invoice screens.</summary>
         internal static void UpdateLastReminder(IEnumerable<Guid> invoiceIds)
         {
             foreach (Guid invoiceId in invoiceIds.Distinct())
@@ -134,6 +135,7 @@ namespace UriosCommon.BusinessLayer
                     cmd.Where.AddWhere("InvoicesGUID", invoiceId);
                     cmd.Execute();
                 }
+                DataChangedEventListener.Instance.Raise("Invoices", DataChangedEventArgs.DataAction.Edit, invoiceId);
             }
         }
     }
