@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autofac;
+using Ixmemex.DataControllers.FileControllers;
+using UriosCommon;
+using UriosCommon.BusinessLayer;
+using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.DatabaseLayer.Enumerations;
+using UriosCommon.DatabaseLayer.ValueTypes;
+using Xunit;
+using ZenvaVex.Forms;
+using ZenvaVex.Forms.InvoiceGui;
+using ZenvaVex.Forms.PrintPreviewGui;
+
+namespace ZenvaVex.Tests
+{
+    /// <summary>Concept invoices made final from the wizard's concept list, and final invoices exported, as a user runs them.</summary>
+    [Collection("Database")]
+    public class InvoiceFinalAndExportTests
+    {
+        private readonly Employee _lawyer;
+        private readonly Client _client;
+
+        public InvoiceFinalAndExportTests(DatabaseFixture db)
+        {
+            if (GlobalMethods.AutofacContainer == null)
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(LocalConfig.Instance);
+                builder.RegisterInstance(Configuration.Instance);
+                builder.RegisterType<FileController>().SingleInstance().AsSelf();
+                GlobalMethods.AutofacContainer = builder.Build();
+            }
+            _lawyer = new Employee { FullName = "Eva Dekker", ShortName = "ED", UserRights = LawyerPermission.AllRights };
+            _lawyer.Save();
+            MainForm.Instance.Employee = _lawyer;
+            _client = new Client { Surname = "Visser" };
+            _client.Save();
+        }
+
+        /// <summary>A concept invoice of an hour-fee case, saved as the concept list shows it.</summary>
+        private ConceptInvoice SavedConcept(DateTime invoiceDate)
+        {
+            var policy = new FeePolicy { Name = "Uurtarief", Type = FeePolicyType.OneHourFee, DefaultAmount = 200M };
+            policy.Save();
+            var c = new Case { Name = "Visser huur", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _lawyer.Id, FeePolicyId = policy.Id };
+            c.Save();
+            new CaseClient { CaseId = c.Id, ClientId = _client.Id, Percentage = 1M }.Save();
+            new Activity { CaseId = c.Id, EmployeeId = _lawyer.Id, Duration = 60, Factor = 1M, Date = invoiceDate.AddDays(-3), Description = "Advies" }.Save();
+
+            var session = new InvoiceWizardSession();
+            session.AddToRoute(InvoiceType.Normal);
+            const uint hourFee = (uint)InvoiceWizardSession.Choice3.HourFee, hourFeePanel = (uint)InvoiceWizardSession.Choice4.HourFee;
+            session.AddToRoute(hourFee);
+            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.ClientWithCase, new ClientBillingInformation(new Client(_client.Id), new Case(c.Id), c.EmployeeId, Guid.Empty));
+            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.InvoiceDate, invoiceDate);
+            session.AddToRoute(hourFeePanel);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.PeriodEnd, invoiceDate);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.Disbursements, false);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.ApplyRetainer, RetainerSettlement.None);
+            ConceptInvoice concept = new InvoiceGenerator(session).CreateInvoices().Single();
+            concept.Save();
+            return concept;
+        }
+
+        private class OpenReportWizard : Forms.ReportGui.ReportWizard
+        {
+            public PathWizardForm Form => _wizardForm;
+        }
+
+        private static void Choose(PathWizardForm form, uint code)
+        {
+            form.CurrentPanel.Controls.OfType<Button>().Single(b => b.Tag is uint tag && tag == code).PerformClick();
+            Application.DoEvents();
+        }
+
+        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        private static Button FindButton(Control parent, string text) => All(parent).OfType<Button>().First(b => b.Text.Trim() == text);
+
+        /// <summary>
+        /// Runs the action while a timer answers the modal dialogs as a user would: OK on the making-final form, the
+        /// file name typed into a save dialog, No (or OK) on message boxes; gives their captions and messages.
+        /// </summary>
+        private static List<string> Answering(Action action, string saveAs = null)
+        {
+            var dialogs = new List<string>();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        string message = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(open) as string;
+                        dialogs.Add(message ?? open.Text);
+                        if (open is MakingFinalForm)
+                            FindButton(open, "OK").PerformClick();
+                        else if (message == null && saveAs != null)
+                        {
+                            All(open).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = saveAs;
+                            FindButton(open, "Save").PerformClick();
+                        }
+                        else
+                        {
+                            open.DialogResult = DialogResult.No;
+                            open.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return dialogs;
+        }
+
+        /// <summary>
+        /// "Concept declaraties beheren": the concept ticked, OK, then "Definitief maken" in the preview: the invoice is made
+        /// final and printed on paper (the default printer; CUPS's PDF printer here), and the preview closes.
+        /// </summary>
+        [Fact]
+        public void MadeFinalFromTheConceptListThePreviewCloses()
+        {
+            ConceptInvoice concept = SavedConcept(DateTime.Today);
+            new NewInvoiceWizard((uint)InvoiceWizardSession.Choice1.AllConcept, Guid.Empty).StartWizard();
+            Application.DoEvents();
+            Form wizardForm = Application.OpenForms.OfType<Form>().Last(f => f.Text == "Nieuwe declaratie(s) maken");
+            var grid = All(wizardForm).OfType<GridControls.ConceptInvoiceGrid>().Single();
+            grid.CheckRows(new[] { concept.Id });
+            FindButton(wizardForm, "OK").PerformClick();
+            Application.DoEvents();
+            PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+
+            List<string> dialogs = Answering(() => FindButton(preview, "Definitief maken").PerformClick());
+            Application.DoEvents();
+
+            Assert.False(new FinalInvoice(concept.Id).IsConcept);
+            Assert.Equal(new[] { "Definitief maken" }, dialogs);
+            Assert.True(preview.IsDisposed);
+        }
+    }
+}
