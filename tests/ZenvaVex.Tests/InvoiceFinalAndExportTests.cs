@@ -141,5 +141,40 @@ namespace ZenvaVex.Tests
             Assert.Equal(new[] { "Definitief maken" }, dialogs);
             Assert.True(preview.IsDisposed);
         }
+    
+        /// <summary>Extra > Rapportages > Exporteren > AccountView: the period's final invoices are listed ticked, and Exporteren writes the ticked ones.</summary>
+        [Fact]
+        public void TheTickedInvoicesOfThePeriodAreExported()
+        {
+            DateTime lastMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            ConceptInvoice concept = SavedConcept(lastMonth.AddDays(9));
+            FinalInvoice final = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
+            Assert.True(Commands.InvoiceCommands.Finalize(final, null));
+            string number = new FinalInvoice(final.Id).Number;
+
+            Configuration.Instance.SetOfficeSetting("ModuleExportSnelStart", true);
+            var wizard = new OpenReportWizard();
+            wizard.StartWizard();
+            PathWizardForm form = wizard.Form;
+            string file = Path.Combine(Path.GetTempPath(), "accountview" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                Application.DoEvents();
+                Choose(form, Forms.ReportGui.ReportWizardSession.CHOICE1_REPORT_EXPORT);
+                Choose(form, Forms.ReportGui.ReportWizardSession.CHOICE2_EXPORT_ACCOUNT_VIEW_DECLARATIES);
+                var grid = All(form).OfType<GridControls.ExportInvoiceGrid>().Single();
+                Assert.Contains(final.Id, grid.GetCheckedRowIds());
+
+                List<string> dialogs = Answering(() => FindButton(form, "Exporteren").PerformClick(), file);
+
+                Assert.Contains(dialogs, d => d.Contains("declaratie(s) geëxporteerd naar " + file));
+                Assert.Contains("<INV_NR>" + number + "</INV_NR>", File.ReadAllText(file));
+            }
+            finally
+            {
+                form.Close();
+                File.Delete(file);
+            }
+        }
     }
 }

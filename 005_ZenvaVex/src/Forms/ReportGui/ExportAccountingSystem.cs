@@ -12,7 +12,7 @@ namespace ZenvaVex.Forms.ReportGui
 {
     /// <summary>
     /// Step of the report wizard that exports final invoices to an accounting package: the
-    /// invoices of a period are listed, and the selected ones are written to a file in the
+    /// invoices of a period are listed, and the ticked ones are written to a file in the
     /// package's format (and their debtors beside it, for packages that take debtors).
     /// </summary>
     internal abstract class ExportAccountingSystem : PathWizardPanel
@@ -74,10 +74,10 @@ namespace ZenvaVex.Forms.ReportGui
 
         private void Export()
         {
-            List<Guid> invoiceIds = _grid.GetSelectedRowIds();
+            List<Guid> invoiceIds = _grid.GetCheckedRowIds();
             if (invoiceIds.Count == 0)
             {
-                MessageBox.Show("Selecteer de declaraties die u wilt exporteren (Ctrl+A selecteert ze alle).", Caption);
+                MessageBox.Show("Vink de declaraties aan die u wilt exporteren.", Caption);
                 return;
             }
             var (chosen, fileName) = Tools.GetFileNameFromSaveFileDialog(this, _filePattern);
