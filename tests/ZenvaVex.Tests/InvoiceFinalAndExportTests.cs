@@ -18,7 +18,7 @@ using ZenvaVex.Forms.PrintPreviewGui;
 
 namespace ZenvaVex.Tests
 {
-    /// <summary>Concept invoices made final from the wizard's concept list, and final invoices exported, as a user runs them.</summary>
+    /// <summary>Concept invoices made final from the wizard's concept list, final invoices and relations exported, as a user runs them.</summary>
     [Collection("Database")]
     public class InvoiceFinalAndExportTests
     {
@@ -174,6 +174,57 @@ namespace ZenvaVex.Tests
             {
                 form.Close();
                 File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// Relaties: "Exporteer als vCard" of a person and of an organisation's contact person (N: surname with its prefix;
+        /// given name; initials as additional names), and "Exporteer naar Excel" for a mailing, which gives a line for each
+        /// contact person of an organisation.
+        /// </summary>
+        [Fact]
+        public void RelationsAreExportedWithTheirFullSurnamesAndContactPersons()
+        {
+            var person = new Client { Type = ClientType.PrivatePerson, Initials = "K.", FirstName = "Karel", LastNamePrefix = "van der", Surname = "Berg", Sex = Gender.Male.DbValue };
+            person.Save();
+            string company = "Mailing " + Guid.NewGuid().ToString("N").Substring(0, 6) + " BV";
+            var organisation = new Client { Type = ClientType.ManyContactPersons, CompanyName = company, StreetName = "Kade", StreetNumber = "5", PostalCode = "2345 BC", City = "Delft" };
+            organisation.ContactPersons.Add(new ContactPerson { Initials = "A.", FirstName = "Anna", SurnamePrefix = "de", Surname = "Wit", Sex = Gender.Female.DbValue });
+            organisation.ContactPersons.Add(new ContactPerson { Initials = "P.", FirstName = "Piet", Surname = "Kok", Sex = Gender.Male.DbValue });
+            organisation.Save();
+            string folder = Path.Combine(Path.GetTempPath(), "relations" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                Answering(() => Commands.ClientCommands.ExportClientToVCard(new Client(person.Id), null), Path.Combine(folder, "person.vcf"));
+                Assert.Contains("N:van der Berg;Karel;K.;;\r\n", File.ReadAllText(Path.Combine(folder, "person.vcf")));
+                var saved = new Client(organisation.Id);
+                Answering(() => Commands.ClientCommands.ExportClientToVCard(saved, saved.ContactPersons.Single(p => p.Surname == "Wit")), Path.Combine(folder, "contact.vcf"));
+                Assert.Contains("N:de Wit;Anna;A.;;\r\n", File.ReadAllText(Path.Combine(folder, "contact.vcf")));
+
+                var tab = new Tabs.ClientsTab { Dock = DockStyle.Fill };
+                using (var form = new Form { Width = 1200, Height = 800 })
+                {
+                    form.Controls.Add(tab);
+                    form.Show();
+                    tab.Refresh();
+                    Application.DoEvents();
+                    MethodInfo mailing = typeof(Tabs.ClientsTab).GetMethod("ExportToXlsxForMailMerge", BindingFlags.Instance | BindingFlags.NonPublic);
+                    Answering(() => mailing.Invoke(tab, new object[] { false }), Path.Combine(folder, "mailing.xlsx"));
+                }
+                using (var workbook = new ClosedXML.Excel.XLWorkbook(Path.Combine(folder, "mailing.xlsx")))
+                {
+                    var rows = workbook.Worksheet(1).RowsUsed().Select(row => Enumerable.Range(1, 4).Select(i => row.Cell(i).GetString()).ToArray()).ToList();
+                    Assert.Equal(new[] { "Bedrijfsnaam", "Aanhef", "MwDhr", "Naam" }, rows[0]);
+                    var lines = rows.Where(row => row[0] == company).OrderBy(row => row[3]).ToList();
+                    Assert.Equal(2, lines.Count);
+                    Assert.Equal(new[] { company, "Geachte mevrouw De Wit", "Mw.", "A. de Wit" }, lines[0]);
+                    Assert.Equal("P. Kok", lines[1][3]);
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }

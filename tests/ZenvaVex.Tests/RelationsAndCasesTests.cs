@@ -386,7 +386,7 @@ namespace ZenvaVex.Tests
 
             string card = ClientCommands.CreateVCard(new Client(client.Id), null);
             Assert.StartsWith("BEGIN:VCARD\r\nVERSION:3.0\r\n", card);
-            Assert.Contains("N:Bos;Anna;;;A.\r\n", card);
+            Assert.Contains("N:Bos;Anna;A.;;\r\n", card);
             Assert.Contains("ADR;TYPE=WORK:;;Markt 1;Gouda;;1234 AB;NL\r\n", card);
             Assert.Contains("EMAIL;TYPE=INTERNET:anna@bos.nl\r\n", card);
             Assert.Contains("TEL;TYPE=CELL:06-12345678\r\n", card);

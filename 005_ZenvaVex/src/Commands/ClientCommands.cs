@@ -134,12 +134,12 @@ namespace ZenvaVex.Commands
             card.Append("BEGIN:VCARD\r\nVERSION:3.0\r\n");
             if (contactPerson != null)
             {
-                card.AppendFormat("N:{0};{1};;;{2}\r\n", Escape(StringTools.JoinSkipEmpty(" ", contactPerson.SurnamePrefix, contactPerson.Surname)), Escape(contactPerson.FirstName), Escape(contactPerson.Initials));
+                card.AppendFormat("N:{0};{1};{2};;\r\n", Escape(StringTools.JoinSkipEmpty(" ", contactPerson.SurnamePrefix, contactPerson.Surname)), Escape(contactPerson.FirstName), Escape(contactPerson.Initials));
                 card.AppendFormat("FN:{0}\r\n", Escape(contactPerson.FullNameWithoutBusinessUnit));
             }
             else
             {
-                card.AppendFormat("N:{0};{1};;;{2}\r\n", Escape(client.LastName), Escape(client.FirstName), Escape(client.Initials));
+                card.AppendFormat("N:{0};{1};{2};;\r\n", Escape(StringTools.JoinSkipEmpty(" ", client.LastNamePrefix, client.LastName)), Escape(client.FirstName), Escape(client.Initials));
                 card.AppendFormat("FN:{0}\r\n", Escape(client.IsCompany ? client.CompanyFullName : client.FullName));
             }
             if (client.IsCompany) card.AppendFormat("ORG:{0}\r\n", Escape(client.CompanyFullName));

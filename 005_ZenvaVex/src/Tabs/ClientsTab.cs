@@ -1206,7 +1206,7 @@ namespace ZenvaVex.Tabs
                 };
 		        var relationWithContactInformationList = ClientWithContactInformationReader.ReadQuery(clientFilter);
 
-		        foreach (var client in relationWithContactInformationList)
+		        foreach (var client in relationWithContactInformationList.SelectMany(relation => relation.PerContactPerson()))
 		        {
 		            values[0].Add(client.CompanyFullName);
 		            values[1].Add(client.SalutationFemaleMale);

@@ -145,6 +145,27 @@ namespace UriosCommon.BusinessLayer.Entities
             return StringTools.JoinSkipEmpty(ContactPersons.Select(person => person.FullName).Prepend(CompanyFullName), Environment.NewLine);
         }
 
+        /// <summary>
+        /// The relation once for each of its contact persons, named as that person (name and gender), for mailings to
+        /// all contact persons; a relation without contact persons is itself.
+        /// </summary>
+        public IEnumerable<Client> PerContactPerson()
+        {
+            if (ContactPersons.Count == 0)
+                return new[] { this };
+            return ContactPersons.Select(person =>
+            {
+                var named = (Client)MemberwiseClone();
+                named.Initials = person.Initials;
+                named.FirstName = person.FirstName;
+                named.CallName = person.CallName;
+                named.LastNamePrefix = person.SurnamePrefix;
+                named.Surname = person.Surname;
+                named.Sex = person.Sex;
+                return named;
+            });
+        }
+
         public string CompanyNamePersonNameAndAddress => StringTools.JoinSkipEmpty(", ", CompanyFullName, FullName, StringTools.JoinSkipEmpty(" ", StreetName, StreetNumber), City);
 
         public override string ToString() => LastNameFirstName;
