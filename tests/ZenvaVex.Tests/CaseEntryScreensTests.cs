@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
-using Autofac;
-using Ixmemex.DataControllers.FileControllers;
 using Norlania.GUI;
 using Norlania.Library.DataTypes;
 using UriosCommon;
@@ -20,6 +17,7 @@ using ZenvaVex.Forms.CaseGui;
 using ZenvaVex.Forms.ClientGui;
 using ZenvaVex.Forms.IncassoClaimGui;
 using ZenvaVex.Forms.InvoiceGui;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -31,14 +29,7 @@ namespace ZenvaVex.Tests
 
         public CaseEntryScreensTests(DatabaseFixture db)
         {
-            if (GlobalMethods.AutofacContainer == null)
-            {
-                var builder = new ContainerBuilder();
-                builder.RegisterInstance(LocalConfig.Instance);
-                builder.RegisterInstance(Configuration.Instance);
-                builder.RegisterType<FileController>().SingleInstance().AsSelf();
-                GlobalMethods.AutofacContainer = builder.Build();
-            }
+            Screens.UseContainer();
             _employee = new Employee { FullName = "Els de Groot", ShortName = "EG", UserRights = LawyerPermission.AllRights };
             _employee.Save();
             MainForm.Instance.Employee = _employee;
@@ -49,11 +40,6 @@ namespace ZenvaVex.Tests
         {
             public WizardForm Form => _wizardForm;
         }
-
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         private static Button FindButton(Control parent, string text) => All(parent).OfType<Button>().FirstOrDefault(b => b.Text.Trim() == text);
 

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Autofac;
-using Ixmemex.DataControllers.FileControllers;
 using Ixmemex.DataModels.RelationModels;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
@@ -25,6 +23,7 @@ using ZenvaVex.Forms.SettingsGui.Clients;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
 using ZenvaVex.TodayContainers;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -40,30 +39,6 @@ namespace ZenvaVex.Tests
             _employee.Save();
             MainForm.Instance.Employee = _employee;
             MainForm.Instance.ReadOnlyMode = false;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (field != null) return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(name);
-        }
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-        /// <summary>Shows the control in a window of its own, so it builds itself on its first paint.</summary>
-        private static Form Host(Control control)
-        {
-            var form = new Form { Width = 1200, Height = 800 };
-            control.Dock = DockStyle.Fill;
-            form.Controls.Add(control);
-            form.Show();
-            control.Refresh();
-            Application.DoEvents();
-            return form;
         }
 
         /// <summary>Runs the action while a timer answers every modal dialog with Yes.</summary>
@@ -199,7 +174,8 @@ namespace ZenvaVex.Tests
         private static int FirstReminderCount(OpenInvoices cockpit, int before)
         {
             Label label = Field<Label>(cockpit, "_labelNumberOfInvoicesForFirstReminder");
-            Func<int> count = () => int.Parse(label.Text.Split(' ')[0]);
+            // The label is empty until the cockpit's first background read has come back.
+            Func<int> count = () => int.TryParse(label.Text.Split(' ')[0], out int number) ? number : before;
             for (DateTime end = DateTime.Now.AddSeconds(5); count() == before && DateTime.Now < end; Thread.Sleep(20))
                 Application.DoEvents();
             return count();
@@ -208,14 +184,7 @@ namespace ZenvaVex.Tests
         [Fact]
         public void TheCockpitNoLongerCountsAnInvoiceForAFirstReminderOnceThatReminderIsMade()
         {
-            if (GlobalMethods.AutofacContainer == null)
-            {
-                var builder = new ContainerBuilder();
-                builder.RegisterInstance(LocalConfig.Instance);
-                builder.RegisterInstance(Configuration.Instance);
-                builder.RegisterType<FileController>().SingleInstance().AsSelf();
-                GlobalMethods.AutofacContainer = builder.Build();
-            }
+            Screens.UseContainer();
             var client = new Client { Type = ClientType.PrivatePerson, Surname = "Wanbetaler" };
             client.Save();
             var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today.AddDays(-60), PayWithinDays = 14 };

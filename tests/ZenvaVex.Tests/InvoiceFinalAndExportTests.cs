@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Autofac;
-using Ixmemex.DataControllers.FileControllers;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
@@ -15,6 +13,7 @@ using Xunit;
 using ZenvaVex.Forms;
 using ZenvaVex.Forms.InvoiceGui;
 using ZenvaVex.Forms.PrintPreviewGui;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -27,14 +26,7 @@ namespace ZenvaVex.Tests
 
         public InvoiceFinalAndExportTests(DatabaseFixture db)
         {
-            if (GlobalMethods.AutofacContainer == null)
-            {
-                var builder = new ContainerBuilder();
-                builder.RegisterInstance(LocalConfig.Instance);
-                builder.RegisterInstance(Configuration.Instance);
-                builder.RegisterType<FileController>().SingleInstance().AsSelf();
-                GlobalMethods.AutofacContainer = builder.Build();
-            }
+            Screens.UseContainer();
             _lawyer = new Employee { FullName = "Eva Dekker", ShortName = "ED", UserRights = LawyerPermission.AllRights };
             _lawyer.Save();
             MainForm.Instance.Employee = _lawyer;
@@ -77,8 +69,6 @@ namespace ZenvaVex.Tests
             form.CurrentPanel.Controls.OfType<Button>().Single(b => b.Tag is uint tag && tag == code).PerformClick();
             Application.DoEvents();
         }
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         private static Button FindButton(Control parent, string text) => All(parent).OfType<Button>().First(b => b.Text.Trim() == text);
 

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Autofac;
-using Ixmemex.DataControllers.FileControllers;
 using Norlania.GUI;
 using Norlania.Library.DataTypes;
 using UriosCommon;
@@ -19,6 +17,7 @@ using ZenvaVex.Commands.LetterSendingMethods;
 using ZenvaVex.Forms.InvoiceGui;
 using ZenvaVex.Forms.PaymentGui;
 using ZenvaVex.Forms.ReminderGui;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -32,14 +31,7 @@ namespace ZenvaVex.Tests
 
         public InvoicingScreensTests(DatabaseFixture db)
         {
-            if (GlobalMethods.AutofacContainer == null)
-            {
-                var builder = new ContainerBuilder();
-                builder.RegisterInstance(LocalConfig.Instance);
-                builder.RegisterInstance(Configuration.Instance);
-                builder.RegisterType<FileController>().SingleInstance().AsSelf();
-                GlobalMethods.AutofacContainer = builder.Build();
-            }
+            Screens.UseContainer();
             _lawyer = new Employee { FullName = "Iris Smit", ShortName = "IS", UserRights = LawyerPermission.AllRights };
             _lawyer.Save();
             MainForm.Instance.Employee = _lawyer;
@@ -121,8 +113,6 @@ namespace ZenvaVex.Tests
             Assert.NotEqual(Guid.Empty, preview.CurrentSourceId);
             preview.Close();
         }
-
-        private static System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.OfType<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
         [Fact]
         public void TheInvoicesTabListsFinalInvoicesAndItsFiltersNarrowTheList()

@@ -15,6 +15,7 @@ using ZenvaVex.Forms.ActivityGui;
 using ZenvaVex.Forms.DeadlineGui;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -31,11 +32,6 @@ namespace ZenvaVex.Tests
             MainForm.Instance.Employee = _employee;
             MainForm.Instance.ReadOnlyMode = false;
         }
-
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         [Fact]
         public void TheTaskBoxStaysInTheSidePanelOfTheRelationsActivitiesAndDisbursementsTabs()

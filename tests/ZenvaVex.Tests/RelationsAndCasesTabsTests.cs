@@ -12,6 +12,7 @@ using Xunit;
 using ZenvaVex.Controls.Filter;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -27,30 +28,6 @@ namespace ZenvaVex.Tests
             _employee.Save();
             MainForm.Instance.Employee = _employee;
             MainForm.Instance.ReadOnlyMode = false;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (field != null) return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(name);
-        }
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-        /// <summary>Shows the tab in a window of its own, so it builds itself on its first paint.</summary>
-        private static Form Host(Control tab)
-        {
-            var form = new Form { Width = 1200, Height = 800 };
-            tab.Dock = DockStyle.Fill;
-            form.Controls.Add(tab);
-            form.Show();
-            tab.Refresh();
-            Application.DoEvents();
-            return form;
         }
 
         /// <summary>Selects a line of the grid as a click would (SelectObject of the grid's list view).</summary>

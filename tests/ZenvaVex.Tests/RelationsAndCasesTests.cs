@@ -19,6 +19,7 @@ using ZenvaVex.Controls;
 using ZenvaVex.Forms;
 using ZenvaVex.Forms.CaseGui;
 using ZenvaVex.Forms.ClientGui;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -45,11 +46,6 @@ namespace ZenvaVex.Tests
         {
             public WizardForm Form => _wizardForm;
         }
-
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         /// <summary>Runs the action while a timer answers every modal dialog (OK, or the input box's value) and keeps the dialogs' captions.</summary>
         private static List<string> Answering(Action action, string inputValue = null)

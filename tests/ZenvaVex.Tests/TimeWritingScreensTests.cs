@@ -21,6 +21,7 @@ using ZenvaVex.Forms.DeadlineGui;
 using ZenvaVex.Forms.DisbursementGui;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
+using static ZenvaVex.Tests.Screens;
 
 namespace ZenvaVex.Tests
 {
@@ -39,11 +40,6 @@ namespace ZenvaVex.Tests
             _case = new Case { Name = "Huur Kerkstraat", Number = Guid.NewGuid().ToString("N").Substring(0, 8), EmployeeId = _employee.Id };
             _case.Save();
         }
-
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
-        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         /// <summary>Clicks "Opslaan" of a shown input form; any message box that comes up is closed and its text returned.</summary>
         private static List<string> Save(Form form)
