@@ -20,21 +20,27 @@ namespace ZenvaVex.Tests
     {
         public PrintingTests(DatabaseFixture db) { }
 
+        /// <summary>A new insolvency case's Recofa report over a month of 2026, shown in its print preview as the program shows it.</summary>
+        private static PrintPreviewForm ShowMonthReport(string caseName, string insolvencyNumber, int month, out RecofaReport report)
+        {
+            var curator = new Employee { FullName = "Curator " + caseName, ShortName = "CU" + month };
+            curator.Save();
+            var c = new Case { Name = caseName, CaseType = CaseType.Insolvency, EmployeeId = curator.Id, InsolvencyNumber = insolvencyNumber };
+            c.Save();
+            report = RecofaTools.NewReport(c);
+            report.BeginDate = new DateTime(2026, month, 1);
+            report.EndDate = report.BeginDate.AddMonths(1).AddDays(-1);
+            RecofaTools.SaveReport(report);
+            RecofaReportCommands.ShowReport(report);
+            Application.DoEvents();
+            return Application.OpenForms.OfType<PrintPreviewForm>().Last();
+        }
+
         /// <summary>The Recofa report's preview draws its text: blanking the texts takes dark pixels off the page.</summary>
         [Fact]
         public void PreviewDrawsTheTextOfItsPage()
         {
-            var curator = new Employee { FullName = "Petra Preview", ShortName = "PP" };
-            curator.Save();
-            var c = new Case { Name = "Failliet Drukkerij BV", CaseType = CaseType.Insolvency, EmployeeId = curator.Id, InsolvencyNumber = "F.01/26/15" };
-            c.Save();
-            RecofaReport report = RecofaTools.NewReport(c);
-            report.BeginDate = new DateTime(2026, 3, 1);
-            report.EndDate = new DateTime(2026, 3, 31);
-            RecofaTools.SaveReport(report);
-            RecofaReportCommands.ShowReport(report);
-            Application.DoEvents();
-            PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+            PrintPreviewForm preview = ShowMonthReport("Failliet Drukkerij BV", "F.01/26/15", 3, out RecofaReport report);
 
             int withText = DarkPixels(preview);
             PrintableDocument document = RecofaReportCommands.GeneratePrintableRecofaReports(new IBusinessObject[] { report }).Single();
@@ -54,19 +60,9 @@ namespace ZenvaVex.Tests
         [Fact]
         public void PrintedOnPaperTheReportEndsAsAPdfFromThePdfPrinter()
         {
-            var curator = new Employee { FullName = "Paula Papier", ShortName = "PPA" };
-            curator.Save();
-            var c = new Case { Name = "Failliet Papier BV", CaseType = CaseType.Insolvency, EmployeeId = curator.Id, InsolvencyNumber = "F.01/26/16" };
-            c.Save();
-            RecofaReport report = RecofaTools.NewReport(c);
-            report.BeginDate = new DateTime(2026, 4, 1);
-            report.EndDate = new DateTime(2026, 4, 30);
-            RecofaTools.SaveReport(report);
             string output = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             DateTime printed = DateTime.Now.AddSeconds(-1);
-            RecofaReportCommands.ShowReport(report);
-            Application.DoEvents();
-            PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+            PrintPreviewForm preview = ShowMonthReport("Failliet Papier BV", "F.01/26/16", 4, out _);
 
             using (var timer = new Timer { Interval = 100 })
             {
