@@ -43,6 +43,12 @@ namespace Norlania.GUI
     /// <summary>The box itself; kept for callers that reach the inner text box.</summary>
     public TextBox TextBox => this;
 
+    /// <summary>
+    /// The box's own Leave, raised after TextBox.Leave as an outer box's Leave follows its inner text box's,
+    /// so a pick list on TextBox.Leave has set Tag before a screen's handler on Leave reads it.
+    /// </summary>
+    public new event EventHandler Leave;
+
     public FlatTextBoxType Type
     {
       get => _type;
@@ -389,6 +395,7 @@ namespace Norlania.GUI
     {
       Normalize();
       base.OnLeave(e);
+      Leave?.Invoke(this, e);
     }
 
     private void Normalize()

@@ -19,6 +19,7 @@ using ZenvaVex.Forms;
 using ZenvaVex.Forms.ActivityGui;
 using ZenvaVex.Forms.DeadlineGui;
 using ZenvaVex.Forms.DisbursementGui;
+using ZenvaVex.Forms.ThirdPartyPaymentGui;
 using ZenvaVex.GridControls;
 using ZenvaVex.Tabs;
 using static ZenvaVex.Tests.Screens;
@@ -107,6 +108,34 @@ namespace ZenvaVex.Tests
                 enter.SetDuration(30);
 
                 Assert.Contains(Save(form), message => message.Contains("U heeft geen dossier geselecteerd."));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AThirdPartyPaymentIsBookedOnTheCaseTypedInItsBox()
+        {
+            var form = Field<RepetitiveInputForm>(new EnterThirdPartyPayment(), "_inputForm");
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                FlatTextBox caseBox = Field<FlatTextBox>(form.Panel, "_textCase");
+                caseBox.Focus();
+                caseBox.Text = _case.Number;
+                FlatTextBox date = Field<FlatTextBox>(form.Panel, "_textDate");
+                date.Focus();
+                date.DateValue = new DateTime(2024, 5, 2);
+                Field<FlatTextBox>(form.Panel, "_textAmount").DecimalValue = 750M;
+
+                Assert.Empty(Save(form));
+
+                var payments = new UriosCommon.BusinessLayer.Entities.Lists.ThirdPartyPaymentList();
+                payments.ReadList(new ThirdPartyPaymentFilter { CaseId = _case.Id });
+                Assert.Equal(750M, payments.Single().Amount);
             }
             finally
             {
