@@ -116,6 +116,30 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void AnActivityWithoutDurationIsRefused()
+        {
+            var enter = new EnterActivities();
+            Form form = enter.InputForm;
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                enter.SetEmployee(_employee.Id);
+                enter.SetCase(_case.Id);
+                enter.SetDescription("Zonder tijdsduur");
+
+                Assert.Contains(Save(form), message => message.Contains("U heeft geen tijdsduur ingegeven."));
+                var lines = new ActivityGridController { Config = LocalConfig.Instance }
+                    .GetDataModel(new ActivityFilter { CaseId = _case.Id, IsBilled = NoPartialYes.All }) as IGridDataModel;
+                Assert.Empty(lines.GetAllLines<ActivityGridLineDataModel>());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void AThirdPartyPaymentIsBookedOnTheCaseTypedInItsBox()
         {
             var form = Field<RepetitiveInputForm>(new EnterThirdPartyPayment(), "_inputForm");

@@ -55,6 +55,7 @@ namespace ZenvaVex.Forms.ActivityGui
             {
                 var activity = new Activity();
                 ActivityPanel.WriteProperties(activity);
+                if (!activity.Validate().ShowMessages()) return false;
                 activity.Save();
                 ActivityPanel.StoreRepeatableValues();
                 return true;
