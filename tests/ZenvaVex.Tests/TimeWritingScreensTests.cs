@@ -259,22 +259,21 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
-        public void TheWeekAgendaShowsTheEmployeesItemsOnTheirDay()
+        public void TheWeekAgendaShowsTheEmployeesItemsOnTheirDayUpToSunday()
         {
-            new Deadline { CaseId = _case.Id, EmployeeId = _employee.Id, Date = DateTime.Today, StartTime = DateTime.Today.AddHours(14), Description = "Comparitie", Type = AgendaType.Appointment }.Save();
+            DateTime sunday = DateTools.GetThisWeek().LastDay;
+            new Deadline { CaseId = _case.Id, EmployeeId = _employee.Id, Date = sunday, StartTime = sunday.AddHours(14), Description = "Comparitie", Type = AgendaType.Appointment }.Save();
 
-            var tab = new WeekAgendaTab { Dock = DockStyle.Fill };
-            using (var form = new Form { Width = 1400, Height = 800 })
+            var tab = new WeekAgendaTab();
+            using (Host(tab))
             {
-                form.Controls.Add(tab);
-                form.Show();
-                tab.Refresh();
-                Application.DoEvents();
                 var days = All(tab).OfType<ZenvaVex.Controls.DayCalendarControl>().ToList();
                 Assert.Equal(7, days.Count);
-                var today = days[((int)DateTime.Today.DayOfWeek + 6) % 7];
-                Assert.Contains(today.Items, item => item.Description == "Comparitie" && item.StartDateTime == DateTime.Today.AddHours(14));
-                Assert.DoesNotContain(days.Where(day => day != today).SelectMany(day => day.Items), item => item.Description == "Comparitie");
+                Assert.Contains(days[6].Items, item => item.Description == "Comparitie" && item.StartDateTime == sunday.AddHours(14));
+                Assert.DoesNotContain(days.Take(6).SelectMany(day => day.Items), item => item.Description == "Comparitie");
+                // Sunday's column up to its right border is seen: nothing of the tab lies in front of it.
+                var border = tab.PointToClient(days[6].PointToScreen(new System.Drawing.Point(days[6].Width - 1, 1)));
+                Assert.Same(days[6].Parent, tab.GetChildAtPoint(border, GetChildAtPointSkip.Invisible));
             }
         }
 

@@ -16,13 +16,14 @@ namespace ZenvaVex.Tabs
     /// <summary>
     /// Base of the main window's list tabs: the grid on the left, and on the right a side panel
     /// with the task box, the data selection (filters, whose state can be saved as the user's
-    /// default) and the summary of the selection. A timer delays the work on a selection change.
+    /// default) and the summary of the selection; it is shown once a box is put in it, so a tab
+    /// without boxes (the week agenda) keeps its whole width. A timer delays the work on a selection change.
     /// </summary>
     internal abstract class MainTab : UriosControl
     {
         protected readonly int _panelWidth, _linkWidth;
 
-        private readonly Panel _sidePanel = new Panel { AutoScroll = true };
+        private readonly Panel _sidePanel = new Panel { AutoScroll = true, Visible = false };
         private readonly Timer _selectionChangedTimer = new Timer { Interval = 300 };
 
         protected TaskBox _taskBox;
@@ -181,6 +182,7 @@ namespace ZenvaVex.Tabs
             box.Width = _panelWidth - _x10 - SystemInformation.VerticalScrollBarWidth;
             box.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             _sidePanel.Controls.Add(box);
+            _sidePanel.Visible = true;
             if (index >= 0) _sidePanel.Controls.SetChildIndex(box, index);
             box.SizeChanged += (sender, e) => LayoutSidePanel();
             return box;
