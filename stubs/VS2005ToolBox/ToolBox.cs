@@ -26,6 +26,17 @@ namespace VS2005ToolBox
             Indent = 0;
         }
 
+        /// <summary>The left button selects the node under the mouse as it goes down, so the node is selected when Click is raised.</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            TreeNode node = GetNodeAt(e.Location);
+            if (e.Button == MouseButtons.Left && node != null)
+            {
+                SelectedNode = node;
+            }
+            base.OnMouseDown(e);
+        }
+
         protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
         {
             base.OnNodeMouseClick(e);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Windows.Forms;
@@ -76,6 +77,25 @@ namespace ZenvaVex.Tests
             }
             Assert.Equal(new[] { "Kantoor", "Gebruiksinstellingen", "Relaties", "Dossiers", "Tijdregels", "Verschotten", "Declaraties",
                 "Herinnering", "Termijnen & Agenda", "Documentenbeheer", "Managementrapporten", "Koppelingen", "Geavanceerd" }, groups);
+        }
+
+        [Fact]
+        public void AMouseClickOnAnItemOfTheSettingsTreeOpensItsPage()
+        {
+            using (var settings = new SettingsForm())
+            {
+                settings.Show();
+                Application.DoEvents();
+                TreeView tree = settings.Controls.OfType<TreeView>().Single();
+                TreeNode item = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(node => node.Text == "Medewerkers");
+                // The left button pressed and let go on the item, as the window system sends it to the tree.
+                var at = (IntPtr)(((item.Bounds.Top + 2) << 16) | (item.Bounds.Left + 20));
+                MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+                wndProc.Invoke(tree, new object[] { Message.Create(tree.Handle, 0x201, (IntPtr)1, at) }); // WM_LBUTTONDOWN
+                wndProc.Invoke(tree, new object[] { Message.Create(tree.Handle, 0x202, IntPtr.Zero, at) }); // WM_LBUTTONUP
+                UriosControl page = ((ISettingPanel)item.Tag).Panel;
+                Assert.True(page.Parent == settings && page.Visible);
+            }
         }
 
         [Fact]
