@@ -76,7 +76,7 @@ namespace ZenvaVex.Tests
         /// Runs the action while a timer answers the modal dialogs as a user would: OK on the making-final form, the
         /// file name typed into a save dialog, No (or OK) on message boxes; gives their captions and messages.
         /// </summary>
-        private static List<string> Answering(Action action, string saveAs = null)
+        private static List<string> Answering(Action action, string saveAs = null, Action<Form> makingFinal = null)
         {
             var dialogs = new List<string>();
             using (var timer = new Timer { Interval = 100 })
@@ -88,7 +88,10 @@ namespace ZenvaVex.Tests
                         string message = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(open) as string;
                         dialogs.Add(message ?? open.Text);
                         if (open is MakingFinalForm)
+                        {
+                            makingFinal?.Invoke(open);
                             FindButton(open, "OK").PerformClick();
+                        }
                         else if (message == null && saveAs != null)
                         {
                             All(open).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = saveAs;
@@ -132,6 +135,53 @@ namespace ZenvaVex.Tests
             Assert.True(preview.IsDisposed);
         }
     
+        /// <summary>
+        /// Documentenbeheer > Declaraties en herinneringen saved as it opens (no PDF folder), then "Definitief maken" by
+        /// e-mail with "Kopie opslaan als pdf in" a folder: the invoice is mailed, its copy lands in that folder and the
+        /// preview closes.
+        /// </summary>
+        [Fact]
+        public void MadeFinalByEmailWithoutAPdfFolderSettingItsCopyIsSaved()
+        {
+            var settings = new Forms.SettingsGui.Documents.InvoiceAndReminderSettings();
+            using (Host(settings)) settings.Save();
+            Configuration.Instance.SetOfficeSetting("ModuleElectronicBilling", true);
+            _client.BillingEmailAddress = "visser@example.nl";
+            _client.SendPdfInvoice = true;
+            _client.Save();
+            ConceptInvoice concept = SavedConcept(DateTime.Today);
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "copy" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var smtp = new UriosCommon.Tests.FakeSmtpServer())
+            {
+                Configuration.Instance.SetOfficeSetting("EmailSmtpServer", "127.0.0.1");
+                Configuration.Instance.SetOfficeSetting("EmailSmtpPort", smtp.Port);
+                Configuration.Instance.SetOfficeSetting("EmailSmtpUseSsl", false);
+                Configuration.Instance.SetOfficeSetting("EmailSenderAddress", "kantoor@example.nl");
+                new NewInvoiceWizard((uint)InvoiceWizardSession.Choice1.AllConcept, Guid.Empty).StartWizard();
+                Application.DoEvents();
+                Form wizardForm = Application.OpenForms.OfType<Form>().Last(f => f.Text == "Nieuwe declaratie(s) maken");
+                All(wizardForm).OfType<GridControls.ConceptInvoiceGrid>().Single().CheckRows(new[] { concept.Id });
+                FindButton(wizardForm, "OK").PerformClick();
+                Application.DoEvents();
+                PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+
+                List<string> dialogs = Answering(() => FindButton(preview, "Definitief maken").PerformClick(), makingFinal: form =>
+                {
+                    All(form).OfType<RadioButton>().Single(r => r.Text == "Elektronisch factureren").Checked = true;
+                    All(form).OfType<CheckBox>().Single(c => c.Text == "Kopie opslaan als pdf in").Checked = true;
+                    Field<TextBox>(((MakingFinalForm)form).MakingFinalPanel, "_textOutputFolder").Text = folder;
+                });
+                Configuration.Instance.SetOfficeSetting("EmailSmtpServer", string.Empty);
+                Configuration.Instance.SetOfficeSetting("ModuleElectronicBilling", false);
+
+                Assert.Equal(new[] { "Definitief maken" }, dialogs);
+                Assert.Single(smtp.Messages);
+                Assert.Single(Directory.GetFiles(folder, "*.pdf"));
+                Assert.True(preview.IsDisposed);
+            }
+            Directory.Delete(folder, true);
+        }
+
         /// <summary>Extra > Rapportages > Exporteren > AccountView: the period's final invoices are listed ticked, and Exporteren writes the ticked ones.</summary>
         [Fact]
         public void TheTickedInvoicesOfThePeriodAreExported()

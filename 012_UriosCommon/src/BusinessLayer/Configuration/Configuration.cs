@@ -38,9 +38,10 @@ namespace UriosCommon.BusinessLayer
             return TryGet(key, out string value) ? value : string.Empty;
         }
 
+        /// <summary>The stored text of a key; defaultValue when none or an empty text is stored, as for the other types.</summary>
         public string GetSettingAsString(string key, string defaultValue = "")
         {
-            return TryGet(key, out string value) ? value : defaultValue;
+            return TryGet(key, out string value) && !string.IsNullOrEmpty(value) ? value : defaultValue;
         }
 
         public bool GetSettingAsBoolean(string key, bool defaultValue = false)
