@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Norlania.GUI;
 using Norlania.Library.DataTypes;
+using Norlania.Library.Printing;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
@@ -162,6 +163,37 @@ namespace ZenvaVex.Tests
             finally
             {
                 Configuration.Instance.SetOfficeSetting("InvoicesNumberPattern", string.Empty);
+            }
+        }
+
+        /// <summary>
+        /// The specification as the preview and the printer draw it (DocumentPrinter.DrawPage): a name too long for the
+        /// narrow "Wie" column stays in its box and leaves the rest of its column empty.
+        /// </summary>
+        [Fact]
+        public void SpecificationTextStaysInItsBox()
+        {
+            _lawyer.FullName = "Iris van der Smit-Hoogendoorn";
+            _lawyer.Save();
+            PrintablePage page = InvoiceCommands.GeneratePrintableSpecification(MakeFinal(ConceptForCaseActivities())).Pages[0];
+            TextElement name = page.Elements.OfType<TextElement>().Single(t => t.Text == _lawyer.FullName);
+            foreach (TextElement other in page.Elements.OfType<TextElement>().Where(t => t != name)) other.Text = string.Empty;
+
+            using (var bitmap = new System.Drawing.Bitmap(2100, 2970))
+            {
+                bitmap.SetResolution(254, 254);
+                using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(System.Drawing.Color.White);
+                    DocumentPrinter.DrawPage(graphics, page);
+                }
+                int inside = 0, below = 0;
+                for (int x = (int)(name.X * 10); x < (name.X + name.Width) * 10; x++)
+                    for (int y = (int)(name.Y * 10); y < 2970; y++)
+                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
+                            if (y <= (name.Y + name.Height) * 10) inside++; else below++;
+                Assert.True(inside > 100, inside + " dark pixels in the box");
+                Assert.Equal(0, below);
             }
         }
 

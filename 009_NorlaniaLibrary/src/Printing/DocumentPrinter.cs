@@ -111,6 +111,8 @@ namespace Norlania.Library.Printing
                     path.AddString(text.Text, font.FontFamily, (int)font.Style, text.FontSize * 25.4f / 72 * 100,
                         new RectangleF(text.X * 100, text.Y * 100, text.Width * 100, text.Height * 100), format);
                     var state = _graphics.Save();
+                    // Kept in its box, as DrawString did and the PDF output does: lines that do not fit are cut off.
+                    _graphics.IntersectClip(new RectangleF(text.X, text.Y, text.Width, text.Height));
                     _graphics.ScaleTransform(0.01f, 0.01f);
                     _graphics.FillPath(Brushes.Black, path);
                     _graphics.Restore(state);
