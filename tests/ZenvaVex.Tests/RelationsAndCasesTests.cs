@@ -368,6 +368,7 @@ namespace ZenvaVex.Tests
             var line = claims.Grid.GetVisibleLines<Ixmemex.DataModels.IncassoClaimModels.IncassoClaimDataModel>().Single();
             Assert.Equal("F-1001", line.IncassoClaimInvoiceNumber);
             Assert.Equal(250m, line.IncassoClaimAmount);
+            Assert.Equal("Open", line.IncassoClaimIsPaidDisplayValue);
             edit.Form.Dispose();
         }
 

@@ -116,7 +116,7 @@ namespace ZenvaVex.Forms.IncassoClaimGui
             claim.InvoiceNumber = _textInvoiceNumber.Text.Trim();
             claim.Description = _textDescription.Text.Trim();
             claim.Amount = _textAmount.DecimalValue;
-            claim.IsPaid = _checkIsPaid.Checked ? Trivalent.True : Trivalent.False;
+            claim.IsPaid = _checkIsPaid.Checked ? Trivalent.True : Trivalent.Unknown;
         }
 
         public override DataValidation ValidateUserInput()
