@@ -194,6 +194,21 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void APersonsPartyButtonOnTheCaseScreenIsNamedByThePerson()
+        {
+            var client = new Client { Type = ClientType.PrivatePerson, Initials = "P.", Surname = "Jansen" };
+            client.Save();
+            var c = new Case { Name = "Jansen huur", EmployeeId = _employee.Id };
+            c.AddParty(client.Id, 1m, Trivalent.False, 0);
+            c.Save();
+
+            var caseForm = new EditCase(c.Id);
+            var parties = (MultipleClientsPanel)caseForm.Form.Tab.Panels.Single(p => p is MultipleClientsPanel);
+            Assert.StartsWith(new Client(client.Id).FullName + Environment.NewLine, Field<List<Button>>(parties, "_listRelationButtons").Single().Text);
+            caseForm.Form.Dispose();
+        }
+
+        [Fact]
         public void APartysShareIsShownAndTypedInPercents()
         {
             var client = new Client { Type = ClientType.PrivatePerson, Surname = "Mulder" };

@@ -176,7 +176,7 @@ namespace ZenvaVex.Forms.CaseGui {
                 if (party.Client.LastName.Length > 0) {
                     naam += ", " + party.Client.FullName;
                 }
-            } else if (party.Client.Type == UriosCommon.DatabaseLayer.Enumerations.ClientType.NatuurlijkPersoon) {
+            } else if (party.Client.Type == UriosCommon.DatabaseLayer.Enumerations.ClientType.RechtspersoonMetContactpersoon) {
                 naam = party.Client.CompanyFullName;
                 if (party.Relationship.ContactPerson != null) {
                     naam += ", ";
