@@ -61,6 +61,35 @@ namespace ZenvaVex.Tests
             }
         }
 
+        /// <summary>Opens the filter's list as a click on the link does and gives the texts of its items (read and closed from the list's own message loop).</summary>
+        private static List<string> OpenList(LinkLabel filter)
+        {
+            var items = new List<string>();
+            Action close = () =>
+            {
+                object tracker = typeof(Control).GetProperty("ActiveTracker", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(filter.FindForm());
+                items.AddRange(((Menu)tracker.GetType().GetField("TopMenu").GetValue(tracker)).MenuItems.Cast<MenuItem>().Select(item => item.Text));
+                tracker.GetType().GetMethod("Deactivate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tracker, null);
+            };
+            filter.BeginInvoke(close);
+            typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(filter, new object[] { new LinkLabelLinkClickedEventArgs(filter.Links[0]) });
+            return items;
+        }
+
+        [Fact]
+        public void ACategoryAddedWhileTheRelationsTabIsOpenIsOfferedInItsCategoryFilter()
+        {
+            new ClientCategory { Code = "PART", Name = "Particulier" }.Save();
+            var tab = new ClientsTab();
+            using (Host(tab))
+            {
+                var filter = All(tab).OfType<ClientCategoryFilterLink>().Single();
+                Assert.Contains("PART - Particulier", OpenList(filter));
+                new ClientCategory { Code = "ZAKE", Name = "Zakelijk" }.Save();
+                Assert.Contains("ZAKE - Zakelijk", OpenList(filter));
+            }
+        }
+
         [Fact]
         public void TheCasesTabClosesAndReopensTheSelectedCase()
         {

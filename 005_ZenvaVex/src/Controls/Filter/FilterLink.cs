@@ -110,8 +110,14 @@ namespace ZenvaVex.Controls.Filter
 
         protected GuidFilterLink(string caption) : base(caption, Guid.Empty) { }
 
-        /// <summary>The records offered, read when first needed.</summary>
+        /// <summary>The records offered, read when first needed and again each time the list is opened.</summary>
         protected abstract Dictionary<Guid, string> ReadRecords();
+
+        protected override void OnLinkClicked(LinkLabelLinkClickedEventArgs e)
+        {
+            ForgetRecords();
+            base.OnLinkClicked(e);
+        }
 
         protected override IEnumerable<KeyValuePair<Guid, string>> GetChoices()
         {
