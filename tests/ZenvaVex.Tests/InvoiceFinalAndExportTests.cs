@@ -134,6 +134,30 @@ namespace ZenvaVex.Tests
             Assert.Equal(new[] { "Definitief maken" }, dialogs);
             Assert.True(preview.IsDisposed);
         }
+
+        /// <summary>"1 dossier", "Honorarium declareren", Volgende; in the preview "Opslaan als concept", then "Definitief maken": the saved concept is made final.</summary>
+        [Fact]
+        public void SavedAsConceptInTheNewInvoicePreviewItIsThenMadeFinal()
+        {
+            ConceptInvoice made = SavedConcept(DateTime.Today);
+            Guid caseId = made.GetAllCaseIds().Single();
+            made.Delete();
+            new NewInvoiceWizard(InvoiceType.Normal, caseId).StartWizard();
+            Application.DoEvents();
+            Form wizardForm = Application.OpenForms.OfType<Form>().Last(f => f.Text == "Nieuwe declaratie(s) maken");
+            FindButton(wizardForm, "Honorarium declareren").PerformClick();
+            Application.DoEvents();
+            FindButton(wizardForm, "Volgende").PerformClick();
+            Application.DoEvents();
+            PrintPreviewForm preview = Application.OpenForms.OfType<PrintPreviewForm>().Last();
+            Guid id = preview.CurrentSourceId;
+
+            Answering(() => FindButton(preview, "Opslaan als concept").PerformClick());
+            List<string> dialogs = Answering(() => FindButton(preview, "Definitief maken").PerformClick());
+
+            Assert.Equal(new[] { "Definitief maken" }, dialogs);
+            Assert.False(new FinalInvoice(id).IsConcept);
+        }
     
         /// <summary>
         /// Documentenbeheer > Declaraties en herinneringen saved as it opens (no PDF folder), then "Definitief maken" by

@@ -24,7 +24,7 @@ namespace UriosCommon.BusinessLayer
         public virtual Guid Id { get; set; }
 
         /// <summary>True until the object is read from or saved to the database.</summary>
-        public bool IsNew { get; private set; } = true;
+        public bool IsNew { get; protected set; } = true;
 
         public DataStatus Status { get; set; } = DataStatus.New;
 

@@ -248,6 +248,8 @@ namespace UriosCommon.BusinessLayer.Entities
         {
             StoredTotal = TotalAmount;
             StoredTotalExclVat = TotalExclVat;
+            // Its concept may have been saved ("Opslaan als concept") after this invoice was made of it: then its row is updated.
+            if (!_concept.IsNew) IsNew = false;
             base.Save();
             using (IDbUpdateCommand cmd = DataCommandFactory.Instance.GetUpdateDataCommand())
             {
