@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Ixmemex.DataModels.InvoiceModels;
 using Ixmemex.DataModels.RelationModels;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
@@ -18,6 +19,7 @@ using ZenvaVex.Forms;
 using ZenvaVex.Forms.CaseGui;
 using ZenvaVex.Forms.ReminderGui;
 using ZenvaVex.Forms.ClientGui;
+using ZenvaVex.Forms.PaymentGui;
 using ZenvaVex.Forms.SettingsGui.Cases;
 using ZenvaVex.Forms.SettingsGui.Clients;
 using ZenvaVex.GridControls;
@@ -167,6 +169,38 @@ namespace ZenvaVex.Tests
             finally
             {
                 wizard.Form.Dispose();
+            }
+        }
+
+        /// <summary>A payment of the whole amount entered on the payment panel: the Declaraties tab, which lists the invoices to receive, drops the invoice at once.</summary>
+        [Fact]
+        public void TheInvoicesTabDropsAnInvoiceOnceItIsPaid()
+        {
+            Screens.UseContainer();
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Betaler" };
+            client.Save();
+            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today, PayWithinDays = 14 };
+            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+            concept.Save();
+            FinalInvoice invoice = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
+            Assert.True(InvoiceCommands.Finalize(invoice, null));
+
+            var tab = new InvoicesTab();
+            using (Host(tab))
+            {
+                var grid = Field<UriosListView>(tab, "_newGrid");
+                Func<List<Guid>> shown = () => grid.GetVisibleLines<InvoiceGridLineDataModel>().Select(line => line.InvoiceId).ToList();
+                Assert.Contains(invoice.Id, shown());
+
+                var panel = new PaymentPanel();
+                using (Host(panel))
+                {
+                    panel.SetInvoice(new FinalInvoice(invoice.Id));
+                    Field<FlatTextBox>(panel, "_textAmount").DecimalValue = 121M;
+                    Assert.True(panel.Save());
+                }
+                Application.DoEvents();
+                Assert.DoesNotContain(invoice.Id, shown());
             }
         }
 

@@ -766,6 +766,7 @@ namespace UriosCommon.BusinessLayer
                 cmd.Execute();
             }
             _visiblePaymentsByInvoiceId = null;
+            DataChangedEventListener.Instance.Raise("Invoices", Norlania.DataAccess.AbstractClasses.DataChangedEventArgs.DataAction.Edit, invoiceId);
         }
 
         /// <summary>Forgets the payments shown on invoices, so they are read again.</summary>
