@@ -44,17 +44,7 @@ namespace ZenvaVex.Tests
             new CaseClient { CaseId = c.Id, ClientId = _client.Id, Percentage = 1M }.Save();
             new Activity { CaseId = c.Id, EmployeeId = _lawyer.Id, Duration = 60, Factor = 1M, Date = invoiceDate.AddDays(-3), Description = "Advies" }.Save();
 
-            var session = new InvoiceWizardSession();
-            session.AddToRoute(InvoiceType.Normal);
-            const uint hourFee = (uint)InvoiceWizardSession.Choice3.HourFee, hourFeePanel = (uint)InvoiceWizardSession.Choice4.HourFee;
-            session.AddToRoute(hourFee);
-            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.ClientWithCase, new ClientBillingInformation(new Client(_client.Id), new Case(c.Id), c.EmployeeId, Guid.Empty));
-            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.InvoiceDate, invoiceDate);
-            session.AddToRoute(hourFeePanel);
-            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.PeriodEnd, invoiceDate);
-            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.Disbursements, false);
-            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.ApplyRetainer, RetainerSettlement.None);
-            ConceptInvoice concept = new InvoiceGenerator(session).CreateInvoices().Single();
+            ConceptInvoice concept = new InvoiceGenerator(InvoicingScreensTests.HourFeeSession(_client, new Case(c.Id), invoiceDate)).CreateInvoices().Single();
             concept.Save();
             return concept;
         }

@@ -41,16 +41,16 @@ namespace ZenvaVex.Tests
         }
 
         /// <summary>The route of "1 dossier", "Honorarium declareren" and the hour-fee step, as the wizard's panels add it.</summary>
-        private InvoiceWizardSession HourFeeSession(Case c)
+        internal static InvoiceWizardSession HourFeeSession(Client client, Case c, DateTime invoiceDate)
         {
             var session = new InvoiceWizardSession();
             session.AddToRoute(InvoiceType.Normal);
             const uint hourFee = (uint)InvoiceWizardSession.Choice3.HourFee, hourFeePanel = (uint)InvoiceWizardSession.Choice4.HourFee;
             session.AddToRoute(hourFee);
-            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.ClientWithCase, new ClientBillingInformation(new Client(_client.Id), c, c.EmployeeId, Guid.Empty));
-            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.InvoiceDate, InvoiceDate);
+            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.ClientWithCase, new ClientBillingInformation(new Client(client.Id), c, c.EmployeeId, Guid.Empty));
+            session.AddUserInput(hourFee, InvoiceWizardSession.SessionKeys.InvoiceDate, invoiceDate);
             session.AddToRoute(hourFeePanel);
-            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.PeriodEnd, InvoiceDate);
+            session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.PeriodEnd, invoiceDate);
             session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.Disbursements, false);
             session.AddUserInput(hourFeePanel, InvoiceWizardSession.SessionKeys.ApplyRetainer, RetainerSettlement.None);
             return session;
@@ -66,7 +66,7 @@ namespace ZenvaVex.Tests
             new Activity { CaseId = c.Id, EmployeeId = _lawyer.Id, Duration = 90, Factor = 1M, Date = InvoiceDate.AddDays(-10), Description = "Dagvaarding" }.Save();
             new Activity { CaseId = c.Id, EmployeeId = _lawyer.Id, Duration = 60, Factor = 1M, Date = InvoiceDate.AddDays(5), Description = "Later" }.Save();
 
-            InvoiceWizardSession session = HourFeeSession(new Case(c.Id));
+            InvoiceWizardSession session = HourFeeSession(_client, new Case(c.Id), InvoiceDate);
             Assert.Equal((uint)InvoiceWizardSession.Choice1.Case, session.Level1);
             Assert.Equal((uint)InvoiceWizardSession.Choice3.HourFee, session.Level3);
             return new InvoiceGenerator(session).CreateInvoices().Single();
