@@ -168,7 +168,7 @@ namespace ZenvaVex.Tests
 
         /// <summary>
         /// The specification as the preview and the printer draw it (DocumentPrinter.DrawPage): a name too long for the
-        /// narrow "Wie" column stays in its box and leaves the rest of its column empty.
+        /// narrow "Wie" column shows only its first line, which fits whole in its box, and leaves the rest of its column empty.
         /// </summary>
         [Fact]
         public void SpecificationTextStaysInItsBox()
@@ -187,12 +187,23 @@ namespace ZenvaVex.Tests
                     graphics.Clear(System.Drawing.Color.White);
                     DocumentPrinter.DrawPage(graphics, page);
                 }
-                int inside = 0, below = 0;
-                for (int x = (int)(name.X * 10); x < (name.X + name.Width) * 10; x++)
-                    for (int y = (int)(name.Y * 10); y < 2970; y++)
-                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
-                            if (y <= (name.Y + name.Height) * 10) inside++; else below++;
+                int inside = 0, below = 0, lines = 0, before = 0;
+                for (int y = (int)(name.Y * 10); y < 2970; y++)
+                {
+                    int dark = 0;
+                    for (int x = (int)(name.X * 10); x < (name.X + name.Width) * 10; x++)
+                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f) dark++;
+                    if (y > (name.Y + name.Height) * 10) below += dark;
+                    else
+                    {
+                        inside += dark;
+                        if (dark > 0 && before == 0) lines++;
+                    }
+                    before = dark;
+                }
                 Assert.True(inside > 100, inside + " dark pixels in the box");
+                // Only the first line, which fits whole: nothing of the wrapped line that would end below the box.
+                Assert.Equal(1, lines);
                 Assert.Equal(0, below);
             }
         }

@@ -103,7 +103,7 @@ namespace Norlania.Library.Printing
                 // outline in millimetres instead; at 100 times its size under a 1/100 scale, as libgdiplus also strokes a
                 // filled path one unit wide.
                 using (var font = new Font(text.FontName, text.FontSize, style, GraphicsUnit.Point))
-                using (var format = new StringFormat())
+                using (var format = new StringFormat(StringFormatFlags.LineLimit))
                 using (var path = new GraphicsPath())
                 {
                     format.Alignment = text.Alignment == HorizontalAlignment.Center ? StringAlignment.Center
@@ -111,7 +111,8 @@ namespace Norlania.Library.Printing
                     path.AddString(text.Text, font.FontFamily, (int)font.Style, text.FontSize * 25.4f / 72 * 100,
                         new RectangleF(text.X * 100, text.Y * 100, text.Width * 100, text.Height * 100), format);
                     var state = _graphics.Save();
-                    // Kept in its box, as DrawString did and the PDF output does: lines that do not fit are cut off.
+                    // Kept in its box, as DrawString did and the PDF output does: only the lines that fit whole are laid out
+                    // (LineLimit), and the clip cuts off what still runs out of it.
                     _graphics.IntersectClip(new RectangleF(text.X, text.Y, text.Width, text.Height));
                     _graphics.ScaleTransform(0.01f, 0.01f);
                     _graphics.FillPath(Brushes.Black, path);
