@@ -53,7 +53,9 @@ namespace CaldeMex.Docx
             using (Stream readStream = wordDocumentPart.GetStream())
             {
                 buffer = new byte[readStream.Length];
-                readStream.Read(buffer, 0, (int)readStream.Length);
+                int read = 0, count;
+                while (read < buffer.Length && (count = readStream.Read(buffer, read, buffer.Length - read)) > 0)
+                    read += count;
             }
             return buffer; 
         }
