@@ -90,10 +90,13 @@ namespace CaldeMex.Docx
             Dictionary<DataItemName, DataItem> pars = new Dictionary<DataItemName, DataItem>();
             foreach (string filename in filenames)
             {
-                // These file streams and packages are never closed.
-                DocumentDataSource dds = GetDocumentParameters(File.OpenRead(filename));
-                foreach (KeyValuePair<DataItemName, DataItem> pair in dds.InternalSource)
-                    pars[pair.Key] = pair.Value;
+                // Each file stream is closed once its parameters have been collected.
+                using (FileStream fileStream = File.OpenRead(filename))
+                {
+                    DocumentDataSource dds = GetDocumentParameters(fileStream);
+                    foreach (KeyValuePair<DataItemName, DataItem> pair in dds.InternalSource)
+                        pars[pair.Key] = pair.Value;
+                }
             }
             return new DocumentDataSource(pars);
         }
@@ -104,7 +107,7 @@ namespace CaldeMex.Docx
         {
             DocumentGenerationContext context = new DocumentGenerationContext()
             {
-                Package = Package.Open(stream),
+                Package = Package.Open(stream, FileMode.Open, FileAccess.Read),
             };
             List<string> parts = new List<string>();
             parts.Add("/word/document.xml");
