@@ -94,7 +94,7 @@ namespace CaldeMex.Docx
             else
             {
                 foreach (var node in table.ChildNodes.Values)
-                    CurrentNode.AddChildNode(table.NodeName, table);
+                    CurrentNode.AddChildNode(node.NodeName, node);
             }
         }
 
@@ -177,10 +177,13 @@ namespace CaldeMex.Docx
             int textPlacedCount = 0;
             foreach (var curName in namesFound)
             {
-                // Positions are found before any edits, searching from the previous match without
+                // Positions are found before any edits, searching after the previous match without
                 // regard to case. Each delete and insert keeps the total length, so later
                 // positions stay valid.
-                namesPositions.Add(textPlacedCount = txt.IndexOf(curName.ToString(true, this.Context.RootDataSource), textPlacedCount, StringComparison.CurrentCultureIgnoreCase));
+                var curText = curName.ToString(true, this.Context.RootDataSource);
+                var curPosition = txt.IndexOf(curText, textPlacedCount, StringComparison.CurrentCultureIgnoreCase);
+                namesPositions.Add(curPosition);
+                textPlacedCount = curPosition + curText.Length;
             }
 
             // With no placeholders the runs are left untouched.
