@@ -356,6 +356,7 @@ namespace ZenvaVex.Forms.CaseGui
 			if ( IsActiveNewClientTab ) // create new client
 			{
 				InitClient();
+				_clientId = _newClient.Id;
 				_clientPanel.WriteProperties( _newClient );
 				_addressPanel.WriteProperties( _newClient );
 				_contactPanel.WriteProperties( _newClient );
