@@ -248,6 +248,7 @@ namespace ZenvaVex.Forms.CaseGui {
         public override DataValidation ValidateUserInput() {
 
             DataValidation val = new DataValidation();
+            _writeNewPercentagesToActivitesAndDisbursements = false;
 
             if (DuplicateClientIdsFoundInRelationships()) {
                 val.AddMessage(
