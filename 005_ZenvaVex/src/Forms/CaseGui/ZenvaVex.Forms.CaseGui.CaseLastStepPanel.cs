@@ -40,6 +40,7 @@ namespace ZenvaVex.Forms.CaseGui
             // Resets the counter so that ValidateUserInput checks nothing until the next paint has
             // counted the panels again.
             _panelsAmount = 0;
+            _initialized = false;
         }
 
         protected override void OnPaint(PaintEventArgs e)
