@@ -123,6 +123,7 @@ namespace ZenvaVex.Forms.CaseGui
 
             // huidige waarde inlezen
             DataChangedEventListener.Instance.ThirdPartyPaymentChanged += OnThirdPartyPaymentChanged;
+            Disposed += (s, args) => DataChangedEventListener.Instance.ThirdPartyPaymentChanged -= OnThirdPartyPaymentChanged;
             UpdateTotals();
         }
 
