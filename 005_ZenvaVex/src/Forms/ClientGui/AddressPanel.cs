@@ -104,7 +104,7 @@ namespace ZenvaVex.Forms.ClientGui
             // finds them.
             ExtraAddressGroup extraAddressGroup = (ExtraAddressGroup)((LinkLabel)sender).Tag;
             // The group is only flagged. It stays in _listExtraAddressGroups so WriteProperties
-            // can delete stored addresses, while new, unsaved ones are still added.
+            // can delete stored addresses, while new, unsaved ones are skipped.
             extraAddressGroup.IsDeleted = true;
             DeleteLinkRemoveAddress(extraAddressGroup);
 
@@ -222,6 +222,8 @@ namespace ZenvaVex.Forms.ClientGui
             foreach (ExtraAddressGroup extraAddressGroup in _listExtraAddressGroups)
             {
                 // In de lijst zitten NIET de factuuradressen, die staan rechtstreeks op de client
+                if (extraAddressGroup.IsDeleted && extraAddressGroup.ExtraAddressId.Equals(Guid.Empty))
+                    continue;
                 if (extraAddressGroup.ExtraAddressId.Equals(Guid.Empty))
                 {
                     Guid extraAddressIdResult = client.AddExtraAddress(extraAddressGroup.AddressHead, extraAddressGroup.StreetName, extraAddressGroup.StreetNumber, extraAddressGroup.PostalCode, extraAddressGroup.City, extraAddressGroup.Country, extraAddressGroup.IsMailingAddress);
