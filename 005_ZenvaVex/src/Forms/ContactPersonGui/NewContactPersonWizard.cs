@@ -66,6 +66,7 @@ namespace ZenvaVex.Forms.ContactPersonGui
                     throw new InvalidOperationException("Wizard is on the first step.");
                      
                 case WizardSteps.ContactPersonContact:
+                    if (!this.StoreStepInSession()) return;
                     _currentStep = WizardSteps.ContactPerson;
                     _wizardForm.CurrentPanel = _contactPersonPanel;
                     _wizardForm.PreviousButtonEnabled = false;
