@@ -142,11 +142,13 @@ namespace ZenvaVex.Forms.DeadlineGui {
         }
 
         /// <summary>
-        /// The case list is rebuilt on every entry into the field, so a changed _repeatEmployee
-        /// filter takes effect immediately.
+        /// For new entries the case list is rebuilt on every entry into the field, so a changed
+        /// _repeatEmployee filter takes effect immediately.
         /// </summary>
         private void OnCaseEnter(object sender, EventArgs e) {
-            SetSearchCaseList(FindForm());
+            if (!_editMode) {
+                SetSearchCaseList(FindForm());
+            }
         }
 
         private void OnDescriptionKeyDown(object sender, KeyEventArgs e) {
@@ -230,7 +232,10 @@ namespace ZenvaVex.Forms.DeadlineGui {
             }
 
             // The abbreviation's default type selects the radio button at the same index.
-            _radioDeadlineType[(int)deadlineAbbreviation.DefaultType].Checked = true;
+            var typeIndex = (int)deadlineAbbreviation.DefaultType;
+            if (typeIndex >= 0 && typeIndex < _radioDeadlineType.Length) {
+                _radioDeadlineType[typeIndex].Checked = true;
+            }
         }
 
         private void SetSearchCaseList(Form parentForm) {
@@ -463,7 +468,7 @@ namespace ZenvaVex.Forms.DeadlineGui {
                 // Workload is the existing minutes for that day plus the new duration. For
                 // example, 420 + 90 = 510 minutes gives 8.5 hours, which is over a limit of 8. A
                 // limit of 0 disables this check.
-                var totalMinutes = deadLines.Sum(d => d.ExpectedDuration) + _durationTextBox.TextDuration.IntegerValue;
+                var totalMinutes = deadLines.Where(d => d.Id != _deadLineId).Sum(d => d.ExpectedDuration) + _durationTextBox.Minutes;
 
                 var totalHours = (decimal)totalMinutes / 60;
 
