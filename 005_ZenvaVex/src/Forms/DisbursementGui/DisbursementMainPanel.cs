@@ -67,6 +67,7 @@ namespace ZenvaVex.Forms.DisbursementGui
         /// </summary>
         public bool Save()
         {
+            bool saved = false;
             try
             {
                 DataCommandFactory.Instance.BeginTransaction();
@@ -81,13 +82,21 @@ namespace ZenvaVex.Forms.DisbursementGui
                     return false;
                 }
                 obj.Save();
+                saved = true;
                 // Runs only after a successful save, so a rejected entry is never remembered for
                 // the next one.
                 _disbursementPanel.StoreRepeatableValues();
             }
             finally
             {
-                DataCommandFactory.Instance.CommitTransaction();
+                if (saved)
+                {
+                    DataCommandFactory.Instance.CommitTransaction();
+                }
+                else
+                {
+                    DataCommandFactory.Instance.RollbackTransaction();
+                }
             }
             return true;
         }
