@@ -227,15 +227,15 @@ namespace ZenvaVex.Forms.InvoiceGui
         dataValidation.AddMessage("U heeft geen relatie geselecteerd.", DataValidationEnumeration.Error);
       }
 
-      // Zero and negative amounts only raise warnings, so ShowMessages decides whether the user
-      // may continue.
+      // A zero amount only raises a warning, so ShowMessages decides whether the user may
+      // continue. A negative amount is an error.
       if (_textRetainer.DecimalValue == decimal.Zero)
       {
         dataValidation.AddMessage("U heeft geen bedrag ingevoerd.", DataValidationEnumeration.Warning);
       }
       else if (_textRetainer.DecimalValue < decimal.Zero)
       {
-        dataValidation.AddMessage("Het bedrag kan niet negatief zijn.", DataValidationEnumeration.Warning);
+        dataValidation.AddMessage("Het bedrag kan niet negatief zijn.", DataValidationEnumeration.Error);
       }
 
       // Zero ticks stands for an empty date field. It is replaced with today, so VAT lookup and
