@@ -208,7 +208,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
             orderedUnpaidInvoices.ReadList(new InvoiceFilter()
             {
                 ClientId = _invoice.ClientId,
-                IsPaid = Norlania.Library.DataTypes.NoPartialYes.Yes,
+                IsPaid = Norlania.Library.DataTypes.NoPartialYes.No,
                 IsConcept = false,
                 NotInvoiceLineType = LineType.RemindInvoice
             });
@@ -344,8 +344,8 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
                 CreatePayment(this._textPaidBackFromTrustAccount, PaymentType.EscrowAccount, -1))
             {
                 // Runs whenever any payment was saved or deleted. For example, paid 100, received
-                // 30 and paid on 20 gives AmountPaid = 50.
-                _invoice.AmountPaid = this._textAlreadyPaid.DecimalValue - this._textReceivedOnTrustAccount.DecimalValue - this._textPaidBackFromTrustAccount.DecimalValue;
+                // 30 and paid on 20 gives AmountPaid = 110.
+                _invoice.AmountPaid = this._textAlreadyPaid.DecimalValue + this._textReceivedOnTrustAccount.DecimalValue - this._textPaidBackFromTrustAccount.DecimalValue;
             }
 
             var currentInvoices = _invoice.GetAllRemindInvoices();
@@ -433,7 +433,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 
                 textBox.DecimalValue = payment.Amount * (multiplier ?? 1);
                 textBox.Tag = payment;
-                if (!payment.CaseId.IsNullOrEmpty())
+                if (this._listCasesWithThirdPartyAdministration != null && !payment.CaseId.IsNullOrEmpty())
                 {
                     this._listCasesWithThirdPartyAdministration.CheckItem(payment.CaseId);
                 }
