@@ -212,9 +212,9 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 			this._textBox.Padding = new Padding(0, 0, 0, this._y50);
 			Controls.Add(this._textBox);
 
-			// The outer condition already requires a ConceptInvoice, so the inner check is always
-			// true and the reminder branch never runs here.
-			if(this._textBox is WinFormHtmlEditorCustom && this._invoiceOrReminder is ConceptInvoice)
+			// The HTML editor gets a pay-online button; its URL and amount code depend on whether
+			// an invoice or a reminder is edited.
+			if(this._textBox is WinFormHtmlEditorCustom)
 			{
 				((WinFormHtmlEditorCustom)this._textBox).ShowPayOnlineButton();
 				if (this._invoiceOrReminder is ConceptInvoice)
@@ -275,7 +275,7 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 
 				// Whether the body is treated as HTML depends on the configured body, not on the
 				// stored Email's own format.
-				if (string.IsNullOrEmpty(this._htmlBody))
+				if (wfhe == null)
 				{
 					if (this._textBox != null)
 						this._textBox.Text = obj1.Body;
