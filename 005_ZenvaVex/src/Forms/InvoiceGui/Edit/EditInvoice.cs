@@ -55,6 +55,9 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit {
 
             form.Height = form.DpiAwareY(600);
             form.ShowDialog();
+            // A dialog is not disposed when it closes; disposing it lets its panels unsubscribe
+            // from DataChangedEventListener.
+            form.Dispose();
         }
     }
 

@@ -68,6 +68,15 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 			DataChangedEventListener.Instance.RetainerChanged += this.OnRetainerChanged;
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				DataChangedEventListener.Instance.RetainerChanged -= this.OnRetainerChanged;
+			}
+			base.Dispose(disposing);
+		}
+
 		private void OnRetainerChanged(object sender, Norlania.DataAccess.AbstractClasses.DataChangedEventArgs e)
 		{
 			if (this._invoice == null) return;
@@ -202,7 +211,21 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 
 			// The retainer list is reloaded when reminders change. The grid itself reloads on
 			// retainer changes.
-			DataChangedEventListener.Instance.ReminderChanged += (object sender, Norlania.DataAccess.AbstractClasses.DataChangedEventArgs e) => this.LoadRetainers();
+			DataChangedEventListener.Instance.ReminderChanged += this.OnReminderChanged;
+		}
+
+		private void OnReminderChanged(object sender, Norlania.DataAccess.AbstractClasses.DataChangedEventArgs e)
+		{
+			this.LoadRetainers();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				DataChangedEventListener.Instance.ReminderChanged -= this.OnReminderChanged;
+			}
+			base.Dispose(disposing);
 		}
 
 		public override void ReadProperties(IBusinessObject obj)
