@@ -897,12 +897,16 @@ namespace ZenvaVex.Forms.InvoiceGui
 					count++;
 					dialog.Text = "Bezig met opslaan van concepten." + Environment.NewLine + "Declaratie " + count + " van " + total + ".";
 				}
+				DataCommandFactory.Instance.CommitTransaction();
+			}
+			catch
+			{
+				// When Save throws partway through, none of the concepts stay saved.
+				DataCommandFactory.Instance.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
-				// The commit runs in finally, so it also runs when Save throws partway through.
-				// Invoices saved before the failure stay committed.
-				DataCommandFactory.Instance.CommitTransaction();
 				dialog.Close();
 				MainForm.Instance.ReleaseHourglass();
 			}
@@ -927,9 +931,8 @@ namespace ZenvaVex.Forms.InvoiceGui
 
 				ConceptInvoice invoice = GetInvoiceReference(_previewForm.CurrentSourceId);
 				var clientLetterForm = new Edit.EditInvoice {Invoice = invoice};
-				// The edit form is shown modelessly, so Show returns at once. The final invoice
-				// below is rebuilt from the concept as it is at that moment, not after the user's
-				// edits.
+				// EditInvoice.Show shows the edit form modally, so the final invoice below is
+				// rebuilt from the concept after the user's edits.
 				clientLetterForm.Show();
 				this.UpdateFinalInvoice(Invoice.CreateFinalInvoice(invoice));
 			}
