@@ -260,7 +260,7 @@ namespace ZenvaVex.Forms.InvoiceGui
             if (senderKey.HasValue)
             {
                 List<Guid> senderIds = GetSelectedSenderIds();
-                _session.AddUserInput(33554432u, senderKey, senderIds);
+                _session.AddUserInput(33554432u, senderKey.Value, senderIds);
             }
 
             _session.AddUserInput(33554432u, InvoiceWizardSession.SessionKeys.InvoiceDate, _textInvoiceDate.DateValue);
