@@ -113,9 +113,9 @@ namespace ZenvaVex.Forms.InvoiceGui
             }
 
             row.SetValue(_columnAmount, NorlaniaToStringConverter.MoneyToPrintableString(c.GetBillableFixedFee()));
-            // The total adds FixedFee while the cell shows GetBillableFixedFee, so the total row
-            // need not equal the sum of the shown amounts.
-            _total += c.FixedFee;
+            // The total adds GetBillableFixedFee, the same amount the cell shows, so the total row
+            // equals the sum of the shown amounts.
+            _total += c.GetBillableFixedFee();
 
             row.SetValue(_columnCaseName, c.Name);
             row.SetValue(_columnCaseNumber, c.Number);
