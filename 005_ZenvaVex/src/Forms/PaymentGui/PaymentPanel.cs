@@ -564,8 +564,9 @@ namespace ZenvaVex.Forms.PaymentGui
         public bool Save()
         {
             // Always builds a new Payment, so this path records new payments; editing goes through
-            // WriteProperties on the existing object.
-            Payment payment = new Payment();
+            // WriteProperties on the existing object. Its id is set now, so an escrow entry that
+            // WriteProperties writes is linked to it and can be found again.
+            Payment payment = new Payment { Id = Guid.NewGuid() };
             WriteProperties(payment);
 
             if (payment.Validate().ShowMessages())
@@ -578,6 +579,7 @@ namespace ZenvaVex.Forms.PaymentGui
             }
             else
             {
+                DeleteThirdPartyPayment(payment);
                 return false;
             }
         }
