@@ -36,6 +36,7 @@ namespace ZenvaVex.Forms.PrintPreviewGui
 		readonly bool _isPrintFinalVersion;
 		readonly bool _isOpenedForReminder;
 		readonly bool _existingInvoice;
+		bool _controlsCreated;
 		/// <summary>
 		/// Evaluated once, when the panel is constructed; later changes to the configuration or the
 		/// licence do not add or remove the radio buttons.
@@ -74,7 +75,7 @@ namespace ZenvaVex.Forms.PrintPreviewGui
 		public void ForceCreateControl()
 		{
 			// Lets the owner build the controls before the panel is shown, so the properties can
-			// be read; each call adds a new set of controls.
+			// be read; the controls are built only once.
 			OnCreateControl();
 		}
 
@@ -84,6 +85,9 @@ namespace ZenvaVex.Forms.PrintPreviewGui
 		protected override void OnCreateControl()
 		{
 			base.OnCreateControl();
+			if (_controlsCreated)
+				return;
+			_controlsCreated = true;
 
 			// The title switches the labels between reminder and invoice wording; in a reminder
 			// the specification rows are left out and those fields stay null.
@@ -336,7 +340,16 @@ namespace ZenvaVex.Forms.PrintPreviewGui
 			// Depth-first: the subfolders of a directory are added before the directory itself,
 			// and the combo is Sorted so the order shown is alphabetical anyway. Every level under
 			// the root is listed, not just direct children.
-			foreach (var subDirectory in directoryInfo.GetDirectories())
+			System.IO.DirectoryInfo[] subDirectories;
+			try
+			{
+				subDirectories = directoryInfo.GetDirectories();
+			}
+			catch (UnauthorizedAccessException)
+			{
+				return;
+			}
+			foreach (var subDirectory in subDirectories)
 			{
 				PopulateSubDirectory(rootPath, subDirectory);
 				string relativePath = PathTools.RemoveBasePath(subDirectory.FullName, rootPath);
@@ -532,9 +545,9 @@ namespace ZenvaVex.Forms.PrintPreviewGui
 			// pdf folder is shared rather than per workstation.
 			Configuration.Instance.SetOfficeSetting(_isOpenedForReminder ? "PdfOutputReminderFolder" : "PdfOutputFolder", _textOutputFolder.Text.Trim());
 			PrintSettings.SavePrinterAndTrayLocalSetting(_isPrintFinalVersion ? "PrintingFinalInvoice" : "PrintingConceptInvoice", _printInvoiceControls);
-			// This key is saved for the follow-on pages whether the version is final or draft, so
-			// saving from a draft stores draft choices under the final key.
-			PrintSettings.SavePrinterAndTrayLocalSetting("PrintingFinalInvoiceExtraPages", _printInvoiceExtraControls);
+			// The follow-on pages key is saved only for the final version.
+			if (_isPrintFinalVersion)
+				PrintSettings.SavePrinterAndTrayLocalSetting("PrintingFinalInvoiceExtraPages", _printInvoiceExtraControls);
 			// For a reminder the specification controls are null, and they are passed on as null.
 			PrintSettings.SavePrinterAndTrayLocalSetting(_isPrintFinalVersion ? "PrintingFinalSpecification" : "PrintingConceptSpecification", _printSpecificationControls);
 			PrintSettings.SavePrinterAndTrayLocalSetting("PrintingCopyInvoice", _printCopyOfInvoiceControls);
