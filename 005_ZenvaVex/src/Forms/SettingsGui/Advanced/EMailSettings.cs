@@ -143,9 +143,10 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 				if (dialog.ShowDialog() == buttonYes)
 				{
 					var selectedRadioButton = dialog.RadioButtons.Single(radioButton => radioButton.Checked);
-					// The tab is matched by display name, so two entities with the same FullName
-					// would make Single throw.
-					emailSettingsLegalEntity = _tabControl.Panels.Cast<EMailControl>().Single(control => control.GetNameLegalEntity == selectedRadioButton.Text).GetEmailSettings();
+					// The tab is matched by position, because the radio buttons were added in the
+					// same order as the panels.
+					var selectedIndex = dialog.RadioButtons.IndexOf(selectedRadioButton);
+					emailSettingsLegalEntity = _tabControl.Panels.Cast<EMailControl>().ElementAt(selectedIndex).GetEmailSettings();
 				}
 			}
 			else
@@ -202,6 +203,7 @@ namespace ZenvaVex.Forms.SettingsGui.Advanced
 					CreateTab(nameTab: company.FullName, emailSettings, nameLegalEntity: company.FullName);
 				}
 			}
+			_tabControl.ResumeLayout();
 			Refresh();
 		}
 
