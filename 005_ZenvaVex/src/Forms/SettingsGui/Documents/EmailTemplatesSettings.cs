@@ -30,14 +30,16 @@ namespace ZenvaVex.Forms.SettingsGui.Documents
 
         /// <summary>
         /// Controls are built on the first paint, not in the constructor, so Width is known by
-        /// then. ReadConfiguration runs on every paint, however, and overwrites unsaved edits with
-        /// the stored values.
+        /// then. ReadConfiguration runs only on that first paint, so later paints keep unsaved
+        /// edits.
         /// </summary>
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            var firstPaint = !_initialized;
             InitializeControls();
-            ReadConfiguration();
+            if (firstPaint)
+                ReadConfiguration();
         }
 
         private void InitializeControls()
