@@ -291,7 +291,19 @@ namespace ZenvaVex.Forms.SettingsGui.Documents
 		private void PopulateSubDirectory(string rootPath, System.IO.DirectoryInfo directoryInfo)
 		{
 			// Recursive populates all subfolders of the root folder.
-			var directories = directoryInfo.GetDirectories();
+			System.IO.DirectoryInfo[] directories;
+			try
+			{
+				directories = directoryInfo.GetDirectories();
+			}
+			catch (UnauthorizedAccessException)
+			{
+				return;
+			}
+			catch (System.IO.DirectoryNotFoundException)
+			{
+				return;
+			}
 			foreach (var directory in directories)
 			{
 				PopulateSubDirectory(rootPath, directory);
