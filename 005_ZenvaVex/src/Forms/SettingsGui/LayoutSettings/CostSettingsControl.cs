@@ -48,8 +48,8 @@ namespace ZenvaVex.Forms.SettingsGui.LayoutSettings
     {
       InitializeComponent();
       // Fixed size, large enough for every stacked row (at 96 DPI the last checkbox ends near
-      // y=320).
-      this.Size = new Size(GuiMethods.DpiAwareX(584), GuiMethods.DpiAwareY(325));
+      // y=405).
+      this.Size = new Size(GuiMethods.DpiAwareX(584), _checkIncreaseLastReminderWithStatuaryCollectionCosts.Bottom);
     }
  
     /// <summary>
