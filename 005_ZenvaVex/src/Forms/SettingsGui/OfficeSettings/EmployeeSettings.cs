@@ -164,6 +164,11 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings
         /// </summary>
         public void Save()
         {
+            if (!_initialized)
+            {
+                return;
+            }
+
             var currentEmployee = _comboActiveEmployees.SelectedItem as Employee;
             if (currentEmployee != null)
             {
