@@ -30,6 +30,25 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings {
 		public FeePolicySettings() {
 		}
 
+		protected override void Dispose(bool disposing) {
+			if (disposing) {
+				DataChangedEventListener.Instance.FeePolicyChanged -= OnFeePolicyDataChanged;
+				DataChangedEventListener.Instance.OfficeCostsChanged -= OnFeePolicyDataChanged;
+				DataChangedEventListener.Instance.OfficeCostsChanged -= OnOfficeCostsDataChanged;
+			}
+			base.Dispose(disposing);
+		}
+
+		private void OnFeePolicyDataChanged(object sender, DataChangedEventArgs e) {
+			_gridFeePolicy.Requery();
+			ReadConfiguration();
+		}
+
+		private void OnOfficeCostsDataChanged(object sender, DataChangedEventArgs e) {
+			_gridFeePolicy.Requery();
+			_gridOfficeCosts.Requery();
+		}
+
 		protected override void OnPaint(PaintEventArgs e) {
 			base.OnPaint(e);
 			// This runs on every paint, but InitializeControls returns at once after the first
@@ -135,18 +154,12 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings {
 			ctl.Controls.Add(_gridFeePolicy);
 
 			// These handlers are attached only once, because of the _initialized guard. The
-			// listener keeps a reference to this panel for as long as the listener lives.
-			DataChangedEventListener.Instance.FeePolicyChanged += delegate (object sender, DataChangedEventArgs e) {
-				_gridFeePolicy.Requery();
-				ReadConfiguration();
-			};
+			// listener keeps a reference to this panel until the panel is disposed.
+			DataChangedEventListener.Instance.FeePolicyChanged += OnFeePolicyDataChanged;
 
 			// OfficeCostsChanged is also handled in CreateOfficeCostsBox, so one change requeries
 			// the fee group grid twice.
-			DataChangedEventListener.Instance.OfficeCostsChanged += delegate (object sender, DataChangedEventArgs e) {
-				_gridFeePolicy.Requery();
-				ReadConfiguration();
-			};
+			DataChangedEventListener.Instance.OfficeCostsChanged += OnFeePolicyDataChanged;
 
 			Controls.Add(ctl);
 		}
@@ -198,10 +211,7 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings {
 			// With the handler in CreateFeePolicyBox, an office-cost change also reloads the
 			// configuration. That overwrites any unsaved edits in the combo box and the mileage
 			// text box.
-			DataChangedEventListener.Instance.OfficeCostsChanged += delegate (object sender, DataChangedEventArgs e) {
-				_gridFeePolicy.Requery();
-				_gridOfficeCosts.Requery();
-			};
+			DataChangedEventListener.Instance.OfficeCostsChanged += OnOfficeCostsDataChanged;
 
 			Controls.Add(ctl);
 		}
