@@ -107,10 +107,8 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings
 
             // When a company is changed, refresh the list here.
 
-            DataChangedEventListener.Instance.CompanyChanged += (o, args) =>
-            {
-                RefreshCompanyList();
-            };
+            DataChangedEventListener.Instance.CompanyChanged += OnCompanyChanged;
+            Disposed += (s, a) => DataChangedEventListener.Instance.CompanyChanged -= OnCompanyChanged;
 
             _groupCompanies.Controls.Add(_gridCompanies);
 		    this.Controls.Add(_groupCompanies);
@@ -258,26 +256,13 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings
         }
 
         /// <summary>
-        /// Writes the structure setting immediately on every toggle, not only on Save. Because each
-        /// change fires for both the old and the new button, the final write reflects the checked
-        /// one.
+        /// Updates the companies group visibility on every toggle; the structure setting itself is
+        /// written only on Save.
         /// </summary>
         private void OnCompanyStructureChanged(object sender, EventArgs e)
         {
-            if (_radioOneCompany.Checked)
-            {
-                Configuration.Instance.SetOfficeSetting("OfficeStructure",
-                    (byte) Configuration.CompanyStructure.OneCompany);
-            }
-            if (_radioCompanyPerLawyer.Checked)
-            {
-                Configuration.Instance.SetOfficeSetting("OfficeStructure",
-                    (byte) Configuration.CompanyStructure.OfficePerLawyer);
-            }
             if (_radioOtherCompanyStructure.Checked)
             {
-                Configuration.Instance.SetOfficeSetting("OfficeStructure",
-                    (byte) Configuration.CompanyStructure.Companies);
                 _groupCompanies.Visible = true;
             }
             else
@@ -289,6 +274,11 @@ namespace ZenvaVex.Forms.SettingsGui.OfficeSettings
         private void CompaniesRowDoubleClicked(object sender, GridClickedEventArgs e)
         {
             OnEditCompanyClick(sender, e);
+        }
+
+        private void OnCompanyChanged(object sender, EventArgs e)
+        {
+            RefreshCompanyList();
         }
 
         private void RefreshCompanyList()
