@@ -74,7 +74,21 @@ namespace ZenvaVex.Forms.SettingsGui.Reports
       #endregion
       // Runs only after all four editors exist, because ReadSettings assigns to each of them.
       ReadSettings();
+      _documentTitleSetting.SizeChanged += StackEditors;
+      _documentH1Setting.SizeChanged += StackEditors;
+      _documentH2Setting.SizeChanged += StackEditors;
+      _documentStandardSetting.SizeChanged += StackEditors;
       _initialized = true;
+    }
+
+    private void StackEditors(object sender, System.EventArgs e)
+    {
+      int top = _heightStep;
+      foreach (Control editor in new Control[] { _documentTitleSetting, _documentH1Setting, _documentH2Setting, _documentStandardSetting })
+      {
+        editor.Top = top;
+        top = editor.Bottom + _heightStep;
+      }
     }
 
     /// <summary>
