@@ -39,11 +39,12 @@ namespace ZenvaVex.Forms.SettingsGui.Reports
     {
       get
       {
-        // SelectedItem is null when the stored font is not installed, so ToString throws here.
-        _paragraphLayout.FontName = _comboBoxFontName.SelectedItem.ToString();
-        // The key filter lets '.' through, so text like "10.5" makes int.Parse throw.
-        _paragraphLayout.FontSize = int.Parse(_textFontSize.Text);
-        _paragraphLayout.LineHeight = int.Parse(_textFontLineHeight.Text);
+        // SelectedItem is null when the stored font is not installed; the stored name is kept then.
+        if (_comboBoxFontName.SelectedItem != null)
+          _paragraphLayout.FontName = _comboBoxFontName.SelectedItem.ToString();
+        // The key filter lets digits and '.' through, so typed text like "10.5" parses as a decimal.
+        _paragraphLayout.FontSize = decimal.Parse(_textFontSize.Text, System.Globalization.CultureInfo.InvariantCulture);
+        _paragraphLayout.LineHeight = decimal.Parse(_textFontLineHeight.Text, System.Globalization.CultureInfo.InvariantCulture);
         _paragraphLayout.BrushColor = _colorControl.SelectedColorString;
         return _paragraphLayout;
       }
@@ -79,7 +80,7 @@ namespace ZenvaVex.Forms.SettingsGui.Reports
       Controls.Add(GuiMethods.CreateLabel("Lettergrootte", _left, top));
       _textFontSize = GuiMethods.CreateTextBox(_leftControl, top);
       _textFontSize.Width = _textWidth;
-      _textFontSize.Text = _paragraphLayout.FontSize.ToString();
+      _textFontSize.Text = _paragraphLayout.FontSize.ToString(System.Globalization.CultureInfo.InvariantCulture);
       _textFontSize.KeyPress += new KeyPressEventHandler(OnTextBoxKeyPress);
       Controls.Add(_textFontSize);
       Controls.Add(GuiMethods.CreateLabel("pt", _textFontSize.Right + _left, top));
@@ -88,7 +89,7 @@ namespace ZenvaVex.Forms.SettingsGui.Reports
       Controls.Add(GuiMethods.CreateLabel("Regelhoogte", _left, top));
       _textFontLineHeight = GuiMethods.CreateTextBox(_leftControl, top);
       _textFontLineHeight.Width = _textWidth;
-      _textFontLineHeight.Text = _paragraphLayout.LineHeight.ToString();
+      _textFontLineHeight.Text = _paragraphLayout.LineHeight.ToString(System.Globalization.CultureInfo.InvariantCulture);
       _textFontLineHeight.KeyPress += new KeyPressEventHandler(OnTextBoxKeyPress);
       Controls.Add(_textFontLineHeight);
       Controls.Add(GuiMethods.CreateLabel("pt", _textFontLineHeight.Right + _left, top));
