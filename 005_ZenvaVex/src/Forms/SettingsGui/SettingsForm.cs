@@ -70,6 +70,7 @@ namespace ZenvaVex.Forms.SettingsGui
             _navigationBar = new ToolBox();
             _navigationBar.DrawMode = TreeViewDrawMode.OwnerDrawAll;
             _navigationBar.Click += OnNavigationButtonActivate;
+            _navigationBar.AfterSelect += OnNavigationAfterSelect;
             _navigationBar.ItemHeight = DpiAwareY(20);
             _navigationBar.Width = DpiAwareX(180);
             _navigationBar.ImageList = CreateImageList();
@@ -139,7 +140,11 @@ namespace ZenvaVex.Forms.SettingsGui
 
         private void OnNavigationAfterSelect(object sender, TreeViewEventArgs e)
         {
-            OnNavigationButtonActivate(sender, null);
+            // The toolbox selects a clicked node on mouse down, and Click then opens its page.
+            if (Control.MouseButtons == MouseButtons.None)
+            {
+                OnNavigationButtonActivate(sender, null);
+            }
         }
 
         /// <summary>
