@@ -161,6 +161,9 @@ namespace ZenvaVex.Forms.SettingsGui.Shared
 
 		public void Validate(DataValidation validation)
 		{
+			if (!_initialized)
+				return;
+
 			for (int i = 0; i < _textBoxes.GetLength(0); i++)
 			{
 				if (_languageInUse[i])
