@@ -32,7 +32,8 @@ namespace ZenvaVex.GridControls
             _columnDefaultFactor = AddColumn(defaultFactorColumnSettings);
 
             // Any change to activity abbreviations reloads the whole list.
-            UriosCommon.BusinessLayer.DataChangedEventListener.Instance.ActivityAbbreviationChanged += (a, c) => Requery();
+            UriosCommon.BusinessLayer.DataChangedEventListener.Instance.ActivityAbbreviationChanged += OnActivityAbbreviationChanged;
+            Disposed += (s, e) => UriosCommon.BusinessLayer.DataChangedEventListener.Instance.ActivityAbbreviationChanged -= OnActivityAbbreviationChanged;
 
             Requery();
             Sort(0, true);
@@ -47,6 +48,11 @@ namespace ZenvaVex.GridControls
         private Dictionary<string, ActivityAbbreviation> _dictionary;
 
         #endregion
+
+        private void OnActivityAbbreviationChanged(object sender, object e)
+        {
+            Requery();
+        }
 
         public void Requery()
         {
