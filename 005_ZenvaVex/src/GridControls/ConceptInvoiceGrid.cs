@@ -117,6 +117,12 @@ namespace ZenvaVex.GridControls
 				return;
 			}
 
+			if (e.Action == DataChangedEventArgs.DataAction.Delete)
+			{
+				DeleteRow(e.Id);
+				return;
+			}
+
 			ConceptInvoice invoice = null;
 		    try
 		    {
@@ -127,9 +133,13 @@ namespace ZenvaVex.GridControls
 		        return;
 		    }
 
-		    // Invoices that are no longer drafts are not added or updated here.
+		    // Invoices that are no longer drafts are not added or updated here; an edited one is removed.
 		    if (invoice == null || !invoice.IsConcept)
 		    {
+		        if (e.Action == DataChangedEventArgs.DataAction.Edit)
+		        {
+		            DeleteRow(e.Id);
+		        }
                 return;
 		    }
 
