@@ -118,10 +118,17 @@ namespace ZenvaVex.GridControls
 
             // Unlike the invoice grid, the reminder is loaded without catching a not-found
             // failure.
+            if (e.Action == DataChangedEventArgs.DataAction.Delete)
+            {
+                DeleteRow(e.Id);
+                return;
+            }
+
             var reminder = new Reminder(e.Id);
-            // Only draft reminders are added or updated; other reminders leave the grid unchanged.
+            // Only draft reminders are added or updated; other reminders are removed from the grid.
             if (!reminder.IsConcept)
             {
+                DeleteRow(e.Id);
                 return;
             }
 
