@@ -159,12 +159,14 @@ namespace ZenvaVex.GridControls
       FinalInvoice invoice = null;
       try
       {
-        // An invoice deleted before this handler runs can throw DataNotFoundException; the event
-        // is then dropped, so a deleted row may remain until the next Requery.
+        // An invoice deleted before this handler runs can throw DataNotFoundException; its row
+        // is then removed on Delete and the event is otherwise dropped.
         invoice = new FinalInvoice(e.Id);
       }
       catch (DataNotFoundException)
       {
+        if (e.Action == DataChangedEventArgs.DataAction.Delete)
+          DeleteRow(e.Id);
         return;
       }
 
@@ -175,9 +177,19 @@ namespace ZenvaVex.GridControls
       switch (e.Action)
       {
         case DataChangedEventArgs.DataAction.Insert:
-          // An insert is added without checking the date range or employee of the filter, so it
-          // can show an invoice Requery would not list.
-          AddRow(CreateRow(invoice));
+          // An insert is added only when the filter would list it, as Requery does.
+          {
+            FinalInvoiceList insertList = new FinalInvoiceList();
+            insertList.ReadList(_filter);
+            foreach (FinalInvoice listed in insertList)
+            {
+              if (listed.Id == e.Id)
+              {
+                AddRow(CreateRow(invoice));
+                break;
+              }
+            }
+          }
           break;
         case DataChangedEventArgs.DataAction.Update:
           UpdateRow(CreateRow(invoice));
