@@ -40,7 +40,7 @@ namespace ZenvaVex.GridControls
             colFee.AlignLeft = false;
             colFee.Comparer = NumericStringComparer.Instance;
             _columnFee = AddColumn(colFee);
-            // Subscribed for the grid's lifetime; no unsubscribe is shown in this class.
+            // Subscribed for the grid's lifetime; removed again when the grid is disposed.
             DataChangedEventListener.Instance.HourRateChanged += OnHourRateChanged;
             Sort(0, true);
         }
@@ -110,6 +110,15 @@ namespace ZenvaVex.GridControls
         protected override NorlaniaGridRow GenerateTotalRow(NorlaniaGrid.ExportEventArgs e)
         {
             return null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                DataChangedEventListener.Instance.HourRateChanged -= OnHourRateChanged;
+            }
+            base.Dispose(disposing);
         }
     }
 }
