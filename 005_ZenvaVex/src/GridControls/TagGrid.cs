@@ -50,7 +50,8 @@ namespace ZenvaVex.GridControls
             _columnDeadline = AddColumn("Ag.", _x50);
             _columns[_columnDeadline].WidthType = NorlaniaGridColumn.ColumnWidthType.Fixed;
 
-            DataChangedEventListener.Instance.TagChanged += (sender, e) => Requery();
+            DataChangedEventListener.Instance.TagChanged += OnTagChanged;
+            Disposed += (sender, e) => DataChangedEventListener.Instance.TagChanged -= OnTagChanged;
 
             Requery();
         }
@@ -91,6 +92,11 @@ namespace ZenvaVex.GridControls
         #endregion Public Methods
 
         #region Private Methods
+
+        private void OnTagChanged(object sender, EventArgs e)
+        {
+            Requery();
+        }
 
         private NorlaniaGridRow CreateRow(Tag tag)
         {
