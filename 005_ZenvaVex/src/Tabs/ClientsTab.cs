@@ -476,11 +476,11 @@ namespace ZenvaVex.Tabs
 
             var menu = new ContextMenu();
 
-            // With exactly one case every menu item carries that case; with several cases each
-            // case gets a disabled header followed by all contacts again.
-            if (getRelationCasesList.Count == 1)
+            // With at most one case every menu item carries that case, or no case; with several
+            // cases each case gets a disabled header followed by all contacts again.
+            if (getRelationCasesList.Count <= 1)
             {
-                caseWithClientsEnumerator.MoveNext();
+                var singleCase = caseWithClientsEnumerator.MoveNext() ? caseWithClientsEnumerator.Current : null;
 
                 foreach (var contactInformationWithContactPerson in contactWithContactPersonNames)
                 {
@@ -489,7 +489,7 @@ namespace ZenvaVex.Tabs
                     itemToCall.Text = contactInformationWithContactPerson.ToString();
                     itemToCall.Tag =
                         new Tuple
-                            <string, Case>(contactInformationWithContactPerson.ContactInformation, caseWithClientsEnumerator.Current);
+                            <string, Case>(contactInformationWithContactPerson.ContactInformation, singleCase);
                     if (action == ClientAction.Call)
                     {
 	                    itemToCall.Click += OnCallByVoipMenuClick;
@@ -846,6 +846,12 @@ namespace ZenvaVex.Tabs
                         }
 
                         _summaryGroup.AddBoldLabel("Geen relatie geselecteerd.");
+                        return;
+                    }
+
+                    if (e.Error != null)
+                    {
+                        _summaryGroup.AddBoldLabel("Geen data ontvangen.");
                         return;
                     }
 
