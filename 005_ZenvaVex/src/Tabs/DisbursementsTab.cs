@@ -249,9 +249,16 @@ namespace ZenvaVex.Tabs
 				if (MessageBox.Show(@"Weet u zeker dat u de " + selectedRows.Count + @" geselecteerde verschotten wilt verwijderen?", selectedRows.Count + @" verschotten verwijderen?", MessageBoxButtons.YesNo) != DialogResult.Yes)
 					return;
 				// Bulk delete is confirmed once for the whole set and then deletes each id by
-				// itself, without the per-record validation used for a single line.
+				// itself; a line the single delete's validation refuses (a billed one) is shown and kept.
 				foreach (Guid row in selectedRows)
-					Disbursement.Delete(row);
+				{
+					Disbursement disbursment = new Disbursement(row);
+					var validation = disbursment.DeleteValidation();
+					if (validation.Validation == Norlania.BusinessLogic.DataValidationEnumeration.Error)
+						validation.ShowMessages();
+					else
+						disbursment.Delete();
+				}
 			}
 		}
 
