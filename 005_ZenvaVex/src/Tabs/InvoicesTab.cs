@@ -518,14 +518,13 @@ namespace ZenvaVex.Tabs
 						var distribution = fixedTurnover.GetDistribution();
 						foreach (var kvp in distribution)
 						{
-							// Employees with a zero share are left out. Every other key must match
-							// an active employee read at first paint, because First throws when
-							// none matches.
+							// Employees with a zero share are left out. A key that matches no
+							// active employee read at first paint is shown with its amount only.
 							if (kvp.Value == 0)
 							{
 								continue;
 							}
-							_summaryGroup.AddLabel(_employees.First(x => x.Id == kvp.Key).FullName 
+							_summaryGroup.AddLabel(_employees.FirstOrDefault(x => x.Id == kvp.Key)?.FullName 
 													+ _summaryNewIndentedLine
 													+ kvp.Value.MoneyToPrintableStringWithCurrencySymbol());
 						}
