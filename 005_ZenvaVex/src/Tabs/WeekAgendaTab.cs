@@ -120,6 +120,7 @@ namespace ZenvaVex.Tabs
             topPanel.Controls.Add(_comboLawyer);
             RequeryGrid();
             DataChangedEventListener.Instance.DeadlineChanged += OnAgendaItemChanged;
+            Disposed += (s, e) => DataChangedEventListener.Instance.DeadlineChanged -= OnAgendaItemChanged;
         }
 
         void OnAgendaItemChanged(object sender, DataChangedEventArgs e)
