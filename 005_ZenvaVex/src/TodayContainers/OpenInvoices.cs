@@ -200,7 +200,7 @@ namespace ZenvaVex.TodayContainers
             {
                 // Any result that is not an OpenSaldo, including null, leaves the labels showing
                 // their previous values.
-                if (!(e.Result is OpenSaldo openSaldoData))
+                if (e.Error != null || !(e.Result is OpenSaldo openSaldoData))
                     return;
 
                 // The bands must not overlap or leave gaps: 0-14, 15-30, 31-60, 61-365 and
@@ -240,7 +240,7 @@ namespace ZenvaVex.TodayContainers
             };
             workerRemindersToCreate.RunWorkerCompleted += (sender, e) =>
             {
-                if (!(e.Result is List<AmountToRemindSummary> reminders)) return;
+                if (e.Error != null || !(e.Result is List<AmountToRemindSummary> reminders)) return;
 
                 _labelNumberOfInvoicesForFirstReminder.Text = reminders[0].FormattedNumberOfInvoices;
                 _labelNumberOfInvoicesForSecondReminder.Text = reminders[1].FormattedNumberOfInvoices;
