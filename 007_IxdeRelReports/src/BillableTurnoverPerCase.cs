@@ -284,9 +284,10 @@ namespace IxdeRel.Reports
                 command.AddField("FeePoliciesGUID");
 
                 command.Where.AddWhere("CasesPhase", CasePhase.Case, DbFieldComparer.Unequal);
-                // Only cases of type Mediation are counted here, and the travel reader uses the
-                // same filter; fixed fees and disbursements have no case type filter.
-                command.Where.AddWhere("CasesType", CaseType.Mediation);
+                // Only standard cases are counted here, so insolvency, internal and procuration
+                // cases stay out; the travel reader uses the same filter; fixed fees and
+                // disbursements have no case type filter.
+                command.Where.AddWhere("CasesType", CaseType.Normal);
                 command.Where.AddWhere("CasesIsProDeo", Trivalent.InConceptAsNo);
                 command.Where.AddWhere("ActivitiesIsDeleted", false);
                 command.Where.AddWhere("ActivitiesIsCanceled", false);
@@ -423,7 +424,7 @@ namespace IxdeRel.Reports
                 command.AddField("ActivitiesIsBilled");
 
                 command.Where.AddWhere("CasesPhase", CasePhase.Case, DbFieldComparer.Unequal);
-                command.Where.AddWhere("CasesType", CaseType.Mediation);
+                command.Where.AddWhere("CasesType", CaseType.Normal);
                 command.Where.AddWhere("CasesIsProDeo", Trivalent.InConceptAsNo);
                 command.Where.AddWhere("ActivitiesIsDeleted", false);
                 command.Where.AddWhere("ActivitiesIsCanceled", false);
