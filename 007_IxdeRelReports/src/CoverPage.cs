@@ -133,7 +133,7 @@ namespace IxdeRel.Reports
 
 			// Parties appear in role order; relationships with a missing client, relationship or
 			// role are skipped in PrintClient.
-			foreach (var relationship in _case.GetAllPartyRelationships().OrderBy(rel => rel.Relationship.Role))
+			foreach (var relationship in _case.GetAllPartyRelationships().OrderBy(rel => rel?.Relationship?.Role))
 			{
 				PrintClient(relationship);
 			}
