@@ -214,7 +214,7 @@ namespace IxdeRel.Reports
 
 					var employee = employees.FirstOrDefault(empl => empl.Id == employeeId);
 
-					if (employee == null)
+					if (employee == null || date >= ReportDate.TypedAnswer.Date)
 					{
 						continue;
 					}
@@ -266,7 +266,7 @@ namespace IxdeRel.Reports
 
 					// Requests are read for all cases and filtered here in memory, because the
 					// query has no case filter.
-					if (cases.ContainsKey(caseId))
+					if (cases.ContainsKey(caseId) && invoiceDate < ReportDate.TypedAnswer.Date)
 					{
 						InsolvencyCaseData caseData = cases[caseId];
 						if (caseData.DateLastRequest < invoiceDate)
@@ -411,11 +411,11 @@ namespace IxdeRel.Reports
 				AddTotalAmountRow(calculationsTable, "Totaal nog te verzoeken", availableAmount);
 
 				// Scales the VAT-bearing parts down proportionally. For example, with €10,000
-				// available, €2,000 specified and a caseSum of €16,000, factor = 8,000 / 16,000 =
-				// 0.5. When nothing is left, or caseSum is 0, the factor is 0 and those parts drop
-				// to zero.
-				decimal factor = openToSpecifyAmount > 0 && caseSum > 0
-						                 ? openToSpecifyAmount / caseSum
+				// available, €2,000 specified and a caseSum of €16,000, factor = 8,000 / 14,000.
+				// When nothing is left, or caseSum holds only specified disbursements, the factor
+				// is 0 and those parts drop to zero.
+				decimal factor = openToSpecifyAmount > 0 && caseSum - specifiedDisbursements > 0
+						                 ? openToSpecifyAmount / (caseSum - specifiedDisbursements)
 						                 : 0;
 
 				foreach (InsolvencyEmployeeData employeeData in caseData.EmployeeData)
@@ -678,8 +678,8 @@ namespace IxdeRel.Reports
 			var filter = new DisbursementFilter();
 			filter.CaseIds = caseIds;
 			filter.IsBilled = NoPartialYes.No;
-			// Cancellation status is left unfiltered, so cancelled disbursements are read as well.
-			filter.IsCanceled = Trivalent.Unknown;
+			// Cancelled disbursements are left out.
+			filter.IsCanceled = Trivalent.False;
 
 			_listOfDisbursements = new DisbursementList();
 			_listOfDisbursements.ReadList(filter);
