@@ -455,7 +455,7 @@ namespace IxdeRel.Reports
         /// - TijdsregelDatum
         /// - TijdsregelMinuten
         /// - TijdsregelMedewerker[GUID]
-        /// voor interne dossiers (type=Intern)
+        /// voor gewone cliëntendossiers (type=Normal)
         /// </summary>
         private IDbSelectCommand GetSelectHoursCommand()
         {
@@ -465,7 +465,7 @@ namespace IxdeRel.Reports
             command.AddField("ActivitiesDate");
             command.AddField("ActivitiesDuration");
             command.AddField("ActivitiesLawyerGUID");
-            command.Where.AddWhere("CasesType", CaseType.Intern);
+            command.Where.AddWhere("CasesType", CaseType.Normal);
             command.Where.AddWhere("ActivitiesIsDeleted", false);
             command.Where.AddWhere("ActivitiesIsCanceled", false);
             command.Where.AddWhereBetween("ActivitiesDate", new DateTime(Year.TypedAnswer, 1, 1), new DateTime(Year.TypedAnswer, 12, 31));
