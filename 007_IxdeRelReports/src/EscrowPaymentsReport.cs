@@ -148,9 +148,9 @@ namespace IxdeRel.Reports
                 // group.
                 if(information.Key != Guid.Empty)
 				{
-					// First throws when a non-empty group key is not among the chosen senders, so
-					// every sender id returned by the query must also be in the sender answer.
-					_document.Blocks.Add(ReportParagraphs.H1(Senders.TypedAnswer.First(sender => sender.Id == information.Key).FullName));  
+					// The heading is looked up among the chosen senders; a key that is not found, or a
+					// missing sender answer, gives an empty heading.
+					_document.Blocks.Add(ReportParagraphs.H1(Senders.TypedAnswer?.FirstOrDefault(sender => sender.Id == information.Key)?.FullName ?? string.Empty));  
 				}
 			   
                _document.Blocks.Add(CreateAccountTable(information));
