@@ -117,9 +117,10 @@ namespace IxdeRel.Reports
                 // invoice.
                 selectCaseData.Where.AddWhere("ActivitiesDate>InvoicesDate");
                 selectCaseData.AddOrderByField("CasesName");
+                selectCaseData.AddOrderByField("CasesGUID");
                 selectCaseData.AddOrderByField("InvoicesDate", false);
                 selectCaseData.Execute();
-                // The query sorts by case name and then by newest invoice date first. Only the
+                // The query sorts by case name, then by case, then by newest invoice date first. Only the
                 // first row seen for a case is kept, so a case shows its latest invoice. Later
                 // rows for the same case, with older invoices or other clients, are skipped.
                 Guid caseId = Guid.Empty;
