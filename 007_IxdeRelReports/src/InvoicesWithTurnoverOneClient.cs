@@ -249,7 +249,7 @@ namespace IxdeRel.Reports
             // Whatever page width the fixed columns and one 80-unit column per visible turnover
             // type leave goes to the subject column. Example: with a column width of 1000 and
             // three visible types, 1000 - 90 - 2*80 - 2*80 - 3*80 = 350.
-            return (int) _document.ColumnWidth - _dateColWidth - 2 * _invoiceNumColWidth - 2 * _totalColWidth - numberOfTurnoverTypes * _turnoverTypeColWidth;
+            return Math.Max(0, (int) _document.ColumnWidth - _dateColWidth - 2 * _invoiceNumColWidth - 2 * _totalColWidth - numberOfTurnoverTypes * _turnoverTypeColWidth);
         }
 
         /// <summary>
