@@ -143,7 +143,7 @@ namespace IxdeRel.Reports
                 // Each line's duration is weighted by its billed fraction and the sum is truncated
                 // to whole minutes once, at the end. For example, 90 minutes at 0.5 billed plus 30
                 // minutes at 1 billed gives 45 + 30 = 75.
-                return (int)GetBillableActivities(activities).Sum(data => ((decimal)data.Duration * data.PercentageBilled));
+                return (int)GetBillableActivities(activities).Sum(data => ((decimal)data.Duration * data.PercentageBilled * (_timeBillableUnit == TimeBillableUnit.BillableTime ? data.Factor : 1m)));
             }
 
             private static int CalculateBillableMinutes(IEnumerable<DurationByCaseAndLawyer> activities)
