@@ -122,9 +122,9 @@ namespace IxdeRel.Reports
                 command.Where.AddWhere("ActivityForClientClientGUID=ClientsGUID");
                 command.Where.AddWhere("ActivitiesCaseGUID=CaseForClientCaseGUID");
                 command.Where.AddWhere("CasesIsDeleted=0");
-                // Excludes cases whose phase equals Active. The NotEquals comparison is what
-                // selects the remaining phases.
-                command.Where.AddWhere("CasesPhase", CasePhase.Active, DbFieldComparer.NotEquals);
+                // Excludes closed (archived) cases, as the other billable-hours reports do; active,
+                // on-hold and the office's own phases can all still have hours to bill.
+                command.Where.AddWhere("CasesPhase", CasePhase.Closed, DbFieldComparer.NotEquals);
                 command.Where.AddWhere("CasesType", CaseType.Advice);
                 command.Where.AddWhere("CasesDefaultLawyerGUID", Employees.TypedAnswer.Select(employee=>employee.Id));
                 command.Where.AddWhere("CasesIsProDeo", Trivalent.Yes, DbFieldComparer.NotEquals);
