@@ -162,9 +162,9 @@ namespace IxdeRel.Reports
         durationCommand.AddMin( "ActivitiesDate" );
         durationCommand.AddMax( "ActivitiesDate" );
 
-        // This HAVING filter is applied to each case/percentage group, so a group below the
-        // minimum is dropped even when the case as a whole reaches it.
-        durationCommand.Having.AddWhere( $"SUM(ActivitiesDuration) >= {MinimumWorkedHours.TypedAnswer * 60}" );
+        // The hours filter sums the legal-aid time of the whole case, so a group below the
+        // minimum is kept when the case as a whole reaches it.
+        durationCommand.Having.AddWhere( $"(SELECT SUM(caseActivities.ActivitiesDuration) FROM ({proDeoActivitiesCommand.CommandText}) AS caseActivities WHERE caseActivities.ActivitiesCaseGUID=proDeoActivities.ActivitiesCaseGUID) >= {MinimumWorkedHours.TypedAnswer * 60}" );
         durationCommand.Having.AddWhere( "MAX(ActivitiesDate)>=" + DataCommandFactory.Instance.ConvertToSqlValue( StartDate.TypedAnswer, true ) );
 
         durationCommand.Execute();
