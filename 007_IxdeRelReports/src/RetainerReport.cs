@@ -207,9 +207,9 @@ namespace IxdeRel.Reports
                     }
                     else
                     {
-                        // First throws when a non-empty sender id is not among the answered
-                        // senders; this holds only while the query filters on those same ids.
-                        _document.Blocks.Add(ReportParagraphs.H1(Senders.TypedAnswer.First(sender => sender.Id == senderGroup.Key).FullName));
+                        // A sender id not among the answered senders, or no sender answer at all,
+                        // gives an empty heading.
+                        _document.Blocks.Add(ReportParagraphs.H1(Senders.TypedAnswer?.FirstOrDefault(sender => sender.Id == senderGroup.Key)?.FullName ?? string.Empty));
                     }
                 }
 
