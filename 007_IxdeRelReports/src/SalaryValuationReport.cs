@@ -406,6 +406,7 @@ namespace IxdeRel.Reports
                 select.Where.AddWhere("ActivityForClientIsBilled", false);
                 select.Where.AddWhere("ActivitiesIsCanceled", false);
                 select.Where.AddWhere("ActivitiesIsDeleted", false);
+                select.Where.AddWhere("CasesIsDeleted", false);
                 select.Where.AddWhere("ActivityForClientPercentage", 0.0m, DbFieldComparer.GreaterThan);
 
                 select.Execute();
