@@ -134,6 +134,9 @@ namespace IxdeRel.Reports
                     case TurnoverType.FixedPrice:
                         _data.AddFixedPrice(curCase, amount);
                         break;
+                    case TurnoverType.Abonnement:
+                        _data.AddSubscription(curCase, amount);
+                        break;
                     case TurnoverType.Reduction:
                         _data.AddReduction(curCase, amount);
                         break;
