@@ -69,7 +69,7 @@ namespace IxdeRel.Reports
             {
                 // Guid.Empty is the placeholder sender used when there is no company structure, so
                 // no heading is printed for it.
-                if (senderId != Guid.Empty)
+                if (senderId != Guid.Empty && Senders.TypedAnswer != null)
                 {
                     // First() throws if the sender is not among the chosen answers. This holds
                     // only because the query filtered on those same ids.
