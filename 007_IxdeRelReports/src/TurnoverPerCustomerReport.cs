@@ -167,9 +167,9 @@ namespace IxdeRel.Reports
 				table.RowGroups[0].Rows.Add(row);
 				// The threshold is 0.05, since decimal(5, 0, 0, false, 2) means 5 scaled by two
 				// decimals. Clients with at least 5% of total turnover get their own slice;
-				// smaller ones are summed into "overige relaties". If total is zero, this division
-				// throws.
-				if ((line.TotalInvoices / total) >= new decimal(5, 0, 0, false, 2))
+				// smaller ones are summed into "overige relaties". If total is zero, every client
+				// is summed into "overige relaties".
+				if (total != 0 && (line.TotalInvoices / total) >= new decimal(5, 0, 0, false, 2))
 				{
 					graphData.Add(new System.Collections.Generic.KeyValuePair<string, decimal>(line.Name, line.TotalInvoices));
 				}
