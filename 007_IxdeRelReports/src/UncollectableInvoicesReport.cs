@@ -186,11 +186,11 @@ namespace IxdeRel.Reports
 
 			foreach (var paymentgroup in _paymentsList.GroupBy(paymentInformation => paymentInformation.SenderId))
 			{
-				if (paymentgroup.Key != Guid.Empty)
+				if (paymentgroup.Key != Guid.Empty && Senders.TypedAnswer != null)
 				{
 					// The sender name is looked up in the selected senders. This assumes each
 					// grouped SenderGUID is among them, which the sender filter enforces whenever
-					// a sender column is in use.
+					// senders were selected.
 					_document.Blocks.Add(ReportParagraphs.H1(Senders.TypedAnswer.First(sender => sender.Id == paymentgroup.Key).FullName));
 				}
 				this._document.Blocks.Add(this.CreatePaymentTable(paymentgroup));
