@@ -2,6 +2,7 @@ using Norlania.BusinessLogic;
 using Norlania.Library.DataTypes;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -266,9 +267,9 @@ namespace IxdeRel.Reports
 
         var monthString = fields[0];
         var description = fields[1];
-        // The amounts use a comma as decimal separator, for example "96,25". This parse relies on
-        // the current culture reading the comma as the decimal point.
-        var amount = decimal.Parse(fields[2]);
+        // The amounts use a comma as decimal separator, for example "96,25". This parse reads the
+        // comma as the decimal point regardless of the current culture.
+        var amount = decimal.Parse(fields[2], NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, new NumberFormatInfo { NumberDecimalSeparator = "," });
 
         // Same matching rules as for database items, so history lines land in the same categories.
         var category = _salesCategories.FirstOrDefault(c => c.Contains.Any(s => description.Contains(s)));
