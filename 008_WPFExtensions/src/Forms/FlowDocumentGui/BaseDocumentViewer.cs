@@ -240,8 +240,14 @@ public class BaseDocumentViewer : FlowDocumentReader
         pdfFacade.FileName = Path.GetFileName(filePath);
         pdfFacade.UsePdfBackground = false;
         _usePdfPrintCommand = true;
-        pdfFacade.WpfReportToPdf(Print);
-        _usePdfPrintCommand = false;
+        try
+        {
+            pdfFacade.WpfReportToPdf(Print);
+        }
+        finally
+        {
+            _usePdfPrintCommand = false;
+        }
     }
 
     private void SaveAsXlsx(string filePath)
@@ -392,23 +398,34 @@ public class BaseDocumentViewer : FlowDocumentReader
     private void PrintFlowDocument(PrintDialog dialog)
     {
         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-        using (var xpsStream = FlowDocumentToXPS(_report.Document))
+        try
         {
-            var package = Package.Open(xpsStream);
-            // Registering the package under _packageUri lets XpsDocument resolve its parts through
-            // that URI.
-            PackageStore.AddPackage(_packageUri, package);
-            using (var document = new XpsDocument(package, CompressionOption.SuperFast, _packageUri.AbsoluteUri))
+            using (var xpsStream = FlowDocumentToXPS(_report.Document))
             {
-                var flowSequence = document.GetFixedDocumentSequence();
-                dialog.PrintDocument(flowSequence.DocumentPaginator, _reportTitle);
+                var package = Package.Open(xpsStream);
+                // Registering the package under _packageUri lets XpsDocument resolve its parts through
+                // that URI.
+                PackageStore.AddPackage(_packageUri, package);
+                try
+                {
+                    using (var document = new XpsDocument(package, CompressionOption.SuperFast, _packageUri.AbsoluteUri))
+                    {
+                        var flowSequence = document.GetFixedDocumentSequence();
+                        dialog.PrintDocument(flowSequence.DocumentPaginator, _reportTitle);
+                    }
+                }
+                finally
+                {
+                    // Removed after printing so the same URI can be registered again on the next print.
+                    PackageStore.RemovePackage(_packageUri);
+                    package.Close();
+                }
             }
-
-            // Removed after printing so the same URI can be registered again on the next print.
-            PackageStore.RemovePackage(_packageUri);
         }
-
-        System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
+        finally
+        {
+            System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
+        }
     }
 
     private void ChangecontextMenu(ContextMenuEventArgs e)
