@@ -36,7 +36,9 @@ namespace CaldeMex.Docx
         private static byte[] ReadAllStream(Stream stream)
         {
             byte[] buffer = new byte[stream.Length];
-            stream.Read(buffer, 0, (int)stream.Length);
+            int read = 0, count;
+            while (read < buffer.Length && (count = stream.Read(buffer, read, buffer.Length - read)) > 0)
+                read += count;
             return buffer;
         }
         /// <summary>
