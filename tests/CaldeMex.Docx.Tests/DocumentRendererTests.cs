@@ -11,14 +11,15 @@ namespace CaldeMex.Docx.Tests
     {
         private const string WordNs = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
 
-        private static MemoryStream MakeTemplate(string bodyText)
+        private static MemoryStream MakeTemplate(params string[] runTexts)
         {
             var stream = new MemoryStream();
             using (Package package = Package.Open(stream, FileMode.Create, FileAccess.ReadWrite))
             {
                 PackagePart part = package.CreatePart(new Uri("/word/document.xml", UriKind.Relative),
                     "application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml");
-                string xml = "<w:document xmlns:w=\"" + WordNs + "\"><w:body><w:p><w:r><w:t>" + bodyText +
+                string xml = "<w:document xmlns:w=\"" + WordNs + "\"><w:body><w:p><w:r><w:t>" +
+                             string.Join("</w:t></w:r><w:r><w:t>", runTexts) +
                              "</w:t></w:r></w:p></w:body></w:document>";
                 byte[] bytes = Encoding.UTF8.GetBytes(xml);
                 using (Stream partStream = part.GetStream())
@@ -60,6 +61,18 @@ namespace CaldeMex.Docx.Tests
 
             Assert.Contains((CaldeMex.Docx.Data.DataItemName)"NAAM", fields.Keys);
             Assert.Contains((CaldeMex.Docx.Data.DataItemName)"PLAATS", fields.Keys);
+        }
+
+        [Fact]
+        public void FillsTheSameFieldTwiceWhenWordSplitsTheSecondOneOverRuns()
+        {
+            var data = new DocumentDataSource();
+            data["NAAM"] = "Jansen";
+
+            string body = BodyOf(DocumentRenderer.ProcessDocument(MakeTemplate("%NAAM% en %NA", "AM%"), data));
+
+            Assert.Contains("Jansen en Jansen", body);
+            Assert.DoesNotContain("%NA", body);
         }
     }
 }
