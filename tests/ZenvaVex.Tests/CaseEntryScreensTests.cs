@@ -151,6 +151,36 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void APartyChangedFromAnExistingToANewRelationIsTheNewRelation()
+        {
+            var known = new Client { Type = ClientType.PrivatePerson, Surname = "Bos", City = "Delft" };
+            known.Save();
+            var wizard = new OpenCaseWizard();
+            try
+            {
+                AddClientToCasePanel party = StartCase(wizard, "Vos huur");
+                All(party).OfType<RadioButton>().Single(r => r.Name == "_radioClientExists").PerformClick();
+                All(party).OfType<SearchClientPanel>().Single().SetClientId(known.Id);
+                // Written as a save does before a later step stops it.
+                party.WriteProperties(wizard.Case);
+                Field<RadioButton>(party, "_radioNewClient").PerformClick();
+                Application.DoEvents();
+                Field<RadioButton>(Field<ClientPanel>(party, "_clientPanel"), "_radioIsPrivatePerson").Checked = true;
+                Field<FlatTextBox>(Field<ClientPanel>(party, "_clientPanel"), "_textClientSurname").Text = "Vos";
+                bool saved = false;
+                Answering(() => saved = wizard.Save());
+                Assert.True(saved);
+            }
+            finally
+            {
+                wizard.Form.Dispose();
+            }
+
+            Client linked = new Case(wizard.Case.Id).GetAllPartyRelationships().Single().Client;
+            Assert.Equal("Vos", new Client(linked.Id).Surname);
+        }
+
+        [Fact]
         public void AChangedClaimKeepsItsDebtorAndAClaimIsDeletedFromItsEditForm()
         {
             var creditor = new Client { Type = ClientType.PrivatePerson, Surname = "Schuldeiser" };
