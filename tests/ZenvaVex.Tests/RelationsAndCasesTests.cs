@@ -126,6 +126,44 @@ namespace ZenvaVex.Tests
             Assert.Equal("NL", saved.Country);
         }
 
+        [Fact]
+        public void AMailingAddressAddedAndRemovedAgainInTheWizardIsNotSaved()
+        {
+            var wizard = new OpenClientWizard();
+            wizard.StartWizard();
+            WizardForm form = wizard.Form;
+            try
+            {
+                Application.DoEvents();
+                var namePanel = (ClientPanel)form.CurrentPanel;
+                Field<RadioButton>(namePanel, "_radioIsPrivatePerson").Checked = true;
+                Field<FlatTextBox>(namePanel, "_textClientSurname").Text = "Zuidema";
+
+                form.FireNextClick();
+                var addressPanel = (AddressPanel)form.CurrentPanel;
+                Application.DoEvents();
+                MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
+                click.Invoke(Field<LinkLabel>(addressPanel, "_linkAddNewMailingAddress"), new object[] { EventArgs.Empty });
+                ExtraAddressGroup mailing = All(addressPanel).OfType<ExtraAddressGroup>().Single(g => g.IsMailingAddress);
+                FlatTextBox[] texts = All(mailing).OfType<FlatTextBox>().ToArray();
+                texts[1].Text = "Postbus";
+                texts[2].Text = "40";
+                texts[4].Text = "Zwolle";
+                click.Invoke(All(mailing).OfType<LinkLabel>().Single(l => l.Text == "Verwijder adres"), new object[] { EventArgs.Empty });
+
+                Answering(() => All(form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
+            }
+            finally
+            {
+                form.Dispose();
+            }
+
+            var clients = new ClientList();
+            clients.ReadAll();
+            Client saved = new Client(clients.Single(c => c.Surname == "Zuidema").Id);
+            Assert.Empty(saved.GetAllExtraAddress());
+        }
+
         private class OpenContactPersonWizard : Forms.ContactPersonGui.NewContactPersonWizard
         {
             public OpenContactPersonWizard(Guid clientId) : base(clientId) { }
@@ -171,6 +209,34 @@ namespace ZenvaVex.Tests
             var read = new Client(organisation.Id);
             Assert.Equal("Stichting Ruimte en Zo", read.CompanyName);
             Assert.Equal("Dekker", read.ContactPersons.Single().Surname);
+        }
+
+        [Fact]
+        public void ContactDetailsTypedInTheContactPersonWizardAreSavedAfterGoingBackAStep()
+        {
+            var organisation = new Client { Type = ClientType.ManyContactPersons, CompanyName = "Stichting Haven" };
+            organisation.Save();
+
+            var wizard = new OpenContactPersonWizard(organisation.Id);
+            wizard.StartWizard();
+            try
+            {
+                Application.DoEvents();
+                Field<FlatTextBox>(wizard.Form.CurrentPanel, "_textSurname").Text = "Smit";
+                wizard.Form.FireNextClick();
+                Application.DoEvents();
+                Field<FlatTextBox[]>(wizard.Form.CurrentPanel, "_detailValue")[6].Text = "a.smit@example.nl";
+                Answering(() => All(wizard.Form).OfType<Button>().Single(b => b.Text.Trim() == "Vorige").PerformClick());
+                Answering(() => All(wizard.Form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
+            }
+            finally
+            {
+                wizard.Form.Dispose();
+            }
+
+            ContactPerson saved = new Client(organisation.Id).ContactPersons.Single();
+            Assert.Equal("Smit", saved.Surname);
+            Assert.Contains("a.smit@example.nl", saved.GetAllContact().Select(c => c.Value));
         }
 
         [Fact]
