@@ -9,6 +9,8 @@ using Norlania.Library.Printing;
 using UriosCommon;
 using UriosCommon.BusinessLayer;
 using UriosCommon.BusinessLayer.Entities;
+using UriosCommon.BusinessLayer.Entities.Lists;
+using UriosCommon.DatabaseLayer.DataFilters;
 using UriosCommon.DatabaseLayer.Enumerations;
 using UriosCommon.DatabaseLayer.ValueTypes;
 using UriosCommon.Tests;
@@ -251,6 +253,82 @@ namespace ZenvaVex.Tests
             Assert.Equal(100M, paid.AmountPaid);
             Assert.Equal(263M, paid.AmountToPay);
             Assert.NotEqual(Trivalent.True, paid.IsSettled);
+        }
+
+        /// <summary>
+        /// "verrekening derdengeld" with the case chosen but the amount left empty: the payment is refused and the case's
+        /// escrow account gets no line for it; with the amount filled in, one settlement line for that payment.
+        /// </summary>
+        [Fact]
+        public void EscrowSettlementRefusedForAMissingAmountLeavesNoLineInTheEscrowAccount()
+        {
+            ConceptInvoice concept = ConceptForCaseActivities();
+            Guid caseId = concept.GetAllCaseIds().Single();
+            FinalInvoice invoice = MakeFinal(concept);
+            new ThirdPartyPayment { CaseId = caseId, Amount = 500M, Description = "Ontvangen" }.Save();
+            Configuration.Instance.SetOfficeSetting("ModuleThirdPartyPaymentAdministration", true);
+            try
+            {
+                var panel = new PaymentPanel();
+                using (var form = new Form { Width = 600, Height = 500 })
+                using (var timer = new Timer { Interval = 100 })
+                {
+                    // Answers the validation message as a user would.
+                    timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                    form.Controls.Add(panel);
+                    panel.SetInvoice(invoice);
+                    form.Show();
+                    Application.DoEvents();
+                    Field<RadioButton>(panel, "_radioThirdPartyAccount").Checked = true;
+                    Field<RadioButtonList>(panel, "_listCases").CheckItem(caseId);
+                    var amount = Field<FlatTextBox>(panel, "_textAmount");
+                    amount.Text = string.Empty;
+                    timer.Start();
+                    Assert.False(panel.Save());
+                    amount.DecimalValue = 100M;
+                    Assert.True(panel.Save());
+                }
+            }
+            finally
+            {
+                Configuration.Instance.SetOfficeSetting("ModuleThirdPartyPaymentAdministration", false);
+            }
+
+            var escrow = new ThirdPartyPaymentList();
+            escrow.ReadList(new ThirdPartyPaymentFilter { CaseId = caseId });
+            Assert.Equal(new[] { -100M, 500M }, escrow.Select(line => line.Amount).OrderBy(a => a));
+            Assert.Equal(invoice.Id, new Payment(escrow.Single(line => line.Amount < 0).InvoicePaymentId).InvoiceId);
+        }
+
+        /// <summary>
+        /// The e-mail tab of a concept with its own message, while the standard message is an empty HTML text: the tab
+        /// shows the concept's own text, and saving keeps it.
+        /// </summary>
+        [Fact]
+        public void OwnEmailMessageOfAConceptIsShownAndKeptWhenTheStandardMessageIsEmpty()
+        {
+            string key = "EmailHTMLBody" + LanguageTools.Instance.GetRFC4646(Language.Dutch);
+            Configuration.Instance.SetOfficeSetting(key, "<p>&nbsp;</p>");
+            ConceptInvoice concept = ConceptForCaseActivities();
+            concept.Save();
+            new Email { InvoiceId = concept.Id, To = "jansen@example.nl", Subject = "Uw declaratie", Body = "Geachte heer Jansen," }.Save();
+            try
+            {
+                var invoice = new ConceptInvoice(concept.Id);
+                var panel = new Forms.InvoiceGui.Edit.EmailPanel();
+                panel.ReadProperties(invoice);
+                using (Host(panel))
+                {
+                    Assert.Equal("Geachte heer Jansen,", All(panel).Single(c => c.Name == "textBodyMessage").Text);
+                    panel.WriteProperties(invoice);
+                }
+            }
+            finally
+            {
+                Configuration.Instance.SetOfficeSetting(key, string.Empty);
+            }
+
+            Assert.Equal("Geachte heer Jansen,", new ConceptInvoice(concept.Id).Email.Body);
         }
 
         [Fact]
