@@ -331,6 +331,29 @@ namespace ZenvaVex.Tests
             Assert.Equal("Geachte heer Jansen,", new ConceptInvoice(concept.Id).Email.Body);
         }
 
+        /// <summary>The "Bedragen" tab of a new concept lists the client's final invoice that is still open, not the paid one.</summary>
+        [Fact]
+        public void AmountsTabOfAConceptListsTheOpenInvoicesOfItsClient()
+        {
+            var finals = new[] { -60, -45 }.Select(days =>
+            {
+                var concept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today.AddDays(days), PayWithinDays = 14 };
+                concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+                return MakeFinal(concept);
+            }).ToList();
+            new Payment { InvoiceId = finals[0].Id, Amount = finals[0].AmountToPay, Type = PaymentType.Received }.Save();
+            var newConcept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today, PayWithinDays = 14 };
+            newConcept.Save();
+
+            var panel = new Forms.InvoiceGui.Edit.AmountsPanel();
+            panel.ReadProperties(new DebetConceptInvoice(newConcept.Id));
+            using (Host(panel))
+            {
+                var listed = Field<CheckBoxList>(panel, "_checkBoxListNonPaidInvoices").CheckBoxes.Select(box => ((FinalInvoice)box.Tag).Id);
+                Assert.Equal(new[] { finals[1].Id }, listed);
+            }
+        }
+
         [Fact]
         public void RemindersAreGeneratedForTheOverdueInvoicesOfAClient()
         {
