@@ -46,7 +46,10 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit {
             }
 
             // The grid reloads whenever a time entry changes anywhere.
-            DataChangedEventListener.Instance.ActivityChanged += delegate { LoadActivities(); };
+            Norlania.DataAccess.AbstractClasses.DataChangedEventHandler reload = delegate { LoadActivities(); };
+            DataChangedEventListener.Instance.ActivityChanged += reload;
+            // The listener is a singleton; a disposed panel must not stay subscribed to it.
+            Disposed += (sender, e) => DataChangedEventListener.Instance.ActivityChanged -= reload;
         }
        
         public override void ReadProperties(Norlania.BusinessLogic.IBusinessObject obj) {
