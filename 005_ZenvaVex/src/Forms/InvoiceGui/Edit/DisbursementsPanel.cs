@@ -45,7 +45,10 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit {
 
             // The grid is reloaded whenever any disbursement changes, so edits made from the
             // double-click editor show up here.
-            DataChangedEventListener.Instance.DisbursementChanged += delegate { LoadDisbursements(); };
+            Norlania.DataAccess.AbstractClasses.DataChangedEventHandler reload = delegate { LoadDisbursements(); };
+            DataChangedEventListener.Instance.DisbursementChanged += reload;
+            // The listener is a singleton; a disposed panel must not stay subscribed to it.
+            Disposed += (sender, e) => DataChangedEventListener.Instance.DisbursementChanged -= reload;
         }
 
         public override void ReadProperties(Norlania.BusinessLogic.IBusinessObject obj) {
