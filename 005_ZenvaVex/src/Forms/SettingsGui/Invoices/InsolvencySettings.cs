@@ -103,6 +103,8 @@ namespace ZenvaVex.Forms.SettingsGui.Invoices
 		/// </summary>
 		public void Save()
 		{
+			if (!_initialized) return;
+
 			if (_radioBasicSalaryWithoutExperience.Checked) UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting("OfficeDisbursementsCompensationMethod", (int)UriosCommon.BusinessLayer.Configuration.DisbursementsCompensationMethod.BasicSalaryWithoutProductivityAndClientsCirculation);
 			else if (_radioRequestedSalaryWithExperience.Checked) UriosCommon.BusinessLayer.Configuration.Instance.SetOfficeSetting("OfficeDisbursementsCompensationMethod", (int)UriosCommon.BusinessLayer.Configuration.DisbursementsCompensationMethod.RequestedSalaryWithProductivityAndClientsCirculation);
 
