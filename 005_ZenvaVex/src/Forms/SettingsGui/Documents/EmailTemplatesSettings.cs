@@ -97,6 +97,8 @@ namespace ZenvaVex.Forms.SettingsGui.Documents
         /// </summary>
         public void Validate(DataValidation validation)
         {
+            if (!_initialized)
+                return;
             if (_radioWithTemplateEmail.Checked && string.IsNullOrEmpty(_textTemplate.Text))
                 validation.AddMessage("Geen sjabloon geselecteerd.", DataValidationEnumeration.Error);
             if (_radioWithTemplateEmail.Checked && !string.IsNullOrEmpty(_textTemplate.Text) && !Directory.Exists(_textTemplate.Text))
