@@ -228,7 +228,7 @@ namespace ZenvaVex
 
             var extra = new ToolStripMenuItem("&Extra");
             extra.DropDownItems.Add(new ToolStripMenuItem("&Rapportages, exporteren en importeren...", Properties.Resources.table, (sender, e) => new ReportWizard().StartWizard()));
-            extra.DropDownItems.Add(new ToolStripMenuItem("&Instellingen...", Properties.Resources.table_gear, (sender, e) => new Forms.SettingsGui.SettingsForm().ShowDialog(this)));
+            extra.DropDownItems.Add(new ToolStripMenuItem("&Instellingen...", Properties.Resources.table_gear, (sender, e) => { using (var settings = new Forms.SettingsGui.SettingsForm()) settings.ShowDialog(this); }));
             extra.DropDownItems.Add(new ToolStripMenuItem("&Herinneringen maken...", null, (sender, e) => Commands.ReminderCommands.CreateReminders()));
             extra.DropDownItems.Add(new ToolStripMenuItem("&Derdengelden invoeren...", null, (sender, e) => new Forms.ThirdPartyPaymentGui.EnterThirdPartyPayment().Show()));
             _menu.Items.Add(extra);
