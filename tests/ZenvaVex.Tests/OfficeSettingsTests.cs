@@ -99,6 +99,29 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void ArrowKeysInTheSettingsTreeOpenTheNextPages()
+        {
+            MainForm.Instance.Employee = null;
+            using (var settings = new SettingsForm())
+            {
+                settings.Show();
+                Application.DoEvents();
+                TreeView tree = settings.Controls.OfType<TreeView>().Single();
+                MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+                // Three presses of the down arrow, quicker than the pages paint: the tree goes to the third item of the office group.
+                for (int i = 0; i < 3; i++)
+                {
+                    wndProc.Invoke(tree, new object[] { Message.Create(tree.Handle, 0x100, (IntPtr)0x28, IntPtr.Zero) }); // WM_KEYDOWN, VK_DOWN
+                    wndProc.Invoke(tree, new object[] { Message.Create(tree.Handle, 0x101, (IntPtr)0x28, IntPtr.Zero) }); // WM_KEYUP
+                }
+                TreeNode item = tree.Nodes[0].Nodes[2];
+                Assert.Same(item, tree.SelectedNode);
+                UriosControl page = ((ISettingPanel)item.Tag).Panel;
+                Assert.True(page.Parent == settings && page.Visible);
+            }
+        }
+
+        [Fact]
         public void ReminderTermSavedByItsPageIsReadBackByConfiguration()
         {
             var page = Shown(new ReminderCostsSettings());
