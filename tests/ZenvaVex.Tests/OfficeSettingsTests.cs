@@ -17,6 +17,7 @@ using Xunit;
 using ZenvaVex.Forms.EmployeeGui;
 using ZenvaVex.Forms.RoleGui;
 using ZenvaVex.Forms.SettingsGui;
+using ZenvaVex.Forms.SettingsGui.Documents;
 using ZenvaVex.Forms.SettingsGui.OfficeSettings;
 using ZenvaVex.Forms.SettingsGui.Reminders;
 using ZenvaVex.Forms.TagGui;
@@ -118,6 +119,20 @@ namespace ZenvaVex.Tests
                 Assert.Same(item, tree.SelectedNode);
                 UriosControl page = ((ISettingPanel)item.Tag).Panel;
                 Assert.True(page.Parent == settings && page.Visible);
+            }
+        }
+
+        [Fact]
+        public void EmailSubjectTypedOnItsPageOutlivesARepaint()
+        {
+            var page = new EmailTemplatesSettings();
+            using (Screens.Host(page))
+            {
+                var subject = Screens.Field<FlatTextBox>(page, "_textSubject");
+                subject.Text = "[DOSSIERNUMMER] brief";
+                page.Refresh();
+                Application.DoEvents();
+                Assert.Equal("[DOSSIERNUMMER] brief", subject.Text);
             }
         }
 
