@@ -741,10 +741,16 @@ namespace ZenvaVex.Tabs
 
 				if (result != DialogResult.Yes) return;
 
-				// Bulk delete deletes by id, one row at a time, after a single confirmation.
+				// Bulk delete deletes by id, one row at a time, after a single confirmation; a line
+				// the single delete's validation refuses (a billed one) is shown and kept.
 				foreach (var id in listOfActivityIds)
 				{
-					Activity.Delete(id);
+					var activity = new Activity(id);
+					var validation = activity.DeleteValidation();
+					if (validation.Validation == Norlania.BusinessLogic.DataValidationEnumeration.Error)
+						validation.ShowMessages();
+					else
+						activity.Delete();
 				}
 			}
 		}
