@@ -177,7 +177,9 @@ namespace ZenvaVex.GridControls
       switch (e.Action)
       {
         case DataChangedEventArgs.DataAction.Insert:
-          // An insert is added only when the filter would list it, as Requery does.
+        case DataChangedEventArgs.DataAction.Update:
+          // An insert or update (which adds a row not yet shown) is shown only when the filter
+          // would list it, as Requery does.
           {
             FinalInvoiceList insertList = new FinalInvoiceList();
             insertList.ReadList(_filter);
@@ -185,14 +187,11 @@ namespace ZenvaVex.GridControls
             {
               if (listed.Id == e.Id)
               {
-                AddRow(CreateRow(invoice));
+                UpdateRow(CreateRow(invoice));
                 break;
               }
             }
           }
-          break;
-        case DataChangedEventArgs.DataAction.Update:
-          UpdateRow(CreateRow(invoice));
           break;
         case DataChangedEventArgs.DataAction.Delete:
           DeleteRow(e.Id);
