@@ -75,9 +75,9 @@ namespace ZenvaVex.GridControls
 
       MaxTextLinesPerRow = 1;
 
-      // The grid subscribes to invoice changes so rows stay current; the handler is never
-      // unsubscribed in this class.
+      // The grid subscribes to invoice changes so rows stay current, until it is disposed.
       DataChangedEventListener.Instance.InvoiceChanged += OnInvoiceChanged;
+      Disposed += (s, e) => DataChangedEventListener.Instance.InvoiceChanged -= OnInvoiceChanged;
 
       _filter = new InvoiceFilter();
       _filter.FromDate = fromDate;
