@@ -50,6 +50,7 @@ namespace ZenvaVex.GridControls
 			MaxTextLinesPerRow = 1;
 
 			DataChangedEventListener.Instance.InvoiceChanged += OnInvoiceChanged;
+			Disposed += (s, e) => DataChangedEventListener.Instance.InvoiceChanged -= OnInvoiceChanged;
 
             // The filter is built once here, so a change in permissions takes effect only when a
             // new grid is created. The Filter property and the export headline both reuse it.
