@@ -42,6 +42,7 @@ namespace ZenvaVex.GridControls
             MaxTextLinesPerRow = 1;
 
             DataChangedEventListener.Instance.ReminderChanged += OnReminderChanged;
+            Disposed += (s, e) => DataChangedEventListener.Instance.ReminderChanged -= OnReminderChanged;
 
             Requery();
         }
