@@ -42,8 +42,9 @@ namespace ZenvaVex.GridControls
       var defaultTypeColumn = new NorlaniaGridColumn("Soort", base.DpiAwareX(70));
       _columnDefaultType = base.AddColumn(defaultTypeColumn);
 
-      DataChangedEventListener.Instance.DeadlineAbbreviationChanged +=
-        delegate(object sender, DataChangedEventArgs e) { Requery(); };
+      DataChangedEventHandler onChanged = delegate(object sender, DataChangedEventArgs e) { Requery(); };
+      DataChangedEventListener.Instance.DeadlineAbbreviationChanged += onChanged;
+      Disposed += (s, e) => DataChangedEventListener.Instance.DeadlineAbbreviationChanged -= onChanged;
 
       Requery();
 
