@@ -30,7 +30,9 @@ namespace ZenvaVex.GridControls
             _columnDescription = AddColumn("Omschrijving", DpiAwareX(150));
             _columns[_columnDescription].WidthType = NorlaniaGridColumn.ColumnWidthType.Fill;
             // Every change notification reloads both the rows and the lookup dictionary.
-            DataChangedEventListener.Instance.DisbursementAbbreviationChanged += (sender, e) => Requery();
+            DataChangedEventHandler onChanged = (sender, e) => Requery();
+            DataChangedEventListener.Instance.DisbursementAbbreviationChanged += onChanged;
+            Disposed += (s, e) => DataChangedEventListener.Instance.DisbursementAbbreviationChanged -= onChanged;
             Requery();
         }
 
