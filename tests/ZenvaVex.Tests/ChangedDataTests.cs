@@ -204,6 +204,29 @@ namespace ZenvaVex.Tests
             }
         }
 
+        /// <summary>The concept invoices list ("Concept declaraties beheren") drops a concept once it is made final.</summary>
+        [Fact]
+        public void TheConceptInvoicesListDropsAConceptOnceItIsMadeFinal()
+        {
+            Screens.UseContainer();
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Conceptklant" };
+            client.Save();
+            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today, PayWithinDays = 14 };
+            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+            concept.Save();
+
+            var grid = new ConceptInvoiceGrid();
+            using (Host(grid))
+            {
+                Func<List<Guid>> listed = () => Field<List<NorlaniaGridRow>>(grid, "_allRows").Select(row => row.Id).ToList();
+                Assert.Contains(concept.Id, listed());
+
+                Assert.True(InvoiceCommands.Finalize(Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id)), null));
+                Application.DoEvents();
+                Assert.DoesNotContain(concept.Id, listed());
+            }
+        }
+
         /// <summary>The cockpit's "Open voor eerste herinnering" count once its figures are read again (within five seconds).</summary>
         private static int FirstReminderCount(OpenInvoices cockpit, int before)
         {

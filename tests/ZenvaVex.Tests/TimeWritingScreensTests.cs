@@ -227,6 +227,46 @@ namespace ZenvaVex.Tests
             }
         }
 
+        /// <summary>"Verschot verwijderen" on two selected lines, answered Yes: the open line is deleted, the billed one is kept.</summary>
+        [Fact]
+        public void DeletingSeveralDisbursementsKeepsTheBilledOne()
+        {
+            var open = new Disbursement { CaseId = _case.Id, Date = new DateTime(2024, 4, 1), Description = "Uittreksel", Amount = 10M };
+            open.Save();
+            var billed = new Disbursement { CaseId = _case.Id, Date = new DateTime(2024, 4, 2), Description = "Deurwaarder", Amount = 90M, PercentageIsBilled = 1M };
+            billed.Save();
+
+            var tab = new DisbursementsTab();
+            using (Host(tab))
+            {
+                All(tab).OfType<CaseFilterLink>().Single().SetFilterState(_case.Id.ToString());
+                All(tab).OfType<IsBilledFilterLink>().Single().SetFilterState(((int)NoPartialYes.All).ToString());
+                var grid = Field<UriosListView>(tab, "_newGrid");
+                object listView = Field<object>(grid, "_listView");
+                listView.GetType().GetMethod("SelectObjects").Invoke(listView, new object[] { grid.GetVisibleLines<Ixmemex.DataModels.DisbursementModels.DisbursementGridLineDataModel>() });
+                Application.DoEvents();
+                Assert.Equal(2, grid.GetSelectedRowIds().Count);
+
+                using (var timer = new Timer { Interval = 100 })
+                {
+                    timer.Tick += (sender, e) =>
+                    {
+                        foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                        {
+                            modal.DialogResult = DialogResult.Yes;
+                            modal.Close();
+                        }
+                    };
+                    timer.Start();
+                    typeof(DisbursementsTab).GetMethod("OnDeleteDisbursement", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tab, new object[] { null, EventArgs.Empty });
+                }
+            }
+
+            var disbursements = new UriosCommon.BusinessLayer.Entities.Lists.DisbursementList();
+            disbursements.ReadList(new DisbursementFilter { CaseId = _case.Id, IsBilled = NoPartialYes.All });
+            Assert.Equal(new[] { billed.Id }, disbursements.Select(d => d.Id).ToArray());
+        }
+
         [Fact]
         public void TheAgendaTabsFiltersNarrowItsGrid()
         {
