@@ -231,6 +231,30 @@ namespace ZenvaVex.Tests
             }
         }
 
+        /// <summary>The export's list of last month's invoices, left open while invoices of today are made final (one saved as concept first, one not): neither is added to it, so neither is ticked for export.</summary>
+        [Fact]
+        public void InvoicesMadeFinalOutsideTheExportPeriodAreNotAddedToItsList()
+        {
+            DateTime lastMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            var grid = new GridControls.ExportInvoiceGrid(lastMonth, lastMonth.AddMonths(1).AddDays(-1), Guid.Empty);
+            using (Host(grid))
+            {
+                var saved = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today, PayWithinDays = 14 };
+                saved.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+                saved.Save();
+                var unsaved = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today, PayWithinDays = 14 };
+                unsaved.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 200M, 0.21M, 0M);
+
+                Assert.True(Commands.InvoiceCommands.Finalize(Invoice.CreateFinalInvoice(new ConceptInvoice(saved.Id)), null));
+                Assert.True(Commands.InvoiceCommands.Finalize(Invoice.CreateFinalInvoice(unsaved), null));
+                Application.DoEvents();
+
+                Assert.False(new FinalInvoice(saved.Id).IsConcept);
+                Assert.False(new FinalInvoice(unsaved.Id).IsConcept);
+                Assert.DoesNotContain(grid.GetCheckedRowIds(), id => id == saved.Id || id == unsaved.Id);
+            }
+        }
+
         /// <summary>
         /// Relaties: "Exporteer als vCard" of a person and of an organisation's contact person (N: surname with its prefix;
         /// given name; initials as additional names), and "Exporteer naar Excel" for a mailing, which gives a line for each
