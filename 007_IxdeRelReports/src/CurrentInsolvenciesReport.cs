@@ -90,8 +90,8 @@ namespace IxdeRel.Reports
 				statement.AddField("CasesBoedelActief");
 
 				// Correlated subquery on CasesGUID. It takes the latest RecofaReportsEndDate,
-				// sorting descending with Top 1. Records whose end date equals the report date are
-				// excluded through the Unequal comparer.
+				// sorting descending with Top 1. Records whose end date is on or after the report
+				// date are excluded.
 				using (var dateSelect = DataCommandFactory.Instance.GetSelectDataCommand())
 				{
 					dateSelect.TableName = "RecofaReports";
@@ -99,15 +99,14 @@ namespace IxdeRel.Reports
 					dateSelect.AddField("RecofaReportsEndDate");
 					dateSelect.Where.AddWhere("RecofaReportsCaseGUID=CasesGUID");
 					dateSelect.Where.AddWhere("RecofaReportsIsDeleted", false);
-					dateSelect.Where.AddWhere("RecofaReportsEndDate", ReportDate.TypedAnswer, DbFieldComparer.Unequal);
+					dateSelect.Where.AddWhere("RecofaReportsEndDate", ReportDate.TypedAnswer, DbFieldComparer.Smaller);
 					dateSelect.AddOrderByField("RecofaReportsEndDate", false);
 
 					statement.AddFieldAs(dateSelect.CommandText, "DateLastReport");
 				}
 
-				// Sums of paid invoices and of retainer requests are correlated per case. The
-				// report date is excluded with the same Unequal comparer as the other date filters
-				// in this query.
+				// Sums of paid invoices and of retainer requests are correlated per case. Only
+				// records dated before the report date are summed.
 				using (var calcSelect = DataCommandFactory.Instance.GetSelectDataCommand())
 				{
 					calcSelect.TableName = "Invoices";
@@ -115,7 +114,7 @@ namespace IxdeRel.Reports
 					calcSelect.Where.AddWhere("InvoicesCaseGUID=CasesGUID");
 					calcSelect.Where.AddWhere("InvoicesIsDeleted", false);
 					calcSelect.Where.AddWhere("InvoicesIsConcept", false);
-					calcSelect.Where.AddWhere("InvoicesDate", ReportDate.TypedAnswer, DbFieldComparer.Unequal);
+					calcSelect.Where.AddWhere("InvoicesDate", ReportDate.TypedAnswer, DbFieldComparer.Smaller);
 
 					statement.AddFieldAs(calcSelect.CommandText, "SumOfInvoicesTotal");
 				}
@@ -126,7 +125,7 @@ namespace IxdeRel.Reports
 					calcSelect.AddSum("RecofaRetainerRequestsTotalAmount");
 					calcSelect.Where.AddWhere("RecofaRetainerRequestsCaseGUID=CasesGUID");
 					calcSelect.Where.AddWhere("RecofaRetainerRequestsIsDeleted", false);
-					calcSelect.Where.AddWhere("RecofaRetainerRequestsDate", ReportDate.TypedAnswer, DbFieldComparer.Unequal);
+					calcSelect.Where.AddWhere("RecofaRetainerRequestsDate", ReportDate.TypedAnswer, DbFieldComparer.Smaller);
 
 					statement.AddFieldAs(calcSelect.CommandText, "SumOfRequestsTotalAmount");
 				}
