@@ -165,7 +165,9 @@ namespace IxdeRel.Reports
         // The hours filter sums the legal-aid time of the whole case, so a group below the
         // minimum is kept when the case as a whole reaches it.
         durationCommand.Having.AddWhere( $"(SELECT SUM(caseActivities.ActivitiesDuration) FROM ({proDeoActivitiesCommand.CommandText}) AS caseActivities WHERE caseActivities.ActivitiesCaseGUID=proDeoActivities.ActivitiesCaseGUID) >= {MinimumWorkedHours.TypedAnswer * 60}" );
-        durationCommand.Having.AddWhere( "MAX(ActivitiesDate)>=" + DataCommandFactory.Instance.ConvertToSqlValue( StartDate.TypedAnswer, true ) );
+        // The date filter likewise takes the last legal-aid entry of the whole case, so a group whose
+        // entries all lie before the start date is kept when the case runs on after it.
+        durationCommand.Having.AddWhere( $"(SELECT MAX(caseActivities.ActivitiesDate) FROM ({proDeoActivitiesCommand.CommandText}) AS caseActivities WHERE caseActivities.ActivitiesCaseGUID=proDeoActivities.ActivitiesCaseGUID)>=" + DataCommandFactory.Instance.ConvertToSqlValue( StartDate.TypedAnswer, true ) );
 
         durationCommand.Execute();
         while ( durationCommand.Read() )
