@@ -36,8 +36,14 @@ namespace ZenvaVex.GridControls
             _columns[_columnCategoryName].WidthType = NorlaniaGridColumn.ColumnWidthType.Variable;
 
             // Each change to case categories rebuilds the grid and the dictionary completely.
-            DataChangedEventListener.Instance.CaseCategoryChanged += (s, e) => { Requery(); };
+            DataChangedEventListener.Instance.CaseCategoryChanged += OnCaseCategoryChanged;
+            Disposed += (s, e) => DataChangedEventListener.Instance.CaseCategoryChanged -= OnCaseCategoryChanged;
 
+            Requery();
+        }
+
+        private void OnCaseCategoryChanged(object sender, DataChangedEventArgs e)
+        {
             Requery();
         }
 
