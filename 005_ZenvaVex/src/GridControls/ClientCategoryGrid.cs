@@ -31,8 +31,14 @@ namespace ZenvaVex.GridControls
             _columns[_columnCategoryName].WidthType = NorlaniaGridColumn.ColumnWidthType.Variable;
 
             // Each change to client categories rebuilds the grid and the dictionary completely.
-            DataChangedEventListener.Instance.ClientCategoryChanged += (s, e) => { Requery(); };
+            DataChangedEventListener.Instance.ClientCategoryChanged += OnClientCategoryChanged;
+            Disposed += (s, e) => DataChangedEventListener.Instance.ClientCategoryChanged -= OnClientCategoryChanged;
 
+            Requery();
+        }
+
+        private void OnClientCategoryChanged(object sender, DataChangedEventArgs e)
+        {
             Requery();
         }
 
