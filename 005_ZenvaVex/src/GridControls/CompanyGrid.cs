@@ -34,14 +34,20 @@ namespace ZenvaVex.GridControls
             _columnBankAccount1 = AddColumn("Bank 1", _x100);
             _columnBankAccount2 = AddColumn("Bank 2", _x100);
 
-            // Subscribes to a singleton with a lambda that keeps this grid alive as long as the
-            // listener; every company change reloads all rows.
-            DataChangedEventListener.Instance.CompanyChanged += (sender, args) => Requery();
+            // Subscribes to a singleton until this grid is disposed; every company change reloads
+            // all rows.
+            DataChangedEventListener.Instance.CompanyChanged += OnCompanyChanged;
+            Disposed += (sender, args) => DataChangedEventListener.Instance.CompanyChanged -= OnCompanyChanged;
             
             Requery();
             // Column 0 is _columnCode, the first column added, so the initial order is by code
             // ascending; reordering the AddColumn calls changes this sort.
             Sort(0, true);
+        }
+
+        private void OnCompanyChanged(object sender, DataChangedEventArgs args)
+        {
+            Requery();
         }
         
         public void Requery()
