@@ -25,7 +25,13 @@ namespace ZenvaVex.GridControls
       _columnEmail = AddColumn("E-mail", DpiAwareX(150));
       _columnRights = AddColumn("Rechten", DpiAwareX(150));
       _columnActive = AddColumn("Actief", DpiAwareX(50));
-      DataChangedEventListener.Instance.EmployeeChanged += delegate(object sender, DataChangedEventArgs e) { Requery(); };
+      DataChangedEventListener.Instance.EmployeeChanged += OnEmployeeChanged;
+      Disposed += (sender, e) => DataChangedEventListener.Instance.EmployeeChanged -= OnEmployeeChanged;
+      Requery();
+    }
+
+    private void OnEmployeeChanged(object sender, DataChangedEventArgs e)
+    {
       Requery();
     }
 
