@@ -25,7 +25,13 @@ namespace ZenvaVex.GridControls
       _columnCode = AddColumn("Afkorting", DpiAwareX(75));
       _columnName = AddColumn("Naam", DpiAwareX(200));
       _columns[_columnName].WidthType = NorlaniaGridColumn.ColumnWidthType.Fill;
-      DataChangedEventListener.Instance.RoleChanged += delegate(object sender, DataChangedEventArgs e) { Requery(); };
+      DataChangedEventListener.Instance.RoleChanged += OnRoleChanged;
+      Disposed += (sender, e) => DataChangedEventListener.Instance.RoleChanged -= OnRoleChanged;
+      Requery();
+    }
+
+    private void OnRoleChanged(object sender, DataChangedEventArgs e)
+    {
       Requery();
     }
 
