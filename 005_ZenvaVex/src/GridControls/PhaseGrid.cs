@@ -27,11 +27,15 @@ namespace ZenvaVex.GridControls
       _columnName = base.AddColumn("Naam", base.DpiAwareX(200));
       _columns[_columnName].WidthType = NorlaniaGridColumn.ColumnWidthType.Fill;
 
-      // Subscribed with an anonymous delegate, so this grid stays attached to the listener and
-      // cannot unsubscribe.
-      DataChangedEventListener.Instance.PhaseChanged +=
-        delegate(object sender, DataChangedEventArgs e) { Requery(); };
+      // Subscribed until this grid is disposed.
+      DataChangedEventListener.Instance.PhaseChanged += OnPhaseChanged;
+      Disposed += (sender, e) => DataChangedEventListener.Instance.PhaseChanged -= OnPhaseChanged;
 
+      Requery();
+    }
+
+    private void OnPhaseChanged(object sender, DataChangedEventArgs e)
+    {
       Requery();
     }
 
