@@ -51,11 +51,15 @@ namespace ZenvaVex.GridControls
       _columns[_columnType].WidthType = NorlaniaGridColumn.ColumnWidthType.Border;
       _columns[_columnAvailableForCategories].WidthType = NorlaniaGridColumn.ColumnWidthType.Border;
 
-      // The handler is anonymous, so it cannot be unsubscribed and stays registered for the
-      // listener's lifetime.
-      DataChangedEventListener.Instance.ExtraFieldChanged +=
-        delegate (object sender, DataChangedEventArgs e) { Requery(_extraFieldFor); };
+      // The handler stays registered until this grid is disposed.
+      DataChangedEventListener.Instance.ExtraFieldChanged += OnExtraFieldChanged;
+      Disposed += (sender, e) => DataChangedEventListener.Instance.ExtraFieldChanged -= OnExtraFieldChanged;
 
+      Requery(_extraFieldFor);
+    }
+
+    private void OnExtraFieldChanged(object sender, DataChangedEventArgs e)
+    {
       Requery(_extraFieldFor);
     }
 
