@@ -45,10 +45,16 @@ namespace ZenvaVex.GridControls
             _columns[_columnUriosVersion].Comparer = VersionStringComparer.Instance;
             _columns[_columnUriosVersion].WidthType = NorlaniaGridColumn.ColumnWidthType.Proportional;
 
-            // Any log change reloads the whole grid; the handler is never removed, so it lives as
-            // long as the listener keeps this grid referenced.
-            DataChangedEventListener.Instance.LogChanged += (sender, e) => Requery();
+            // Any log change reloads the whole grid; the handler is removed when the grid is
+            // disposed.
+            DataChangedEventListener.Instance.LogChanged += OnLogChanged;
+            Disposed += (sender, e) => DataChangedEventListener.Instance.LogChanged -= OnLogChanged;
 
+            Requery();
+        }
+
+        private void OnLogChanged(object sender, DataChangedEventArgs e)
+        {
             Requery();
         }
 
