@@ -55,6 +55,7 @@ namespace ZenvaVex.Forms.EmployeeGui
 			// Add and edit happen in separate forms, so the grid only refreshes through this
 			// change event.
 			DataChangedEventListener.Instance.RecofaFactorsChanged += new DataChangedEventHandler(OnRecofaFactorsChanged);
+			Disposed += (sender, args) => DataChangedEventListener.Instance.RecofaFactorsChanged -= new DataChangedEventHandler(OnRecofaFactorsChanged);
 			_initialized = true;
 		}
 
