@@ -33,7 +33,13 @@ namespace ZenvaVex.Forms.EmployeeGui
 			_listDevices = new ListBox { Left = 0, Top = buttonAdd.Bottom, Width = _x400, Height = _y100 };
 			_listDevices.DoubleClick += (sender, e) => EditSelectedDevice();
 			Controls.AddRange(new Control[] { buttonAdd, buttonEdit, _listDevices });
-			UriosCommon.BusinessLayer.DataChangedEventListener.Instance.MobileDeviceChanged += (sender, e) => ShowDevices();
+			UriosCommon.BusinessLayer.DataChangedEventListener.Instance.MobileDeviceChanged += OnMobileDeviceChanged;
+			Disposed += (sender, e) => UriosCommon.BusinessLayer.DataChangedEventListener.Instance.MobileDeviceChanged -= OnMobileDeviceChanged;
+		}
+
+		private void OnMobileDeviceChanged(object sender, EventArgs e)
+		{
+			ShowDevices();
 		}
 
 		private void ShowDevices()
