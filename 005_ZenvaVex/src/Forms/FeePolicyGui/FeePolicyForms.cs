@@ -280,7 +280,9 @@ namespace ZenvaVex.Forms.FeePolicyGui
 				rateId => new HourRate(rateId).Delete()));
 			var costs = new OfficeCostsGrid { Name = "FeePolicyOfficeCostsGrid" };
 			costs.Requery(id);
-			UriosCommon.BusinessLayer.DataChangedEventListener.Instance.OfficeCostsChanged += (sender, e) => costs.Requery(id);
+			Norlania.DataAccess.AbstractClasses.DataChangedEventHandler onOfficeCostsChanged = (sender, e) => costs.Requery(id);
+			UriosCommon.BusinessLayer.DataChangedEventListener.Instance.OfficeCostsChanged += onOfficeCostsChanged;
+			_editForm.Disposed += (sender, e) => UriosCommon.BusinessLayer.DataChangedEventListener.Instance.OfficeCostsChanged -= onOfficeCostsChanged;
 			_editForm.AddTab("Kantoorkosten", new GridTabPanel(costs, () => new AddOfficeCostsPercentages(id).Show(),
 				costsId => new EditOfficeCostsPercentage(costsId).Show(), OfficeCostsPercentage.Delete));
 			_editForm.FormClosed += (sender, e) =>
