@@ -56,7 +56,7 @@ namespace ZenvaVex.Tabs
       // method there and returns at once without waiting.
       if (this._summaryGroup.InvokeRequired)
       {
-        this._summaryGroup.BeginInvoke((Delegate) new MethodInvoker(this.RenderSummary));
+        this._summaryGroup.BeginInvoke(new MethodInvoker(this.RenderSummary));
       }
       else
       {
@@ -128,7 +128,7 @@ namespace ZenvaVex.Tabs
       {
         // The explicit cast in the foreach assumes every relationship is a
         // Case.ClientRelationship; any other implementation throws InvalidCastException here.
-        foreach (Case.ClientRelationship clientRelationship in (IEnumerable<IClientRelationship>) allPartyRelationships)
+        foreach (Case.ClientRelationship clientRelationship in allPartyRelationships)
         {
           if (this._renderSummaryWorker.CancellationPending)
             return;
@@ -154,16 +154,15 @@ namespace ZenvaVex.Tabs
           LinkLabel clientLabel = new LinkLabel();
           clientLabel.Text = text;
           // The tag holds the client id so the click handler can open that client's editor.
-          clientLabel.Tag = (object) clientRelationship.Relationship.ClientId;
+          clientLabel.Tag = clientRelationship.Relationship.ClientId;
           clientLabel.Click += new EventHandler(this.OnEditClientClick);
-          this._summaryGroup.AddControl((Control) clientLabel);
+          this._summaryGroup.AddControl(clientLabel);
           // Unbilled time for a party is shown only for parties with a share above zero and only
           // to users allowed to see time data.
           if (clientRelationship.Relationship.Percentage > 0.0M && (MainForm.Instance.CurrentUserPermissions == LawyerPermission.FullyAllowed || MainForm.Instance.CurrentUserPermissions == LawyerPermission.OnlyOwnCases))
           {
-            int num = SumQueries.SumNonBilledActivities(clientRelationship.Relationship.ClientId, c.Id);
-            string str = "Te declareren: " + GlobalMethods.FormatDuration(num) + " uur";
-            this._summaryGroup.AddLabel(str);
+            int nonBilledMinutes = SumQueries.SumNonBilledActivities(clientRelationship.Relationship.ClientId, c.Id);
+            this._summaryGroup.AddLabel("Te declareren: " + GlobalMethods.FormatDuration(nonBilledMinutes) + " uur");
           }
         }
       }
@@ -181,56 +180,56 @@ namespace ZenvaVex.Tabs
       if (c.FirstActivity != Activity.Undefined)
       {
         LinkLabel linkLabel = new LinkLabel();
-        linkLabel.Text = "Eerste tijdregel: " + ((ActivityOrDisbursement<ActivityClient>) c.FirstActivity).Date.ToShortDateString();
-        linkLabel.Tag = (object) ((ActivityOrDisbursement<ActivityClient>) c.FirstActivity).Id;
+        linkLabel.Text = "Eerste tijdregel: " + c.FirstActivity.Date.ToShortDateString();
+        linkLabel.Tag = c.FirstActivity.Id;
         linkLabel.Click += new EventHandler(this.OnShowActivityClick);
-        this._summaryGroup.AddControl((Control) linkLabel);
+        this._summaryGroup.AddControl(linkLabel);
       }
       if (c.LastActivity != Activity.Undefined)
       {
         LinkLabel linkLabel = new LinkLabel();
-        linkLabel.Text = "Laatste tijdregel: " + ((ActivityOrDisbursement<ActivityClient>) c.LastActivity).Date.ToShortDateString();
-        linkLabel.Tag = (object) ((ActivityOrDisbursement<ActivityClient>) c.LastActivity).Id;
+        linkLabel.Text = "Laatste tijdregel: " + c.LastActivity.Date.ToShortDateString();
+        linkLabel.Tag = c.LastActivity.Id;
         linkLabel.Click += new EventHandler(this.OnShowActivityClick);
-        this._summaryGroup.AddControl((Control) linkLabel);
+        this._summaryGroup.AddControl(linkLabel);
       }
-      LinkLabel linkLabel1 = new LinkLabel();
-      linkLabel1.Text = "Totaal tijd: " + GlobalMethods.FormatDuration(c.CalculateTotalTime()) + " uur";
+      LinkLabel totalTimeLink = new LinkLabel();
+      totalTimeLink.Text = "Totaal tijd: " + GlobalMethods.FormatDuration(c.CalculateTotalTime()) + " uur";
       // Undefined as the billed state shows all entries; No limits the opened tab to unbilled
       // ones.
-      linkLabel1.Tag = (object) new CaseGuidAndIsBilled(c.Id, NoPartialYes.Undefined);
-      linkLabel1.Click += new EventHandler(this.OnShowActivitiesClick);
+      totalTimeLink.Tag = new CaseGuidAndIsBilled(c.Id, NoPartialYes.Undefined);
+      totalTimeLink.Click += new EventHandler(this.OnShowActivitiesClick);
       // An empty client id sums unbilled time over all parties of the case, unlike the per-party
       // sum in SummaryClients.
-      int num = SumQueries.SumNonBilledActivities(Guid.Empty, c.Id);
-      LinkLabel linkLabel2 = new LinkLabel();
-      linkLabel2.Text = "Te declareren tijd: " + GlobalMethods.FormatDuration(num) + " uur";
-      linkLabel2.Tag = (object) new CaseGuidAndIsBilled(c.Id, NoPartialYes.No);
-      linkLabel2.Click += new EventHandler(this.OnShowActivitiesClick);
-      LinkLabel linkLabel3 = new LinkLabel();
-      linkLabel3.Text = "Aantal verschotten: " + (object) c.CalculateAmountOfDisbursements();
-      linkLabel3.Tag = (object) new CaseGuidAndIsBilled(c.Id, NoPartialYes.Undefined);
-      linkLabel3.Click += new EventHandler(this.OnShowDisbursementsClick);
-      LinkLabel linkLabel4 = new LinkLabel();
-      linkLabel4.Text = "Te decl. verschotten: " + (object) c.CalculateAmountOfNonBilledDisbursements();
-      linkLabel4.Tag = (object) new CaseGuidAndIsBilled(c.Id, NoPartialYes.No);
-      linkLabel4.Click += new EventHandler(this.OnShowDisbursementsClick);
-      this._summaryGroup.AddControl((Control) linkLabel1);
-      this._summaryGroup.AddControl((Control) linkLabel2);
-      this._summaryGroup.AddControl((Control) linkLabel3);
-      this._summaryGroup.AddControl((Control) linkLabel4);
+      int nonBilledMinutes = SumQueries.SumNonBilledActivities(Guid.Empty, c.Id);
+      LinkLabel nonBilledTimeLink = new LinkLabel();
+      nonBilledTimeLink.Text = "Te declareren tijd: " + GlobalMethods.FormatDuration(nonBilledMinutes) + " uur";
+      nonBilledTimeLink.Tag = new CaseGuidAndIsBilled(c.Id, NoPartialYes.No);
+      nonBilledTimeLink.Click += new EventHandler(this.OnShowActivitiesClick);
+      LinkLabel disbursementsLink = new LinkLabel();
+      disbursementsLink.Text = "Aantal verschotten: " + c.CalculateAmountOfDisbursements();
+      disbursementsLink.Tag = new CaseGuidAndIsBilled(c.Id, NoPartialYes.Undefined);
+      disbursementsLink.Click += new EventHandler(this.OnShowDisbursementsClick);
+      LinkLabel nonBilledDisbursementsLink = new LinkLabel();
+      nonBilledDisbursementsLink.Text = "Te decl. verschotten: " + c.CalculateAmountOfNonBilledDisbursements();
+      nonBilledDisbursementsLink.Tag = new CaseGuidAndIsBilled(c.Id, NoPartialYes.No);
+      nonBilledDisbursementsLink.Click += new EventHandler(this.OnShowDisbursementsClick);
+      this._summaryGroup.AddControl(totalTimeLink);
+      this._summaryGroup.AddControl(nonBilledTimeLink);
+      this._summaryGroup.AddControl(disbursementsLink);
+      this._summaryGroup.AddControl(nonBilledDisbursementsLink);
       // The escrow balance appears only when the third-party payment module is on and the case
       // yields a balance; a null result hides the line.
       if (!Configuration.Instance.ModuleThirdPartyPaymentAdministration)
         return;
-      decimal? nullable = c.CalculateTotalEscrowAmount();
-      if (!nullable.HasValue)
+      decimal? escrowAmount = c.CalculateTotalEscrowAmount();
+      if (!escrowAmount.HasValue)
         return;
-      LinkLabel linkLabel5 = new LinkLabel();
-      linkLabel5.Text = "Saldo derdengeld: " + NorlaniaToStringConverter.MoneyToPrintableString(nullable.Value);
-      linkLabel5.Tag = (object) c.Id;
-      linkLabel5.Click += new EventHandler(this.OnShowEscrowAmountClick);
-      this._summaryGroup.AddControl((Control) linkLabel5);
+      LinkLabel escrowLink = new LinkLabel();
+      escrowLink.Text = "Saldo derdengeld: " + NorlaniaToStringConverter.MoneyToPrintableString(escrowAmount.Value);
+      escrowLink.Tag = c.Id;
+      escrowLink.Click += new EventHandler(this.OnShowEscrowAmountClick);
+      this._summaryGroup.AddControl(escrowLink);
     }
 
     private void SummaryRecofa(Case c)
@@ -245,31 +244,31 @@ namespace ZenvaVex.Tabs
       this._summaryGroup.AddLabel("Rechter-com.: " + c.RechterCommissaris);
       RecofaReportList recofaReportList = new RecofaReportList();
       recofaReportList.ReadByCaseId(c.Id);
-      if (((EntityList<RecofaReport>) recofaReportList).Count > 0)
+      if (recofaReportList.Count > 0)
       {
         this._summaryGroup.AddUnderlineLabel("Verslagen");
-        foreach (RecofaReport recofaReport in (EntityList<RecofaReport>) recofaReportList)
+        foreach (RecofaReport recofaReport in recofaReportList)
         {
           LinkLabel linkLabel = new LinkLabel();
-          linkLabel.Text = recofaReport.Number + ") " + recofaReport.BeginDate.ToShortDateString() + " t/m " + (object) recofaReport.EndDate.ToShortDateString();
-          linkLabel.Tag = (object) recofaReport.Id;
+          linkLabel.Text = recofaReport.Number + ") " + recofaReport.BeginDate.ToShortDateString() + " t/m " + recofaReport.EndDate.ToShortDateString();
+          linkLabel.Tag = recofaReport.Id;
           linkLabel.Click += new EventHandler(this.OnShowReportClick);
-          this._summaryGroup.AddControl((Control) linkLabel);
+          this._summaryGroup.AddControl(linkLabel);
         }
       }
-      RecofaRetainerRequestList byCaseId = new RecofaRetainerRequestList();
-      byCaseId.ReadByCaseId(c.Id);
+      RecofaRetainerRequestList retainerRequests = new RecofaRetainerRequestList();
+      retainerRequests.ReadByCaseId(c.Id);
       // With no retainer requests the method ends without a heading.
-      if (((EntityList<RecofaRetainerRequest>) byCaseId).Count <= 0)
+      if (retainerRequests.Count <= 0)
         return;
       this._summaryGroup.AddUnderlineLabel("Voorschotverzoeken");
-      foreach (RecofaRetainerRequest retainerRequest in (EntityList<RecofaRetainerRequest>) byCaseId)
+      foreach (RecofaRetainerRequest retainerRequest in retainerRequests)
       {
         LinkLabel linkLabel = new LinkLabel();
         linkLabel.Text = NorlaniaToStringConverter.DateToString(retainerRequest.Date) + " " + GlobalMethods.MoneyToPrintableStringWithCurrencySymbol(retainerRequest.TotalSalary);
-        linkLabel.Tag = (object) retainerRequest.Id;
+        linkLabel.Tag = retainerRequest.Id;
         linkLabel.Click += new EventHandler(this.OnShowRetainerRequestClick);
-        this._summaryGroup.AddControl((Control) linkLabel);
+        this._summaryGroup.AddControl(linkLabel);
       }
     }
 
@@ -280,33 +279,33 @@ namespace ZenvaVex.Tabs
       if (c == null || !c.HasMemos)
         return;
       this._summaryGroup.AddUnderlineLabel(Environment.NewLine + "Memo");
-      LinkLabel linkLabel = new LinkLabel();
-      linkLabel.Text = c.Memo;
-      linkLabel.Tag = (object) c.Id;
-      linkLabel.Click += new EventHandler(this.OnShowMemoClick);
-      this._summaryGroup.AddControl((Control) linkLabel);
+      LinkLabel memoLink = new LinkLabel();
+      memoLink.Text = c.Memo;
+      memoLink.Tag = c.Id;
+      memoLink.Click += new EventHandler(this.OnShowMemoClick);
+      this._summaryGroup.AddControl(memoLink);
       this._summaryGroup.AddEmptyLine();
       // Only activities whose memo has visible text are counted and listed.
-      IEnumerable<Activity> source = c.Activities.Where<Activity>((Func<Activity, bool>) (a => !string.IsNullOrWhiteSpace(a.Memo)));
-      int num1 = source.Count<Activity>();
-      if (num1 <= 0)
+      IEnumerable<Activity> activitiesWithMemo = c.Activities.Where(a => !string.IsNullOrWhiteSpace(a.Memo));
+      int memoCount = activitiesWithMemo.Count();
+      if (memoCount <= 0)
         return;
-      LinkLabel linkLabel1 = new LinkLabel();
-      linkLabel1.Text = string.Format("{0} tijdregelmemo's", (object) num1);
+      LinkLabel memoCountLink = new LinkLabel();
+      memoCountLink.Text = string.Format("{0} tijdregelmemo's", memoCount);
       // The tag holds the whole case, not its id, because the report needs the case object.
-      linkLabel1.Tag = (object) c;
-      linkLabel1.Click += new EventHandler(this.OnShowActivityMemosClick);
-      this._summaryGroup.AddControl((Control) linkLabel1);
+      memoCountLink.Tag = c;
+      memoCountLink.Click += new EventHandler(this.OnShowActivityMemosClick);
+      this._summaryGroup.AddControl(memoCountLink);
       this._summaryGroup.AddEmptyLine();
       // At most the five newest activity memos are listed in full; the count link above opens the
       // full report.
-      foreach (Activity activity in source.OrderByDescending<Activity, DateTime>((Func<Activity, DateTime>) (a => a.Date)).Take<Activity>(5))
+      foreach (Activity activity in activitiesWithMemo.OrderByDescending(a => a.Date).Take(5))
       {
-        LinkLabel linkLabel2 = new LinkLabel();
-        linkLabel2.Text = activity.Date.ToShortDutchDate() + " " + activity.Description;
-        linkLabel2.Tag = (object) activity.Id;
-        linkLabel2.Click += new EventHandler(this.OnShowActivityMemoClick);
-        this._summaryGroup.AddControl((Control) linkLabel2);
+        LinkLabel activityMemoLink = new LinkLabel();
+        activityMemoLink.Text = activity.Date.ToShortDutchDate() + " " + activity.Description;
+        activityMemoLink.Tag = activity.Id;
+        activityMemoLink.Click += new EventHandler(this.OnShowActivityMemoClick);
+        this._summaryGroup.AddControl(activityMemoLink);
         this._summaryGroup.AddLabel(activity.Memo);
         this._summaryGroup.AddEmptyLine();
       }
@@ -320,14 +319,14 @@ namespace ZenvaVex.Tabs
         return;
       IDictionary<ExtraField, string> extraFieldValues = c.ExtraFieldValues;
       this._summaryGroup.AddUnderlineLabel(Environment.NewLine + "Extra velden");
-      foreach (KeyValuePair<ExtraField, string> keyValuePair in ((IEnumerable<KeyValuePair<ExtraField, string>>) extraFieldValues).Where<KeyValuePair<ExtraField, string>>((Func<KeyValuePair<ExtraField, string>, bool>) (field =>
+      foreach (KeyValuePair<ExtraField, string> keyValuePair in extraFieldValues.Where(field =>
       {
         // A field with a category list shows only when that list contains this case's category id
         // as text; a field without categories applies to every category.
         if (!string.IsNullOrWhiteSpace(field.Key.Categories))
           return field.Key.Categories.Contains(c.CategoryId.ToString());
         return true;
-      })).OrderBy<KeyValuePair<ExtraField, string>, string>((Func<KeyValuePair<ExtraField, string>, string>) (extraField => extraField.Key.Name)))
+      }).OrderBy(extraField => extraField.Key.Name))
       {
         if (string.IsNullOrWhiteSpace(keyValuePair.Value))
           this._summaryGroup.AddLabel(keyValuePair.Key.Name + ": (leeg)");
@@ -341,41 +340,41 @@ namespace ZenvaVex.Tabs
       HourAlarmFilter hourAlarmFilter = new HourAlarmFilter();
       hourAlarmFilter.CaseId = c.Id;
       HourAlarmList hourAlarmList = new HourAlarmList();
-      hourAlarmList.ReadList((IDataFilter) hourAlarmFilter);
-      if (((EntityList<HourAlarm>) hourAlarmList).Count == 0)
+      hourAlarmList.ReadList(hourAlarmFilter);
+      if (hourAlarmList.Count == 0)
         return;
       this._summaryGroup.AddUnderlineLabel(Environment.NewLine + "Urenmelders");
-      foreach (HourAlarm hourAlarm in (EntityList<HourAlarm>) hourAlarmList)
+      foreach (HourAlarm hourAlarm in hourAlarmList)
       {
-        string str1 = string.Empty;
-        string str2 = string.Empty;
-        string str3 = string.Empty;
+        string limitText = string.Empty;
+        string startText = string.Empty;
+        string remainderText = string.Empty;
         // Hour alarms take precedence; the fee limit is used only when no hours are set, and an
         // alarm with neither shows empty lines.
         if (hourAlarm.Hours > 0.0M)
         {
-          str1 = hourAlarm.Hours.ToString("0.0") + " uur";
+          limitText = hourAlarm.Hours.ToString("0.0") + " uur";
           // Time is counted from the alarm's start date in minutes, hence the division by 60
           // below. For example, 10 hours set and 450 minutes logged gives "nog 2.5 uur".
-          int num = c.CalculateTotalTime(new DateTime?(hourAlarm.StartDate));
+          int minutes = c.CalculateTotalTime(hourAlarm.StartDate);
           // A negative remainder means the limit has been exceeded, shown as "gepasseerd" instead
           // of a number.
-          str3 = (double) hourAlarm.Hours - (double) num / 60.0 >= 0.0 ? "nog " + ((double) hourAlarm.Hours - (double) num / 60.0).ToString("0.0") + " uur" : "gepasseerd";
+          remainderText = (double) hourAlarm.Hours - (double) minutes / 60.0 >= 0.0 ? "nog " + ((double) hourAlarm.Hours - (double) minutes / 60.0).ToString("0.0") + " uur" : "gepasseerd";
         }
         else if (hourAlarm.Salary > 0.0M)
         {
           // Net fees are counted from the alarm's start date up to today.
-          decimal a = InvoiceLogic.CalculateNetSalaryForCase(hourAlarm.StartDate, DateTime.Today, c.Id);
-          str1 = hourAlarm.Salary.ToString("0.00") + " euro";
-          str3 = hourAlarm.Salary - a >= 0.0M ? "nog " + (hourAlarm.Salary - a).ToString("0.00") + " euro" : "gepasseerd";
+          decimal netSalary = InvoiceLogic.CalculateNetSalaryForCase(hourAlarm.StartDate, DateTime.Today, c.Id);
+          limitText = hourAlarm.Salary.ToString("0.00") + " euro";
+          remainderText = hourAlarm.Salary - netSalary >= 0.0M ? "nog " + (hourAlarm.Salary - netSalary).ToString("0.00") + " euro" : "gepasseerd";
         }
         // The start date is shown only when it is a valid date.
         if (hourAlarm.StartDate.ValidDate())
-          str2 = str2 + "vanaf " + hourAlarm.StartDate.ToShortDutchDate();
-        this._summaryGroup.AddLabel(str1 + " " + str2);
+          startText = startText + "vanaf " + hourAlarm.StartDate.ToShortDutchDate();
+        this._summaryGroup.AddLabel(limitText + " " + startText);
         if (!string.IsNullOrEmpty(hourAlarm.Message))
           this._summaryGroup.AddLabel(hourAlarm.Message.Trim());
-        this._summaryGroup.AddLabel(str3);
+        this._summaryGroup.AddLabel(remainderText);
       }
     }
 
@@ -384,18 +383,18 @@ namespace ZenvaVex.Tabs
       if (c == null)
         return;
       // Open to-dos are listed by date, then by start time within the same day.
-      IEnumerable<Deadline> source = c.OpenAgendaItems.OrderBy<Deadline, DateTime>((Func<Deadline, DateTime>) (item => item.Date)).ThenBy<Deadline, DateTime>((Func<Deadline, DateTime>) (item => item.StartTime));
-      if (!source.Any<Deadline>())
+      IEnumerable<Deadline> openItems = c.OpenAgendaItems.OrderBy(item => item.Date).ThenBy(item => item.StartTime);
+      if (!openItems.Any())
         return;
       this._summaryGroup.AddLabel(Environment.NewLine);
       this._summaryGroup.AddUnderlineLabel("Te doen");
-      foreach (Deadline deadline in source)
+      foreach (Deadline deadline in openItems)
       {
         LinkLabel linkLabel = new LinkLabel();
         linkLabel.Text = deadline.DateTimeAndDescription;
-        linkLabel.Tag = (object) deadline.Id;
+        linkLabel.Tag = deadline.Id;
         linkLabel.Click += new EventHandler(this.OnShowDeadlineClick);
-        this._summaryGroup.AddControl((Control) linkLabel);
+        this._summaryGroup.AddControl(linkLabel);
       }
     }
 
@@ -433,7 +432,7 @@ namespace ZenvaVex.Tabs
     {
       if (!(sender is LinkLabel linkLabel) || !(linkLabel.Tag is Case tag))
         return;
-      new ViewDocumentWindow((BaseReport) new ActivityMemosReport()
+      new ViewDocumentWindow(new ActivityMemosReport()
       {
         Case = tag
       }).ShowReport();
@@ -476,9 +475,9 @@ namespace ZenvaVex.Tabs
 
     private void OnShowDeadlineClick(object sender, EventArgs e)
     {
-      if (!(sender is Label))
+      if (!(sender is Label label))
         return;
-      DeadlineCommands.EditDeadline((Guid) ((Label) sender).Tag);
+      DeadlineCommands.EditDeadline((Guid) label.Tag);
     }
 
     public Guid CaseId
