@@ -256,33 +256,33 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 			}
 
 			if (this._invoiceOrReminder == null || this._textTo == null) return;
-			Email obj1 = this._invoiceOrReminder.Email;
+			Email customEmail = this._invoiceOrReminder.Email;
 			// This is null when the body is a plain FlatTextBox.
 			var wfhe = this._textBox as SpiceLogic.WinHTMLEditor.WinForm.WinFormHtmlEditor;
 			// An existing Email record means the user saved a custom message earlier, so that
 			// message is shown. Otherwise the panel shows the standard addresses, subject and
 			// body.
-			if (obj1 != null)
+			if (customEmail != null)
 			{
 				this._radioCustomEmail.Checked = true;
-				this._textTo.Text = obj1.To;
-				this._textCc.Text = obj1.CC;
-				this._textBcc.Text = obj1.BCC;
-				this._textSubject.Text = obj1.Subject;
-				this._textAttachment[0].Text = obj1.AttachmentOne;
-				this._textAttachment[1].Text = obj1.AttachmentTwo;
-				this._textAttachment[2].Text = obj1.AttachmentThree;
+				this._textTo.Text = customEmail.To;
+				this._textCc.Text = customEmail.CC;
+				this._textBcc.Text = customEmail.BCC;
+				this._textSubject.Text = customEmail.Subject;
+				this._textAttachment[0].Text = customEmail.AttachmentOne;
+				this._textAttachment[1].Text = customEmail.AttachmentTwo;
+				this._textAttachment[2].Text = customEmail.AttachmentThree;
 
 				// Whether the body is treated as HTML depends on the configured body, not on the
 				// stored Email's own format.
 				if (wfhe == null)
 				{
 					if (this._textBox != null)
-						this._textBox.Text = obj1.Body;
+						this._textBox.Text = customEmail.Body;
 				}
 				else if (wfhe != null)
 				{
-					wfhe.BodyHtml = obj1.Body;
+					wfhe.BodyHtml = customEmail.Body;
 				}
 			}
 			else
@@ -322,48 +322,48 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 											" object we read from.", "obj");
 			}
 
-			Email obj1 = this._invoiceOrReminder.Email;
+			Email customEmail = this._invoiceOrReminder.Email;
 			if (this._radioDefaultEmail.Checked)
 			{
-				if (obj1 != null)
+				if (customEmail != null)
 				{
-					obj1.Delete();
+					customEmail.Delete();
 				}
 			}
 			else
 			{
 				var wfhe = this._textBox as SpiceLogic.WinHTMLEditor.WinForm.WinFormHtmlEditor;
 
-				if (obj1 == null)
+				if (customEmail == null)
 				{
 					// Not yet available as Invoice property, create a new Email object
-					obj1 = new Email();
+					customEmail = new Email();
 				}
 
-				obj1.To = this._textTo.Text.Trim(' ', ',');
-				obj1.CC = this._textCc.Text.Trim(' ', ',');
-				obj1.BCC = this._textBcc.Text.Trim(' ', ',');
-				obj1.Subject = this._textSubject.Text.Trim();
+				customEmail.To = this._textTo.Text.Trim(' ', ',');
+				customEmail.CC = this._textCc.Text.Trim(' ', ',');
+				customEmail.BCC = this._textBcc.Text.Trim(' ', ',');
+				customEmail.Subject = this._textSubject.Text.Trim();
 
 				// The Email is linked to either the invoice or the reminder, depending on the
 				// object's runtime type.
 				if (this._invoiceOrReminder is ConceptInvoice)
 				{
-					obj1.InvoiceId = ((ConceptInvoice)this._invoiceOrReminder).Id;
+					customEmail.InvoiceId = ((ConceptInvoice)this._invoiceOrReminder).Id;
 				}
 				else if (this._invoiceOrReminder is Reminder)
 				{
-					obj1.ReminderId = ((Reminder)this._invoiceOrReminder).Id;
+					customEmail.ReminderId = ((Reminder)this._invoiceOrReminder).Id;
 				}
 
-				obj1.AttachmentOne = this._textAttachment[0].Text.Trim();
-				obj1.AttachmentTwo = this._textAttachment[1].Text.Trim();
-				obj1.AttachmentThree = this._textAttachment[2].Text.Trim();
+				customEmail.AttachmentOne = this._textAttachment[0].Text.Trim();
+				customEmail.AttachmentTwo = this._textAttachment[1].Text.Trim();
+				customEmail.AttachmentThree = this._textAttachment[2].Text.Trim();
 
 				if (wfhe == null)
 				{
-					obj1.Body = this._textBox.Text.Trim();
-					obj1.IsBodyHtml = false;
+					customEmail.Body = this._textBox.Text.Trim();
+					customEmail.IsBodyHtml = false;
 				}
 				else
 				{
@@ -373,14 +373,14 @@ namespace ZenvaVex.Forms.InvoiceGui.Edit
 					if (!string.IsNullOrEmpty(wfhe.BodyHtml))
 					{
 						wfhe.Content.EmbedLocalImagesAsBase64();
-						obj1.Body = wfhe.Content.GetBodyHtml(true);
+						customEmail.Body = wfhe.Content.GetBodyHtml(true);
 					}
-					obj1.IsBodyHtml = true;
+					customEmail.IsBodyHtml = true;
 				}
 
-				if (obj1.Validate().ShowMessages())
+				if (customEmail.Validate().ShowMessages())
 				{
-					obj1.Save();
+					customEmail.Save();
 				}
 			}
 		}
