@@ -177,11 +177,7 @@ namespace ZenvaVex.Tests
         public void TheInvoicesTabDropsAnInvoiceOnceItIsPaid()
         {
             Screens.UseContainer();
-            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Betaler" };
-            client.Save();
-            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today, PayWithinDays = 14 };
-            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
-            concept.Save();
+            DebetConceptInvoice concept = SavedConcept("Betaler", DateTime.Today);
             FinalInvoice invoice = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
             Assert.True(InvoiceCommands.Finalize(invoice, null));
 
@@ -209,11 +205,7 @@ namespace ZenvaVex.Tests
         public void TheConceptInvoicesListDropsAConceptOnceItIsMadeFinal()
         {
             Screens.UseContainer();
-            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Conceptklant" };
-            client.Save();
-            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today, PayWithinDays = 14 };
-            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
-            concept.Save();
+            DebetConceptInvoice concept = SavedConcept("Conceptklant", DateTime.Today);
 
             var grid = new ConceptInvoiceGrid();
             using (Host(grid))
@@ -228,6 +220,17 @@ namespace ZenvaVex.Tests
         }
 
         /// <summary>The cockpit's "Open voor eerste herinnering" count once its figures are read again (within five seconds).</summary>
+        /// <summary>A saved concept of 100 plus 21% VAT for a new relation with the given surname.</summary>
+        private static DebetConceptInvoice SavedConcept(string surname, DateTime date)
+        {
+            var client = new Client { Type = ClientType.PrivatePerson, Surname = surname };
+            client.Save();
+            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = date, PayWithinDays = 14 };
+            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+            concept.Save();
+            return concept;
+        }
+
         private static int FirstReminderCount(OpenInvoices cockpit, int before)
         {
             Label label = Field<Label>(cockpit, "_labelNumberOfInvoicesForFirstReminder");
@@ -242,11 +245,7 @@ namespace ZenvaVex.Tests
         public void TheCockpitNoLongerCountsAnInvoiceForAFirstReminderOnceThatReminderIsMade()
         {
             Screens.UseContainer();
-            var client = new Client { Type = ClientType.PrivatePerson, Surname = "Wanbetaler" };
-            client.Save();
-            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = DateTime.Today.AddDays(-60), PayWithinDays = 14 };
-            concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
-            concept.Save();
+            DebetConceptInvoice concept = SavedConcept("Wanbetaler", DateTime.Today.AddDays(-60));
             FinalInvoice invoice = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
             Assert.True(InvoiceCommands.Finalize(invoice, null));
 

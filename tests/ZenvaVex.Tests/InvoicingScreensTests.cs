@@ -74,6 +74,17 @@ namespace ZenvaVex.Tests
             return new InvoiceGenerator(session).CreateInvoices().Single();
         }
 
+        /// <summary>Final invoices of 100 plus 21% VAT for the test's relation, dated the given numbers of days from today.</summary>
+        private FinalInvoice[] FinalInvoicesDated(params int[] daysFromToday)
+        {
+            return daysFromToday.Select(days =>
+            {
+                var concept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today.AddDays(days), PayWithinDays = 14 };
+                concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
+                return MakeFinal(concept);
+            }).ToArray();
+        }
+
         private FinalInvoice MakeFinal(ConceptInvoice concept)
         {
             concept.Save();
@@ -335,12 +346,7 @@ namespace ZenvaVex.Tests
         [Fact]
         public void AmountsTabOfAConceptListsTheOpenInvoicesOfItsClient()
         {
-            var finals = new[] { -60, -45 }.Select(days =>
-            {
-                var concept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today.AddDays(days), PayWithinDays = 14 };
-                concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
-                return MakeFinal(concept);
-            }).ToList();
+            var finals = FinalInvoicesDated(-60, -45);
             new Payment { InvoiceId = finals[0].Id, Amount = finals[0].AmountToPay, Type = PaymentType.Received }.Save();
             var newConcept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today, PayWithinDays = 14 };
             newConcept.Save();
@@ -357,12 +363,7 @@ namespace ZenvaVex.Tests
         [Fact]
         public void RemindersAreGeneratedForTheOverdueInvoicesOfAClient()
         {
-            var overdue = new[] { -60, -45 }.Select(days =>
-            {
-                var concept = new DebetConceptInvoice { ClientId = _client.Id, Date = DateTime.Today.AddDays(days), PayWithinDays = 14 };
-                concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
-                return MakeFinal(concept);
-            }).ToList();
+            var overdue = FinalInvoicesDated(-60, -45);
 
             var session = new ReminderWizardSession();
             const uint firstReminderPage = 0x20000000u;

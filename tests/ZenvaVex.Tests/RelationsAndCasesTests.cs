@@ -86,8 +86,8 @@ namespace ZenvaVex.Tests
         private static object CallCaseCommand(string name, params object[] arguments) =>
             typeof(CaseCommands).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, arguments);
 
-        [Fact]
-        public void ANewRelationEnteredThroughTheWizardPanelsIsSaved()
+        /// <summary>Enters a private person with the given name through the new-relation wizard, fills its address step and saves; returns the relation as read back.</summary>
+        private static Client SaveRelationThroughWizard(string initials, string surname, Action<AddressPanel> fillAddresses)
         {
             var wizard = new OpenClientWizard();
             wizard.StartWizard();
@@ -97,18 +97,13 @@ namespace ZenvaVex.Tests
                 Application.DoEvents();
                 var namePanel = (ClientPanel)form.CurrentPanel;
                 Field<RadioButton>(namePanel, "_radioIsPrivatePerson").Checked = true;
-                Field<FlatTextBox>(namePanel, "_textClientInitials").Text = "P.";
-                Field<FlatTextBox>(namePanel, "_textClientSurname").Text = "Wolters";
+                Field<FlatTextBox>(namePanel, "_textClientInitials").Text = initials;
+                Field<FlatTextBox>(namePanel, "_textClientSurname").Text = surname;
 
                 form.FireNextClick();
                 var addressPanel = (AddressPanel)form.CurrentPanel;
                 Application.DoEvents();
-                ExtraAddressGroup billing = Field<ExtraAddressGroup>(addressPanel, "_billingAddressGroup");
-                FlatTextBox[] texts = All(billing).OfType<FlatTextBox>().ToArray();
-                texts[1].Text = "Oudegracht";
-                texts[2].Text = "12";
-                texts[3].Text = "3511 ab";
-                texts[4].Text = "Utrecht";
+                fillAddresses(addressPanel);
 
                 Answering(() => All(form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
             }
@@ -119,7 +114,22 @@ namespace ZenvaVex.Tests
 
             var clients = new ClientList();
             clients.ReadAll();
-            Client saved = clients.Single(c => c.Surname == "Wolters");
+            return new Client(clients.Single(c => c.Surname == surname).Id);
+        }
+
+        [Fact]
+        public void ANewRelationEnteredThroughTheWizardPanelsIsSaved()
+        {
+            Client saved = SaveRelationThroughWizard("P.", "Wolters", addressPanel =>
+            {
+                ExtraAddressGroup billing = Field<ExtraAddressGroup>(addressPanel, "_billingAddressGroup");
+                FlatTextBox[] texts = All(billing).OfType<FlatTextBox>().ToArray();
+                texts[1].Text = "Oudegracht";
+                texts[2].Text = "12";
+                texts[3].Text = "3511 ab";
+                texts[4].Text = "Utrecht";
+            });
+
             Assert.Equal(ClientType.PrivatePerson, saved.Type);
             Assert.Equal("Oudegracht", saved.StreetName);
             Assert.Equal("3511 AB", saved.PostalCode);
@@ -129,19 +139,8 @@ namespace ZenvaVex.Tests
         [Fact]
         public void AMailingAddressAddedAndRemovedAgainInTheWizardIsNotSaved()
         {
-            var wizard = new OpenClientWizard();
-            wizard.StartWizard();
-            WizardForm form = wizard.Form;
-            try
+            Client saved = SaveRelationThroughWizard("Z.", "Zuidema", addressPanel =>
             {
-                Application.DoEvents();
-                var namePanel = (ClientPanel)form.CurrentPanel;
-                Field<RadioButton>(namePanel, "_radioIsPrivatePerson").Checked = true;
-                Field<FlatTextBox>(namePanel, "_textClientSurname").Text = "Zuidema";
-
-                form.FireNextClick();
-                var addressPanel = (AddressPanel)form.CurrentPanel;
-                Application.DoEvents();
                 MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
                 click.Invoke(Field<LinkLabel>(addressPanel, "_linkAddNewMailingAddress"), new object[] { EventArgs.Empty });
                 ExtraAddressGroup mailing = All(addressPanel).OfType<ExtraAddressGroup>().Single(g => g.IsMailingAddress);
@@ -150,17 +149,8 @@ namespace ZenvaVex.Tests
                 texts[2].Text = "40";
                 texts[4].Text = "Zwolle";
                 click.Invoke(All(mailing).OfType<LinkLabel>().Single(l => l.Text == "Verwijder adres"), new object[] { EventArgs.Empty });
+            });
 
-                Answering(() => All(form).OfType<Button>().Single(b => b.Text.Trim() == "Opslaan").PerformClick());
-            }
-            finally
-            {
-                form.Dispose();
-            }
-
-            var clients = new ClientList();
-            clients.ReadAll();
-            Client saved = new Client(clients.Single(c => c.Surname == "Zuidema").Id);
             Assert.Empty(saved.GetAllExtraAddress());
         }
 
