@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Packaging;
 using System.Text;
+using System.Threading.Tasks;
 using CaldeMex.Docx;
 using Xunit;
 
@@ -73,6 +74,18 @@ namespace CaldeMex.Docx.Tests
 
             Assert.Contains("Jansen en Jansen", body);
             Assert.DoesNotContain("%NA", body);
+        }
+
+        [Fact]
+        public void FillsAFieldWhoseValueHoldsItsOwnPlaceholderOnce()
+        {
+            var data = new DocumentDataSource();
+            data["NAAM"] = "Jansen (%naam%)";
+
+            var render = Task.Run(() => BodyOf(DocumentRenderer.ProcessDocument(MakeTemplate("Beste %NAAM%."), data)));
+
+            Assert.True(render.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Contains("Beste Jansen (%naam%).", render.Result);
         }
     }
 }
