@@ -376,6 +376,43 @@ namespace ZenvaVex.Tests
         }
 
         [Fact]
+        public void ArchivingWithANumberInUseLeavesTheFolderTheTimeLinesAndThePhase()
+        {
+            Configuration settings = Configuration.Instance;
+            string root = Path.Combine(Path.GetTempPath(), "archiveren-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "archief"));
+            settings.SetOfficeSetting("LetterCaseBaseFolder", Path.Combine(root, "dossiers"));
+            settings.SetOfficeSetting("LetterCaseArchiveFolder", Path.Combine(root, "archief"));
+            settings.SetOfficeSetting("LetterCaseFolderTemplate", CaseLogic.PATTERN_CASENAME);
+            var c = new Case { Name = "Smits huur", EmployeeId = _employee.Id };
+            c.AddParty(NewClient("Smits").Id, 1m, Norlania.Library.DataTypes.Trivalent.False, 0);
+            CaseLogic.CreateNewCaseFolder(c);
+            c.Save();
+            var activity = new Activity { CaseId = c.Id, EmployeeId = _employee.Id, Duration = 30, Description = "bespreking" };
+            activity.Save();
+            var other = new Case { Name = "Smits koop", EmployeeId = _employee.Id };
+            other.Save();
+            Assert.True(NumberGenerator.Instance.ClaimArchiveNumber("DOOS-9", other.Id));
+
+            settings.SetOfficeSetting("CasesArchiveNumberMethod", (int)Configuration.NumberMethod.byUser);
+            try
+            {
+                // Yes to cancelling the open time lines and to the checks, then a number already in use.
+                Answering(() => CaseCommands.SetCasePhases(new List<Guid> { c.Id }, CasePhase.Archived), "DOOS-9");
+            }
+            finally
+            {
+                settings.SetOfficeSetting("CasesArchiveNumberMethod", (int)Configuration.NumberMethod.None);
+                settings.SetOfficeSetting("LetterCaseBaseFolder", string.Empty);
+            }
+            var read = new Case(c.Id);
+            Assert.Equal((int)CasePhase.Active, (int)read.CasePhase);
+            Assert.Equal(c.DocumentsFolder, read.DocumentsFolder);
+            Assert.True(Directory.Exists(c.DocumentsFolder));
+            Assert.False(new Activity(activity.Id).IsCanceled);
+        }
+
+        [Fact]
         public void MergingTwoRelationsKeepsOneWithTheOthersCases()
         {
             Client keep = NewClient("Vermeulen");

@@ -51,15 +51,11 @@ namespace ZenvaVex.Commands {
         }
 
         /// <summary>
-        /// Archiving needs an archive number first. If that step returns false, the phase stays
-        /// unchanged.
+        /// Archiving needs an archive number first; SetCasePhases settles it before the folder
+        /// moves.
         /// </summary>
         private static void ChangePhaseCase(Case c, int phase) {
             try {
-                if (phase == (int)CasePhase.Archive &&
-                    !SetArchiveNumber(c)) {
-                    return;
-                }
                 c.SetPhase(phase);
             }
             catch (UriosException urEx) {
@@ -82,8 +78,8 @@ namespace ZenvaVex.Commands {
             }
             if (Configuration.Instance.ArchiveNumberMethod == Configuration.NumberMethod.byUser) {
                 var questionForm = new InputBox { Question = "Geef het archiefnummer op voor dossier " + c.Name + "." };
-                // Cancelling the input box returns false, and ChangePhaseCase then leaves the
-                // phase unchanged.
+                // Cancelling the input box returns false, and SetCasePhases then leaves the
+                // folder and phase unchanged.
                 if (questionForm.ShowDialog() != DialogResult.OK) {
                     return false;
                 }
@@ -194,8 +190,7 @@ namespace ZenvaVex.Commands {
             var nonBilledActivities = ActivityLogic.GetListOfNonBilledActivitiesByCase(c.Id);
             if (nonBilledActivities.Count > 0) {
                 result.AddMessage($"In dossier {c.Name} zijn {nonBilledActivities.Count} tijdregels nog niet gedeclareerd.", DataValidationEnumeration.Yes);
-                // Cancelling happens right away, before the user confirms archiving through
-                // ShowMessages.
+                // SetCasePhases passes true only once the case is being archived.
                 if (isCancelOpenActivitiesOrDisbursement) {
                     CancelNonBilledItems<Activity>(nonBilledActivities);
                 }
@@ -258,8 +253,7 @@ namespace ZenvaVex.Commands {
 
             var cancelOpenActivitiesOrDisbursement = false;
             // Asked once for the whole batch, before any checks run. The answer applies to every
-            // selected case, and cancelling happens inside the checks, whether or not the user
-            // later confirms archiving.
+            // selected case; its open items are cancelled once that case is archived.
             if (phase == (int)CasePhase.Archive) {
                 var phaseConfirm = MessageBox.Show("Wilt u de niet gedeclareerde tijdregels en/of verschotten annuleren?", "Waarschuwing", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                 if (phaseConfirm == DialogResult.Yes) {
@@ -274,15 +268,23 @@ namespace ZenvaVex.Commands {
             foreach (Case c in caseList) {
                 DataValidation result = new DataValidation();
                 if (phase == (int)CasePhase.Archive) {
-                    CheckArchiveConditions(c, result, cancelOpenActivitiesOrDisbursement);
+                    CheckArchiveConditions(c, result, false);
                 }
                 // ShowMessages decides whether to continue. For phases other than Archive, result
                 // holds no messages.
                 if (result.ShowMessages()) {
+                    // Without an archive number the case keeps its folder and phase.
+                    if (phase == (int)CasePhase.Archive && !SetArchiveNumber(c)) {
+                        continue;
+                    }
                     // The folder is moved before the phase is set. If the move is cancelled here,
                     // the method returns and no later case is processed either.
                     if (!MoveCaseFolderToArchiveFolder(c, phase)) {
                         return;
+                    }
+                    // The checks run once more, now cancelling the open items they find.
+                    if (cancelOpenActivitiesOrDisbursement) {
+                        CheckArchiveConditions(c, new DataValidation(), true);
                     }
 
                     ChangePhaseCase(c, phase);
