@@ -217,8 +217,7 @@ namespace ZenvaVex.Forms
 
 		public void WriteProperties(IClientOrCase obj)
 		{
-			// The transaction is committed in finally, so it is committed even when a save throws
-			// partway through.
+			// When a save throws partway through, the changes made so far are rolled back.
 			DataCommandFactory.Instance.BeginTransaction();
 			try
 			{
@@ -260,6 +259,11 @@ namespace ZenvaVex.Forms
 							obj.RemoveTag((Tag)checkBox.Tag);
 					}
 				}
+			}
+			catch
+			{
+				DataCommandFactory.Instance.RollbackTransaction();
+				throw;
 			}
 			finally
 			{

@@ -64,7 +64,7 @@ namespace ZenvaVex.Forms
 
 		public void WriteProperties(ITaggable obj)
 		{
-			// The commit sits in finally, so it runs even when AddTag or RemoveTag throws.
+			// When AddTag or RemoveTag throws, the tag changes made so far are rolled back.
 			DataCommandFactory.Instance.BeginTransaction();
 			try
 			{
@@ -81,6 +81,11 @@ namespace ZenvaVex.Forms
 							obj.RemoveTag((Tag)checkBox.Tag);
 					}
 				}
+			}
+			catch
+			{
+				DataCommandFactory.Instance.RollbackTransaction();
+				throw;
 			}
 			finally
 			{

@@ -48,8 +48,8 @@ namespace ZenvaVex.Forms.IncassoClaimGui {
        
         public bool Save() {
             try {
-                // The commit sits in finally, so it also runs when validation fails and when Save
-                // throws.
+                // The commit sits in finally, so it also runs when validation fails; when Save
+                // throws, the transaction is rolled back first.
                 DataCommandFactory.Instance.BeginTransaction();
 
                 // A new claim is created every time, so saving twice stores two claims.
@@ -62,6 +62,10 @@ namespace ZenvaVex.Forms.IncassoClaimGui {
                     return false;
                 }
                 incassoClaim.Save();
+            }
+            catch {
+                DataCommandFactory.Instance.RollbackTransaction();
+                throw;
             }
             finally {
                 DataCommandFactory.Instance.CommitTransaction();
