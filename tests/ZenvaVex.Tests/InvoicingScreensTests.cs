@@ -360,6 +360,21 @@ namespace ZenvaVex.Tests
             }
         }
 
+        /// <summary>"Bedrag crediteren", "Verrekenen: ja, met": the client's final debit invoice is offered to offset the credit against.</summary>
+        [Fact]
+        public void ACreditedAmountCanBeOffsetAgainstAFinalInvoiceOfTheClient()
+        {
+            FinalInvoice debit = FinalInvoicesDated(-30).Single();
+            var panel = new CreditAmountPanel();
+            using (Host(panel))
+            {
+                Field<FlatTextBox>(panel, "_textClient").Tag = _client.Id;
+                typeof(CreditAmountPanel).GetMethod("OnClientSearchLeaveOrSelectionChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, EventArgs.Empty });
+                Field<Forms.CoupleData>(panel, "_searchInvoice").SetId(debit.Id);
+                Assert.Equal(debit.Id, Field<FlatTextBox>(panel, "_textInvoice").Tag);
+            }
+        }
+
         [Fact]
         public void RemindersAreGeneratedForTheOverdueInvoicesOfAClient()
         {

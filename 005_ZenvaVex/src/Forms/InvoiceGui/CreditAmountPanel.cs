@@ -440,9 +440,9 @@ namespace ZenvaVex.Forms.InvoiceGui
       FinalInvoiceList invoiceList = new FinalInvoiceList();
       InvoiceFilter filter = new InvoiceFilter();
       filter.IsPaid = NoPartialYes.All;
-      // Filters to non-debit final invoices of the selected client. With no client chosen, the
-      // list is not limited by client.
-      filter.IsDebet = Trivalent.False; // Only credit invoices
+      // Filters to debit final invoices of the selected client, the invoices a credit can be
+      // offset against. With no client chosen, the list is not limited by client.
+      filter.IsDebet = Trivalent.True; // Only debit invoices
       filter.IsConcept = false;
       if (_textClient.Tag != null && Guid.Empty != (Guid)_textClient.Tag)
       {
