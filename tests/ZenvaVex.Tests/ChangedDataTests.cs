@@ -219,13 +219,44 @@ namespace ZenvaVex.Tests
             }
         }
 
+        /// <summary>A user who sees only his own lines is not shown the concepts another employee makes while the lists are open.</summary>
+        [Fact]
+        public void ConceptListsOfAnOwnLinesUserLeaveOutAnotherEmployeesNewConcepts()
+        {
+            Screens.UseContainer();
+            var other = new Employee { FullName = "Bart de Wit", ShortName = "BW", UserRights = LawyerPermission.AllRights };
+            other.Save();
+            var user = new Employee { FullName = "Cor de Wit", ShortName = "CW", UserRights = LawyerPermission.Ownlines };
+            user.Save();
+            MainForm.Instance.Employee = user;
+
+            var invoices = new ConceptInvoiceGrid();
+            var reminders = new ConceptReminderGrid();
+            using (Host(invoices))
+            using (Host(reminders))
+            {
+                Func<Control, List<Guid>> listed = grid => Field<List<NorlaniaGridRow>>(grid, "_allRows").Select(row => row.Id).ToList();
+                DebetConceptInvoice concept = SavedConcept("Klant van Bart", DateTime.Today.AddDays(-60), other.Id);
+                Application.DoEvents();
+                Assert.DoesNotContain(concept.Id, listed(invoices));
+
+                FinalInvoice final = Invoice.CreateFinalInvoice(new ConceptInvoice(concept.Id));
+                Assert.True(InvoiceCommands.Finalize(final, null));
+                var reminder = new Reminder { ClientId = concept.ClientId };
+                reminder.AddInvoice(final.Id);
+                reminder.Save();
+                Application.DoEvents();
+                Assert.DoesNotContain(reminder.Id, listed(reminders));
+            }
+        }
+
         /// <summary>The cockpit's "Open voor eerste herinnering" count once its figures are read again (within five seconds).</summary>
         /// <summary>A saved concept of 100 plus 21% VAT for a new relation with the given surname.</summary>
-        private static DebetConceptInvoice SavedConcept(string surname, DateTime date)
+        private static DebetConceptInvoice SavedConcept(string surname, DateTime date, Guid employeeId = default(Guid))
         {
             var client = new Client { Type = ClientType.PrivatePerson, Surname = surname };
             client.Save();
-            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = date, PayWithinDays = 14 };
+            var concept = new DebetConceptInvoice { ClientId = client.Id, Date = date, PayWithinDays = 14, EmployeeId = employeeId };
             concept.AddFixedAmount(Guid.Empty, TurnoverType.FixedAmount, "Vast bedrag", 100M, 0.21M, 0M);
             concept.Save();
             return concept;

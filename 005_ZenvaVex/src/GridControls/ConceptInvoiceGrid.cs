@@ -134,8 +134,9 @@ namespace ZenvaVex.GridControls
 		        return;
 		    }
 
-		    // Invoices that are no longer drafts are not added or updated here; an edited one is removed.
-		    if (invoice == null || !invoice.IsConcept)
+		    // Invoices that are no longer drafts, or are of another employee than the filter's, are
+		    // not added or updated here; an edited one is removed.
+		    if (invoice == null || !invoice.IsConcept || (_filter.EmployeeId != System.Guid.Empty && invoice.EmployeeId != _filter.EmployeeId))
 		    {
 		        if (e.Action == DataChangedEventArgs.DataAction.Edit)
 		        {

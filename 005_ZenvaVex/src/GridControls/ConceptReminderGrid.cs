@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Norlania.BusinessLogic;
 using Norlania.DataAccess.AbstractClasses;
@@ -126,8 +127,10 @@ namespace ZenvaVex.GridControls
             }
 
             var reminder = new Reminder(e.Id);
-            // Only draft reminders are added or updated; other reminders are removed from the grid.
-            if (!reminder.IsConcept)
+            // Only draft reminders are added or updated, under Ownlines only those on an invoice of
+            // the user, as Requery lists them; other reminders are removed from the grid.
+            if (!reminder.IsConcept || (MainForm.Instance.CurrentUserPermissions == Enumerations.LawyerPermission.Ownlines
+                                        && reminder.GetInvoices().All(invoice => invoice.EmployeeId != MainForm.Instance.Employee.Id)))
             {
                 DeleteRow(e.Id);
                 return;
