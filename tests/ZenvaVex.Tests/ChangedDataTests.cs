@@ -272,6 +272,20 @@ namespace ZenvaVex.Tests
             return count();
         }
 
+        /// <summary>"Maak laatste" on a cockpit block built without a sender reminds for the office.</summary>
+        [Fact]
+        public void TheCockpitWithoutASenderMakesTheOfficesReminders()
+        {
+            Screens.UseContainer();
+            var cockpit = new OpenInvoices(null);
+            using (Host(cockpit))
+            {
+                Answering(() => All(cockpit).OfType<Button>().Single(b => b.Text.Trim() == "Maak laatste").PerformClick());
+                foreach (Form preview in Application.OpenForms.OfType<Forms.PrintPreviewGui.PrintPreviewForm>().ToList())
+                    preview.Close();
+            }
+        }
+
         [Fact]
         public void TheCockpitNoLongerCountsAnInvoiceForAFirstReminderOnceThatReminderIsMade()
         {

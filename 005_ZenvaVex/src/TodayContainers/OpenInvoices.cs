@@ -253,20 +253,20 @@ namespace ZenvaVex.TodayContainers
         }
 
         /// <summary>
-        /// These handlers pass _sender.Id to the wizard, so they depend on the control having been
-        /// built with a sender.
+        /// These handlers pass _sender.Id to the wizard; without a sender, Guid.Empty stands for the
+        /// office.
         /// </summary>
         private void OnButtonCreateLastRemindersClick(object sender, EventArgs e)
         {
-            new Forms.ReminderGui.NewReminderWizard{ CheckSenderId = _sender.Id}.CreateLastReminders();
+            new Forms.ReminderGui.NewReminderWizard{ CheckSenderId = _sender?.Id ?? Guid.Empty}.CreateLastReminders();
         }
         private void OnButtonCreateSecondRemindersClick(object sender, EventArgs e)
         {
-            new Forms.ReminderGui.NewReminderWizard { CheckSenderId = _sender.Id }.CreateSecondReminders();
+            new Forms.ReminderGui.NewReminderWizard { CheckSenderId = _sender?.Id ?? Guid.Empty }.CreateSecondReminders();
         }
         private void OnButtonCreateFirstRemindersClick(object sender, EventArgs e)
         {
-            new Forms.ReminderGui.NewReminderWizard { CheckSenderId = _sender.Id }.CreateFirstReminders();
+            new Forms.ReminderGui.NewReminderWizard { CheckSenderId = _sender?.Id ?? Guid.Empty }.CreateFirstReminders();
         }
 
         public override void OnFirstPaint(PaintEventArgs e)
